@@ -1,0 +1,56 @@
+using System;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Markup;
+using VD.Core.Localization;
+
+namespace PelsaRex.Instrumentation
+{
+    /// <summary>
+    /// The Key property is the content property, so the key can be written as the extension's
+    /// positional argument.
+    /// </summary>
+    [ContentProperty("Key")]
+    [MarkupExtensionReturnType(typeof(object))]
+    public class UiLocExtension : MarkupExtension
+    {
+        public UiLocExtension() { }
+        public UiLocExtension(string key) { this.Key = key; }
+
+        public string Key { get; set; }
+        public string Format { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            object result;
+            if (serviceProvider == null)
+                result = null;
+            else
+            {
+                IProvideValueTarget provideValueTarget = (IProvideValueTarget)serviceProvider.GetService(typeof(IProvideValueTarget));
+                DependencyObject targetObject = provideValueTarget.TargetObject as DependencyObject;
+                // The localized value is converted to the target property's type before it is
+                // assigned, because a binding-free markup value is not converted automatically.
+                object obj = LocExtension.GetValue(Key, Format);
+                bool targetIsDependencyProperty = provideValueTarget.TargetProperty is DependencyProperty;
+                if (targetIsDependencyProperty)
+                {
+                    DependencyProperty dependencyProperty = provideValueTarget.TargetProperty as DependencyProperty;
+                    if (obj is IConvertible)
+                        obj = Convert.ChangeType(obj, dependencyProperty.PropertyType);
+                }
+                else
+                {
+                    // Assumes a CLR property target whenever the target is not a dependency
+                    // property.
+                    PropertyInfo propertyInfo = provideValueTarget.TargetProperty as PropertyInfo;
+                    if (obj is IConvertible)
+                        obj = Convert.ChangeType(obj, propertyInfo.PropertyType);
+                }
+                // Falls back to the key itself so a missing resource still shows visible text.
+                result = obj ?? Key;
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+    [Register ("BugReportWindowController")]
+    partial class BugReportWindowController
+    {
+        void ReleaseDesignerOutlets ()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+	[Register ("EventedTextField")]
+	partial class EventedTextField
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

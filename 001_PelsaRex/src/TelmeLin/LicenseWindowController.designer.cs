@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+    [Register("LicenseWindowController")]
+    partial class LicenseWindowController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+	[Register ("RangeSlider")]
+	partial class RangeSlider
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

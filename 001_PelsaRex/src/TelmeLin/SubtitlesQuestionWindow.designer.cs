@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+	[Register ("SubtitlesQuestionWindow")]
+	partial class SubtitlesQuestionWindow
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

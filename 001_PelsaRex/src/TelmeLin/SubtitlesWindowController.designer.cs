@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+	[Register ("SubtitlesWindowController")]
+	partial class SubtitlesWindowController
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

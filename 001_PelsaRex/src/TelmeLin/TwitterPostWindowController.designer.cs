@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+	[Register ("TwitterPostWindowController")]
+	partial class TwitterPostWindowController
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace TelmeLin
+{
+	[Register ("UpdateWindowController")]
+	partial class UpdateWindowController
+	{
+		void ReleaseDesignerOutlets ()
+		{
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using System;
+
+namespace wyDay.TurboActivate
+{
+    /// <summary>
+    /// Base for licence-activation errors; each subclass fixes its own message, so catch the base
+    /// to handle them all.
+    /// </summary>
+    public class TurboActivateException : Exception
+    {
+        public TurboActivateException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Each subclass takes no arguments and carries only its fixed message.
+    /// </summary>
+    public class AccountCanceledException : TurboActivateException
+    {
+        public AccountCanceledException() : base("Can't activate because the LimeLM account is cancelled.")
+        {
+        }
+    }
+
+    public class PkeyRevokedException : TurboActivateException
+    {
+        public PkeyRevokedException() : base("The product key has been revoked.")
+        {
+        }
+    }
+
+    public class NotActivatedException : TurboActivateException
+    {
+        public NotActivatedException() : base("The product needs to be activated.")
+        {
+        }
+    }
+
+    public class TrialExtUsedException : TurboActivateException
+    {
+        public TrialExtUsedException() : base("The trial extension has already been used.")
+        {
+        }
+    }
+
+    public class TrialExtExpiredException : TurboActivateException
+    {
+        public TrialExtExpiredException() : base("The trial extension has expired.")
+        {
+        }
+    }
+}

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Resources;
 using System.Reflection;
 
-namespace SELTARIX.Core.Localization
+namespace VD.Core.Localization
 {
     public static class LocalizationManager
     {

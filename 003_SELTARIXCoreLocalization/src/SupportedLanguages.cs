@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 
-namespace SELTARIX.Core.Localization
+namespace VD.Core.Localization
 {
     public class SupportedLanguage
     {

@@ -2,13 +2,13 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using SELTARIX.Core.Enums;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Localization;
-using SELTARIX.Core.Models;
-using SELTARIX.Core.TalviNia;
+using VD.Core.Enums;
+using VD.Core.Helpers;
+using VD.Core.Localization;
+using VD.Core.Models;
+using VD.Core.TalviNia;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     /// <summary>
     /// Each subclass scrapes one site; this base decides between scraping and the remote TalviNia
@@ -435,7 +435,7 @@ namespace SELTARIX.Core.Video.Resolvers
             {
                 // dozens of sites - one single fix
                 // remove incompatible symbols
-                info.Title = Utils.RemoveIncompatibleSymbols(info.Title);
+                info.Title = RemoveIncompatibleSymbols(info.Title);
                 // remove new-line symbol
                 info.Title = info.Title.Replace("\n", " ");
                 // Long titles are cut to their first 252 characters, e.g. a 300-character title

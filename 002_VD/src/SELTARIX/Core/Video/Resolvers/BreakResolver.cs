@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Models;
+using VD.Core.Helpers;
+using VD.Core.Models;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     /// <summary>
     /// Scrapes break.com pages. Older pages carry flashVars; newer ones are read through the embed

@@ -3,13 +3,12 @@ using System.Web;
 using System.Text;
 using System.Text.RegularExpressions;
 
-using SELTARIX.Core.Utils;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Models;
-using SELTARIX.Core.Enums;
+using VD.Core.Helpers;
+using VD.Core.Models;
+using VD.Core.Enums;
 
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     using Newtonsoft.Json.Linq;
 
@@ -212,7 +211,7 @@ namespace SELTARIX.Core.Video.Resolvers
             string str = sbTags.ToString();
             // The genre is the text between the first and second commas, which is the first page
             // tag with its leading space, e.g. " funny" from "CollegeHumor, funny, cats".
-            genre = SELTARIX.Core.Helpers.StringHelper.JustAfter(str, ",", ",");
+            genre = VD.Core.Helpers.StringHelper.JustAfter(str, ",", ",");
             return str;
 
         }

@@ -7,14 +7,12 @@ using System.Collections.Generic;
 
 using System.Globalization;
 
-using SELTARIX.Core.Utils;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Models;
-using SELTARIX.Core.Video.Description;
-using SELTARIX.Core.Enums;
+using VD.Core.Helpers;
+using VD.Core.Models;
+using VD.Core.Enums;
 
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     public class ComedyCentralResolver : BaseResolver
     {

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Localization;
-using SELTARIX.Core.Models;
+using VD.Core.Helpers;
+using VD.Core.Localization;
+using VD.Core.Models;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     // Class for 56.com direct link resolver
     public class FiftySixResolver : BaseResolver

@@ -1,10 +1,10 @@
 using System;
 using System.Net;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Localization;
-using SELTARIX.Core.Models;
+using VD.Core.Helpers;
+using VD.Core.Localization;
+using VD.Core.Models;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     public class FlickrAltResolver : BaseResolver
     {

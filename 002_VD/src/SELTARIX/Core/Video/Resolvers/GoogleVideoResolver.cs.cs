@@ -1,10 +1,10 @@
 using System;
 using System.Net;
 using System.Text.RegularExpressions;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Models;
+using VD.Core.Helpers;
+using VD.Core.Models;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     public class GoogleVideoResolver : BaseResolver
     {

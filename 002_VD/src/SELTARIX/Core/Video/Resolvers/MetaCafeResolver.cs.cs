@@ -2,11 +2,11 @@ using System;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Localization;
-using SELTARIX.Core.Models;
+using VD.Core.Helpers;
+using VD.Core.Localization;
+using VD.Core.Models;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     public class MetaCafeResolver : BaseResolver
     {

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SELTARIX.Core.Enums;
-using SELTARIX.Core.Helpers;
-using SELTARIX.Core.Models;
+using VD.Core.Enums;
+using VD.Core.Helpers;
+using VD.Core.Models;
 
-namespace SELTARIX.Core.Video.Resolvers
+namespace VD.Core.Video.Resolvers
 {
     /// <summary>
     /// Resolves three kinds of Twitch links: numeric VOD ids, clip slugs (any non-numeric id in the

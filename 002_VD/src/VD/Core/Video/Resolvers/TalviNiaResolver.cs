@@ -1,12 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
-using VD.Core.Resolvers;
 using VD.Core.Models;
-using VD.Core.HTMLParsing;
-using VD.Core.Extensions;
-using VD.Core.Downloader;
-using VD.Core.Video.TalviNia;
 using VD.Core.TalviNia;
 
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using VD.Core.Models;
 using System.Text.RegularExpressions;
-using VD.Core.Net;
 using VD.Core.Helpers;
 using VD.Core.Localization;
 

@@ -1,0 +1,6 @@
+namespace VD.Core.Enums
+{
+    public enum ApplicationSettingsGroup
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace VD.Core.Enums
+{
+    public enum SearchType
+    {
+        Keyword,
+        Playlist,
+        PlaylistContent,
+        Username
+    }
+}

@@ -1,0 +1,11 @@
+namespace VD.Core.Enums
+{
+    public enum VideoStreamTypes
+    {
+        MP4,
+        FLV,
+        WebM,
+        ThreeGP,
+        AudioOnly
+    }
+}

@@ -1,0 +1,7 @@
+namespace VD.Core.ErrorManagement
+{
+    public enum LogItemType
+    {
+        Critical
+    }
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Globalization;
+using System.Xml;
+
+namespace VD.Core.Helpers
+{
+    /// <summary>
+    /// Cuts text out of page data by its markers, and formats lengths as "hh:mm:ss". A marker that
+    /// is not found gives an empty string.
+    /// </summary>
+    public static class StringHelper
+    {
+        public enum FromTime
+        {
+            Seconds
+        }
+
+        /// <summary>
+        /// The text after the first occurrence of after, to the end.
+        /// </summary>
+        public static string JustAfter(this string text, string after)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(after))
+            {
+                return string.Empty;
+            }
+            int index = text.IndexOf(after, StringComparison.Ordinal);
+            return index < 0 ? string.Empty : text.Substring(index + after.Length);
+        }
+
+        /// <summary>
+        /// The text between the first occurrence of after and the next occurrence of before, e.g.
+        /// JustAfter("a[b]c", "[", "]") is "b".
+        /// </summary>
+        public static string JustAfter(this string text, string after, string before)
+        {
+            return JustAfter(text, 0, after, before);
+        }
+
+        /// <summary>
+        /// As JustAfter(text, after, before), searching from startIndex on.
+        /// </summary>
+        public static string JustAfter(this string text, int startIndex, string after, string before)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(after) || string.IsNullOrEmpty(before)
+                || startIndex < 0 || startIndex >= text.Length)
+            {
+                return string.Empty;
+            }
+            int start = text.IndexOf(after, startIndex, StringComparison.Ordinal);
+            if (start < 0)
+            {
+                return string.Empty;
+            }
+            start += after.Length;
+            int end = text.IndexOf(before, start, StringComparison.Ordinal);
+            return end < 0 ? string.Empty : text.Substring(start, end - start);
+        }
+
+        /// <summary>
+        /// The text from startIndex to the next occurrence of before.
+        /// </summary>
+        public static string JustAfter(this string text, int startIndex, string before)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(before) || startIndex < 0 || startIndex >= text.Length)
+            {
+                return string.Empty;
+            }
+            int end = text.IndexOf(before, startIndex, StringComparison.Ordinal);
+            return end < 0 ? string.Empty : text.Substring(startIndex, end - startIndex);
+        }
+
+        /// <summary>
+        /// The text before the first occurrence of before; the whole text when it is not there.
+        /// </summary>
+        public static string JustBefore(this string text, string before)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(before))
+            {
+                return text ?? string.Empty;
+            }
+            int index = text.IndexOf(before, StringComparison.Ordinal);
+            return index < 0 ? text : text.Substring(0, index);
+        }
+
+        /// <summary>
+        /// "125" gives "00:02:05"; text that is no number gives "00:00:00".
+        /// </summary>
+        public static string FormatDurationInSeconds(string seconds)
+        {
+            return GetTimeFromSeconds(seconds, FromTime.Seconds);
+        }
+
+        public static string GetTimeFromSeconds(string value, FromTime from)
+        {
+            double seconds;
+            if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds) || seconds < 0)
+            {
+                seconds = 0;
+            }
+            return FormatTime(TimeSpan.FromSeconds(Math.Floor(seconds)));
+        }
+
+        /// <summary>
+        /// Brings a length written as an ISO 8601 duration ("PT3M25S"), as "m:ss" or "h:mm:ss", or
+        /// as whole seconds to "hh:mm:ss". Text of another shape is returned as it is.
+        /// </summary>
+        public static string GetTimeFormat(string time)
+        {
+            if (string.IsNullOrEmpty(time))
+            {
+                return time;
+            }
+            time = time.Trim();
+            try
+            {
+                if (time.StartsWith("P", StringComparison.OrdinalIgnoreCase))
+                {
+                    return FormatTime(XmlConvert.ToTimeSpan(time.ToUpperInvariant()));
+                }
+                int seconds;
+                if (int.TryParse(time, out seconds))
+                {
+                    return FormatTime(TimeSpan.FromSeconds(seconds));
+                }
+                var parts = time.Split(':');
+                if (parts.Length == 2 || parts.Length == 3)
+                {
+                    int total = 0;
+                    foreach (var part in parts)
+                    {
+                        total = total * 60 + int.Parse(part, CultureInfo.InvariantCulture);
+                    }
+                    return FormatTime(TimeSpan.FromSeconds(total));
+                }
+            }
+            catch (FormatException)
+            {
+            }
+            catch (OverflowException)
+            {
+            }
+            return time;
+        }
+
+        internal static string FormatTime(TimeSpan time)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}",
+                (int)time.TotalHours, time.Minutes, time.Seconds);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VD.Core.Localization
+{
+    public interface ILocExtension
+    {
+        string Key { get; set; }
+
+        string Format { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Globalization;
+using System.Resources;
+
+namespace VD.Core.Localization
+{
+    /// <summary>
+    /// The strings of Resources.resx. Keys that the code reads as properties are here; any other
+    /// key is read through LocExtension.GetString.
+    /// </summary>
+    public class Resources
+    {
+        private static ResourceManager _resourceManager;
+
+        public static ResourceManager ResourceManager => _resourceManager ??
+            (_resourceManager = new ResourceManager("VD.Core.Localization.Resources", typeof(Resources).Assembly));
+
+        public static CultureInfo Culture { get; set; }
+
+        public static string VideoItemStatusConnectingLive => ResourceManager.GetString("VideoItemStatusConnectingLive", Culture);
+
+        public static string VideoItemStatusRecordingLive => ResourceManager.GetString("VideoItemStatusRecordingLive", Culture);
+    }
+}

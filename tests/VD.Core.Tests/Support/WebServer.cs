@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace VD.Core.Tests.Support
+{
+    /// <summary>
+    /// A web server on 127.0.0.1 that answers with the pages a test gives it. It is also an HTTP
+    /// proxy: a request for http://site/path through it is answered from the page given for that
+    /// absolute address, so a resolver's own requests to its site reach the test's data when
+    /// ApplicationSettings points the proxy here (UseAsProxy). Unknown addresses answer 404.
+    /// </summary>
+    public sealed class WebServer : IDisposable
+    {
+        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly ConcurrentDictionary<string, Func<Request, Response>> _routes =
+            new ConcurrentDictionary<string, Func<Request, Response>>(StringComparer.Ordinal);
+        private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+
+        public sealed class Request
+        {
+            public string Method;
+            public string Url;
+            public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            public string Body;
+        }
+
+        public sealed class Response
+        {
+            public int Status = 200;
+            public byte[] Body = new byte[0];
+            public string ContentType = "text/html; charset=utf-8";
+            public Dictionary<string, string> Headers = new Dictionary<string, string>();
+        }
+
+        public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
+
+        public WebServer()
+        {
+            _listener.Start();
+            Task.Run(AcceptLoop);
+        }
+
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        /// <summary>
+        /// The address of path on this server itself, e.g. Url("/a") is http://127.0.0.1:port/a.
+        /// </summary>
+        public string Url(string path) => "http://127.0.0.1:" + Port + path;
+
+        /// <summary>
+        /// Answers requests for url (absolute, with its query) with text.
+        /// </summary>
+        public WebServer Page(string url, string text, string contentType = "text/html; charset=utf-8")
+        {
+            return Route(url, _ => new Response { Body = Encoding.UTF8.GetBytes(text), ContentType = contentType });
+        }
+
+        public WebServer Route(string url, Func<Request, Response> answer)
+        {
+            _routes[url] = answer;
+            return this;
+        }
+
+        /// <summary>
+        /// Points every request of the core's HttpHelper at this server as its proxy.
+        /// </summary>
+        public void UseAsProxy()
+        {
+            var settings = VD.Core.Settings.ApplicationSettings.Instance;
+            settings.HttpProxyUse = true;
+            settings.HttpProxy = "127.0.0.1";
+            settings.HttpPort = Port.ToString();
+        }
+
+        public void Dispose()
+        {
+            var settings = VD.Core.Settings.ApplicationSettings.Instance;
+            if (settings.HttpPort == Port.ToString())
+            {
+                settings.HttpProxyUse = false;
+                settings.HttpProxy = null;
+                settings.HttpPort = null;
+            }
+            _stop.Cancel();
+            _listener.Stop();
+        }
+
+        private async Task AcceptLoop()
+        {
+            while (!_stop.IsCancellationRequested)
+            {
+                TcpClient client;
+                try
+                {
+                    client = await _listener.AcceptTcpClientAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                _ = Task.Run(() => Serve(client));
+            }
+        }
+
+        private void Serve(TcpClient client)
+        {
+            using (client)
+            using (var stream = client.GetStream())
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var request = ReadRequest(stream);
+                        if (request == null)
+                        {
+                            return;
+                        }
+                        Requests.Enqueue(request);
+                        Func<Request, Response> answer;
+                        var response = _routes.TryGetValue(request.Url, out answer)
+                            ? answer(request)
+                            : new Response { Status = 404, Body = Encoding.UTF8.GetBytes("not found") };
+                        WriteResponse(stream, request, response);
+                    }
+                }
+                catch (IOException)
+                {
+                }
+            }
+        }
+
+        private Request ReadRequest(Stream stream)
+        {
+            string line = ReadLine(stream);
+            if (string.IsNullOrEmpty(line))
+            {
+                return null;
+            }
+            var parts = line.Split(' ');
+            var request = new Request { Method = parts[0], Url = parts[1] };
+            string header;
+            while (!string.IsNullOrEmpty(header = ReadLine(stream)))
+            {
+                int colon = header.IndexOf(':');
+                request.Headers[header.Substring(0, colon).Trim()] = header.Substring(colon + 1).Trim();
+            }
+            if (!request.Url.StartsWith("http", StringComparison.Ordinal))
+            {
+                request.Url = "http://127.0.0.1:" + Port + request.Url;
+            }
+            string length;
+            if (request.Headers.TryGetValue("Content-Length", out length) && int.Parse(length) > 0)
+            {
+                var body = new byte[int.Parse(length)];
+                int read = 0;
+                while (read < body.Length)
+                {
+                    read += stream.Read(body, read, body.Length - read);
+                }
+                request.Body = Encoding.UTF8.GetString(body);
+            }
+            return request;
+        }
+
+        private static string ReadLine(Stream stream)
+        {
+            var bytes = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) != -1)
+            {
+                if (b == '\n')
+                {
+                    break;
+                }
+                if (b != '\r')
+                {
+                    bytes.Add((byte)b);
+                }
+            }
+            return b == -1 && bytes.Count == 0 ? null : Encoding.ASCII.GetString(bytes.ToArray());
+        }
+
+        private static void WriteResponse(Stream stream, Request request, Response response)
+        {
+            var head = new StringBuilder();
+            head.Append("HTTP/1.1 ").Append(response.Status).Append(' ').Append(((HttpStatusCode)response.Status).ToString()).Append("\r\n");
+            head.Append("Content-Type: ").Append(response.ContentType).Append("\r\n");
+            head.Append("Content-Length: ").Append(response.Body.Length).Append("\r\n");
+            foreach (var pair in response.Headers)
+            {
+                head.Append(pair.Key).Append(": ").Append(pair.Value).Append("\r\n");
+            }
+            head.Append("\r\n");
+            var headBytes = Encoding.ASCII.GetBytes(head.ToString());
+            stream.Write(headBytes, 0, headBytes.Length);
+            if (request.Method != "HEAD")
+            {
+                stream.Write(response.Body, 0, response.Body.Length);
+            }
+            stream.Flush();
+        }
+    }
+}

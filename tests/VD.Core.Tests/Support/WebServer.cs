@@ -3,7 +3,11 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,6 +19,9 @@ namespace VD.Core.Tests.Support
     /// proxy: a request for http://site/path through it is answered from the page given for that
     /// absolute address, so a resolver's own requests to its site reach the test's data when
     /// ApplicationSettings points the proxy here (UseAsProxy). Unknown addresses answer 404.
+    /// An https://site/path address is served too: a CONNECT through the proxy is answered with
+    /// TLS under a certificate for the site, issued by a test root the process adds to the
+    /// current user's Root store (and removes on exit), so Page("https://...") works as well.
     /// </summary>
     public sealed class WebServer : IDisposable
     {
@@ -116,28 +123,53 @@ namespace VD.Core.Tests.Support
             {
                 try
                 {
-                    while (true)
-                    {
-                        var request = ReadRequest(stream);
-                        if (request == null)
-                        {
-                            return;
-                        }
-                        Requests.Enqueue(request);
-                        Func<Request, Response> answer;
-                        var response = _routes.TryGetValue(request.Url, out answer)
-                            ? answer(request)
-                            : new Response { Status = 404, Body = Encoding.UTF8.GetBytes("not found") };
-                        WriteResponse(stream, request, response);
-                    }
+                    ServeRequests(stream, "http://127.0.0.1:" + Port);
                 }
-                catch (IOException)
+                catch (Exception)
                 {
+                    // The client went away or the test ended; the connection is simply closed.
                 }
             }
         }
 
-        private Request ReadRequest(Stream stream)
+        private void ServeRequests(Stream stream, string origin)
+        {
+            while (true)
+            {
+                var request = ReadRequest(stream, origin);
+                if (request == null)
+                {
+                    return;
+                }
+                if (request.Method == "CONNECT")
+                {
+                    Tunnel(stream, request.Url);
+                    return;
+                }
+                Requests.Enqueue(request);
+                Func<Request, Response> answer;
+                var response = _routes.TryGetValue(request.Url, out answer)
+                    ? answer(request)
+                    : new Response { Status = 404, Body = Encoding.UTF8.GetBytes("not found") };
+                WriteResponse(stream, request, response);
+            }
+        }
+
+        private void Tunnel(Stream stream, string target)
+        {
+            string host = target.Split(':')[0];
+            string origin = "https://" + (target.EndsWith(":443", StringComparison.Ordinal) ? host : target);
+            var established = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection Established\r\n\r\n");
+            stream.Write(established, 0, established.Length);
+            stream.Flush();
+            using (var tls = new SslStream(stream, true))
+            {
+                tls.AuthenticateAsServer(TestCertificates.For(host), false, SslProtocols.None, false);
+                ServeRequests(tls, origin);
+            }
+        }
+
+        private Request ReadRequest(Stream stream, string origin)
         {
             string line = ReadLine(stream);
             if (string.IsNullOrEmpty(line))
@@ -152,9 +184,9 @@ namespace VD.Core.Tests.Support
                 int colon = header.IndexOf(':');
                 request.Headers[header.Substring(0, colon).Trim()] = header.Substring(colon + 1).Trim();
             }
-            if (!request.Url.StartsWith("http", StringComparison.Ordinal))
+            if (request.Method != "CONNECT" && !request.Url.StartsWith("http", StringComparison.Ordinal))
             {
-                request.Url = "http://127.0.0.1:" + Port + request.Url;
+                request.Url = origin + request.Url;
             }
             string length;
             if (request.Headers.TryGetValue("Content-Length", out length) && int.Parse(length) > 0)
@@ -206,6 +238,75 @@ namespace VD.Core.Tests.Support
                 stream.Write(response.Body, 0, response.Body.Length);
             }
             stream.Flush();
+        }
+    }
+    /// <summary>
+    /// A test root certificate, trusted through the current user's Root store for the life of the
+    /// process, and certificates it issues for each host the WebServer serves over TLS.
+    /// </summary>
+    internal static class TestCertificates
+    {
+        private const string RootSubject = "CN=VD.Core.Tests WebServer Root";
+        private static readonly ConcurrentDictionary<string, X509Certificate2> Issued =
+            new ConcurrentDictionary<string, X509Certificate2>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Lazy<X509Certificate2> Root = new Lazy<X509Certificate2>(CreateTrustedRoot);
+
+        public static X509Certificate2 For(string host)
+        {
+            return Issued.GetOrAdd(host, Issue);
+        }
+
+        private static X509Certificate2 CreateTrustedRoot()
+        {
+            var key = RSA.Create(2048);
+            var request = new CertificateRequest(RootSubject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+            request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
+            var root = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(7));
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                foreach (var old in store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, RootSubject, false))
+                {
+                    store.Remove(old);
+                }
+                store.Add(X509CertificateLoader.LoadCertificate(root.RawData));
+            }
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => RemoveFromStore(root);
+            return root;
+        }
+
+        private static void RemoveFromStore(X509Certificate2 root)
+        {
+            try
+            {
+                using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+                {
+                    store.Open(OpenFlags.ReadWrite);
+                    store.Remove(root);
+                }
+            }
+            catch (CryptographicException)
+            {
+            }
+        }
+
+        private static X509Certificate2 Issue(string host)
+        {
+            var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=" + host, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName(host);
+            request.CertificateExtensions.Add(names.Build());
+            request.CertificateExtensions.Add(new X509BasicConstraintsExtension(false, false, 0, false));
+            request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(
+                new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+            var serial = new byte[8];
+            RandomNumberGenerator.Fill(serial);
+            using (var issued = request.Create(Root.Value, DateTimeOffset.UtcNow.AddHours(-1), DateTimeOffset.UtcNow.AddDays(6), serial))
+            {
+                return issued.CopyWithPrivateKey(key);
+            }
         }
     }
 }

@@ -11,7 +11,8 @@ namespace VD.Core.Helpers
 {
     /// <summary>
     /// Requests a ResourceLocation over HTTP with what it carries: its headers, referer, cookies,
-    /// post data and whether redirects are followed. GET unless the location has post data.
+    /// post data and whether redirects are followed. GET unless the location has post data
+    /// (PostData, else PostDataRequest).
     /// </summary>
     public class HttpHelper
     {
@@ -150,7 +151,8 @@ namespace VD.Core.Helpers
 
         private static HttpRequestMessage CreateRequest(ResourceLocation resource, USERAGENTS userAgent)
         {
-            var request = new HttpRequestMessage(string.IsNullOrEmpty(resource.PostData) ? HttpMethod.Get : HttpMethod.Post, resource.URL);
+            string body = string.IsNullOrEmpty(resource.PostData) ? resource.PostDataRequest : resource.PostData;
+            var request = new HttpRequestMessage(string.IsNullOrEmpty(body) ? HttpMethod.Get : HttpMethod.Post, resource.URL);
             string contentType = "application/x-www-form-urlencoded";
             foreach (var header in resource.Headers.Where(h => h.Key != "Location"))
             {
@@ -176,9 +178,9 @@ namespace VD.Core.Helpers
                 request.Headers.Range = new System.Net.Http.Headers.RangeHeaderValue(resource.InitialPosition,
                     resource.EndPosition > 0 ? resource.EndPosition : (long?)null);
             }
-            if (!string.IsNullOrEmpty(resource.PostData))
+            if (!string.IsNullOrEmpty(body))
             {
-                request.Content = new StringContent(resource.PostData, Encoding.UTF8, contentType);
+                request.Content = new StringContent(body, Encoding.UTF8, contentType);
             }
             return request;
         }

@@ -5,8 +5,9 @@ using System.Xml;
 namespace VD.Core.Helpers
 {
     /// <summary>
-    /// Cuts text out of page data by its markers, and formats lengths as "hh:mm:ss". A marker that
-    /// is not found gives an empty string.
+    /// Cuts text out of page data by its markers, and formats lengths as "hh:mm:ss". A start marker
+    /// that is not found gives null; a missing end marker gives the rest of the text, except in the
+    /// overloads that search from an index, which the searchers' item loops use.
     /// </summary>
     public static class StringHelper
     {
@@ -22,52 +23,54 @@ namespace VD.Core.Helpers
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(after))
             {
-                return string.Empty;
+                return null;
             }
             int index = text.IndexOf(after, StringComparison.Ordinal);
-            return index < 0 ? string.Empty : text.Substring(index + after.Length);
+            return index < 0 ? null : text.Substring(index + after.Length);
         }
 
         /// <summary>
         /// The text between the first occurrence of after and the next occurrence of before, e.g.
-        /// JustAfter("a[b]c", "[", "]") is "b".
+        /// JustAfter("a[b]c", "[", "]") is "b" and JustAfter("a[bc", "[", "]") is "bc".
         /// </summary>
         public static string JustAfter(this string text, string after, string before)
         {
-            return JustAfter(text, 0, after, before);
+            string rest = JustAfter(text, after);
+            return rest == null ? null : rest.JustBefore(before);
         }
 
         /// <summary>
-        /// As JustAfter(text, after, before), searching from startIndex on.
+        /// The text between the next occurrence of after from startIndex on and the occurrence of
+        /// before that follows it; null when either is not there.
         /// </summary>
         public static string JustAfter(this string text, int startIndex, string after, string before)
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(after) || string.IsNullOrEmpty(before)
                 || startIndex < 0 || startIndex >= text.Length)
             {
-                return string.Empty;
+                return null;
             }
             int start = text.IndexOf(after, startIndex, StringComparison.Ordinal);
             if (start < 0)
             {
-                return string.Empty;
+                return null;
             }
             start += after.Length;
             int end = text.IndexOf(before, start, StringComparison.Ordinal);
-            return end < 0 ? string.Empty : text.Substring(start, end - start);
+            return end < 0 ? null : text.Substring(start, end - start);
         }
 
         /// <summary>
-        /// The text from startIndex to the next occurrence of before.
+        /// The text from startIndex to the next occurrence of before; null when it is not there.
         /// </summary>
         public static string JustAfter(this string text, int startIndex, string before)
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(before) || startIndex < 0 || startIndex >= text.Length)
             {
-                return string.Empty;
+                return null;
             }
             int end = text.IndexOf(before, startIndex, StringComparison.Ordinal);
-            return end < 0 ? string.Empty : text.Substring(startIndex, end - startIndex);
+            return end < 0 ? null : text.Substring(startIndex, end - startIndex);
         }
 
         /// <summary>
@@ -77,7 +80,7 @@ namespace VD.Core.Helpers
         {
             if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(before))
             {
-                return text ?? string.Empty;
+                return text;
             }
             int index = text.IndexOf(before, StringComparison.Ordinal);
             return index < 0 ? text : text.Substring(0, index);

@@ -1,0 +1,49 @@
+using VD.Core.Models;
+using VD.Core.Tests.Support;
+using VD.Core.Video.Resolvers;
+using Xunit;
+
+namespace VD.Core.Tests.Resolvers
+{
+    [Collection("network")]
+    public class TwitchResolverTests
+    {
+        private sealed class TestResolver : TwitchResolver
+        {
+            public ResourceLocation Resolve(string url, out string title, out ResourceLocation[] mirrors)
+            {
+                return ResolveVideoURL(url, string.Empty, out title, out mirrors, out _);
+            }
+        }
+
+        [Fact]
+        public void LiveChannelResolvesToThePlaylistVariantsAfterTheChunkedOne()
+        {
+            using (var server = new WebServer())
+            {
+                // The "#" in sig turns the rest of the playlist address, with its random "p", into a
+                // fragment that is not sent, so the address the server sees is fixed.
+                server.Page("http://api.twitch.tv/api/channels/catchannel/access_token", "{\"token\": \"tok\", \"sig\": \"sig#\"}");
+                server.Page("http://usher.twitch.tv/api/channel/hls/catchannel.m3u8?player=twitchweb&token=tok&sig=sig",
+                    "#EXTM3U\n" +
+                    "#EXT-X-MEDIA:TYPE=VIDEO,GROUP-ID=\"chunked\",NAME=\"1080p (source)\"\n" +
+                    "#EXT-X-STREAM-INF:BANDWIDTH=6000000,RESOLUTION=1920x1080,VIDEO=\"chunked\"\n" +
+                    "http://video.example/chunked/index.m3u8\n" +
+                    "#EXT-X-MEDIA:TYPE=VIDEO,GROUP-ID=\"720p30\",NAME=\"720p\"\n" +
+                    "#EXT-X-STREAM-INF:BANDWIDTH=3000000,RESOLUTION=1280x720,VIDEO=\"720p30\"\n" +
+                    "http://video.example/720p30/index.m3u8\n");
+                server.UseAsProxy();
+
+                var result = new TestResolver().Resolve("http://www.twitch.tv/catchannel", out var title, out var mirrors);
+
+                Assert.Equal("Unknown's LIVE stream on Twitch", title);
+                Assert.Equal("http://video.example/720p30/index.m3u8", result.URL);
+                Assert.Equal(1000, result.VideoStreamQuality);
+                Assert.Equal(1280, result.VideoWidth);
+                Assert.Equal(720, result.VideoHeight);
+                Assert.True(result.IsLive);
+                Assert.Equal(new[] { result }, mirrors);
+            }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using VD.Core.Enums;
+using VD.Core.Tests.Support;
+using VD.Core.Video.Search;
+using Xunit;
+
+namespace VD.Core.Tests.Searchers
+{
+    [Collection("network")]
+    public class TheDailyShowSearcherTests
+    {
+        [Fact]
+        public void KeywordSearchReadsTheItemsBeforeTheLast()
+        {
+            using (var server = new WebServer())
+            {
+                server.Page("http://thedailyshow.cc.com/feeds/f1030/1.0?keywords=jon+stewart&startingIndex=1",
+                    @"{""result"":{""items"":[{""airDate"":""2015-08-06"",""images"":[{""url"":""http:\/\/img.example\/1.jpg""}],"
+                    + @"""shortTitle"":""Farewell"",""shortDescription"":""Jon says \""goodbye\"""","
+                    + @"""canonicalURL"":""http:\/\/thedailyshow.cc.com\/videos\/abc"",""duration"":""312.45""},"
+                    + @"{""airDate"":""2015-08-05"",""images"":[{""url"":""http:\/\/img.example\/2.jpg""}],""shortTitle"":""Moment"","
+                    + @"""shortDescription"":""Zing"",""canonicalURL"":""http:\/\/thedailyshow.cc.com\/videos\/def"",""duration"":""60""}]}}",
+                    "application/json");
+                server.UseAsProxy();
+
+                var result = new TheDailyShowSearcher().SearchVideos(SearchType.Keyword, "jon stewart", 0, 20);
+
+                // The last item of the feed has no closing "airDate" and is not read.
+                var item = Assert.Single(result.Results);
+                Assert.Equal("Farewell", item.VideoName);
+                Assert.Equal("Jon says \"goodbye\"", item.Description);
+                Assert.Equal("http://thedailyshow.cc.com/videos/abc", item.LinkUrl);
+                Assert.Equal("http://img.example/1.jpg", item.ThumnailUrl);
+                Assert.Equal(TimeSpan.FromSeconds(312), item.Duration);
+            }
+        }
+    }
+}

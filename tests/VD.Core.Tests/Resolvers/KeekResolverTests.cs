@@ -1,49 +1,47 @@
 using VD.Core.Models;
+using VD.Core.Tests.Support;
 using VD.Core.Video.Resolvers;
 using Xunit;
 
 namespace VD.Core.Tests.Resolvers
 {
+    [Collection("network")]
     public class KeekResolverTests
     {
-        private sealed class TestResolver : KeekResolver
-        {
-            public ResourceLocation Resolve(string url, string pageData, out string title)
-            {
-                return ResolveVideoURL(url, pageData, out title, out _, out _);
-            }
-
-            public string Length(string pageData)
-            {
-                return ReadVideoLength(pageData);
-            }
-        }
+        private const string Url = "http://www.keek.com/keek/abc";
 
         [Fact]
         public void ResolvesContentUrlTitleAndDuration()
         {
-            const string page = "<title dir=\"ltr\">Hello Keek</title>"
-                + "<meta property=\"og:image\" content=\"http://cdn.keek.com/t.jpg\" />"
-                + "<meta property=\"video:duration\" content=\"135\" />"
-                + "<meta itemprop=\"duration\" content=\"PT2M15S\" />"
-                + "<meta itemprop=\"contentURL\" content=\"http://cdn.keek.com/v.mp4\" />";
-            var resolver = new TestResolver();
+            using (var server = new WebServer())
+            {
+                server.Page(Url, "<title dir=\"ltr\">Hello Keek</title>"
+                    + "<meta property=\"og:image\" content=\"http://cdn.keek.com/t.jpg\" />"
+                    + "<meta property=\"video:duration\" content=\"135\" />"
+                    + "<meta itemprop=\"duration\" content=\"PT2M15S\" />"
+                    + "<meta itemprop=\"contentURL\" content=\"http://cdn.keek.com/v.mp4\" />");
+                server.UseAsProxy();
 
-            var location = resolver.Resolve("http://www.keek.com/keek/abc", page, out string title);
+                var info = new KeekResolver().GetInitialResourceInfo(new ResourceLocation(Url));
 
-            Assert.Equal("Hello Keek", title);
-            Assert.Equal("http://cdn.keek.com/v.mp4", location.URL);
-            Assert.Equal(0, location.VideoStreamQuality);
-            Assert.Equal(135, location.Duration);
-            Assert.Equal("http://cdn.keek.com/t.jpg", location.ThumbnailUrl);
-            Assert.Equal("2:15", resolver.Length(page));
+                Assert.Equal("Hello Keek", info.Title);
+                Assert.Equal("http://cdn.keek.com/v.mp4", info.MappedUrl.URL);
+                Assert.Equal(0, info.MappedUrl.VideoStreamQuality);
+                Assert.Equal("00:02:15", info.Duration);
+                Assert.Equal("http://cdn.keek.com/t.jpg", info.Thumbnail);
+            }
         }
 
         [Fact]
-        public void PageWithoutVideoThrows()
+        public void PageWithoutVideoGivesNoInfo()
         {
-            Assert.Throws<TelmeLinException>(() =>
-                new TestResolver().Resolve("http://www.keek.com/keek/abc", "<title dir=\"ltr\">No video</title>", out _));
+            using (var server = new WebServer())
+            {
+                server.Page(Url, "<title dir=\"ltr\">No video</title>");
+                server.UseAsProxy();
+
+                Assert.Null(new KeekResolver().GetInitialResourceInfo(new ResourceLocation(Url)));
+            }
         }
     }
 }

@@ -1,58 +1,52 @@
-using System;
+using System.Linq;
 using VD.Core.Enums;
 using VD.Core.Models;
+using VD.Core.Tests.Support;
 using VD.Core.Video.Resolvers;
 using Xunit;
 
 namespace VD.Core.Tests.Resolvers
 {
+    [Collection("network")]
     public class PornHubResolverTests
     {
-        private sealed class TestResolver : PornHubResolver
-        {
-            public ResourceLocation Resolve(string pageData, out string title, out ResourceLocation[] mirrors)
-            {
-                VideoMetaData metaData;
-                return ResolveVideoURL("http://www.pornhub.com/view_video.php?viewkey=123", pageData, out title, out mirrors, out metaData);
-            }
-
-            public string Length(string pageData)
-            {
-                return ReadVideoLength(pageData);
-            }
-        }
+        private const string Url = "http://www.pornhub.com/view_video.php?viewkey=123";
 
         [Fact]
         public void BestQualityOfThePlayerVariablesIsTheVideo()
         {
-            const string page =
-                "var flashvars_123 = {\"video_title\":\"Some Clip\",\"image_url\":\"http%3A%2F%2Fcdn.example%2Ft.jpg\",\"video_duration\":\"300\"};\n" +
-                "var player_quality_720p = 'http://cdn.example/720.mp4';\n" +
-                "var player_quality_480p = 'http://cdn.example/480.mp4';\n" +
-                "var player_quality_240p = 'false';\n";
-            var resolver = new TestResolver();
+            using (var server = new WebServer())
+            {
+                server.Page(Url,
+                    "var flashvars_123 = {\"video_title\":\"Some Clip\",\"image_url\":\"http%3A%2F%2Fcdn.example%2Ft.jpg\",\"video_duration\":\"300\"};\n" +
+                    "var player_quality_720p = 'http://cdn.example/720.mp4';\n" +
+                    "var player_quality_480p = 'http://cdn.example/480.mp4';\n" +
+                    "var player_quality_240p = 'false';\n");
+                server.UseAsProxy();
 
-            string title;
-            ResourceLocation[] mirrors;
-            var stream = resolver.Resolve(page, out title, out mirrors);
+                var info = new PornHubResolver().GetInitialResourceInfo(new ResourceLocation(Url));
 
-            Assert.Equal("Some Clip", title);
-            Assert.Equal("http://cdn.example/720.mp4", stream.URL);
-            Assert.Equal(1000, stream.VideoStreamQuality);
-            Assert.Equal(VideoStreamTypes.MP4, stream.StreamType);
-            Assert.Equal(300, stream.Duration);
-            Assert.Equal("http://cdn.example/t.jpg", stream.ThumbnailUrl);
-            Assert.Equal(new[] { "http://cdn.example/720.mp4", "http://cdn.example/480.mp4" }, Array.ConvertAll(mirrors, m => m.URL));
-            Assert.Equal(100, mirrors[1].VideoStreamQuality);
-            Assert.Equal("300", resolver.Length(page));
+                Assert.Equal("Some Clip", info.Title);
+                Assert.Equal("http://cdn.example/720.mp4", info.MappedUrl.URL);
+                Assert.Equal(1000, info.MappedUrl.VideoStreamQuality);
+                Assert.Equal(VideoStreamTypes.MP4, info.MappedUrl.StreamType);
+                Assert.Equal("00:05:00", info.Duration);
+                Assert.Equal("http://cdn.example/t.jpg", info.Thumbnail);
+                Assert.Equal(new[] { "http://cdn.example/720.mp4", "http://cdn.example/480.mp4" }, info.Mirrors.Select(m => m.URL));
+                Assert.Equal(100, info.Mirrors[1].VideoStreamQuality);
+            }
         }
 
         [Fact]
-        public void PageWithoutFlashVarsThrows()
+        public void PageWithoutFlashVarsGivesNoInfo()
         {
-            string title;
-            ResourceLocation[] mirrors;
-            Assert.Throws<TelmeLinException>(() => new TestResolver().Resolve("<html>removed</html>", out title, out mirrors));
+            using (var server = new WebServer())
+            {
+                server.Page(Url, "<html>removed</html>");
+                server.UseAsProxy();
+
+                Assert.Null(new PornHubResolver().GetInitialResourceInfo(new ResourceLocation(Url)));
+            }
         }
     }
 }

@@ -1,53 +1,47 @@
 using VD.Core.Models;
+using VD.Core.Tests.Support;
 using VD.Core.Video.Resolvers;
 using Xunit;
 
 namespace VD.Core.Tests.Resolvers
 {
+    [Collection("network")]
     public class ReutersResolverTests
     {
-        private sealed class TestResolver : ReutersResolver
-        {
-            public ResourceLocation Resolve(string pageData, out string title)
-            {
-                ResourceLocation[] mirrors;
-                VideoMetaData metaData;
-                var stream = ResolveVideoURL("http://www.reuters.com/video?videoId=123", pageData, out title, out mirrors, out metaData);
-                Assert.Null(mirrors);
-                return stream;
-            }
-
-            public string Length(string pageData)
-            {
-                return ReadVideoLength(pageData);
-            }
-        }
+        private const string Url = "http://www.reuters.com/video?videoId=123";
 
         [Fact]
         public void FlvAddressOnThePageIsTheVideo()
         {
-            const string page =
-                "<title>Markets rally</title>\n" +
-                "{ 'flv': 'http://vid.example/123.flv',\n" +
-                "\"thumbnail\": \"http://img.example/123.jpg?w=320\", 'seconds': '95', \"duration\": \"1:35\" }";
-            var resolver = new TestResolver();
+            using (var server = new WebServer())
+            {
+                server.Page(Url,
+                    "<title>Markets rally</title>\n" +
+                    "{ 'flv': 'http://vid.example/123.flv',\n" +
+                    "\"thumbnail\": \"http://img.example/123.jpg?w=320\", 'seconds': '95', \"duration\": \"1:35\" }");
+                server.UseAsProxy();
 
-            string title;
-            var stream = resolver.Resolve(page, out title);
+                var info = new ReutersResolver().GetInitialResourceInfo(new ResourceLocation(Url));
 
-            Assert.Equal("Markets rally", title);
-            Assert.Equal("http://vid.example/123.flv", stream.URL);
-            Assert.Equal(0, stream.VideoStreamQuality);
-            Assert.Equal(95, stream.Duration);
-            Assert.Equal("http://img.example/123.jpg", stream.ThumbnailUrl);
-            Assert.Equal("1:35", resolver.Length(page));
+                Assert.Equal("Markets rally", info.Title);
+                Assert.Equal("http://vid.example/123.flv", info.MappedUrl.URL);
+                Assert.Equal(0, info.MappedUrl.VideoStreamQuality);
+                Assert.Equal("00:01:35", info.Duration);
+                Assert.Equal("http://img.example/123.jpg", info.Thumbnail);
+                Assert.Null(info.Mirrors);
+            }
         }
 
         [Fact]
-        public void PageWithoutFlvThrows()
+        public void PageWithoutFlvGivesNothing()
         {
-            string title;
-            Assert.Throws<TelmeLinException>(() => new TestResolver().Resolve("<title>No video</title>", out title));
+            using (var server = new WebServer())
+            {
+                server.Page(Url, "<title>No video</title>");
+                server.UseAsProxy();
+
+                Assert.Null(new ReutersResolver().GetInitialResourceInfo(new ResourceLocation(Url)));
+            }
         }
     }
 }

@@ -10,14 +10,6 @@ namespace VD.Core.Tests.Resolvers
     [Collection("network")]
     public class TalviNiaResolverTests
     {
-        private class TestResolver : TalviNiaResolver
-        {
-            public ResourceLocation Resolve(string url, out string title, out ResourceLocation[] mirrors)
-            {
-                return ResolveVideoURL(url, string.Empty, out title, out mirrors, out _);
-            }
-        }
-
         [Fact]
         public void ResolvesThroughTheService()
         {
@@ -28,19 +20,21 @@ namespace VD.Core.Tests.Resolvers
                 try
                 {
                     TalviNiaAPI.ServerUrl = server.Url("");
+                    server.Page(url, string.Empty);
                     server.Page(server.Url("/api/video?url=" + HttpUtility.UrlEncode(url)),
                         "{\"title\":\"Some Story\",\"resolution\":\"1280x720\","
                         + "\"location\":{\"URL\":\"https://cdn.example/story.mp4\",\"VideoStreamQuality\":1000,\"Duration\":61},"
                         + "\"mirrors\":[{\"URL\":\"https://cdn.example/story.mp4\",\"VideoStreamQuality\":1000}]}",
                         "application/json");
+                    server.UseAsProxy();
 
-                    var stream = new TestResolver().Resolve(url, out var title, out var mirrors);
+                    var info = new TalviNiaResolver().GetInitialResourceInfo(new ResourceLocation(url));
 
-                    Assert.Equal("Some Story", title);
-                    Assert.Equal("https://cdn.example/story.mp4", stream.URL);
-                    Assert.Equal(1000, stream.VideoStreamQuality);
-                    Assert.Equal(61, stream.Duration);
-                    Assert.Single(mirrors);
+                    Assert.Equal("Some Story", info.Title);
+                    Assert.Equal("https://cdn.example/story.mp4", info.MappedUrl.URL);
+                    Assert.Equal(1000, info.MappedUrl.VideoStreamQuality);
+                    Assert.Equal("00:01:01", info.Duration);
+                    Assert.Single(info.Mirrors);
                 }
                 finally
                 {

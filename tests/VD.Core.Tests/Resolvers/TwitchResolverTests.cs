@@ -8,19 +8,13 @@ namespace VD.Core.Tests.Resolvers
     [Collection("network")]
     public class TwitchResolverTests
     {
-        private sealed class TestResolver : TwitchResolver
-        {
-            public ResourceLocation Resolve(string url, out string title, out ResourceLocation[] mirrors)
-            {
-                return ResolveVideoURL(url, string.Empty, out title, out mirrors, out _);
-            }
-        }
-
         [Fact]
         public void LiveChannelResolvesToThePlaylistVariantsAfterTheChunkedOne()
         {
+            const string url = "http://www.twitch.tv/catchannel";
             using (var server = new WebServer())
             {
+                server.Page(url, string.Empty);
                 // The "#" in sig turns the rest of the playlist address, with its random "p", into a
                 // fragment that is not sent, so the address the server sees is fixed.
                 server.Page("http://api.twitch.tv/api/channels/catchannel/access_token", "{\"token\": \"tok\", \"sig\": \"sig#\"}");
@@ -34,15 +28,15 @@ namespace VD.Core.Tests.Resolvers
                     "http://video.example/720p30/index.m3u8\n");
                 server.UseAsProxy();
 
-                var result = new TestResolver().Resolve("http://www.twitch.tv/catchannel", out var title, out var mirrors);
+                var info = new TwitchResolver().GetInitialResourceInfo(new ResourceLocation(url));
 
-                Assert.Equal("Unknown's LIVE stream on Twitch", title);
-                Assert.Equal("http://video.example/720p30/index.m3u8", result.URL);
-                Assert.Equal(1000, result.VideoStreamQuality);
-                Assert.Equal(1280, result.VideoWidth);
-                Assert.Equal(720, result.VideoHeight);
-                Assert.True(result.IsLive);
-                Assert.Equal(new[] { result }, mirrors);
+                Assert.Equal("Unknown's LIVE stream on Twitch", info.Title);
+                Assert.Equal("http://video.example/720p30/index.m3u8", info.MappedUrl.URL);
+                Assert.Equal(1000, info.MappedUrl.VideoStreamQuality);
+                Assert.Equal(1280, info.MappedUrl.VideoWidth);
+                Assert.Equal(720, info.MappedUrl.VideoHeight);
+                Assert.True(info.MappedUrl.IsLive);
+                Assert.Equal(new[] { info.MappedUrl }, info.Mirrors);
             }
         }
     }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using VD.Core.Models;
 using VD.Core.Tests.Support;
@@ -10,25 +9,6 @@ namespace VD.Core.Tests.Resolvers
     [Collection("network")]
     public class YouTubeResolverTests
     {
-        private sealed class TestResolver : YouTubeResolver
-        {
-            public readonly Dictionary<string, string> Pages = new Dictionary<string, string>();
-
-            public override string GetData(ResourceLocation resource, int timeoutMs = 35000)
-            {
-                string page;
-                return Pages.TryGetValue(resource.URL, out page) ? page : string.Empty;
-            }
-
-            public ResourceLocation Resolve(string url, string pageData, out string title, out ResourceLocation[] mirrors)
-            {
-                VideoMetaData metaData;
-                return ResolveVideoURL(url, pageData, out title, out mirrors, out metaData);
-            }
-
-            public string Length(string pageData) => ReadVideoLength(pageData);
-        }
-
         [Fact]
         public void ResolvesTheBestFormatOfThePlayerResponse()
         {
@@ -42,22 +22,18 @@ namespace VD.Core.Tests.Resolvers
 {""itag"":140,""url"":""http://rr.example/v?itag=140&clen=5"",""mimeType"":""audio/mp4; codecs=\""mp4a\"""",""bitrate"":128000}]}};</script>";
             using (var server = new WebServer())
             {
+                server.Page(url, page);
                 server.Page("https://www.youtube.com/s/player/p1/base.js", "var player;", "text/javascript");
                 server.UseAsProxy();
-                var resolver = new TestResolver();
-                resolver.Pages[url] = page;
 
-                string title;
-                ResourceLocation[] mirrors;
-                var best = resolver.Resolve(url, page, out title, out mirrors);
+                var info = new YouTubeResolver().GetInitialResourceInfo(new ResourceLocation(url));
 
-                Assert.Equal("Tom & Jerry", title);
-                Assert.Equal("http://rr.example/v?itag=137&clen=99&ratebypass=yes", best.URL);
-                Assert.Equal(2000, best.VideoStreamQuality);
-                Assert.Equal(253, best.Duration);
-                Assert.Equal(3, mirrors.Length);
-                Assert.Equal(6, mirrors.Single(m => m.URL.Contains("itag=18")).VideoStreamQuality);
-                Assert.Equal("00:04:13", resolver.Length(page));
+                Assert.Equal("Tom & Jerry", info.Title);
+                Assert.Equal("http://rr.example/v?itag=137&clen=99&ratebypass=yes", info.MappedUrl.URL);
+                Assert.Equal(2000, info.MappedUrl.VideoStreamQuality);
+                Assert.Equal("00:04:13", info.Duration);
+                Assert.Equal(3, info.Mirrors.Count);
+                Assert.Equal(6, info.Mirrors.Single(m => m.URL.Contains("itag=18")).VideoStreamQuality);
             }
         }
     }

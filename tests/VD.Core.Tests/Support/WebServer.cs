@@ -246,7 +246,8 @@ namespace VD.Core.Tests.Support
     /// </summary>
     internal static class TestCertificates
     {
-        private const string RootSubject = "CN=VD.Core.Tests WebServer Root";
+        // Each test process has its own root, so that two runs at once do not remove each other's.
+        private static readonly string RootSubject = "CN=VD.Core.Tests WebServer Root " + Environment.ProcessId;
         private static readonly ConcurrentDictionary<string, X509Certificate2> Issued =
             new ConcurrentDictionary<string, X509Certificate2>(StringComparer.OrdinalIgnoreCase);
         private static readonly Lazy<X509Certificate2> Root = new Lazy<X509Certificate2>(CreateTrustedRoot);

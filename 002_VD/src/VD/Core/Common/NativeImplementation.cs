@@ -8,6 +8,18 @@ namespace VD.Core.Common
     /// </summary>
     public class NativeImplementation
     {
+        public static IFileAccess FileAccess { get; set; }
+
+        public static IVideoConverterProvider VideoConverterProvider { get; set; }
+
+        public static ICompletedOperationsManager CompletedOperationsManager { get; set; }
+
         public static IIntegrationManager IntegrationManager { get; set; }
+
+        public static ITalviNiaTokenCryptor TalviNiaTokenCryptor { get; set; }
+
+        public static IOSFunctionProvider OSFunctionProvider { get; set; }
+
+        public static IIPAddressManager IPAddressManager { get; set; }
     }
 }

@@ -12,5 +12,16 @@ namespace VD.Core.ErrorManagement
         public string Description { get; set; }
 
         public DateTime Occured { get; set; }
+
+        public Exception Exception { get; set; }
+
+        public TaskEventType TaskEventType { get; set; }
+
+        public LogItemStatus LogItemStatus { get; set; }
+
+        /// <summary>
+        /// What the entry is about for the user, such as the file a task wrote.
+        /// </summary>
+        public string UserInfo { get; set; }
     }
 }

@@ -2,6 +2,10 @@ namespace VD.Core.ErrorManagement
 {
     public enum LogItemType
     {
-        Critical
+        Critical,
+        Warning,
+        Notification,
+        UserOperation,
+        Debug
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using VD.Core.Models;
 using VD.Core.Settings;
 
@@ -103,6 +104,31 @@ namespace VD.Core.Helpers
                 client.Dispose();
             }
             return info;
+        }
+
+        /// <summary>
+        /// Requests the file at the location (its byte range, when it has one) and hands back what
+        /// the server told of it, the body of its answer, and a new request for the same location
+        /// that a download can send again. Throws when the server answers with an error status.
+        /// </summary>
+        public async Task<Tuple<RemoteFileInfo, Stream, HttpRequestMessage>> GetRemoteStreamAsync(ResourceLocation resource)
+        {
+            var client = GetHttpClient(resource, 35000);
+            var response = await client.SendAsync(CreateRequest(resource, USERAGENTS.Default), HttpCompletionOption.ResponseHeadersRead);
+            if (!response.IsSuccessStatusCode)
+            {
+                response.Dispose();
+                client.Dispose();
+                throw new HttpRequestException(string.Format("{0} answered {1} ({2}).", resource.URL, (int)response.StatusCode, response.ReasonPhrase));
+            }
+            var info = new RemoteFileInfo
+            {
+                FileURL = response.RequestMessage.RequestUri.AbsoluteUri,
+                FileSize = response.Content.Headers.ContentLength ?? 0L,
+                AcceptRanges = response.Headers.AcceptRanges.Contains("bytes")
+            };
+            var stream = await response.Content.ReadAsStreamAsync();
+            return Tuple.Create(info, stream, CreateRequest(resource, USERAGENTS.Default));
         }
 
         /// <summary>

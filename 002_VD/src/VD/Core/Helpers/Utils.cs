@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using VD.Core.Enums;
 
@@ -47,6 +50,70 @@ namespace VD.Core.Helpers
                     return true;
                 default:
                     return false;
+            }
+        }
+
+        /// <summary>
+        /// Binary units with up to two decimals, as the apps show sizes: 1536 gives "1.5 KB" and
+        /// 1024 gives "1024 B".
+        /// </summary>
+        public static string FormatFileSize(long size)
+        {
+            string[] units = { "B", "KB", "MB", "GB" };
+            double value = size;
+            int unit = 0;
+            while (value > 1024 && unit < units.Length - 1)
+            {
+                value /= 1024;
+                unit++;
+            }
+            return (value.ToString("0.##") + " " + units[unit]).Replace(",", ".");
+        }
+
+        /// <summary>
+        /// The text as a file name: the characters that file names can't hold are left out and the
+        /// spaces around it trimmed.
+        /// </summary>
+        public static string FormatFileName(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                return fileName;
+            }
+            var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' });
+            return new string(fileName.Where(c => !invalid.Contains(c) && !char.IsControl(c)).ToArray()).Trim();
+        }
+
+        /// <summary>
+        /// The stream quality just above the given level, so that a stream of a lower quality
+        /// than the result is at most the level asked for; above the highest level, any.
+        /// </summary>
+        public static int NextQualityLevel(VideoQuality quality)
+        {
+            var higher = Enum.GetValues(typeof(VideoQuality)).Cast<int>().Where(q => q > (int)quality).ToList();
+            return higher.Count > 0 ? higher.Min() : int.MaxValue;
+        }
+
+        public static void Add<T>(ICollection<T> target, IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+            {
+                target.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// The free bytes of the drive with the given root, or -1 when it can't be read.
+        /// </summary>
+        public static long GetTotalFreeSpace(string driveName)
+        {
+            try
+            {
+                return new DriveInfo(driveName).AvailableFreeSpace;
+            }
+            catch (Exception)
+            {
+                return -1;
             }
         }
     }

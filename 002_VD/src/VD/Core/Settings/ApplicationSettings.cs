@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Xml.Serialization;
 using VD.Core.Messages;
@@ -22,6 +23,25 @@ namespace VD.Core.Settings
         public static string LocalAppData => MessageManager.LocalAppData;
 
         public static string SettingsLocation => Path.Combine(LocalAppData, "settings.xml");
+
+        /// <summary>
+        /// The folder of the download cache, where downloads are written before they are moved to
+        /// their target.
+        /// </summary>
+        public static string CacheLocation
+        {
+            get
+            {
+                string path = Path.Combine(LocalAppData, "Cache");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        /// <summary>
+        /// The list of unfinished downloads, kept between runs.
+        /// </summary>
+        public static string TasksLocation => Path.Combine(LocalAppData, "tasks.json");
 
         public static ApplicationSettings Instance
         {
@@ -82,5 +102,41 @@ namespace VD.Core.Settings
         public string ProxyUser { get; set; }
 
         public string ProxyPassword { get; set; }
+
+        /// <summary>
+        /// The folder downloads go to when no other is chosen.
+        /// </summary>
+        public string DefaultDirectory { get; set; } = string.IsNullOrEmpty(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos))
+            ? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) : Environment.GetFolderPath(Environment.SpecialFolder.MyVideos);
+
+        /// <summary>
+        /// The folders chosen last for downloads, the newest last.
+        /// </summary>
+        public ObservableCollection<string> FavoriteDiskLocations { get; set; } = new ObservableCollection<string>();
+
+        /// <summary>
+        /// The pattern of the names of downloaded files, e.g. "%title%"; empty for the profile's.
+        /// </summary>
+        public string OutputFileFormat { get; set; }
+
+        /// <summary>
+        /// How many downloads run at once; the others wait in the queue.
+        /// </summary>
+        public int ConcurrentDownloads { get; set; } = 3;
+
+        /// <summary>
+        /// The most a download reads at once, in KiB; 0 for no limit.
+        /// </summary>
+        public long MaxDownloadSpeedLimit { get; set; }
+
+        /// <summary>
+        /// Whether a download waits when the free space of the download drive falls below
+        /// LowSpaceThreshold megabytes.
+        /// </summary>
+        public bool MonitorDiskSpace { get; set; }
+
+        public long LowSpaceThreshold { get; set; } = 500;
+
+        public bool AutoPostToTwitter { get; set; }
     }
 }

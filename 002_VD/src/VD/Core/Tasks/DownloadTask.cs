@@ -131,6 +131,8 @@ namespace VD.Core.Tasks
             this._audioSegments = taskState.AudioSegments;
             this.RemoteFileInfo = taskState.RemoteFileInfo;
             this.RemoteAudioFileInfo = taskState.RemoteAudioFileInfo;
+            this._tempFilePath = taskState.TempFile;
+            this._tempAudioFilePath = taskState.TempAudioFilePath;
 
             // Restored tasks that had ended keep their final status, and a completed one shows
             // full size at 100%. Every other restored state starts again from NeedToPrepare.
@@ -961,6 +963,7 @@ namespace VD.Core.Tasks
 		private void SetDownloadHandler(string url)
 		{
 			this._defaultDownloadHandler = url.GetHandlerByURL();
+			this.HandlerType = this._defaultDownloadHandler;
 		}
 
 		private void SetVideoResourceInfo(string url)
@@ -1111,7 +1114,7 @@ namespace VD.Core.Tasks
 
 			// Universal profiles force an .mp4 extension unless the first mirror is audio only or
 			// the mirror was picked by hand.
-			if (this.ConversionProfile.TargetDevice == TargetDevice.Universal && Mirrors.Count > 0 && !this.ManuallySetMirror && Mirrors[0].StreamType != VD.Core.Enums.VideoStreamTypes.AudioOnly)
+			if (this.ConversionProfile.TargetDevice == VideoConversionProfile.TargetDevices.Universal && Mirrors.Count > 0 && !this.ManuallySetMirror && Mirrors[0].StreamType != VD.Core.Enums.VideoStreamTypes.AudioOnly)
 				this.SpecifiedTargetFile = Path.ChangeExtension(this.SpecifiedTargetFile, ".mp4");
 
             Mirrors = new List<ResourceLocation>(Mirrors.ToList<ResourceLocation>().OrderByDescending(t => t.Fps));
@@ -2522,12 +2525,13 @@ namespace VD.Core.Tasks
                 
                 
                 // A segment that starts past byte zero, or that is part of a forced split, needs
-                // its own ranged request built from InitialStartPosition and EndPosition. A
-                // segment from offset zero reuses the shared request prepared earlier.
+                // its own ranged request built from StartPosition, where a resumed segment goes
+                // on, and EndPosition. A segment from offset zero reuses the shared request
+                // prepared earlier.
                 if (segment.InitialStartPosition > 0 || segment.ForceMultiSegments)
                 {
                     var location = new ResourceLocation(segment.CurrentURL);
-                    location.InitialPosition = segment.InitialStartPosition;
+                    location.InitialPosition = segment.StartPosition;
                     location.EndPosition = segment.EndPosition;
 
                     var response = await this._defaultDownloadProvider.GetRemoteStreamAsync(location);
@@ -2969,11 +2973,11 @@ namespace VD.Core.Tasks
                 return;
             }
 
-            // By default the whole file is one segment. The range is inclusive, so the end is
-            // FileSize - 1, for example 0 to 999 for 1000 bytes.
+            // By default the whole file is one segment. The end is not included, as SegmentProcAsync
+            // reads it, so it is FileSize, for example 0 to 1000 for 1000 bytes.
             CalculatedSegment[] videoSegments = new CalculatedSegment[]
                 {
-                    new CalculatedSegment(0, this.RemoteFileInfo.FileSize - 1),
+                    new CalculatedSegment(0, this.RemoteFileInfo.FileSize),
                 };
 
             // This handler name turns on a split into 5 ranged segments for video. The audio split
@@ -3050,7 +3054,7 @@ namespace VD.Core.Tasks
 
             CalculatedSegment[] audioSegments = new CalculatedSegment[]
                 {
-                    new CalculatedSegment(0, this.RemoteAudioFileInfo.FileSize - 1),
+                    new CalculatedSegment(0, this.RemoteAudioFileInfo.FileSize),
                 };
 
             var forceMultiSegments = _defaultDownloadHandler.Name.ToLower() == "youtube";

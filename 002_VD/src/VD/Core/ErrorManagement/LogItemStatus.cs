@@ -1,0 +1,9 @@
+namespace VD.Core.ErrorManagement
+{
+    public enum LogItemStatus
+    {
+        None,
+        Downloaded,
+        Converted
+    }
+}

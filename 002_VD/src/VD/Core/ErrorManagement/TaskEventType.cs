@@ -1,0 +1,8 @@
+namespace VD.Core.ErrorManagement
+{
+    public enum TaskEventType
+    {
+        TaskCompleted,
+        TaskError
+    }
+}

@@ -1,0 +1,460 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using VD.Core.ErrorManagement;
+using VD.Core.Models;
+using VD.Core.Settings;
+using VD.Core.Video;
+
+namespace VD.Core.Tasks
+{
+    /// <summary>
+    /// The queue of the program's tasks. Tasks are started in their order, as many downloads at
+    /// once as the settings allow (ConcurrentDownloads); a task that ends, pauses or is removed
+    /// lets the next one start. While the queue is suspended no task is started. Unfinished
+    /// downloads are kept in the application-data folder and come back when the program starts
+    /// again.
+    /// </summary>
+    public class TaskManager : IDisposable
+    {
+        public enum TaskPriorityChange
+        {
+            Top,
+            Up,
+            Down,
+            Bottom
+        }
+
+        private static readonly object InstanceLock = new object();
+        private static TaskManager _instance;
+
+        private static readonly JsonSerializerSettings StateSettings = new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.Auto
+        };
+
+        private int _suspendCount;
+        private bool _isActive;
+
+        public static TaskManager Instance
+        {
+            get
+            {
+                lock (InstanceLock)
+                {
+                    if (_instance == null)
+                    {
+                        _instance = new TaskManager();
+                        _instance.LoadTasks();
+                    }
+                    return _instance;
+                }
+            }
+        }
+
+        private TaskManager()
+        {
+            Tasks = new ObservableCollection<Task>();
+            Tasks.CollectionChanged += (sender, e) => TaskListChanged?.Invoke(this, e);
+        }
+
+        public event EventHandler ActiveStateChanged;
+
+        public event EventHandler ProgressStateChanged;
+
+        public event NotifyCollectionChangedEventHandler TaskListChanged;
+
+        /// <summary>
+        /// The tasks in the order they run, the first first.
+        /// </summary>
+        public ObservableCollection<Task> Tasks { get; }
+
+        /// <summary>
+        /// Whether finished downloads are kept in the saved list as well.
+        /// </summary>
+        public bool PersisCompletedTasks { get; set; }
+
+        /// <summary>
+        /// Whether a task is working now.
+        /// </summary>
+        public bool IsActive
+        {
+            get { return _isActive; }
+            private set
+            {
+                if (_isActive != value)
+                {
+                    _isActive = value;
+                    ActiveStateChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether a converting task may start now: one conversion runs at a time.
+        /// </summary>
+        public bool CanStartConversion
+        {
+            get
+            {
+                lock (Tasks)
+                {
+                    return !Tasks.Any(t => t.Status == Enums.TaskStatus.Converting);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The part done of all working tasks together, 0 to 100.
+        /// </summary>
+        public static double CalculateCumulativeProgress()
+        {
+            var manager = Instance;
+            lock (manager.Tasks)
+            {
+                var working = manager.Tasks.Where(t => t.IsWorking).ToList();
+                return working.Count == 0 ? 0 : working.Average(t => Math.Max(0, Math.Min(100, t.PercentOfCompletion)));
+            }
+        }
+
+        /// <summary>
+        /// Stops starting tasks until as many Resume calls have come.
+        /// </summary>
+        public void Suspend()
+        {
+            lock (Tasks)
+            {
+                _suspendCount++;
+            }
+        }
+
+        /// <summary>
+        /// Starts the waiting tasks again after Suspend.
+        /// </summary>
+        public void Resume()
+        {
+            lock (Tasks)
+            {
+                _suspendCount = Math.Max(0, _suspendCount - 1);
+            }
+            ProcessQueue();
+        }
+
+        /// <summary>
+        /// Queues the download of the video at url into targetFile; an empty targetFile is named
+        /// from the video when it is resolved. Returns the task's Guid.
+        /// </summary>
+        public Guid AddDownloadTask(string url, string targetFile, int segmentsCount, VideoConversionProfile profile,
+            bool isAutomaticTask, string duration, VideoDownloadHandler handler, string title)
+        {
+            var task = new DownloadTask(url, targetFile, segmentsCount, profile, isAutomaticTask);
+            if (!string.IsNullOrEmpty(title))
+            {
+                task.Caption = title;
+            }
+            if (!string.IsNullOrEmpty(duration))
+            {
+                task.VideoLength = duration;
+            }
+            AddTask(task);
+            return task.Guid;
+        }
+
+        /// <summary>
+        /// Queues the download of a stream that the browser caught on pageUrl, e.g. an RTMP one.
+        /// </summary>
+        public Guid AddDownloadTask(string url, string title, string pageUrl, string targetFile, int segmentsCount,
+            VideoConversionProfile profile, bool isAutomaticTask)
+        {
+            var location = url.StartsWith("rtmp", StringComparison.OrdinalIgnoreCase) ? new RTMPResourceLocation { URL = url } : new ResourceLocation(url);
+            var info = new InitialResourceInfo
+            {
+                Title = title,
+                OriginalURL = new ResourceLocation(pageUrl),
+                MappedUrl = location,
+                Mirrors = new List<ResourceLocation> { location },
+                Timestamp = DateTime.Now
+            };
+            var task = new DownloadTask(info, targetFile, segmentsCount, profile, isAutomaticTask, string.Empty, title);
+            AddTask(task);
+            return task.Guid;
+        }
+
+        public void PauseTask(Task task)
+        {
+            if (task.CanBePaused)
+            {
+                task.Pause();
+            }
+            SaveTasks();
+            ProcessQueue();
+        }
+
+        /// <summary>
+        /// Queues a paused task again; it goes on from where it was paused.
+        /// </summary>
+        public void ResumeTask(Task task)
+        {
+            if (task.CanBeResumed)
+            {
+                task.Status = Enums.TaskStatus.NeedToPrepare;
+            }
+            ProcessQueue();
+        }
+
+        /// <summary>
+        /// Downloads a canceled or failed task again from its start, with the given profile.
+        /// </summary>
+        public void RestartTask(DownloadTask task, VideoConversionProfile profile)
+        {
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                try
+                {
+                    task.LastError = null;
+                    task.ResetState(profile);
+                    task.Status = Enums.TaskStatus.NeedToPrepare;
+                }
+                catch (Exception ex)
+                {
+                    Fail(task, ex);
+                }
+                ProcessQueue();
+            });
+        }
+
+        public void CancelTask(Task task)
+        {
+            task.Cancel();
+            ProcessQueue();
+        }
+
+        /// <summary>
+        /// Cancels the task when it still works, and takes it off the list.
+        /// </summary>
+        public void DeleteTask(Task task)
+        {
+            if (task.IsWorking || task.Status == Enums.TaskStatus.NeedToPrepare || task.Status == Enums.TaskStatus.Paused)
+            {
+                task.Cancel();
+            }
+            task.StatusChanged -= Task_StatusChanged;
+            lock (Tasks)
+            {
+                Tasks.Remove(task);
+                UpdatePriorities();
+            }
+            task.Dispose();
+            SaveTasks();
+            ProcessQueue();
+        }
+
+        public void ChangeTaskPriority(Task task, TaskPriorityChange change)
+        {
+            lock (Tasks)
+            {
+                int index = Tasks.IndexOf(task);
+                if (index < 0)
+                {
+                    return;
+                }
+                int target = change == TaskPriorityChange.Top ? 0
+                    : change == TaskPriorityChange.Up ? Math.Max(0, index - 1)
+                    : change == TaskPriorityChange.Down ? Math.Min(Tasks.Count - 1, index + 1)
+                    : Tasks.Count - 1;
+                if (target != index)
+                {
+                    Tasks.Move(index, target);
+                    UpdatePriorities();
+                }
+            }
+            ProcessQueue();
+        }
+
+        /// <summary>
+        /// Pauses every working task that can pause and cancels the others; with autoPause the
+        /// paused downloads are marked to be resumed by the program itself later.
+        /// </summary>
+        public void StopAllActiveTasks(bool autoPause)
+        {
+            List<Task> working;
+            lock (Tasks)
+            {
+                working = Tasks.Where(t => t.IsWorking).ToList();
+            }
+            foreach (var task in working)
+            {
+                if (task.CanBePaused)
+                {
+                    task.Pause();
+                    if (task is DownloadTask)
+                    {
+                        ((DownloadTask)task).AutoPaused = autoPause;
+                    }
+                }
+                else
+                {
+                    task.Cancel();
+                }
+            }
+            SaveTasks();
+        }
+
+        public void Dispose()
+        {
+            SaveTasks();
+            List<Task> tasks;
+            lock (Tasks)
+            {
+                tasks = Tasks.ToList();
+            }
+            foreach (var task in tasks)
+            {
+                task.Dispose();
+            }
+        }
+
+        private void AddTask(Task task)
+        {
+            task.StatusChanged += Task_StatusChanged;
+            task.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "PercentOfCompletion")
+                {
+                    ProgressStateChanged?.Invoke(this, EventArgs.Empty);
+                }
+            };
+            lock (Tasks)
+            {
+                Tasks.Add(task);
+                UpdatePriorities();
+            }
+            SaveTasks();
+            ProcessQueue();
+        }
+
+        private void Task_StatusChanged(object sender, EventArgs e)
+        {
+            var task = (Task)sender;
+            if (!task.IsWorking && task.Status != Enums.TaskStatus.Canceling && task.Status != Enums.TaskStatus.Pausing)
+            {
+                SaveTasks();
+                ProcessQueue();
+            }
+            UpdateActiveState();
+        }
+
+        /// <summary>
+        /// Starts the first waiting tasks, up to the number of downloads that may run at once.
+        /// </summary>
+        private void ProcessQueue()
+        {
+            var toStart = new List<Task>();
+            lock (Tasks)
+            {
+                if (_suspendCount == 0)
+                {
+                    int free = Math.Max(1, ApplicationSettings.Instance.ConcurrentDownloads) - Tasks.Count(t => t.IsWorking);
+                    foreach (var task in Tasks.Where(t => t.Status == Enums.TaskStatus.NeedToPrepare).Take(Math.Max(0, free)))
+                    {
+                        // Marked as preparing at once, so that the next pass does not start it again.
+                        task.Status = Enums.TaskStatus.Preparing;
+                        toStart.Add(task);
+                    }
+                }
+            }
+            foreach (var task in toStart)
+            {
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    try
+                    {
+                        task.Invoke();
+                    }
+                    catch (Exception ex)
+                    {
+                        Fail(task, ex);
+                    }
+                });
+            }
+            UpdateActiveState();
+        }
+
+        private static void Fail(Task task, Exception ex)
+        {
+            task.LastError = ex;
+            task.Status = Enums.TaskStatus.EndedWithError;
+            LogManager.Instance.Add(new LogItem
+            {
+                Type = LogItemType.Warning,
+                Description = ex.Message,
+                Exception = ex,
+                Occured = DateTime.Now,
+                TaskEventType = TaskEventType.TaskError
+            });
+        }
+
+        private void UpdateActiveState()
+        {
+            lock (Tasks)
+            {
+                IsActive = Tasks.Any(t => t.IsWorking);
+            }
+        }
+
+        private void UpdatePriorities()
+        {
+            for (int i = 0; i < Tasks.Count; i++)
+            {
+                Tasks[i].PrioritySort = i;
+            }
+        }
+
+        /// <summary>
+        /// Writes the downloads that have not ended (and, with PersisCompletedTasks, those that
+        /// have) to the saved list.
+        /// </summary>
+        private void SaveTasks()
+        {
+            try
+            {
+                List<DownloadTaskState> states;
+                lock (Tasks)
+                {
+                    states = Tasks.OfType<DownloadTask>()
+                        .Where(t => PersisCompletedTasks || (t.Status != Enums.TaskStatus.Ended && t.Status != Enums.TaskStatus.Canceled))
+                        .Select(t => t.GetState()).ToList();
+                }
+                File.WriteAllText(ApplicationSettings.TasksLocation, JsonConvert.SerializeObject(states, StateSettings));
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Add(new LogItem { Type = LogItemType.Debug, Description = "Failed to save the task list", Exception = ex, Occured = DateTime.Now });
+            }
+        }
+
+        private void LoadTasks()
+        {
+            if (!File.Exists(ApplicationSettings.TasksLocation))
+            {
+                return;
+            }
+            try
+            {
+                var states = JsonConvert.DeserializeObject<List<DownloadTaskState>>(File.ReadAllText(ApplicationSettings.TasksLocation), StateSettings);
+                foreach (var state in states ?? new List<DownloadTaskState>())
+                {
+                    AddTask(new DownloadTask(state));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Add(new LogItem { Type = LogItemType.Debug, Description = "Failed to load the task list", Exception = ex, Occured = DateTime.Now });
+            }
+        }
+    }
+}

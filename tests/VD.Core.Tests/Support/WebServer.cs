@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -44,6 +45,8 @@ namespace VD.Core.Tests.Support
             public byte[] Body = new byte[0];
             public string ContentType = "text/html; charset=utf-8";
             public Dictionary<string, string> Headers = new Dictionary<string, string>();
+            // When set, the body stops after its first half until the gate opens.
+            public ManualResetEventSlim Gate;
         }
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
@@ -67,6 +70,29 @@ namespace VD.Core.Tests.Support
         public WebServer Page(string url, string text, string contentType = "text/html; charset=utf-8")
         {
             return Route(url, _ => new Response { Body = Encoding.UTF8.GetBytes(text), ContentType = contentType });
+        }
+
+        /// <summary>
+        /// Answers requests for url with the bytes of a file, and the part asked for by a
+        /// "Range: bytes=N-" header. With a gate, each answer stops after its first half until
+        /// the gate opens.
+        /// </summary>
+        public WebServer File(string url, byte[] data, ManualResetEventSlim gate = null)
+        {
+            return Route(url, request =>
+            {
+                var response = new Response { Body = data, ContentType = "video/mp4", Gate = gate };
+                response.Headers["Accept-Ranges"] = "bytes";
+                string range;
+                if (request.Headers.TryGetValue("Range", out range))
+                {
+                    int start = int.Parse(range.Substring("bytes=".Length).Split('-')[0]);
+                    response.Status = 206;
+                    response.Body = data.Skip(start).ToArray();
+                    response.Headers["Content-Range"] = "bytes " + start + "-" + (data.Length - 1) + "/" + data.Length;
+                }
+                return response;
+            });
         }
 
         public WebServer Route(string url, Func<Request, Response> answer)
@@ -235,7 +261,11 @@ namespace VD.Core.Tests.Support
             stream.Write(headBytes, 0, headBytes.Length);
             if (request.Method != "HEAD")
             {
-                stream.Write(response.Body, 0, response.Body.Length);
+                int half = response.Gate == null ? response.Body.Length : response.Body.Length / 2;
+                stream.Write(response.Body, 0, half);
+                stream.Flush();
+                response.Gate?.Wait();
+                stream.Write(response.Body, half, response.Body.Length - half);
             }
             stream.Flush();
         }

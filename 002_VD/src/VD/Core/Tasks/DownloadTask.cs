@@ -904,6 +904,9 @@ namespace VD.Core.Tasks
 			// Any existing file at the target is deleted before preparing. Errors from the delete
 			// are ignored.
 			this.DeleteFile(this.SpecifiedTargetFile);
+			// The mirrors are needed by every download, a cached one too.
+			if (!this.ManuallySetMirror)
+				this.VideoResourceInfoRenew();
 			if (this.IsFromCache)
 			{
 				this.LockCacheItem();
@@ -911,9 +914,6 @@ namespace VD.Core.Tasks
 			}
 			else
 			{
-                if (!this.ManuallySetMirror)
-                    this.VideoResourceInfoRenew();
-
 				// A resume needs bytes from earlier, an existing temp file and a pausable source.
 				// Otherwise, a new temp file is created and the download starts over.
 				if (this._preDownloadedBytes > 0L && !string.IsNullOrEmpty(this._tempFilePath) 

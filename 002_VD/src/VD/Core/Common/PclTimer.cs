@@ -4,35 +4,36 @@ using System.Threading;
 namespace VD.Core.Common
 {
     /// <summary>
-    /// Runs an action every interval while it is started; with runOnce, only once after the
-    /// interval.
+    /// Runs an action every interval while it is started. A tick that comes while the last one
+    /// still runs is skipped, unless repeats lets ticks run over each other.
     /// </summary>
     public class PclTimer
     {
         private readonly TimeSpan _interval;
         private readonly Action _action;
-        private readonly bool _runOnce;
+        private readonly bool _repeats;
         private Timer _timer;
+        private int _running;
 
-        public PclTimer(TimeSpan interval, Action action, bool runOnce)
+        public PclTimer(TimeSpan interval, Action action, bool repeats = false)
         {
             _interval = interval;
             _action = action;
-            _runOnce = runOnce;
+            _repeats = repeats;
         }
 
         public bool IsRunning { get; private set; }
 
-        public void Start()
+        public PclTimer Start()
         {
             lock (this)
             {
-                if (IsRunning)
+                if (!IsRunning)
                 {
-                    return;
+                    IsRunning = true;
+                    _timer = new Timer(_ => Tick(), null, _interval, _interval);
                 }
-                IsRunning = true;
-                _timer = new Timer(_ => Tick(), null, _interval, _runOnce ? Timeout.InfiniteTimeSpan : _interval);
+                return this;
             }
         }
 
@@ -48,15 +49,18 @@ namespace VD.Core.Common
 
         private void Tick()
         {
-            if (!IsRunning)
+            if (!IsRunning || (Interlocked.Exchange(ref _running, 1) == 1 && !_repeats))
             {
                 return;
             }
-            if (_runOnce)
+            try
             {
-                Stop();
+                _action();
             }
-            _action();
+            finally
+            {
+                Interlocked.Exchange(ref _running, 0);
+            }
         }
     }
 }

@@ -21,6 +21,8 @@ namespace VD.Core.Tests.Tasks
         private readonly WebServer _server = new WebServer();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly byte[] _data = new byte[600000];
+        // Holds each answer of the file after its first half until it is set.
+        private readonly ManualResetEventSlim _gate = new ManualResetEventSlim();
 
         public DownloadTaskTests()
         {
@@ -34,6 +36,7 @@ namespace VD.Core.Tests.Tasks
 
         public void Dispose()
         {
+            _gate.Set();
             _server.Dispose();
             Directory.Delete(_folder, true);
         }
@@ -54,45 +57,33 @@ namespace VD.Core.Tests.Tasks
         [Fact]
         public void ResumeGoesOnFromTheBytesAlreadyThere()
         {
-            using (var gate = new ManualResetEventSlim())
-            {
-                _server.File(FileUrl, _data, gate);
-                var task = Program.AddDownload(_pageUrl, _folder);
-                WaitFor(() => task.TotalTransfered > 0);
+            var task = DownloadHalfThenPause();
+            long downloaded = task.Segments[0].Transfered;
+            Assert.Equal(TaskStatus.Paused, task.Status);
+            Assert.InRange(downloaded, 1, _data.Length - 1);
 
-                TaskManager.Instance.PauseTask(task);
-                gate.Set();
-                WaitFor(() => task.OnEndingWasRun);
-                long downloaded = task.Segments[0].Transfered;
-                Assert.Equal(TaskStatus.Paused, task.Status);
-                Assert.InRange(downloaded, 1, _data.Length - 1);
+            TaskManager.Instance.ResumeTask(task);
+            WaitFor(() => task.ResultFile != null);
 
-                TaskManager.Instance.ResumeTask(task);
-                WaitFor(() => task.ResultFile != null);
-
-                Assert.Equal(_data, File.ReadAllBytes(task.ResultFile));
-                Assert.Equal("bytes=" + downloaded + "-", _server.Requests.Last(r => r.Url == FileUrl).Headers["Range"]);
-            }
+            Assert.Equal(_data, File.ReadAllBytes(task.ResultFile));
+            Assert.Equal("bytes=" + downloaded + "-", _server.Requests.Last(r => r.Url == FileUrl).Headers["Range"]);
         }
 
         [Fact]
         public void CancelLeavesNoTemporaryFiles()
         {
             var cached = Directory.GetFiles(ApplicationSettings.CacheLocation);
-            using (var gate = new ManualResetEventSlim())
-            {
-                _server.File(FileUrl, _data, gate);
-                var task = Program.AddDownload(_pageUrl, _folder);
-                WaitFor(() => task.TotalTransfered > 0);
+            _server.File(FileUrl, _data, _gate);
+            var task = Program.AddDownload(_pageUrl, _folder);
+            WaitFor(() => task.TotalTransfered > 0);
 
-                TaskManager.Instance.CancelTask(task);
-                gate.Set();
+            TaskManager.Instance.CancelTask(task);
+            _gate.Set();
 
-                Assert.Equal(TaskStatus.Canceled, task.Status);
-                Assert.DoesNotContain(Directory.GetFiles(ApplicationSettings.CacheLocation),
-                    file => !cached.Contains(file) && Path.GetFileName(file) != "cache.xml");
-                Assert.Empty(Directory.GetFiles(_folder));
-            }
+            Assert.Equal(TaskStatus.Canceled, task.Status);
+            Assert.DoesNotContain(Directory.GetFiles(ApplicationSettings.CacheLocation),
+                file => !cached.Contains(file) && Path.GetFileName(file) != "cache.xml");
+            Assert.Empty(Directory.GetFiles(_folder));
         }
 
         [Fact]
@@ -107,22 +98,28 @@ namespace VD.Core.Tests.Tasks
         [Fact]
         public void SavedStateRestoresToATaskThatFinishes()
         {
-            using (var gate = new ManualResetEventSlim())
-            {
-                _server.File(FileUrl, _data, gate);
-                var task = Program.AddDownload(_pageUrl, _folder);
-                WaitFor(() => task.TotalTransfered > 0);
-                TaskManager.Instance.PauseTask(task);
-                gate.Set();
-                WaitFor(() => task.OnEndingWasRun);
-                var state = Newtonsoft.Json.JsonConvert.DeserializeObject<DownloadTaskState>(Newtonsoft.Json.JsonConvert.SerializeObject(task.GetState()));
+            var task = DownloadHalfThenPause();
+            var state = Newtonsoft.Json.JsonConvert.DeserializeObject<DownloadTaskState>(Newtonsoft.Json.JsonConvert.SerializeObject(task.GetState()));
 
-                var restored = new DownloadTask(state);
-                restored.Invoke();
+            var restored = new DownloadTask(state);
+            restored.Invoke();
 
-                WaitFor(() => restored.ResultFile != null);
-                Assert.Equal(_data, File.ReadAllBytes(restored.ResultFile));
-            }
+            WaitFor(() => restored.ResultFile != null);
+            Assert.Equal(_data, File.ReadAllBytes(restored.ResultFile));
+        }
+
+        /// <summary>
+        /// Adds the download and pauses it once half of the file is there.
+        /// </summary>
+        private DownloadTask DownloadHalfThenPause()
+        {
+            _server.File(FileUrl, _data, _gate);
+            var task = Program.AddDownload(_pageUrl, _folder);
+            WaitFor(() => task.TotalTransfered > 0);
+            TaskManager.Instance.PauseTask(task);
+            _gate.Set();
+            WaitFor(() => task.OnEndingWasRun);
+            return task;
         }
 
         private static void WaitFor(Func<bool> condition)

@@ -67,8 +67,8 @@ namespace VD.Core.Example
                 Console.Error.WriteLine("No video found at " + url);
                 return null;
             }
-            // Keeps the best stream as it comes: no conversion.
-            var profile = new VideoConversionProfile { Name = "Original", Identity = "Original", PreferedQuality = (int)VideoQuality.Highest };
+            // The default profile keeps the best stream as it comes: no conversion.
+            var profile = ConversionProfileManager.Instance.FindById(ConversionProfileManager.DEFAULT_PROFILE_ID);
             var mirrors = ConversionProfileManager.FindSuitableMirror(info.Mirrors, profile);
             string fileName = Utils.FormatFileName(info.Title) + BaseResolver.GetFileFormat(info.MappedUrl, mirrors.ToArray());
 

@@ -50,7 +50,7 @@ namespace VD.Core.Tests.Tasks
 
             WaitFor(() => task.ResultFile != null);
             Assert.Equal(TaskStatus.Ended, task.Status);
-            Assert.Equal(Path.Combine(_folder, "Cat.mp4"), task.ResultFile);
+            Assert.Equal(Path.Combine(_folder, "Cat.MP4"), task.ResultFile);
             Assert.Equal(_data, File.ReadAllBytes(task.ResultFile));
         }
 

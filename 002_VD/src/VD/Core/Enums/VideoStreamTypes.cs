@@ -6,6 +6,7 @@ namespace VD.Core.Enums
         FLV,
         WebM,
         ThreeGP,
-        AudioOnly
+        AudioOnly,
+        Local
     }
 }

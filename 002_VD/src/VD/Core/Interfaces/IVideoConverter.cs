@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using VD.Core.Models;
 using VD.Core.Tasks;
@@ -23,6 +24,11 @@ namespace VD.Core.Interfaces
         void ConvertFile(string sourceFile, string targetFile, VideoConversionProfile conversionProfile);
 
         void MergeVideoAndAudio(string videoFile, string audioFile, string targetFile);
+
+        /// <summary>
+        /// Joins the files, listed last part first, into one and deletes them.
+        /// </summary>
+        void MergeFiles(List<string> files, string originalFilePath);
 
         void DumpRTMPStream(string targetFile, RTMPResourceLocation rtmpLocation, DownloadTask downloadTask);
 

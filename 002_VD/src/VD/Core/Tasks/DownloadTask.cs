@@ -2434,7 +2434,7 @@ namespace VD.Core.Tasks
                 // LowSpaceThreshold is read as megabytes in decimal units, so 500 becomes
                 // 500,000,000 bytes. A free space value of -1 means the space could not be read,
                 // and the check is skipped.
-                long thr = ApplicationSettings.Instance.LowSpaceThreshold * 1000 * 1000;
+                long thr = (long)ApplicationSettings.Instance.LowSpaceThreshold * 1000 * 1000;
                 string driveName = Path.GetPathRoot(ApplicationSettings.Instance.DefaultDirectory);
                 long free = Utils.GetTotalFreeSpace(driveName);
                 if (free != -1 && free < thr)

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using VD.Core.ErrorManagement;
+using VD.Core.Interfaces;
 using VD.Core.Models;
 using VD.Core.Settings;
 using VD.Core.Video;
@@ -14,7 +15,7 @@ namespace VD.Core.Tasks
 {
     /// <summary>
     /// The queue of the program's tasks. Tasks are started in their order, as many downloads at
-    /// once as the settings allow (ConcurrentDownloads); a task that ends, pauses or is removed
+    /// once as the settings allow (MaxConcurentDownloads); a task that ends, pauses or is removed
     /// lets the next one start. While the queue is suspended no task is started. Unfinished
     /// downloads are kept in the application-data folder and come back when the program starts
     /// again.
@@ -182,6 +183,48 @@ namespace VD.Core.Tasks
             var task = new DownloadTask(info, targetFile, segmentsCount, profile, isAutomaticTask, string.Empty, title);
             AddTask(task);
             return task.Guid;
+        }
+
+        /// <summary>
+        /// Queues the conversion of each file with the profile, each written next to its file.
+        /// </summary>
+        public void AddConversionTasks(string[] files, VideoConversionProfile profile, IVideoConverter converter)
+        {
+            AddConversionTasksWithTarget(files, null, profile, converter);
+        }
+
+        /// <summary>
+        /// Queues the conversion of each file with the profile into targetPath: the file to
+        /// write when it names one for a single file, else the folder (null for each file's own).
+        /// </summary>
+        public void AddConversionTasksWithTarget(string[] files, string targetPath, VideoConversionProfile profile, IVideoConverter converter)
+        {
+            foreach (var file in files)
+            {
+                string target = files.Length == 1 && !string.IsNullOrEmpty(Path.GetExtension(targetPath)) && !Directory.Exists(targetPath)
+                    ? targetPath
+                    : ConversionTarget(file, targetPath, profile);
+                AddTask(new ConversionTask(file, target, profile, converter, false));
+            }
+        }
+
+        /// <summary>
+        /// Queues the conversion of a file with the profile into targetFile, or next to the file
+        /// when it is null.
+        /// </summary>
+        public void AddConversionTask(string originalFile, string targetFile, VideoConversionProfile profile, IVideoConverter converter,
+            bool isAutomaticTask)
+        {
+            AddTask(new ConversionTask(originalFile, targetFile ?? ConversionTarget(originalFile, null, profile), profile, converter, isAutomaticTask));
+        }
+
+        /// <summary>
+        /// Queues the download of the pages' videos and their joining into targetFile in targetDir.
+        /// </summary>
+        public void AddMergeTask(IList<string> urls, string targetFile, string targetDir, VideoConversionProfile profile,
+            IVideoConverter converter, TaskProcessingSignaller signaller)
+        {
+            AddTask(new DownloadsMergeTask(urls, targetFile, targetDir, profile, converter, signaller));
         }
 
         public void PauseTask(Task task)
@@ -358,7 +401,7 @@ namespace VD.Core.Tasks
             {
                 if (_suspendCount == 0)
                 {
-                    int free = Math.Max(1, ApplicationSettings.Instance.ConcurrentDownloads) - Tasks.Count(t => t.IsWorking);
+                    int free = Math.Max(1, ApplicationSettings.Instance.MaxConcurentDownloads) - Tasks.Count(t => t.IsWorking);
                     foreach (var task in Tasks.Where(t => t.Status == Enums.TaskStatus.NeedToPrepare).Take(Math.Max(0, free)))
                     {
                         // Marked as preparing at once, so that the next pass does not start it again.
@@ -382,6 +425,23 @@ namespace VD.Core.Tasks
                 });
             }
             UpdateActiveState();
+        }
+
+        /// <summary>
+        /// The file of the profile's format beside the file, or in the folder when one is given,
+        /// under a name not yet taken, e.g. "clip (1).mp4".
+        /// </summary>
+        private static string ConversionTarget(string file, string folder, VideoConversionProfile profile)
+        {
+            string extension = string.IsNullOrEmpty(profile.FileFormat) ? Path.GetExtension(file) : "." + profile.FileFormat.TrimStart('.');
+            string name = Path.GetFileNameWithoutExtension(file);
+            string directory = string.IsNullOrEmpty(folder) ? Path.GetDirectoryName(file) : folder;
+            string target = Path.Combine(directory, name + extension);
+            for (int i = 1; File.Exists(target); i++)
+            {
+                target = Path.Combine(directory, name + " (" + i + ")" + extension);
+            }
+            return target;
         }
 
         private static void Fail(Task task, Exception ex)

@@ -134,9 +134,9 @@ namespace VD.Core.Conversion
             var identities = settings.FavoriteConversionProfiles;
             identities.Remove(profile.Identity);
             identities.Insert(0, profile.Identity);
-            if (identities.Count > FavoritesCount)
+            while (identities.Count > FavoritesCount)
             {
-                identities.RemoveRange(FavoritesCount, identities.Count - FavoritesCount);
+                identities.RemoveAt(FavoritesCount);
             }
             settings.Save();
             UpdateCustomAndFavoritesProfiles();

@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using VD.Core.Enums;
+using VD.Core.Models;
 using VD.Core.Settings;
+using VD.Core.Tasks;
 
 namespace VD.Core.Video.Cache
 {
@@ -31,6 +33,11 @@ namespace VD.Core.Video.Cache
         }
 
         public List<VideoCacheItem> Items { get; set; } = new List<VideoCacheItem>();
+
+        /// <summary>
+        /// Raised for each file the cache deleted, so that what points at it can go.
+        /// </summary>
+        public event EventHandler<FileEventArgs> FileRemovedFromCache;
 
         /// <summary>
         /// A new, unused file name in the cache folder with the given extension (".mp4" or
@@ -112,6 +119,7 @@ namespace VD.Core.Video.Cache
             {
                 return;
             }
+            bool deleted;
             lock (Items)
             {
                 if (Items.Any(i => i.LocalFile == filePath && i.IsLocked))
@@ -119,9 +127,13 @@ namespace VD.Core.Video.Cache
                     return;
                 }
                 Items.RemoveAll(i => i.LocalFile == filePath);
-                DeleteFile(filePath);
+                deleted = DeleteFile(filePath);
             }
             Save();
+            if (deleted)
+            {
+                OnFileRemoved(filePath);
+            }
         }
 
         /// <summary>
@@ -129,25 +141,94 @@ namespace VD.Core.Video.Cache
         /// </summary>
         public void ClearCache()
         {
+            Forget(i => !i.IsLocked);
+        }
+
+        /// <summary>
+        /// Deletes the partial and temporary files of the cache that no task reads or will
+        /// resume (a paused download keeps its file), e.g. when the program closes.
+        /// </summary>
+        public static void DeleteTempFiles()
+        {
+            var used = new HashSet<string>(TaskManager.Instance.Tasks.OfType<DownloadTask>()
+                .Select(t => t.GetState())
+                .SelectMany(s => new[] { s.TempFile, s.TempAudioFilePath })
+                .Where(f => !string.IsNullOrEmpty(f)));
+            Instance.Forget(i => i.IsPartial && !i.IsLocked && !used.Contains(i.LocalFile));
+        }
+
+        /// <summary>
+        /// The caption of the complete copy of pageUrl, or null.
+        /// </summary>
+        public string GetCacheItemCaption(string pageUrl)
+        {
             lock (Items)
             {
-                foreach (var item in Items.Where(i => !i.IsLocked).ToList())
+                return Items.LastOrDefault(i => i.PageURL == pageUrl && !i.IsPartial && !string.IsNullOrEmpty(i.Caption))?.Caption;
+            }
+        }
+
+        /// <summary>
+        /// A title for an address whose data is being cached: the caption known for it, else
+        /// the last part of its path, else its host; null for no address.
+        /// </summary>
+        public string GetTempCacheTitle(string url)
+        {
+            lock (Items)
+            {
+                var caption = Items.LastOrDefault(i => i.PageURL == url && !string.IsNullOrEmpty(i.Caption))?.Caption;
+                if (caption != null)
                 {
-                    DeleteFile(item.LocalFile);
+                    return caption;
+                }
+            }
+            Uri uri;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+            {
+                return null;
+            }
+            string name = Path.GetFileNameWithoutExtension(Uri.UnescapeDataString(uri.AbsolutePath.TrimEnd('/')));
+            return string.IsNullOrEmpty(name) ? uri.Host : name;
+        }
+
+        /// <summary>
+        /// Deletes the files of the items that match and forgets them.
+        /// </summary>
+        private void Forget(Func<VideoCacheItem, bool> match)
+        {
+            var deleted = new List<string>();
+            lock (Items)
+            {
+                foreach (var item in Items.Where(match).ToList())
+                {
+                    if (DeleteFile(item.LocalFile))
+                    {
+                        deleted.Add(item.LocalFile);
+                    }
                     DeleteFile(item.SRTFile);
                     Items.Remove(item);
                 }
             }
             Save();
+            deleted.ForEach(OnFileRemoved);
         }
 
-        private static void DeleteFile(string path)
+        private void OnFileRemoved(string path)
+        {
+            FileRemovedFromCache?.Invoke(this, new FileEventArgs(path));
+        }
+
+        /// <summary>
+        /// Whether the file was there and is deleted now.
+        /// </summary>
+        private static bool DeleteFile(string path)
         {
             try
             {
                 if (!string.IsNullOrEmpty(path) && File.Exists(path))
                 {
                     File.Delete(path);
+                    return true;
                 }
             }
             catch (IOException)
@@ -156,6 +237,7 @@ namespace VD.Core.Video.Cache
             catch (UnauthorizedAccessException)
             {
             }
+            return false;
         }
 
         private static VideoCache Load()

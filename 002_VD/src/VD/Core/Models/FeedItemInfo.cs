@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq;
 using VD.Core.Common;
 using VD.Core.Enums;
@@ -10,14 +9,13 @@ namespace VD.Core.Models
     /// <summary>
     /// A tile of the Feeds tab: a followed feed (its group tile) or one video the feed listed.
     /// </summary>
-    public class FeedItemInfo : MovieInfo, INotifyPropertyChanged
+    public class FeedItemInfo : MovieInfo
     {
         private int _newItemsNumber;
         private DateTime _lastChecked;
         private bool _isNew;
         private bool _isSelected;
 
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public FeedDescription Feed { get; set; }
 
@@ -35,7 +33,7 @@ namespace VD.Core.Models
             set
             {
                 _newItemsNumber = value;
-                OnPropertyChanged(nameof(NewItemsNumber));
+                NotifyPropertyChanged(nameof(NewItemsNumber));
             }
         }
 
@@ -48,7 +46,7 @@ namespace VD.Core.Models
             set
             {
                 _lastChecked = value;
-                OnPropertyChanged(nameof(LastChecked));
+                NotifyPropertyChanged(nameof(LastChecked));
             }
         }
 
@@ -69,8 +67,8 @@ namespace VD.Core.Models
             set
             {
                 _isNew = value;
-                OnPropertyChanged(nameof(IsNew));
-                OnPropertyChanged(nameof(IsItemNew));
+                NotifyPropertyChanged(nameof(IsNew));
+                NotifyPropertyChanged(nameof(IsItemNew));
             }
         }
 
@@ -90,7 +88,7 @@ namespace VD.Core.Models
             set
             {
                 _isSelected = value;
-                OnPropertyChanged(nameof(IsSelected));
+                NotifyPropertyChanged(nameof(IsSelected));
             }
         }
 
@@ -134,12 +132,7 @@ namespace VD.Core.Models
                 NewItemsNumber = Feed.NewItemsNumber;
                 IsNew = Feed.FeedItems.Any(f => f.Url == LinkUrl && f.IsNew);
             }
-            OnPropertyChanged(nameof(IsItemNew));
-        }
-
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            NotifyPropertyChanged(nameof(IsItemNew));
         }
     }
 }

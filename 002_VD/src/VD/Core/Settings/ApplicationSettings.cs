@@ -514,6 +514,51 @@ namespace VD.Core.Settings
         public SerializableList<string> IgnoredClipboardUrls { get; set; } = new SerializableList<string>();
 
         /// <summary>
+        /// The times downloads and conversions may run in; none for any time.
+        /// </summary>
+        public SerializableList<SchedulePlan> SchedulePlans { get; set; } = new SerializableList<SchedulePlan>();
+
+        /// <summary>
+        /// What is offered for an address that is both a video and a playlist.
+        /// </summary>
+        public PlaylistVideoChoice AmbiguousUrlChoice { get; set; }
+
+        // How the tabs show and order their items
+
+        /// <summary>
+        /// The view mode shared by the tabs that follow one choice.
+        /// </summary>
+        public ExplorerMode ViewExplorerMode { get; set; }
+
+        public ExplorerMode ViewModeClipboard { get; set; }
+
+        public ExplorerMode ViewModeConvert { get; set; }
+
+        public ExplorerMode ViewModeDownload { get; set; }
+
+        public ExplorerMode ViewModeFollow { get; set; }
+
+        public ExplorerMode ViewModeHistory { get; set; }
+
+        public ExplorerMode ViewModeSearch { get; set; }
+
+        public ClipboardSort ClipboardSortOption { get; set; }
+
+        public DownloadsSort DownloadSortOption { get; set; }
+
+        public HistorySort HistorySortOption { get; set; }
+
+        /// <summary>
+        /// The order of the feeds list (Mac).
+        /// </summary>
+        public SortOption FeedsSortOption { get; set; }
+
+        /// <summary>
+        /// The order of the search results (Mac).
+        /// </summary>
+        public SortOption SearchSortOption { get; set; }
+
+        /// <summary>
         /// Whether the feed list has been moved to the current file format.
         /// </summary>
         public bool FeedsFormatUpdated { get; set; }
@@ -610,6 +655,11 @@ namespace VD.Core.Settings
         public double LastWindowWidth { get; set; } = 1024;
 
         public double LastWindowHeight { get; set; } = 700;
+
+        /// <summary>
+        /// Whether the main window was maximized (or minimized) when it was closed.
+        /// </summary>
+        public WindowState LastWindowState { get; set; }
 
         public double LastPlayerPosLeft { get; set; }
 

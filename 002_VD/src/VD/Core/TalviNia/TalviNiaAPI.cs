@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using VD.Core.Enums;
@@ -28,6 +29,16 @@ namespace VD.Core.TalviNia
             public ResourceLocation location { get; set; }
             public ResourceLocation[] mirrors { get; set; }
             public VideoMetaData metadata { get; set; }
+            public string error { get; set; }
+        }
+
+        private static readonly object SitesLock = new object();
+        private static string _sitesServer;
+        private static List<APISite> _sites;
+
+        private class SitesAnswer
+        {
+            public List<APISite> sites { get; set; }
             public string error { get; set; }
         }
 
@@ -97,6 +108,96 @@ namespace VD.Core.TalviNia
             nextPageToken = answer.nextPageToken ?? string.Empty;
             results = answer.items ?? results;
             return true;
+        }
+
+        /// <summary>
+        /// The sites the service supports, or null when it can't be asked. The list is asked for
+        /// once per server address and kept for the run; a failed call is asked again next time.
+        /// </summary>
+        public List<APISite> GetSupportedSites()
+        {
+            lock (SitesLock)
+            {
+                if (_sites != null && _sitesServer == ServerUrl)
+                {
+                    return _sites;
+                }
+            }
+            APIException apiException;
+            var answer = Call<SitesAnswer>("/api/sites", out apiException);
+            if (answer == null || !string.IsNullOrEmpty(answer.error) || answer.sites == null)
+            {
+                return null;
+            }
+            lock (SitesLock)
+            {
+                _sitesServer = ServerUrl;
+                _sites = answer.sites;
+                return _sites;
+            }
+        }
+
+        /// <summary>
+        /// The address of the logo of the site of the page at url, in the given size; empty when
+        /// the service lists no such site or logo.
+        /// </summary>
+        public string GetWebsiteIconUrl(string url, LogoSize size = LogoSize.Small)
+        {
+            var logos = FindSite(url)?.logos;
+            if (logos == null)
+            {
+                return string.Empty;
+            }
+            return (size == LogoSize.Size256 ? logos.logo_256x256 : logos.logo_16x16) ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The title of the site of the page at url, e.g. "Vimeo"; empty when the service lists
+        /// no such site.
+        /// </summary>
+        public string GetSiteNameByUrl(string url)
+        {
+            return FindSite(url)?.title ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The listed site one of whose domains the address is on: the address (without scheme
+        /// and "www.") starts with the domain, or its host is a subdomain of it.
+        /// </summary>
+        private APISite FindSite(string url)
+        {
+            if (string.IsNullOrEmpty(url))
+            {
+                return null;
+            }
+            var sites = GetSupportedSites();
+            if (sites == null)
+            {
+                return null;
+            }
+            string address = Bare(url);
+            int slash = address.IndexOf('/');
+            string host = slash < 0 ? address : address.Substring(0, slash);
+            return sites.FirstOrDefault(site => site.domains != null && site.domains.Any(domain =>
+            {
+                if (string.IsNullOrEmpty(domain))
+                {
+                    return false;
+                }
+                string bare = Bare(domain);
+                return address.StartsWith(bare, StringComparison.Ordinal) || host.EndsWith("." + bare.TrimEnd('/'), StringComparison.Ordinal);
+            }));
+        }
+
+        private static string Bare(string address)
+        {
+            string bare = address.Trim().ToLowerInvariant();
+            int scheme = bare.IndexOf("://", StringComparison.Ordinal);
+            if (scheme >= 0)
+            {
+                bare = bare.Substring(scheme + 3);
+            }
+            return bare.StartsWith("www.", StringComparison.Ordinal) ? bare.Substring(4) : bare;
         }
 
         private static T Call<T>(string pathAndQuery, out APIException apiException) where T : class

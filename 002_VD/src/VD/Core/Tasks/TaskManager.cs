@@ -347,6 +347,41 @@ namespace VD.Core.Tasks
             SaveTasks();
         }
 
+        /// <summary>
+        /// Whether the task waits for a schedule plan: there are enabled plans of its kind
+        /// (downloads for a download, conversions for the others) and none of them is open now.
+        /// since is when the first of them opens next, as "ddd HH:mm"; empty when it isn't
+        /// scheduled.
+        /// </summary>
+        public bool IsTaskScheduled(Task task, out string since)
+        {
+            since = string.Empty;
+            var kind = task is DownloadTask ? Enums.ShedulerType.Download : Enums.ShedulerType.Conversion;
+            var plans = (ApplicationSettings.Instance.SchedulePlans ?? new SerializableList<SchedulePlan>())
+                .Where(p => p != null && p.Enabled && p.Type == kind && p.ActiveDays != null && p.ActiveDays.Any(d => d))
+                .ToList();
+            if (plans.Count == 0)
+            {
+                return false;
+            }
+            DateTime now = DateTime.Now;
+            DateTime? first = null;
+            foreach (var plan in plans)
+            {
+                DateTime? next;
+                if (plan.IsOpenAt(now, out next))
+                {
+                    return false;
+                }
+                if (next != null && (first == null || next < first))
+                {
+                    first = next;
+                }
+            }
+            since = first?.ToString("ddd HH:mm", System.Globalization.CultureInfo.CurrentCulture) ?? string.Empty;
+            return true;
+        }
+
         public void Dispose()
         {
             SaveTasks();

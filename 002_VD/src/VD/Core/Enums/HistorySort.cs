@@ -1,0 +1,13 @@
+namespace VD.Core.Enums
+{
+    /// <summary>
+    /// The order of the history list.
+    /// </summary>
+    public enum HistorySort
+    {
+        Date,
+        Duration,
+        Name,
+        Site
+    }
+}

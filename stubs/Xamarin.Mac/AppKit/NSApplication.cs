@@ -1,0 +1,364 @@
+// Stand-in for Xamarin.Mac (AppKit): the application, its delegate, modal sessions, alerts, panels, the
+// status bar, the pasteboard, the workspace and sounds. Nothing is shown: there is no window server; the
+// run loop starts the app delegate and waits for Terminate.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+	public class NSApplicationDelegate : NSObject
+	{
+		public NSApplicationDelegate ()
+		{
+		}
+
+		public NSApplicationDelegate (IntPtr handle) : base (handle)
+		{
+		}
+
+		public virtual void DidFinishLaunching (NSNotification notification)
+		{
+		}
+
+		public virtual void WillTerminate (NSNotification notification)
+		{
+		}
+	}
+
+	public class NSApplication : NSResponder
+	{
+		static NSApplication shared;
+		readonly ManualResetEventSlim terminated = new ManualResetEventSlim ();
+		nint? modalCode;
+		bool terminating;
+
+		public NSApplication ()
+		{
+		}
+
+		public NSApplication (IntPtr handle) : base (handle)
+		{
+		}
+
+		public static bool CheckForEventAndDelegateMismatches { get; set; } = true;
+
+		public static NSApplication SharedApplication => shared ?? (shared = new NSApplication ());
+
+		public NSApplicationDelegate Delegate { get; set; }
+		public NSMenu MainMenu { get; set; } = new NSMenu ();
+		public NSMenu HelpMenu { get; set; }
+		public NSDockTile DockTile { get; } = new NSDockTile ();
+
+		/// <summary>The window made key last and not closed since, or null: no window is ever shown here.</summary>
+		public NSWindow MainWindow { get; internal set; }
+
+		public static void Init ()
+		{
+			SharedApplication.GetHashCode ();
+		}
+
+		/// <summary>
+		/// The run loop: makes the entry assembly's app delegate (the class registered as "AppDelegate", or else
+		/// the only NSApplicationDelegate subclass), calls DidFinishLaunching and waits until Terminate.
+		/// </summary>
+		public static void Main (string[] args)
+		{
+			var app = SharedApplication;
+			if (app.Delegate == null) {
+				var assembly = Assembly.GetEntryAssembly ();
+				var types = assembly == null ? new Type[0] : assembly.GetTypes ()
+					.Where (t => typeof (NSApplicationDelegate).IsAssignableFrom (t) && !t.IsAbstract && t.GetConstructor (Type.EmptyTypes) != null)
+					.ToArray ();
+				var type = types.FirstOrDefault (t => t.GetCustomAttribute<RegisterAttribute> ()?.Name == "AppDelegate")
+					?? (types.Length == 1 ? types [0] : null);
+				if (type != null)
+					app.Delegate = (NSApplicationDelegate)Activator.CreateInstance (type);
+			}
+			app.Delegate?.DidFinishLaunching (new NSNotification ("NSApplicationDidFinishLaunchingNotification", app, null));
+			app.terminated.Wait ();
+		}
+
+		/// <summary>Tells the delegate that the app ends, then lets Main return.</summary>
+		public void Terminate (NSObject sender)
+		{
+			lock (terminated) {
+				if (terminating)
+					return;
+				terminating = true;
+			}
+			Delegate?.WillTerminate (new NSNotification ("NSApplicationWillTerminateNotification", this, null));
+			terminated.Set ();
+		}
+
+		public void Hide (NSObject sender)
+		{
+		}
+
+		public void PostEvent (NSEvent theEvent, bool atStart)
+		{
+		}
+
+		/// <summary>
+		/// No one can act in a window here, so the session ends at once: with the code given to StopModalWithCode
+		/// (by the window's controller while it loaded), or else with Abort.
+		/// </summary>
+		public nint RunModalForWindow (NSWindow theWindow)
+		{
+			var code = modalCode ?? (nint)(long)NSModalResponse.Abort;
+			modalCode = null;
+			return code;
+		}
+
+		public void StopModal ()
+		{
+			modalCode = (nint)(long)NSModalResponse.Stop;
+		}
+
+		public void StopModalWithCode (nint returnCode)
+		{
+			modalCode = returnCode;
+		}
+
+		/// <summary>There is no responder chain: the action is not sent.</summary>
+		public bool SendAction (Selector theAction, NSObject theTarget, NSObject sender) => false;
+	}
+
+	public class NSDockTile : NSObject
+	{
+		public string BadgeLabel { get; set; }
+	}
+
+	public enum NSModalResponse : long
+	{
+		OK = 1,
+		Cancel = 0,
+		Stop = -1000,
+		Abort = -1001,
+		Continue = -1002,
+	}
+
+	public enum NSAlertButtonReturn : long
+	{
+		First = 1000,
+		Second = 1001,
+		Third = 1002,
+	}
+
+	public enum NSAlertStyle : ulong
+	{
+		Warning = 0,
+		Informational = 1,
+		Critical = 2,
+	}
+
+	public class NSAlert : NSObject
+	{
+
+		public const int SecondButtonReturn = (int)NSAlertButtonReturn.Second;
+
+		public NSAlert ()
+		{
+		}
+
+		public NSAlertStyle AlertStyle { get; set; }
+		public string MessageText { get; set; }
+		public string InformativeText { get; set; }
+
+		public NSButton AddButton (string title)
+		{
+			return new NSButton { Title = title };
+		}
+
+		/// <summary>No one can answer: the alert returns its first (default) button, as Return would.</summary>
+		public nint RunModal () => (nint)(long)NSAlertButtonReturn.First;
+	}
+
+	public class NSSavePanel : NSWindow
+	{
+		public NSSavePanel ()
+		{
+		}
+
+		public NSSavePanel (IntPtr handle) : base (handle)
+		{
+		}
+
+		public NSUrl DirectoryUrl { get; set; }
+		public string Prompt { get; set; }
+		public bool CanCreateDirectories { get; set; }
+
+		/// <summary>The chosen URL: none, since no one can choose.</summary>
+		public NSUrl Url { get; protected set; }
+
+		/// <summary>No one can choose: the handler is called at once with Cancel.</summary>
+		public void BeginSheet (NSWindow window, Action<nint> onComplete)
+		{
+			onComplete?.Invoke ((nint)(long)NSModalResponse.Cancel);
+		}
+
+		/// <summary>No one can choose: the handler is called at once with Cancel.</summary>
+		public void Begin (Action<nint> onComplete)
+		{
+			onComplete?.Invoke ((nint)(long)NSModalResponse.Cancel);
+		}
+	}
+
+	public class NSOpenPanel : NSSavePanel
+	{
+		public NSOpenPanel ()
+		{
+		}
+
+		public NSOpenPanel (IntPtr handle) : base (handle)
+		{
+		}
+
+		public static NSOpenPanel OpenPanel => new NSOpenPanel ();
+
+		public bool CanChooseFiles { get; set; } = true;
+		public bool CanChooseDirectories { get; set; }
+		public bool AllowsMultipleSelection { get; set; }
+	}
+
+	public enum NSStatusItemLength
+	{
+		Variable = -1,
+		Square = -2,
+	}
+
+	public class NSStatusBar : NSObject
+	{
+		public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar ();
+
+		public NSStatusItem CreateStatusItem (NSStatusItemLength length) => new NSStatusItem ();
+	}
+
+	public class NSStatusItem : NSObject
+	{
+		public NSStatusBarButton Button { get; } = new NSStatusBarButton ();
+		public NSMenu Menu { get; set; }
+	}
+
+	public class NSStatusBarButton : NSButton
+	{
+	}
+
+	/// <summary>A pasteboard in this process: it keeps the objects last written to it.</summary>
+	public class NSPasteboard : NSObject
+	{
+		readonly List<NSObject> contents = new List<NSObject> ();
+
+		public static NSPasteboard GeneralPasteboard { get; } = new NSPasteboard ();
+
+		public nint ChangeCount { get; private set; }
+
+		public nint ClearContents ()
+		{
+			lock (contents) {
+				contents.Clear ();
+				return ++ChangeCount;
+			}
+		}
+
+		public bool WriteObjects (NSObject[] objects)
+		{
+			lock (contents) {
+				contents.AddRange (objects);
+				ChangeCount++;
+			}
+			return true;
+		}
+
+		public bool CanReadObjectForClasses (Class[] classArray, NSDictionary options)
+		{
+			return ReadObjectsForClasses (classArray, options).Length > 0;
+		}
+
+		/// <summary>The kept objects whose class is one of those asked for (by name, as NSString or NSUrl).</summary>
+		public NSObject[] ReadObjectsForClasses (Class[] classArray, NSDictionary options)
+		{
+			var names = classArray.Select (c => c.Name).ToArray ();
+			lock (contents)
+				return contents.Where (o => names.Any (n => o.GetType ().Name == n)).ToArray ();
+		}
+	}
+
+	/// <summary>The workspace: Finder shows nothing here.</summary>
+	public class NSWorkspace : NSObject
+	{
+		public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace ();
+
+		/// <summary>The colours of Finder's seven tag labels, after "none".</summary>
+		public NSColor[] FileLabelColors { get; } = {
+			NSColor.Clear, NSColor.FromRgb (0.55f, 0.55f, 0.55f), NSColor.FromRgb (0.3f, 0.8f, 0.3f), NSColor.FromRgb (0.7f, 0.4f, 0.9f),
+			NSColor.FromRgb (0.2f, 0.5f, 1f), NSColor.FromRgb (1f, 0.85f, 0.2f), NSColor.FromRgb (1f, 0.3f, 0.3f), NSColor.FromRgb (1f, 0.6f, 0.2f),
+		};
+
+		/// <summary>A blank icon named after the file's extension.</summary>
+		public NSImage IconForFile (string fullPath) => new NSImage { Name = Path.GetExtension (fullPath) };
+
+		/// <summary>Finder is not there to show the file: answers whether the file or folder exists.</summary>
+		public bool SelectFile (string fullPath, string rootFullPath)
+		{
+			var path = string.IsNullOrEmpty (fullPath) ? rootFullPath : fullPath;
+			return File.Exists (path) || Directory.Exists (path);
+		}
+	}
+
+	/// <summary>A named sound; there is no audio output here, so playing it makes no sound.</summary>
+	public class NSSound : NSObject
+	{
+		NSSound ()
+		{
+		}
+
+		public static NSSound FromName (string name) => new NSSound ();
+
+		public bool Play ()
+		{
+			return false;
+		}
+	}
+
+	public class NSScreen : NSObject
+	{
+		public static NSScreen MainScreen { get; } = new NSScreen ();
+
+		/// <summary>A fixed 1920×1080 screen.</summary>
+		public CGRect Frame => new CGRect (0, 0, 1920, 1080);
+	}
+
+	public class NSStoryboard : NSObject
+	{
+		public NSStoryboard ()
+		{
+		}
+
+		/// <summary>
+		/// There is no storyboard file: the controller is the entry assembly's class registered (or named) as the
+		/// identifier, made with its IntPtr constructor; null when there is none.
+		/// </summary>
+		public NSObject InstantiateControllerWithIdentifier (string identifier)
+		{
+			var assembly = Assembly.GetEntryAssembly ();
+			var type = assembly?.GetTypes ().FirstOrDefault (t => typeof (NSObject).IsAssignableFrom (t)
+				&& (t.GetCustomAttribute<RegisterAttribute> ()?.Name == identifier || t.Name == identifier));
+			if (type == null)
+				return null;
+			var ctor = type.GetConstructor (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof (IntPtr) }, null);
+			var controller = (NSObject)(ctor != null ? ctor.Invoke (new object[] { IntPtr.Zero }) : Activator.CreateInstance (type, true));
+			if (controller is NSViewController vc)
+				vc.Storyboard = this;
+			else if (controller is NSWindowController wc)
+				wc.Storyboard = this;
+			return controller;
+		}
+	}
+}

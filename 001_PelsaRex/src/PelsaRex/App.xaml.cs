@@ -32,7 +32,7 @@ using PelsaRex;
 using PelsaRex.Instrumentation;
 using PelsaRex.Instrumentation.Cache;
 using PelsaRex.Instrumentation.Garbage;
-using PelsaRex.Licensing.LicenseFactory;
+using static PelsaRex.Licensing.LicenseFactory;
 using PelsaRex.Services;
 using PelsaRex.UI.Helpers;
 using PelsaRex.UI.Skin;

@@ -4,7 +4,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using VD.Core.ErrorManagement;
-using VD.Core.Extensions;
 using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Models;
@@ -393,7 +392,7 @@ namespace PelsaRex.Licensing
                     IsLifetimeLicense = KeyExpirationDate.Value.Subtract(DateTime.UtcNow) > TimeSpan.FromDays(365 * 100);
                     IsTrialActivated = false;
                     var version = TurboActivate.GetFeatureValue("version");
-                    IsV6Key = version.NotNullOrEmpty() && version.Equals("6");
+                    IsV6Key = !string.IsNullOrEmpty(version) && version.Equals("6");
                     TrialDaysLeft = 0;
                 }
             }

@@ -30,7 +30,7 @@ namespace PelsaRex.ViewModel
     using PelsaRex.Instrumentation;
     using PelsaRex.Instrumentation.Integration;
     using PelsaRex.Instrumentation.Sounds;
-    using PelsaRex.Licensing.LicenseFactory;
+    using static PelsaRex.Licensing.LicenseFactory;
     using PelsaRex.UI.Enums;
     using VD.Core.Clipboard;
     using VD.Core.Common;

@@ -549,7 +549,7 @@ namespace PelsaRex.ViewModel {
 
     public string MainActionCaption => (mainAction == MainActionOptions.DOWNLOAD) ? LocExtension.GetString("Download") : LocExtension.GetString("FlashDownload");
 
-    public string MainActionIcon => (mainAction == MainActionOptions.DOWNLOAD) ? @"/TelmeLin4;component/img/gui/icons/arrow_down_green.png" : @"/TelmeLin4;component/img/gui/icons/flash_icon.png";
+    public string MainActionIcon => (mainAction == MainActionOptions.DOWNLOAD) ? @"/TelmeLin;component/img/gui/icons/arrow_down_green.png" : @"/TelmeLin;component/img/gui/icons/flash_icon.png";
 
     public String MainButtonCaption => LocalizationManager.ResourceManager.GetString("Download");
 

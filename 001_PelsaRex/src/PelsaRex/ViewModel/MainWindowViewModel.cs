@@ -32,7 +32,7 @@ using VD.Core.Video;
 using VD.Core.YouTubeAPIv3;
 using PelsaRex.Instrumentation;
 using PelsaRex.Instrumentation.Integration;
-using PelsaRex.Licensing.LicenseFactory;
+using static PelsaRex.Licensing.LicenseFactory;
 using PelsaRex.UI;
 using PelsaRex.UI.CustomDialogs;
 using PelsaRex.UI.Enums;

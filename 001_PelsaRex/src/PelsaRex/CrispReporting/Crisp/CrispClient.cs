@@ -11,7 +11,7 @@ using VD.Core.Helpers;
 using VD.Core.Settings;
 using PelsaRex.CrispReporting.Core;
 using PelsaRex.FreshdeskReporting;
-using PelsaRex.Licensing.LicenseFactory;
+using static PelsaRex.Licensing.LicenseFactory;
 using PelsaRex.UI.Helpers;
 
 namespace PelsaRex.CrispReporting.Crisp

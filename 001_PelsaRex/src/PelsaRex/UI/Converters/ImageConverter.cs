@@ -50,7 +50,7 @@ namespace PelsaRex.UI.Converters
                 // TelmeLin, so their pack path names that component.
                 if (icon == ProfileGroupIcons.SYSTEM_MOVIE || icon == ProfileGroupIcons.SYSTEM_MUSIC)
                 {
-                    return new BitmapImage(new Uri(string.Format("/PelsaRex.Controls;component/Images/Profiles/{0}.png", profileIcon), UriKind.Relative));
+                    return new BitmapImage(new Uri(string.Format("/TelmeLin;component/Images/Profiles/{0}.png", profileIcon), UriKind.Relative));
                 }
                 // These format icons always load from the 128x128 folder and ignore the size
                 // parameter. Their FORMAT_ keys map to the same file names as the PROFILE_FORMAT_

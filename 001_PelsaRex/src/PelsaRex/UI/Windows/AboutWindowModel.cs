@@ -7,7 +7,7 @@ using System.Windows.Input;
 using VD.Core.FunctionalityManagement;
 using VD.Core.Localization;
 using PelsaRex.Instrumentation;
-using PelsaRex.Licensing.LicenseFactory;
+using static PelsaRex.Licensing.LicenseFactory;
 using PelsaRex.UI.Helpers;
 
 namespace PelsaRex.UI.Windows

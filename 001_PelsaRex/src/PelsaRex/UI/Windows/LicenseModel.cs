@@ -15,7 +15,7 @@ using VD.Core.Classification;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Diagnostics;
-using PelsaRex.Licensing.LicenseFactory;
+using static PelsaRex.Licensing.LicenseFactory;
 using PelsaRex.ViewModel;
 using MahApps.Metro.Controls.Dialogs;
 using PelsaRex.Ads;

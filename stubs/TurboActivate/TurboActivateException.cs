@@ -1,3 +1,5 @@
+// Part of the stand-in for wyDay's TurboActivate library (the SDK's own exceptions, as they came, plus
+// the ones the stand-in throws when it refuses).
 using System;
 
 namespace wyDay.TurboActivate
@@ -47,6 +49,20 @@ namespace wyDay.TurboActivate
     public class TrialExtExpiredException : TurboActivateException
     {
         public TrialExtExpiredException() : base("The trial extension has expired.")
+        {
+        }
+    }
+
+    public class InvalidProductKeyException : TurboActivateException
+    {
+        public InvalidProductKeyException() : base("The product key is invalid or there's no product key.")
+        {
+        }
+    }
+
+    public class TrialExpiredException : TurboActivateException
+    {
+        public TrialExpiredException() : base("The trial has expired or no trial is granted.")
         {
         }
     }

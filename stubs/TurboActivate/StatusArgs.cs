@@ -1,3 +1,5 @@
+// Part of the stand-in for wyDay's TurboActivate library (the SDK's own file, kept as it came): the
+// event data of TurboActivate.TrialChange.
 using System;
 
 namespace wyDay.TurboActivate

@@ -157,7 +157,7 @@ namespace TelmeLin
 			for (int i = 2; i < 9; i++) {
 				NSApplication.SharedApplication.MainMenu.ItemAt (3).Submenu.ItemAt (i).State = 0;
 			}
-			menuItem.State = 1;
+			menuItem.State = NSCellStateValue.On;
 			// The menu item's Tag is used as the tab index.
 			mainController.SelectTab (menuItem.Tag);
 		}

@@ -9,7 +9,6 @@ using CoreGraphics;
 using TelmeLin.Common;
 using TelmeLin.ViewControllers.LogMessages;
 using VD.Core.Localization;
-using VD.Core.Themes;
 using VD.Core.Settings;
 
 namespace TelmeLin
@@ -46,7 +45,7 @@ namespace TelmeLin
             LogManager.Instance.CollectionChanged += (sender, e) => {
                 // Only additions are handled; removals and resets cause no sound or notification.
                 if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null && e.NewItems.Count > 0) {
-                    foreach (LogItem log in e.NewItems) {
+                    foreach (VD.Core.ErrorManagement.LogItem log in e.NewItems) {
 						// The item goes into the list before its sound or notification, and for
 						// every log type.
 						AddLogItemToList(log);
@@ -110,6 +109,23 @@ namespace TelmeLin
 		public void ShowItem(LogModel model) {
 			Helper.ShowAlert(model.Message, model.AlertStyle, false);
 			MessageList.DeselectAll(this);
+		}
+
+		/// <summary>
+		/// Appends a log entry to the list on the main thread. Rows alternate their background,
+		/// and an error or warning opens with the matching alert style.
+		/// </summary>
+		void AddLogItemToList(VD.Core.ErrorManagement.LogItem log) {
+			InvokeOnMainThread(() => {
+				var model = new LogModel {
+					Message = log.Description,
+					LogDate = log.Occured.ToString("g"),
+					AlertStyle = log.Type == LogItemType.Critical ? NSAlertStyle.Critical : log.Type == LogItemType.Warning ? NSAlertStyle.Warning : NSAlertStyle.Informational,
+					AlternatingBackground = LogItemsDataSource.Data.Count % 2 == 1
+				};
+				LogItemsDataSource.Data.Add(model);
+				MessageList.ReloadData();
+			});
 		}
 
         void ConfigureCollectionView() {

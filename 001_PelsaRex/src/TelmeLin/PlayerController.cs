@@ -8,7 +8,6 @@ using VD.Core;
 using VD.Core.Enums;
 using VD.Core.Helpers;
 using VD.Core.Models;
-using VD.Core.Resources;
 using VD.Core.Video;
 using VD.Core.Video.Resolvers;
 using Drawing = System.Drawing;

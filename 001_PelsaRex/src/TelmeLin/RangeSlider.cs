@@ -2,7 +2,6 @@ using System;
 using Foundation;
 using AppKit;
 using CoreGraphics;
-using VD.Core.Logger;
 
 namespace TelmeLin
 {

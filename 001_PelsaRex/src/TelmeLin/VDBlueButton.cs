@@ -3,7 +3,6 @@ using System;
 using Foundation;
 using AppKit;
 using VD.Mac.Common;
-using VD.Core.Themes;
 using TelmeLin.Common;
 
 namespace TelmeLin

@@ -11,7 +11,6 @@ using TelmeLin.Common;
 using System.Security.Cryptography;
 using System.Collections.Concurrent;
 using CoreAnimation;
-using CoreImage;
 
 namespace TelmeLin 
 {

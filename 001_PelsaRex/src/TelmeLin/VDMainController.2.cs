@@ -7,23 +7,18 @@ using AppKit;
 using CoreGraphics;
 
 using TelmeLin.Common;
-using TelmeLin.Controls;
 using TelmeLin.ViewControllers;
 using TelmeLin.ViewControllers.Download;
-using TelmeLin.ViewControllers.ExpandedGroup;
 using TelmeLin.ViewControllers.Feeds;
 using TelmeLin.ViewControllers.History;
 using TelmeLin.ViewControllers.Search;
 
-using VD.Core.ComponentModel;
-using VD.Core.Database;
 using VD.Core.ErrorManagement;
 using VD.Core.Enums;
 using VD.Core.Feeds;
 using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.Settings;
-using PlaylistTrackingModel = VD.Core.Models.PlaylistTrackingModel;
 
 namespace TelmeLin
 {

@@ -5,18 +5,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using VD.Core;
-using VD.Core.Archiver;
-using VD.Core.Controls;
 using VD.Core.Enums;
 using VD.Core.Localization;
 using VD.Core.Models;
-using VD.Core.Scripting;
 using VD.Core.Settings;
 using VD.Core.Tasks;
 using VD.Core.Video;
 using VD.Core.Video.Resolvers;
 using TelmeLin.Common;
-using TelmeLin.Controllers.Paging.Tables;
 
 namespace TelmeLin
 {
@@ -228,7 +224,7 @@ namespace TelmeLin
 		/// URL that fails any step is reported and skipped, and the rest continue.
 		/// </summary>
 		public void DownloadPlaylistWithoutMerge(List<String> urls, string targetFolder, VideoConversionProfile profile) {
-			Task.Run (() => {
+			System.Threading.Tasks.Task.Run (() => {
 				var taskManager = TaskManager.Instance;
 				var total = urls.Count;
 				var progress = 0;

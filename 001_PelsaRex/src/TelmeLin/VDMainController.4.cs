@@ -3,37 +3,24 @@ using System.Linq;
 using System.Threading.Tasks;
 using Foundation;
 using VD.Core.Common;
-using VD.Core.Downloader;
 using VD.Core.Enums;
-using VD.Mac.Generic;
 using AppKit;
 using System.Drawing;
 using VD.Core.Feeds;
-using VD.Core.Browser;
 using VD.Core.Video;
-using VD.Core.FFMPEG;
 using VD.Core.Helpers;
 using VD.Mac.Common;
 using VD.Core.Conversion;
-using VD.Core.Dto;
 using System.Collections.Generic;
-using VD.Mac.WindowControllers.SubWindowControllers;
 using VD.Core.Localization;
 using TelmeLin.Common;
 using VD.Core.Interfaces;
 using VD.Core.Models;
-using VD.Core.Version;
-using VD.Mac.Delegates;
 using Newtonsoft.Json.Linq;
-using Mono.Data.Sqlite;
 using VD.Mac;
 using System.Text;
 using System.Security.Policy;
-using VD.Core.ViewModels;
-using VD.Core.Services.Search;
-using VD.Article.NLog;
 using System.Net.Http;
-using TelmeLin.Delegates;
 
 namespace TelmeLin
 {
@@ -686,9 +673,9 @@ namespace TelmeLin
 			{
 				HideSearchSitesSelection = true;
 
-				// The search box Go button starts a new search with merging turned on, unlike the
+				// The search box Go button starts a new search, like the
 				// filter buttons, which rerun it with defaults.
-				logicSearch.StartSearch(false, performMerge: true);
+				logicSearch.StartSearch(false);
 			};
 
 			btnSearchBoxCancel.Activated += (sender, e) =>

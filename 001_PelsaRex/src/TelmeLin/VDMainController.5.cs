@@ -13,21 +13,13 @@ using VD.Mac;
 using VD.Mac.Common;
 using CoreGraphics;
 using System.Diagnostics;
-using TelmeLin.ViewModel;
-using TelmeLin.Controllers;
 using TelmeLin.Licensing;
-using VD.Core.Downloads;
-using TelmeLin.Models;
-using VD.Mac.UI;
 using VD.Core.Localization;
-using VD.Core.Browser;
-using MacBase;
 using VD.Core;
 using Newtonsoft.Json;
 using VD.Core.Broadcasts;
 using System.Net.Http;
 using System.Text;
-using VD.Core.Text;
 
 namespace TelmeLin
 {

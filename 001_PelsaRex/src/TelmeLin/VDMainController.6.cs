@@ -5,22 +5,14 @@ using CoreGraphics;
 using VD.Core.Localization;
 using VD.Core;
 using VD.Core.ErrorManagement;
-using VD.Core.Utils;
 using VD.Core.Common;
 using VD.Core.Enums;
 using VD.Core.Settings;
 using System.Linq;
 using VD.Core.Interfaces;
-using VD.Core.YouTube;
-using VD.Core.Search;
 using TelmeLin.TabControllers;
 using GAMeasurement;
-using VD.Mac.Common.BroadcastMessages;
-using VD.Core.BroadcastMessages;
 using VD.Mac.Common;
-using VD.Core.Browser;
-using BroadcastMessager;
-using VD.Core.Utils.MIMEUtility;
 using VD.Core.Tasks;
 using Microsoft.SqlServer.Server;
 using VD.Mac;
@@ -140,9 +132,9 @@ namespace TelmeLin
 			AdjustVisuals ();
 
 			this.FillSortOptions (this.cmbSortSearch, VD.Core.Settings.ApplicationSettings.Instance.SearchSortOption, true);
-			this.FillSortOptions (this.cmbSortOptionsClipboard, VD.Core.Settings.ApplicationSettings.Instance.ClipboardSortOption, false);
-			this.FillSortOptions (this.cmbSortHistory, VD.Core.Settings.ApplicationSettings.Instance.HistorySortOption, false);
-			this.FillSortOptions (this.cmbSortDownloads, VD.Core.Settings.ApplicationSettings.Instance.DownloadSortOption, false);
+			this.FillSortOptions (this.cmbSortOptionsClipboard, VD.Core.Settings.ApplicationSettings.Instance.ClipboardSortOption.ToSortOption (), false);
+			this.FillSortOptions (this.cmbSortHistory, VD.Core.Settings.ApplicationSettings.Instance.HistorySortOption.ToSortOption (), false);
+			this.FillSortOptions (this.cmbSortDownloads, VD.Core.Settings.ApplicationSettings.Instance.DownloadSortOption.ToSortOption (), false);
 			this.FillSortOptions (this.cmbSortFeeds, VD.Core.Settings.ApplicationSettings.Instance.FeedsSortOption, false);
 			this.FillFeedsSubsribeOptions ();
 

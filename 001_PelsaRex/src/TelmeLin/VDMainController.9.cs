@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using VD.Core.Clipboard;
-using VD.Core.Converter;
 using VD.Core.Enums;
-using VD.Core.FeedReader;
 using VD.Core.Models;
-using VD.Core.Services;
 using VD.Core.Settings;
-using VD.Core.Utils;
 using TelmeLin.Common;
 using Foundation;
 using AppKit;
@@ -789,7 +785,7 @@ namespace TelmeLin
                     break;
             }
 
-            ApplicationSettings.Instance.ClipboardSortOption = option;
+            ApplicationSettings.Instance.ClipboardSortOption = option.ToClipboardSort ();
             ApplicationSettings.Instance.Save();
             logicClipboard.Sort(option);
         }
@@ -823,7 +819,7 @@ namespace TelmeLin
                     break;
             }
 
-            ApplicationSettings.Instance.DownloadSortOption = option;
+            ApplicationSettings.Instance.DownloadSortOption = option.ToDownloadsSort ();
             ApplicationSettings.Instance.Save();
             logicDownload.Sort(option);
         }
@@ -890,7 +886,7 @@ namespace TelmeLin
                     break;
             }
 
-            ApplicationSettings.Instance.HistorySortOption = option;
+            ApplicationSettings.Instance.HistorySortOption = option.ToHistorySort ();
             ApplicationSettings.Instance.Save();
             logicHistory.Sort(option);
         }

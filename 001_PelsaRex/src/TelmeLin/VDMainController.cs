@@ -5,36 +5,22 @@ using Foundation;
 using CoreAnimation;
 using TelmeLin.Common;
 using TelmeLin.Resources;
-using TelmeLin.Configuration;
-using TelmeLin.DataProvider;
 using VD.Mac.Common;
 using VD.Core.ErrorManagement;
-using CoreImage;
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using VD.Mac.Windows;
 using VD.Core.Tasks;
 using VD.Core.Settings;
 using VD.Core;
-using SleepPreventer;
-using TelmeLin.Dialogs;
 using System.Text;
 using VD.Core.Models;
 using VD.Core.Enums;
-using TelmeLin.Dialogs.FeedAddDialog;
-using VD.Core.Providers;
-using VD.Core.Providers.Extractors;
-using VD.Core.History;
-using VD.Core.DownloadsProcessing;
-using TelmeLin.TableObjects;
-using TelmeLin.Common.ViewModels;
 using TelmeLin.TabControllers;
 using VD.Core.Broadcasts;
 using VD.Core.Localization;
 
 namespace TelmeLin
 {
-    [Register ("VDMainController")]
     public partial class VDMainController : NSViewController
     {
         #region Private Fields
@@ -1450,7 +1436,7 @@ namespace TelmeLin
             // Extraction runs off the main thread so the window stays responsive; its result is
             // handed back with BeginInvokeOnMainThread because the dialog and the download queue
             // are UI work.
-            Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 var videos = ExtractPlaylistVideos(playlistUrl);
 

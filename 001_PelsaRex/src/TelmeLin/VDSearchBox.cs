@@ -1,7 +1,6 @@
 using System;
 using AppKit;
 using VD.Mac.Common;
-using VD.Core.Themes;
 using Foundation;
 
 namespace TelmeLin

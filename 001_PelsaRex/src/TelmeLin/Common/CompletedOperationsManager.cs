@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
-using Com.VisioForge.Core.VideoCapture;
 using VD.Core.Common;
 using VD.Core.Interfaces;
 using VD.Core.Models;

@@ -10,6 +10,7 @@ namespace TelmeLin.Common {
         Home,
         Downloads,
         System,
-        AirDrop
+        AirDrop,
+        Custom
     }
 }

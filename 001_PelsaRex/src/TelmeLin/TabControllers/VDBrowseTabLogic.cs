@@ -8,23 +8,16 @@ using System.Threading.Tasks;
 using VD.Core.Localization;
 using System.Resources;
 using System.Net;
-using VD.Core.Domain;
 using VD.Core.Video;
-using VD.Core.Archive;
 using System.Linq;
 using VD.Core.Settings;
 using VD.Core.Common;
 using VD.Core.Clipboard;
-using VD.Core.Metrics;
 using VD.Core.Models;
 using VD.Core.Video.Resolvers;
-using VD.Core.Settings.Api;
-using VD.Core.Settings.Api.Models;
 using VD.Core.Helpers;
-using VD.Core.Cookies;
 
 using TelmeLin.Common;
-using TelmeLin.Youtube;
 using CoreGraphics;
 
 namespace TelmeLin.TabControllers

@@ -380,7 +380,7 @@ namespace TelmeLin.TabControllers
 				DownloadSelected = null;
 				SimpleDownloadDatasource.Data.Clear();
 				SimpleDownloadDatasource.Data = data;
-				Sort(ApplicationSettings.Instance.DownloadSortOption);
+				Sort(ApplicationSettings.Instance.DownloadSortOption.ToSortOption());
 			}
 			else
 			{
@@ -390,7 +390,7 @@ namespace TelmeLin.TabControllers
 				DownloadSelected = null;
 				DownloadDatasource.Data.Clear();
 				DownloadDatasource.Data = data;
-				Sort(ApplicationSettings.Instance.DownloadSortOption);
+				Sort(ApplicationSettings.Instance.DownloadSortOption.ToSortOption());
 			}
 		}
 		public void FilterDownloads()
@@ -511,7 +511,7 @@ namespace TelmeLin.TabControllers
 			{
 				if (unfilteredData.FirstOrDefault(d => d.SpecifiedTargetFile == task.FileName) == null)
 				{
-					DownloadModel completed = new DownloadModel() { OriginalCompletedTask = task, Title = task.Name, ThumbnailUrl = task.Thumbnail, DurationFormatted = task.VideoLength, TaskDateTime = task.CompletionTime, FileSize = task.Size };
+					DownloadModel completed = new DownloadModel() { OriginalCompletedTask = task, Title = task.Caption, ThumbnailUrl = task.Thumbnail, DurationFormatted = task.VideoLength, TaskDateTime = task.CompletionTime, FileSize = task.Size };
 					if (File.Exists(task.FileName))
 						completed.FileSize = new FileInfo(task.FileName).Length;
 					unfilteredData.Add(completed);
@@ -519,7 +519,7 @@ namespace TelmeLin.TabControllers
 						DownloadDatasource.Data.Add(completed);				
 				}
 			}
-			Sort(ApplicationSettings.Instance.DownloadSortOption);
+			Sort(ApplicationSettings.Instance.DownloadSortOption.ToSortOption());
 		}
 		/// <summary>
 		/// Added items are handled before removed ones, and only one of the two sets is processed
@@ -650,7 +650,7 @@ namespace TelmeLin.TabControllers
 		DownloadModel GetDownloadModelForConversionTask(ConversionTask task)
 		{
 			DownloadModel download = new DownloadModel() { OriginalConversionTask = task, Title = task.Caption, Thumbnail = NSWorkspace.SharedWorkspace.IconForFile(task.OriginalFile), Status = task.StatusFormatted, FileSize = task.OriginalFileSize, PercentageReady = 0, DurationFormatted = task.DurationFormatted };
-			if (task.Status == VD.Core.Enums.TaskStatus.InProgress)
+			if (task.Status == VD.Core.Enums.TaskStatus.Preparing)
 				download.Status = LocExtension.GetString("PleaseWait");
 			else if (task.Status == VD.Core.Enums.TaskStatus.Scheduled)
 			{
@@ -786,7 +786,7 @@ namespace TelmeLin.TabControllers
 			download.Title = string.IsNullOrEmpty(dt.Caption) ? LocExtension.GetString("ScheduledForAction") : dt.Caption;
 			download.PlaylistName = dt.PlaylistTitle;
 			download.ThumbnailUrl = dt.ThumbnailUrl;
-			if (dt.Status == VD.Core.Enums.TaskStatus.InProgress)
+			if (dt.Status == VD.Core.Enums.TaskStatus.Preparing)
 				download.Status = LocExtension.GetString("PleaseWait");
 			else if (dt.Status == VD.Core.Enums.TaskStatus.Scheduled)
 			{
@@ -840,9 +840,9 @@ namespace TelmeLin.TabControllers
 						else if (download.TableController != null)
 							download.PauseResumeImage = (download.TableController.Selected) ? NSImage.ImageNamed("d_play_white") : NSImage.ImageNamed("d_play_blue");
 						download.PauseResumeTooltip = LocExtension.GetString("Resume");
-						// Only paused or stopped tasks can really be resumed; for any other
+						// Only paused tasks can really be resumed; for any other
 						// non-downloading state the same button means download again.
-						if (t.Status != VD.Core.Enums.TaskStatus.Paused && t.Status != VD.Core.Enums.TaskStatus.Stopped)
+						if (t.Status != VD.Core.Enums.TaskStatus.Paused)
 							download.PauseResumeTooltip = LocExtension.GetString("DownloadAgain");
 						download.CancelRemoveTooltip = LocExtension.GetString("Delete");
 					}
@@ -938,8 +938,8 @@ namespace TelmeLin.TabControllers
 			else
 			{
 				List<DownloadTask> tasks = new List<DownloadTask>();
-				tasks.AddRange(task.Children.Where(t => t.Status != VD.Core.Enums.TaskStatus.Cancelled && t.Status != VD.Core.Enums.TaskStatus.Stopped).ToList());
-				if (task.Status != VD.Core.Enums.TaskStatus.Cancelled && task.Status != VD.Core.Enums.TaskStatus.Stopped)
+				tasks.AddRange(task.Children.Where(t => t.Status != VD.Core.Enums.TaskStatus.Cancelled).ToList());
+				if (task.Status != VD.Core.Enums.TaskStatus.Cancelled)
 					tasks.Add(task);
 				
 				List<DownloadTask> completedTasks = new List<DownloadTask>();

@@ -9,15 +9,12 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AppKit;
 using CoreGraphics;
-using DTTabbar;
 using Foundation;
 using VD.Core;
 using VD.Core.Cache;
-using VD.Core.CrossThreadDispatcher;
 using VD.Core.ErrorManagement;
 using VD.Core.Feeds;
 using VD.Core.Localization;
-using VD.Core.Logging.Classes;
 using VD.Core.Models;
 using VD.Core.Settings;
 using VD.Core.YouTubeAPIv3;
@@ -27,12 +24,8 @@ using TelmeLin.Common;
 using TelmeLin.ViewControllers.History;
 using VD.Core.Enums;
 using VD.Core.Helpers;
-using VD.Core.Presets;
 using VD.Core.TalviNia;
-using VD.Mac.TableViews.VDList;
-using TelmeLin.Tasks;
 using TelmeLin.ViewControllers;
-using TelmeLin.ViewControllers.VDList;
 using VD.Core.Tasks;
 
 namespace TelmeLin.TabControllers
@@ -200,7 +193,7 @@ namespace TelmeLin.TabControllers
             HistoryItemsDataSource.Data.Clear();
             HistoryItemsDataSource.Data = data;
 
-            Sort(ApplicationSettings.Instance.HistorySortOption);
+            Sort(ApplicationSettings.Instance.HistorySortOption.ToSortOption());
         }
 
         public VDHistoryTabLogic(VDMainController controller, NSCollectionView list, NSCollectionView listTable)
@@ -224,7 +217,7 @@ namespace TelmeLin.TabControllers
             mainController.SetStatusActivity(4, true);
             // The first page loads off the main thread. Filtering, the empty message and the
             // status bar are applied on the main thread once it finishes.
-            Task.Run(() => { LoadInitialData(); }).ContinueWith((obj) =>
+            System.Threading.Tasks.Task.Run(() => { LoadInitialData(); }).ContinueWith((obj) =>
             {
                 mainController.InvokeOnMainThread(() =>
                 {
@@ -538,7 +531,7 @@ namespace TelmeLin.TabControllers
                 keywords = "UU" + StringHelper.JustAfter(keywords, "UC");
             }
 
-            var tasks = new List<Task>();
+            var tasks = new List<System.Threading.Tasks.Task>();
 
             // A fresh search clears the list and resets the paging offset and token. A
             // continuation keeps them so the next page follows on.
@@ -557,14 +550,14 @@ namespace TelmeLin.TabControllers
 
             // PerformSearch runs off the main thread and sends its own UI updates to the main
             // thread.
-            var localTask = new Task(() =>
+            var localTask = new System.Threading.Tasks.Task(() =>
             {
                 PerformSearch(ExpandedGroup, keywords, doContinue);
             });
             localTask.Start();
             tasks.Add(localTask);
 
-            Task.WhenAll(tasks).ContinueWith((obj) =>
+            System.Threading.Tasks.Task.WhenAll(tasks).ContinueWith((obj) =>
             {
                 mainController.BeginInvokeOnMainThread(() =>
                 {
@@ -672,7 +665,7 @@ namespace TelmeLin.TabControllers
             {
                 if (!doContinue)
                 {
-                    Sort(ApplicationSettings.Instance.HistorySortOption);
+                    Sort(ApplicationSettings.Instance.HistorySortOption.ToSortOption());
                 }
                 else
                 {
@@ -825,7 +818,7 @@ namespace TelmeLin.TabControllers
 
                 if (ExpandedGroup == null)
                 {
-                    Task.Run(() => { LoadInitialData(true); }).ContinueWith((obj) =>
+                    System.Threading.Tasks.Task.Run(() => { LoadInitialData(true); }).ContinueWith((obj) =>
                 {
                     mainController.InvokeOnMainThread(() =>
                     {
@@ -862,7 +855,7 @@ namespace TelmeLin.TabControllers
 
                 if (ExpandedGroup == null)
                 {
-                    Task.Run(() => { LoadInitialData(true); }).ContinueWith((obj) =>
+                    System.Threading.Tasks.Task.Run(() => { LoadInitialData(true); }).ContinueWith((obj) =>
                     {
                         mainController.InvokeOnMainThread(() =>
                         {
@@ -974,7 +967,7 @@ namespace TelmeLin.TabControllers
                 {
                     // The add is posted to the main thread, so the data source is only changed
                     // there.
-                    Task.Run(() =>
+                    System.Threading.Tasks.Task.Run(() =>
                     {
                         mainController.BeginInvokeOnMainThread(() =>
                         {

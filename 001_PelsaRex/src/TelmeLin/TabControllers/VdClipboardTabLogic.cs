@@ -121,7 +121,7 @@ namespace TelmeLin.TabControllers
 
 			}).ContinueWith(_ =>
 			{
-				mainController.SetStatusActivity(EventHandler.Clipboard);
+				mainController.SetStatusActivity(6, false);
 				mainController.StatusClipboard = SetStatusBar();
 				mainController.NotifyClipboardItems(ClipsDatasource.Data.Count);
 			});
@@ -780,7 +780,7 @@ namespace TelmeLin.TabControllers
 
 						feedUrl = item.IsPlaylist
 							? YouTubeAPIv3.GetPlayListUrl(item.GroupId, 50, false, string.Empty)
-							: YouTubeAPIv3.GetPlayListUrl(id, 50, false, string.Empty, idChannel: id);
+							: YouTubeAPIv3.GetPlayListUrl(id, 50, false, string.Empty, channelID: id);
 
 						// An empty YouTube feed URL stops the whole batch, including groups
 						// already collected.
@@ -891,7 +891,7 @@ namespace TelmeLin.TabControllers
 
 		void StartSearch(SearchResultModel model, bool doContinue = false)
 		{
-			mainController.SetStatusActivity(EventHandler.Clipboard, true);
+			mainController.SetStatusActivity(6, true);
 
 			var keywords = model.GroupId;
 			// For channels, an ID starting with "UC" is rewritten to start with "UU" before the
@@ -925,7 +925,7 @@ namespace TelmeLin.TabControllers
 			{
 				mainController.BeginInvokeOnMainThread(() =>
 				{
-					mainController.SetStatusActivity(EventHandler.Clipboard);
+					mainController.SetStatusActivity(6, false);
 					mainController.SetExpandedLayoutClipboard(ExpandedLayout.Expanded);
 				});
 			});
@@ -1073,7 +1073,7 @@ namespace TelmeLin.TabControllers
 				{
 					// The first page is sorted using the saved setting. Later pages are appended
 					// without re-sorting.
-					Sort(ApplicationSettings.Instance.ClipboardSortOption);
+					Sort(ApplicationSettings.Instance.ClipboardSortOption.ToSortOption());
 				}
 				else
 				{
@@ -1116,7 +1116,7 @@ namespace TelmeLin.TabControllers
 		{
 			mainController.BeginInvokeOnMainThread(() =>
 			{
-				mainController.SetStatusActivity(EventHandler.Clipboard, true);
+				mainController.SetStatusActivity(6, true);
 				mainController.StatusClipboard = SetStatusBar(true);
 				mainController.ClipboardEmptyMessage.Hidden = unfilteredData.Count > 0;
 				mainController.NotifyClipboardItems(unfilteredData.Count);
@@ -1172,7 +1172,7 @@ namespace TelmeLin.TabControllers
 			{
 				if (!doContinue)
 				{
-					Sort(ApplicationSettings.Instance.ClipboardSortOption);
+					Sort(ApplicationSettings.Instance.ClipboardSortOption.ToSortOption());
 				}
 				else
 				{
@@ -1181,7 +1181,7 @@ namespace TelmeLin.TabControllers
 					mainController.NotifyClipboardItems(unfilteredData.Count);
 				}
 
-				mainController.SetStatusActivity(EventHandler.Clipboard);
+				mainController.SetStatusActivity(6, false);
 			});
 		}
 		
@@ -1208,7 +1208,7 @@ namespace TelmeLin.TabControllers
 					{
 						mainController.InvokeOnMainThread(() =>
 						{
-							mainController.SetStatusActivity(EventHandler.Clipboard);
+							mainController.SetStatusActivity(6, false);
 							mainController.StatusClipboard = SetStatusBar();
 						});
 					});
@@ -1247,7 +1247,7 @@ namespace TelmeLin.TabControllers
 					{
 						mainController.InvokeOnMainThread(() =>
 						{
-							mainController.SetStatusActivity(EventHandler.Clipboard);
+							mainController.SetStatusActivity(6, false);
 							mainController.StatusClipboard = SetStatusBar();
 						});
 					});
@@ -1300,7 +1300,7 @@ namespace TelmeLin.TabControllers
 			// instance is emptied too.
 			ClipsDatasource.Data.Clear();
 			ClipsDatasource.Data = data;
-			Sort(ApplicationSettings.Instance.ClipboardSortOption);
+			Sort(ApplicationSettings.Instance.ClipboardSortOption.ToSortOption());
 		}
 
 		public void SearchByKeywords()

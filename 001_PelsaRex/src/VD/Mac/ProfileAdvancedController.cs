@@ -2,6 +2,7 @@ namespace VD.Mac
 {
     using AppKit;
     using CoreGraphics;
+    using Foundation;
     using System;
     using System.Drawing;
     using System.Linq;

@@ -7,9 +7,7 @@ namespace VD.Mac{
 	using Foundation;
 	
 	using VD.Core;
-	using VD.Core.Converters;
 	using VD.Core.Localization;
-	using VD.Core.Glue.Linkers;
 
 	[Register ("VDSettingsWindow")]
 	public partial class VDSettingsWindow : NSWindowController

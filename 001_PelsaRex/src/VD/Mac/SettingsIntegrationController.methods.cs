@@ -4,7 +4,6 @@ using Foundation;
 using AppKit;
 using TelmeLin.Common;
 using VD.Core.Enums;
-using VD.Core.Extensions;
 using VD.Core.Localization;
 using VD.Core.Settings;
 using VD.Core.Helpers;

@@ -5,7 +5,6 @@ using AppKit;
 using Foundation;
 using VD.Core.Localization;
 using VD.Core.Settings;
-using VD.Core.Tools.Other;
 
 namespace VD.Mac
 {

@@ -5,7 +5,6 @@ using AppKit;
 using CoreGraphics;
 using System.Collections.Generic;
 using System.Linq;
-using TelmeLin.ViewControllers.Library;
 using VD.Mac.Common;
 
 namespace VD.Mac

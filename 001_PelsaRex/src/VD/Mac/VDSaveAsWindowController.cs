@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using AppKit;
 using CoreGraphics;
 using VD.Core.Common;
-using VD.Core.Converter;
 using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Models;
@@ -13,7 +12,6 @@ using VD.Mac.Common;
 using VD.Mac.SubclassedControls;
 using TelmeLin;
 using TelmeLin.Common;
-using TelmeLin.Models;
 
 namespace VD.Mac
 {

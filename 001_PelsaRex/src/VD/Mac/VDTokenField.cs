@@ -2,7 +2,6 @@ using System;
 
 using Foundation;
 using AppKit;
-using TelmeLin.ViewControllers.Library;
 
 namespace VD.Mac
 {

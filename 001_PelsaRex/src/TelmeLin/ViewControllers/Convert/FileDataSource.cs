@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AppKit;
 using Foundation;
 using System.IO;
-using TelmeLin.Common.MediaChecker;
 using TelmeLin.Common;
 using CoreAnimation;
 

@@ -4,8 +4,6 @@ using Foundation;
 using AppKit;
 using ObjCRuntime;
 using TelmeLin.Common;
-using VD.Core.Converters;
-using VD.Core.FormatsResolvers;
 
 namespace TelmeLin.ViewControllers.Convert
 {

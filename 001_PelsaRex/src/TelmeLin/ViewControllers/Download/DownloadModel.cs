@@ -3,7 +3,6 @@ using AppKit;
 using Foundation;
 using VD.Core.Enums;
 using VD.Core.Localization;
-using VD.Core.Structs;
 using VD.Core.Tasks;
 using VD.Mac.CollectionViews.Download;
 using VD.Mac.TableViews.Download;
@@ -139,11 +138,11 @@ namespace TelmeLin.ViewControllers.Download
         public bool IsTaskCanceled {
             get {
                 if (OriginalTask != null)
-                    return OriginalTask.Status == TaskStatus.Canceled || OriginalTask.Status == TaskStatus.Removed;
+                    return OriginalTask.Status == TaskStatus.Canceled;
                 else if (OriginalConversionTask != null)
-                    return OriginalConversionTask.Status == TaskStatus.Canceled || OriginalConversionTask.Status == TaskStatus.Removed;
+                    return OriginalConversionTask.Status == TaskStatus.Canceled;
                 else if (OriginalMergeTask != null)
-                    return OriginalMergeTask.Status == TaskStatus.Canceled || OriginalMergeTask.Status == TaskStatus.Removed;
+                    return OriginalMergeTask.Status == TaskStatus.Canceled;
                 else
                     return false;
             }
@@ -170,30 +169,26 @@ namespace TelmeLin.ViewControllers.Download
         public bool IsTaskActive {
             get {
                 // Conversion tasks count fewer states as active than download and merge tasks.
-                // Processing, waiting and verifying are not active for them.
+                // Preparing and waiting for a connection are not active for them.
                 if (OriginalTask != null)
                     return OriginalTask.Status == TaskStatus.Ready
                         || OriginalTask.Status == TaskStatus.Downloading
-                        || OriginalTask.Status == TaskStatus.Seeding
+                        || OriginalTask.Status == TaskStatus.Preparing
                         || OriginalTask.Status == TaskStatus.Processing
                         || OriginalTask.Status == TaskStatus.Active
-                        || OriginalTask.Status == TaskStatus.WaitingForConnection
-                        || OriginalTask.Status == TaskStatus.WaitingOthers
-                        || OriginalTask.Status == TaskStatus.Verifying;
+                        || OriginalTask.Status == TaskStatus.WaitingForConnection;
                 else if (OriginalConversionTask != null)
                     return OriginalConversionTask.Status == TaskStatus.Downloading
-                        || OriginalConversionTask.Status == TaskStatus.Seeding
+                        || OriginalConversionTask.Status == TaskStatus.Converting
                         || OriginalConversionTask.Status == TaskStatus.Ready
                         || OriginalConversionTask.Status == TaskStatus.Active;
                 else if (OriginalMergeTask != null)
                     return OriginalMergeTask.Status == TaskStatus.Ready
                         || OriginalMergeTask.Status == TaskStatus.Downloading
-                        || OriginalMergeTask.Status == TaskStatus.Seeding
+                        || OriginalMergeTask.Status == TaskStatus.Preparing
                         || OriginalMergeTask.Status == TaskStatus.Processing
                         || OriginalMergeTask.Status == TaskStatus.Active
-                        || OriginalMergeTask.Status == TaskStatus.WaitingForConnection
-                        || OriginalMergeTask.Status == TaskStatus.WaitingOthers
-                        || OriginalMergeTask.Status == TaskStatus.Verifying;
+                        || OriginalMergeTask.Status == TaskStatus.WaitingForConnection;
                 else
                     return false;
             }

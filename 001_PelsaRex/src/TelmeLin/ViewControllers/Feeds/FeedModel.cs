@@ -494,7 +494,7 @@ namespace TelmeLin.ViewControllers.Feeds
 		[Export("NumberOfResults")]
 		public nint NumberOfResults
 		{
-			get {return ((NSArray)this.results).Count;}
+			get {return (nint)((NSArray)this.results).Count;}
 		}
 
 		[Export("addObject:")]

@@ -7,14 +7,8 @@ namespace TelmeLin.ViewControllers.History
     using CoreAnimation;
     using CoreGraphics;
     using Foundation;
-    using VD.Core.Entities;
     using VD.Core.Localization;
-    using VD.Core.Services.ServiceWrapper;
     using TelmeLin.Common;
-    using TelmeLin.Common.Status;
-    using TelmeLin.Controls;
-    using TelmeLin.ViewDelegates.History;
-    using TelmeLin.Views.History;
 
     [Register("HistoryItemController")]
     public class HistoryItemController : NSCollectionViewItem

@@ -6,10 +6,6 @@ using TelmeLin.Common;
 using VD.Core.Common;
 using VD.Core.Models;
 using VD.Core.Localization;
-using VD.Core.Services;
-using VD.Core.VideoHost;
-using VD.Core.TalviNia.Utils;
-using VD.Core.TalviNia.Players;
 
 namespace TelmeLin.ViewControllers.LogMessages
 {

@@ -7,10 +7,6 @@ using VD.Core.Common;
 using VD.Core.Models;
 using VD.Core.Localization;
 using System.Linq;
-using VD.Core.Services;
-using VD.Core.VideoHost;
-using VD.Core.TalviNia.Utils;
-using VD.Core.TalviNia.Players;
 
 namespace TelmeLin.ViewControllers.Search
 {

@@ -1,19 +1,13 @@
 using AppKit;
 using Foundation;
-using VD.Core.Data;
 using TelmeLin.ViewControllers.Search;
-using VD.Mac.CollectionViews.Search;
 using System.Linq;
 using System.Collections.Generic;
 using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.TalviNia;
-using VD.Core.TalviNia.APIs;
-using VD.Core.TalviNia.Players;
-using VD.Core.Services;
 using VD.Core.Common;
 using System;
-using VD.Core.TalviNia.Utils;
 using TelmeLin.TabControllers;
 
 namespace TelmeLin.ViewControllers.Search

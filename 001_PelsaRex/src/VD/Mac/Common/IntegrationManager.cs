@@ -8,13 +8,10 @@ using VD.Core.Broadcasts;
 using VD.Core.Helpers;
 using VD.Core.Interfaces;
 using VD.Core.Models;
-using VD.Core.Extensions;
 using VD.Core.Messages;
 using VD.Core.Common;
-using VD.Mac.ProcessExtensions;
 using TelmeLin;
 using TelmeLin.Common;
-using TelmeLin.Resources;
 
 namespace VD.Mac.Common
 {

@@ -3,7 +3,6 @@ using VD.Core.Broadcasts;
 using VD.Core.FunctionalityManagement;
 using Foundation;
 using VD.Core.Common;
-using TelmeLin.Common;
 
 namespace VD.Mac.Common
 {

@@ -17,6 +17,21 @@ namespace VD.Core.Enums
         Canceling,
         Canceled,
         Ended,
-        EndedWithError
+        EndedWithError,
+
+        // Other names of the same states, as the Mac app's files call them.
+        Waiting = NeedToPrepare,
+        Queued = NeedToPrepare,
+        Ready = Prepared,
+        WaitingForConnection = WaitingForReconnect,
+        Running = Downloading,
+        Working = Downloading,
+        Active = Downloading,
+        Processing = Converting,
+        Cancelled = Canceled,
+        Completed = Ended,
+        Success = Ended,
+        Error = EndedWithError,
+        Failed = EndedWithError
     }
 }

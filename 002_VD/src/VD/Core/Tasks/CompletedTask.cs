@@ -26,7 +26,7 @@ namespace VD.Core.Tasks
 
         public string Thumbnail { get; set; }
 
-        public string[] PreviewImages { get; set; }
+        public List<byte[]> PreviewImages { get; set; } = new List<byte[]>();
 
         public bool DoNotRecreatePreviews { get; set; }
 

@@ -4,23 +4,15 @@ using AppKit;
 using CoreGraphics;
 using WebKit;
 using VD.Core.Models;
-using VD.Core.downloader;
-using VD.Core.support;
 using VD.Core.Common;
 using VD.Mac.CollectionViews.Download;
-using VD.Mac.ProcessExtensions;
 using VD.Mac.CollectionViews.SavePlaylistVideo;
 using VD.Mac.TableViews;
-using VD.Autoupdater.Interfaces;
-using VD.Autoupdater.Helpers;
-using TelmeLin.Resources;
 using VD.Mac.TableViews.Convert;
 using TelmeLin.ViewControllers.Convert;
-using VD.Core.Extensions;
 using TelmeLin.Common;
 using VD.Core.Helpers;
 using System.Runtime.CompilerServices;
-using VD.Core.compiler;
 
 namespace VD.Mac.CollectionViews.Download
 {

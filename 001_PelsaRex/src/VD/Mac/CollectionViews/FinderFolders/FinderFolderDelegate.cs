@@ -1,6 +1,5 @@
 using AppKit;
 using Foundation;
-using VD.GUI.Components.AVDController;
 
 namespace VD.Mac.CollectionViews.FinderFolders
 {

@@ -1,5 +1,4 @@
 using AppKit;
-using VD.GUI.Components.AVDController;
 
 
 namespace VD.Mac.CollectionViews.Tags

@@ -3,7 +3,6 @@ using System.Linq;
 using AppKit;
 using Foundation;
 using TelmeLin.Common;
-using TelmeLin.ViewControllers.Downloads;
 using VD.Core.Models;
 using CoreGraphics;
 

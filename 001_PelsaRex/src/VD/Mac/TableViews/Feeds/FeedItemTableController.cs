@@ -7,7 +7,6 @@ using VD.Mac.TableViews.Feeds;
 using TelmeLin.Common;
 
 using CoreGraphics;
-using TelmeLin.ViewControllers.Downloads;
 
 namespace VD.Mac.TableViews.Feeds
 {

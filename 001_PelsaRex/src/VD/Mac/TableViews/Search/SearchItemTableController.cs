@@ -5,13 +5,9 @@ using System;
 using System.Linq;
 using CoreGraphics;
 using VD.Core.Localization;
-using VD.Core.Api.Model;
 using TelmeLin.Common;
-using TelmeLin.Widgets;
-using TelmeLin.AppStore;
 using TelmeLin.ViewControllers.Search;
 using TelmeLin.CollectionViews.Clipboard;
-using VD.Core.Api;
 
 namespace VD.Mac.TableViews.Search
 {

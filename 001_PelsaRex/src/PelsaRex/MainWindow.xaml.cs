@@ -32,15 +32,15 @@ using VD.Core.Broadcasts;
 using VD.Core.Cache;
 using VD.Core.Clipboard;
 using VD.Core.Common;
-using VD.Core.Common.NativeImplementation;
+using static VD.Core.Common.NativeImplementation;
 using VD.Core.ErrorManagement;
 using VD.Core.Feeds;
 using VD.Core.Helpers;
 using VD.Core.Interfaces;
+using VD.Core.FunctionalityManagement;
 using VD.Core.Localization;
 using VD.Core.Messages;
 using VD.Core.Settings;
-using VD.Core.Sound;
 using VD.Core.Tasks;
 using VD.Core.Video;
 using VD.Core.Video.Resolvers;
@@ -296,7 +296,7 @@ namespace PelsaRex
         }
 
         public async Task<DialogResult> ShowConfirmationMessage(string msg, Action<MessageWindowViewModel> positiveActionHandler,
-            Action<MessageWindowViewModel> negativeActionHandler, bool hasAbilityToDisableNotifications = true,
+            Action<MessageWindowViewModel> negativeActionHandler = null, bool hasAbilityToDisableNotifications = true,
             string okCaption = null, string cancelCaption = null, string optionCaption = null, string option2Caption = null)
         {
             // MetroWindow shows one dialog at a time, so any open custom dialog is hidden before
@@ -363,7 +363,7 @@ namespace PelsaRex
         /// Returns as soon as the dialog is shown, without waiting for OK. Use
         /// ShowNotificationMessageSync when the result is needed.
         /// </summary>
-        public async Task ShowNotificationMessage(string msg, Action<MessageWindowViewModel> positiveActionHandler, string okCaption = null)
+        public async Task ShowNotificationMessage(string msg, Action<MessageWindowViewModel> positiveActionHandler = null, string okCaption = null)
         {
             BaseCustomDialog currentDialog = await DialogManager.GetCurrentDialogAsync<BaseCustomDialog>(this);
             if (currentDialog != null)
@@ -519,10 +519,10 @@ namespace PelsaRex
                         true, LocExtension.GetString("OptionYes"),
                         LocExtension.GetString("OptionNo"), LocExtension.GetString("Cancel"));
 
-                    if (dialogRes == DialogResult.Positive || dialogRes == DialogResult.PositiveDontShowAgain)
+                    if (dialogRes == PelsaRex.UI.Windows.DialogResult.Positive || dialogRes == PelsaRex.UI.Windows.DialogResult.PositiveDontShowAgain)
                     {
                         //exit
-                        if (dialogRes == DialogResult.PositiveDontShowAgain)
+                        if (dialogRes == PelsaRex.UI.Windows.DialogResult.PositiveDontShowAgain)
                         {
                             VD.Core.Settings.ApplicationSettings.Instance.DefaultCloseAction = ApplicationSettings.CloseActions.Quit;
                             VD.Core.Settings.ApplicationSettings.Instance.Save();
@@ -568,11 +568,11 @@ namespace PelsaRex
                     {
                         // ThirdResult is the Cancel button. It returns without minimizing, so the
                         // window stays as it was.
-                        if (dialogRes == DialogResult.ThirdResult)
+                        if (dialogRes == PelsaRex.UI.Windows.DialogResult.ThirdResult)
                             return;//user changed his mind about closing the app.
 
                         //user canceled exit, he's going to the tray
-                        if (dialogRes == DialogResult.NegativeDontShowAgain)
+                        if (dialogRes == PelsaRex.UI.Windows.DialogResult.NegativeDontShowAgain)
                         {
                             VD.Core.Settings.ApplicationSettings.Instance.DefaultCloseAction = ApplicationSettings.CloseActions.MinimizeToTray;
                             VD.Core.Settings.ApplicationSettings.Instance.Save();
@@ -921,22 +921,17 @@ namespace PelsaRex
         private void InitSoundManager()
         {
             //initialize sounds
-            var soundPath = ApplicationSettings.Instance.DownloadCompletedSound?.File;
+            var soundPath = ApplicationSettings.Instance.DownloadCompleteSound;
             SoundManager.Instance.SetDownloadCompletedSound(soundPath);
             // Each sound setting is rewritten from what SoundManager actually loaded. A missing or
             // invalid path is replaced by SoundManager's own choice.
-            ApplicationSettings.Instance.DownloadCompletedSound = new SerializableSound(SoundManager.Instance.DownloadCompletedSound);
-            soundPath =
-                ApplicationSettings.Instance.ConversionCompletedSound == null
-                    ? null
-                    : ApplicationSettings.Instance.ConversionCompletedSound.File;
+            ApplicationSettings.Instance.DownloadCompleteSound = SoundManager.Instance.DownloadCompletedSound?.File;
+            soundPath = ApplicationSettings.Instance.ConversionCompleteSound;
             SoundManager.Instance.SetConversionCompletedSound(soundPath);
-            ApplicationSettings.Instance.ConversionCompletedSound = new SerializableSound(SoundManager.Instance.ConversionCompletedSound);
-            soundPath = ApplicationSettings.Instance.ErrorOccurredSound == null
-                ? null
-                : ApplicationSettings.Instance.ErrorOccurredSound.File;
+            ApplicationSettings.Instance.ConversionCompleteSound = SoundManager.Instance.ConversionCompletedSound?.File;
+            soundPath = ApplicationSettings.Instance.ErrorSound;
             SoundManager.Instance.SetErrorOccurredSound(soundPath);
-            ApplicationSettings.Instance.ErrorOccurredSound = new SerializableSound(SoundManager.Instance.ErrorOccurredSound);
+            ApplicationSettings.Instance.ErrorSound = SoundManager.Instance.ErrorOccurredSound?.File;
         }
 
         private void InitTrayIcon()

@@ -1,3 +1,5 @@
+using PelsaRex.CrispReporting.Core;
+
 namespace PelsaRex.FreshdeskReporting
 {
     /// <summary>

@@ -8,7 +8,6 @@ using System.Windows;
 using VD.Core.Interfaces;
 using VD.Core.TalviNia;
 using PelsaRex.Properties;
-using PelsaRex.Shell;
 using WForms = System.Windows.Forms;
 using VD.Core.Enums;
 using PelsaRex.Integration.Search;

@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using VD.Core.Common;
 using VD.Core.Enums;
 using VD.Core.Helpers;
-using VD.Core.IO.Sharing;
 using VD.Core.Interfaces;
 using VD.Core.Models;
 using VD.Core.Settings;

@@ -18,6 +18,7 @@ using VD.Core.Helpers;
 using VD.Core.Interfaces;
 using VD.Core.Localization;
 using VD.Core.Models;
+using ResourceLocation = VD.Core.Models.ResourceLocation;
 using VD.Core.Settings;
 using VD.Core.Tasks;
 using VD.Core.Video;

@@ -11,11 +11,9 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using VD.Core.Localization;
 using VD.Core.Models;
-using VD.Core.Properties;
 using PelsaRex.Instrumentation;
 using PelsaRex.UI.Controls;
 using PelsaRex.UI.Helpers;
-using PelsaRex.UI.Models;
 using PelsaRex.ViewModel;
 
 namespace PelsaRex.UI

@@ -654,7 +654,7 @@ namespace PelsaRex.ViewModel
         /// AddMultipleDownloadTasks on the UI thread. Only dialog-driven calls are refused while an
         /// extraction is ongoing; calls without the dialog always proceed.
         /// </summary>
-        public async void AddPlaylistForDownload(string url, string playlistName, bool showDialog, string playlistUrl = "")
+        public async void AddPlaylistForDownload(string url, string playlistName, bool showDialog = true, string playlistUrl = "")
         {
             var videos = new List<MovieInfo>();
 

@@ -7,7 +7,6 @@ using VD.Core.Interfaces;
 using VD.Core.Localization;
 using VD.Core.Settings;
 using VD.Core.Video;
-using VD.Logging;
 using PelsaRex.Instrumentation;
 using PelsaRex.Properties;
 using PelsaRex.UI.Helpers;

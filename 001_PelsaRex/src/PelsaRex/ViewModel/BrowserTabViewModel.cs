@@ -12,16 +12,14 @@ using Microsoft.Web.WebView2.Wpf;
 using VD.Core.Cache;
 using VD.Core.Clipboard;
 using VD.Core.Conversion;
-using VD.Core.Enumerations;
 using VD.Core.FunctionalityManagement;
 using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Models;
+using ResourceLocation = VD.Core.Models.ResourceLocation;
 using VD.Core.Video;
 using VD.Core.Video.Resolvers;
-using VD.Core.Video.TalviNia;
 using PelsaRex.Instrumentation;
-using PelsaRex.Model;
 using PelsaRex.UI.Helpers;
 using GameAnalyticsSDK.Net;
 

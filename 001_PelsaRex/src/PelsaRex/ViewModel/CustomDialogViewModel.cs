@@ -1,13 +1,5 @@
-using VD.Core.BrowserIntegration.ChromeNativeMessaging;
 using VD.Core.Common;
-using VD.Core.Downloading.CommandLine;
 using VD.Core.ErrorManagement;
-using VD.Core.Video.Embedded;
-using VD.Core.Video.Extraction;
-using VD.Core.Video.Extraction.Events;
-using VD.Core.Video.Playlist.Patterns;
-using VD.Core.YouTube;
-using VD.Core.YouTube.Events;
 using PelsaRex.Instrumentation;
 using PelsaRex.UI.Helpers;
 

@@ -20,12 +20,9 @@ using VD.Core.FunctionalityManagement;
 using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Settings;
-using VD.Core.Threading;
 using PelsaRex.UI.Disk;
-using PelsaRex.Helpers;
 using PelsaRex.Instrumentation;
 using PelsaRex.UI.Helpers;
-using PelsaRex.UI.Secrets;
 using PelsaRex.UI.Windows;
 using GameAnalyticsSDK.Net;
 using VD.Core.Common;
@@ -888,7 +885,7 @@ namespace PelsaRex.ViewModel
             var ext = ConversionProfile.FileFormat ?? Path.GetExtension(selectedFile.Name);
             var targetFileName = Path.GetFileNameWithoutExtension(selectedFile.Name);
             targetFileName += "." + ext;
-            SaveVideo saveWindow = new SaveVideo(selectedFile.Name, String.Empty, (int)ts.TotalSeconds, LocExtension.GetString("LocalFile"), targetFileName, Path.GetDirectoryName(selectedFile.FullName), this.ConversionProfile, isLocalFile: true, thumbImage: thumbImage, profileName: "");
+            SaveVideo saveWindow = new SaveVideo(selectedFile.Name, String.Empty, (int)ts.TotalSeconds, LocExtension.GetString("LocalFile"), targetFileName, Path.GetDirectoryName(selectedFile.FullName), this.ConversionProfile, isOffline: true, thumbnailImage: thumbImage);
             saveWindow.SetNoPreviewVisibility(true);
 
             if (SupportedFormats.VideoExtensions.Contains("." + ConversionProfile.FileFormat.ToLower()) && SupportedFormats.VideoExtensions.Contains(Path.GetExtension(selectedFile.Name).ToLower()))

@@ -38,6 +38,7 @@ namespace PelsaRex.ViewModel
     using VD.Core.ErrorManagement;
     using VD.Core.Helpers;
     using VD.Core.Models;
+    using ResourceLocation = VD.Core.Models.ResourceLocation;
     using VD.Core.Settings;
     using VD.Core.Tasks;
     using VD.Core.Video;
@@ -46,7 +47,6 @@ namespace PelsaRex.ViewModel
     using VD.Core.Localization;
     using VD.Core.TalviNia;
     using Timer = System.Timers.Timer;
-    using PelsaRex.Instrumentation.VDNetwork;
     using System.Windows.Interactivity;
     using System.Windows.Threading;
     using VD.Core.Video.Embedded;

@@ -13,12 +13,10 @@ using Microsoft.WindowsAPICodePack.Shell;
 using VD.Core.Conversion;
 using System.Linq;
 using PelsaRex.UI.Helpers;
-using TelmeLin.Helpers;
 using System.Drawing.Imaging;
 using System.Windows.Media.Animation;
 using VD.Core.Settings;
 using VD.Core.Common;
-using VD.Core.Services.AutoUpdateSvc;
 using System.IO;
 
 namespace PelsaRex.ViewModel

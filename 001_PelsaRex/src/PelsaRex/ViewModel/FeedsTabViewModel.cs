@@ -17,7 +17,6 @@ using VD.Core.Common;
 using VD.Core.Conversion;
 using VD.Core.Enums;
 using VD.Core.ErrorManagement;
-using VD.Core.Extensions;
 using VD.Core.Feeds;
 using VD.Core.FunctionalityManagement;
 using VD.Core.Helpers;
@@ -27,7 +26,6 @@ using VD.Core.Settings;
 using VD.Core.Tasks;
 using PelsaRex.Instrumentation;
 using PelsaRex.Instrumentation.Integration;
-using PelsaRex.Instrumentation.Security;
 using PelsaRex.UI;
 using PelsaRex.UI.Controls.VistaDialogs;
 using PelsaRex.UI.Enums;
@@ -1502,7 +1500,7 @@ namespace PelsaRex.ViewModel
                     {
 
                         MarkAllVideosAsRead(feedInfo);
-                        AddPlaylistForDownload(feedInfo.Feed.OriginalUrl, feedInfo.VideoName, feedOriginalUrl: feedInfo.Feed.OriginalUrl);
+                        AddPlaylistForDownload(feedInfo.Feed.OriginalUrl, feedInfo.VideoName, playlistUrl: feedInfo.Feed.OriginalUrl);
                     }
                     else if (!feedInfo.IsGroup)
                     {
@@ -1542,7 +1540,7 @@ namespace PelsaRex.ViewModel
                             foreach (var feedItem in listOfPlaylists)
                             {
                                 MarkAllVideosAsRead(feedItem);
-                                AddPlaylistForDownload(feedItem.Feed.OriginalUrl, feedItem.VideoName, feedOriginalUrl: feedItem.Feed.OriginalUrl);
+                                AddPlaylistForDownload(feedItem.Feed.OriginalUrl, feedItem.VideoName, playlistUrl: feedItem.Feed.OriginalUrl);
                             }
 
                             if (listOfVideos.Count > 0)
@@ -1579,7 +1577,7 @@ namespace PelsaRex.ViewModel
                     foreach (var feedItem in listOfPlaylists)
                     {
                         MarkAllVideosAsRead(feedItem);
-                        AddPlaylistForDownload(feedItem.Feed.OriginalUrl, feedItem.VideoName, feedOriginalUrl: feedItem.Feed.OriginalUrl);
+                        AddPlaylistForDownload(feedItem.Feed.OriginalUrl, feedItem.VideoName, playlistUrl: feedItem.Feed.OriginalUrl);
                     }
 
                     if (listOfVideos.Count > 0)
@@ -1659,7 +1657,7 @@ namespace PelsaRex.ViewModel
                     if (feedInfo.IsPlaylist)
                     {
                         MarkAllVideosAsRead(feedInfo);
-                        AddPlaylistForDownload(feedInfo.Feed.OriginalUrl, feedInfo.VideoName, false, feedOriginalUrl: feedInfo.Feed.OriginalUrl);
+                        AddPlaylistForDownload(feedInfo.Feed.OriginalUrl, feedInfo.VideoName, false, playlistUrl: feedInfo.Feed.OriginalUrl);
                     }
                     else if (!feedInfo.IsGroup)
                     {

@@ -24,17 +24,15 @@ using VD.Core.FunctionalityManagement;
 using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Models;
-using VD.Core.Security.Util;
+using ResourceLocation = VD.Core.Models.ResourceLocation;
 using VD.Core.Settings;
 using VD.Core.Tasks;
-using VD.Core.Util;
 using VD.Core.Video;
 using VD.Core.YouTubeAPIv3;
 using PelsaRex.Instrumentation;
 using PelsaRex.Instrumentation.Integration;
 using static PelsaRex.Licensing.LicenseFactory;
 using PelsaRex.UI;
-using PelsaRex.UI.CustomDialogs;
 using PelsaRex.UI.Enums;
 using PelsaRex.UI.Helpers;
 using PelsaRex.UI.Windows;
@@ -313,7 +311,7 @@ namespace PelsaRex.ViewModel
                     // thread. Any failure is ignored.
                     try
                     {
-                        MainAppWindow.Invoke(() => { MainAppWindow.ResizeMode = _searchVM.IsActive ? ResizeMode.NoResize : ResizeMode.CanResize; });
+                        MainAppWindow.Dispatcher.Invoke(() => { MainAppWindow.ResizeMode = _searchVM.IsActive ? ResizeMode.NoResize : ResizeMode.CanResize; });
                     }
                     catch
                     {
@@ -1015,7 +1013,7 @@ namespace PelsaRex.ViewModel
                             if (FunctionalityManagementCore.Instance.Version == ApplicationVersion.Free &&
                                 !FunctionalityManagementCore.Instance.DowngradeMessageShown)
                             {
-                                var dResult = await UIHelper.ShowPlusFeaturesWarning(VD.Core.Enums.PlusFeatureWarnings.DowngradeMessageAppVersion);
+                                var dResult = await UIHelper.ShowPlusFeaturesWarning(VD.Core.Enums.PlusFeatureWarnings.DowngradeMessageAppVersion, vm => { }, vm => { });
 
                                 if (dResult == PelsaRex.UI.Windows.DialogResult.Positive)
                                 {

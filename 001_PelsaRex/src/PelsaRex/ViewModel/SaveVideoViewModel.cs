@@ -16,6 +16,7 @@ using VD.Core.Conversion;
 using VD.Core.Enums;
 using VD.Core.Helpers;
 using VD.Core.Interfaces;
+using VD.Core.FunctionalityManagement;
 using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.Settings;
@@ -1090,7 +1091,7 @@ namespace PelsaRex.ViewModel
                         .Reverse().Take(10).ToList();
                     lastLocations.Reverse();
                     ApplicationSettings.Instance.FavoriteAudioDiskLocations.Clear();
-                    ApplicationSettings.Instance.FavoriteAudioDiskLocations.Add(lastLocations);
+                    lastLocations.ForEach(ApplicationSettings.Instance.FavoriteAudioDiskLocations.Add);
                 }
             }
             else
@@ -1111,7 +1112,7 @@ namespace PelsaRex.ViewModel
                         .Reverse().Take(10).ToList();
                     lastLocations.Reverse();
                     ApplicationSettings.Instance.FavoriteDiskLocations.Clear();
-                    ApplicationSettings.Instance.FavoriteDiskLocations.Add(lastLocations);
+                    lastLocations.ForEach(ApplicationSettings.Instance.FavoriteDiskLocations.Add);
                 }
             }
             ApplicationSettings.Instance.Save();
@@ -1137,7 +1138,7 @@ namespace PelsaRex.ViewModel
                 }
                 var httpHelper = new HttpHelper();
                 Stream stream = null;
-                RemoteFileInfo rfi = httpHelper.GetRemoteResource(ManuallySelectedMirror, ref stream, false);
+                RemoteFileInfo rfi = httpHelper.GetRemoteResource(ManuallySelectedMirror, out stream, false);
                 if (rfi != null && rfi.FileSize > 0)
                 {
                     freeSpace = Utils.GetTotalFreeSpace(driveLetter);

@@ -19,15 +19,13 @@ using System.Windows.Media;
 
 using VD.Core;
 using VD.Core.Common;
-using VD.Core.Common.NativeImplementation;
+using static VD.Core.Common.NativeImplementation;
 using VD.Core.Conversion;
-using VD.Core.Dwonloader;
 using VD.Core.Enums;
 using VD.Core.ErrorManagement;
 using VD.Core.Feeds;
 using VD.Core.FunctionalityManagement;
 using VD.Core.Helpers;
-using VD.Core.History;
 using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.Settings;
@@ -44,7 +42,6 @@ using PelsaRex.UI.Converters;
 using PelsaRex.UI.Helpers;
 using PelsaRex.UI.VideoConversion;
 using PelsaRex.UI.Windows;
-using PelsaRex.UI.Windows.HistoryWindows;
 
 namespace PelsaRex.ViewModel
 {

@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using VD.Core.Common;
 using VD.Core.Helpers;
+using VD.Core.FunctionalityManagement;
 using VD.Core.Settings;
 using PelsaRex.CrispReporting.Core;
 using PelsaRex.FreshdeskReporting;

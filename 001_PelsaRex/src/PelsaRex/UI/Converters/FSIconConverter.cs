@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media;
 using PelsaRex.Instrumentation;
-using PelsaRex.Utils;
 using PelsaRex.UI.Disk;
 using WindowsThumbnailProvider = PelsaRex.Instrumentation.WindowsThumbnailProvider;
 

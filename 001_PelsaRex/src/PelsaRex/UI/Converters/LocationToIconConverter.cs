@@ -9,7 +9,6 @@ using VD.Core.Services;
 using VD.Core.Video;
 using PelsaRex.Instrumentation;
 using PelsaRex.UI.Controls;
-using PelsaRex.UI.Controls.Layout;
 using PelsaRex.UI.Helpers;
 
 namespace PelsaRex.UI.Converters

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
 using VD.Core.Conversion;
-using VD.Core.DAO.Sql;
 using VD.Core.Helpers;
 using VD.Core.Tasks;
 using VD.Core.Enums;

@@ -2,13 +2,8 @@ using System;
 using System.Windows;
 using MahApps.Metro.Controls;
 using VD.Core;
-using VD.Core.Converters;
-using VD.Core.Engines.License;
-using VD.Core.ErrorManagement.Loggers;
 using VD.Core.FunctionalityManagement;
-using VD.Core.Licensing.Components;
 using VD.Core.Localization;
-using VD.Local.DbManagement;
 
 namespace PelsaRex.UI.Helpers
 {

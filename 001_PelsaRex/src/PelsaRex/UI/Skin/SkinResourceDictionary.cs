@@ -42,7 +42,7 @@ namespace PelsaRex.UI.Skin
         /// </summary>
         public void UpdateSource()
         {
-            Uri resource = (App.Skin == SkinType.BlueLight) ? LightBlueSource : DarkSource;
+            Uri resource = (App.Skin == Skin.LightBlue) ? LightBlueSource : DarkSource;
 
             if (resource != null && this.Source != resource)
             {

@@ -3,7 +3,6 @@ using PelsaRex.UI.VideoConversion;
 using VD.Core.Models;
 using VD.Core.Settings;
 using VD.Core.Video;
-using VD.Core.Encoder;
 using System.Windows.Controls;
 using System.IO;
 

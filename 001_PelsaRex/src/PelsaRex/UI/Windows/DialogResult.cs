@@ -12,6 +12,17 @@ namespace PelsaRex.UI.Windows
         PositiveDontShowAgain,
         NegativeDontShowAgain,
         ThirdResultDontShowAgain,
-        FourthResultDontShowAgain
+        FourthResultDontShowAgain,
+
+        /// <summary>
+        /// The message window's names for the same results: its option buttons are the third and
+        /// fourth, and "disable notification" is "don't show again".
+        /// </summary>
+        Optional = ThirdResult,
+        Optional2 = FourthResult,
+        PositiveDisableNotification = PositiveDontShowAgain,
+        NegativeDisableNotification = NegativeDontShowAgain,
+        OptionalDisableNotification = ThirdResultDontShowAgain,
+        Optional2DisableNotification = FourthResultDontShowAgain
     }
 }

@@ -17,7 +17,6 @@ using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.Settings;
-using VD.Core.Tools;
 using PelsaRex.Instrumentation;
 using PelsaRex.UI.Controls;
 using PelsaRex.ViewModel;

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
-using TelmeLin;
-using PelsaRex.ViewModels;
 
 namespace PelsaRex.UI.Windows
 {

@@ -36,5 +36,15 @@ namespace VD.Core.Models
         public int Height { get; set; }
 
         public bool WasThisInfoSniffed { get; set; }
+
+        /// <summary>
+        /// The subtitle tracks the site offers, when the resolver found any.
+        /// </summary>
+        public List<SubtitleInfo> Subtitles { get; set; }
+
+        /// <summary>
+        /// The audio tracks the site offers, when the resolver found more than one.
+        /// </summary>
+        public List<AudioTrack> AudioTracks { get; set; }
     }
 }

@@ -593,16 +593,16 @@ public partial class App : Application, IDisposable {
 
 	public void ProcessHistoryCatcherSettings() {
 		// Returns at once when browser integration is not available.
-		if (!FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.BrowserIntegration, hideFunctionality: false)) {
+		if (!FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.BrowserIntegration, showPopup: false)) {
 			return;
 		}
 		ApplicationSettings instance = ApplicationSettings.Instance;
 		// LHDT and LNH limit the feature to three days or three uses unless HistoryCatcher is
 		// available.
-		if (instance.LHDT.HasValue && (DateTime.Now - Convert.ToDateTime(instance.LHDT)).TotalDays >= 3.0 && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.HistoryCatcher, hideFunctionality: false)) {
+		if (instance.LHDT.HasValue && (DateTime.Now - Convert.ToDateTime(instance.LHDT)).TotalDays >= 3.0 && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.HistoryCatcher, showPopup: false)) {
 			return;
 		}
-		if (instance.LNH >= 3 && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.HistoryCatcher, hideFunctionality: false)) {
+		if (instance.LNH >= 3 && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.HistoryCatcher, showPopup: false)) {
 			return;
 		}
 		if (!AppSettings.EnableHistoryCatcher) {
@@ -666,7 +666,7 @@ public partial class App : Application, IDisposable {
 		ContextMenu contextMenu = new ContextMenu();
 		// The scheduler entry is shown only when task scheduling is available; the separators and
 		// other items are always added.
-		if (FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.ScheduleTasks, hideFunctionality: false)) {
+		if (FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.ScheduleTasks, showPopup: false)) {
 			AppendMenuItem(contextMenu, "ScheduleEnable".GetString(), NotificationIconSchedulerItem_Click);
 		}
 		contextMenu.MenuItems.Add("-");

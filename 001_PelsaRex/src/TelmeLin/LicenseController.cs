@@ -14,6 +14,7 @@ using VD.Core.Models;
 using VD.Core.Settings;
 using TelmeLin.Common;
 using TelmeLin.Licensing;
+using wyDay.TurboActivate;
 
 namespace TelmeLin
 {
@@ -193,7 +194,7 @@ namespace TelmeLin
                 {
                     // CheckAndSavePKey returning false is turned into InvalidProductKeyException
                     // so it reaches the same alert path as other TurboActivate errors.
-                    if (LicenseHelper.TurboActivate.CheckAndSavePKey(productKey, TA_Flags.TA_USER))
+                    if (LicenseHelper.TurboActivate.CheckAndSavePKey(productKey, wyDay.TurboActivate.TA_Flags.TA_USER))
                     {
                         LicenseHelper.TurboActivate.Activate();
 

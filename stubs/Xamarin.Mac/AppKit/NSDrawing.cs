@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Mac (AppKit): colours, fonts, images, paths, gradients, shadows, cursors, text
 // attributes and layout constraints. They keep their values; nothing is drawn and images are blank.
 using System;
+using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 
@@ -150,8 +151,26 @@ namespace AppKit
 		{
 		}
 
+		/// <summary>An image of the file: it keeps the file's path as its name.</summary>
+		public NSImage (NSUrl url)
+		{
+			Name = url?.Path;
+		}
+
+		public NSImage (CGSize size)
+		{
+			Size = size;
+		}
+
 		public string Name { get; set; }
 		public CGSize Size { get; set; }
+
+		public List<NSImageRep> Representations { get; } = new List<NSImageRep> ();
+
+		public void AddRepresentation (NSImageRep imageRep)
+		{
+			Representations.Add (imageRep);
+		}
 
 		/// <summary>A blank image with the name (there is no asset catalogue, so every name is found).</summary>
 		public static NSImage ImageNamed (string name) => new NSImage { Name = name };
@@ -161,6 +180,14 @@ namespace AppKit
 
 	public class NSImageRep : NSObject
 	{
+	}
+
+	/// <summary>An image representation holding a Core Image picture.</summary>
+	public class NSCIImageRep : NSImageRep
+	{
+		public CoreImage.CIImage CIImage { get; private set; }
+
+		public static NSCIImageRep FromCIImage (CoreImage.CIImage image) => new NSCIImageRep { CIImage = image };
 	}
 
 	public enum NSBitmapImageFileType : ulong
@@ -346,6 +373,9 @@ namespace Foundation
 		}
 
 		public string Value { get; }
+
+		/// <summary>The size the text takes, at the system font's average glyph size (nothing is measured).</summary>
+		public CGSize Size => new CGSize (Value.Length * 7, 17);
 
 		public override string ToString () => Value;
 	}

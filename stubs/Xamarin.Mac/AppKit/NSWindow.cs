@@ -163,10 +163,22 @@ namespace AppKit
 
 		bool closed;
 
-		/// <summary>Ends the sheet: it is hidden.</summary>
+		/// <summary>Shows the sheet on this window; EndSheet hands its result to the handler.</summary>
+		public void BeginSheet (NSWindow sheetWindow, Action<nint> completionHandler)
+		{
+			sheetWindow.sheetHandler = completionHandler;
+			sheetWindow.IsVisible = true;
+		}
+
+		Action<nint> sheetHandler;
+
+		/// <summary>Ends the sheet: it is hidden and the handler of BeginSheet gets the result.</summary>
 		public void EndSheet (NSWindow sheetWindow, NSModalResponse returnCode)
 		{
 			sheetWindow.IsVisible = false;
+			var handler = sheetWindow.sheetHandler;
+			sheetWindow.sheetHandler = null;
+			handler?.Invoke ((nint)(long)returnCode);
 		}
 
 		/// <summary>No events arrive here: tracking ends at once.</summary>

@@ -83,7 +83,7 @@ namespace PelsaRex.ViewModel
                 // Premium profiles are rejected while custom presets are unavailable, and the
                 // previous selection is kept. A null value throws here, so callers must pass a
                 // profile.
-                if (value.IsPremium && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.ConvertToCustomPresets, showError: true))
+                if (value.IsPremium && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.ConvertToCustomPresets, showPopup: true))
                     return;
 
                 _profileGroup = value;

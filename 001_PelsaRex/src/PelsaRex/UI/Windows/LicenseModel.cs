@@ -605,7 +605,7 @@ namespace PelsaRex.UI.Windows
                 {
                     try
                     {
-                        LicenseHelper.TrialActivate(TrialName, TrialEmail);
+                        LicenseHelper.GenerateTrial(TrialName, TrialEmail);
                         this.IsTrialConfirm = false;
                         this.ActivateTrial();
                 }

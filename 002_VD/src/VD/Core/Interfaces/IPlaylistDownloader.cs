@@ -17,5 +17,10 @@ namespace VD.Core.Interfaces
         IList<string> GetPlaylistItems(string playId, bool paged = false);
 
         IList<MovieInfo> GetPlaylistVideos(string playId, bool paged = false);
+
+        /// <summary>
+        /// All the videos of the playlist at url, and the playlist's title (empty when unknown).
+        /// </summary>
+        IList<MovieInfo> GetPlaylistVideosWithTitle(string url, out string title);
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 namespace VD.Core.Models
 {
@@ -12,6 +14,37 @@ namespace VD.Core.Models
         public string Title { get; set; }
 
         public string Duration { get; set; }
+
+        /// <summary>
+        /// The length in whole seconds: Duration read as "hh:mm:ss", "mm:ss" or plain seconds,
+        /// else the longest length a mirror knows; 0 when unknown.
+        /// </summary>
+        public int DurationInSeconds
+        {
+            get
+            {
+                if (!string.IsNullOrWhiteSpace(Duration))
+                {
+                    int seconds = 0;
+                    bool valid = true;
+                    foreach (var part in Duration.Trim().Split(':'))
+                    {
+                        double value;
+                        if (!double.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value < 0)
+                        {
+                            valid = false;
+                            break;
+                        }
+                        seconds = seconds * 60 + (int)value;
+                    }
+                    if (valid && seconds > 0)
+                    {
+                        return seconds;
+                    }
+                }
+                return Mirrors == null || Mirrors.Count == 0 ? 0 : Math.Max(0, Mirrors.Max(m => m.Duration));
+            }
+        }
 
         public string Thumbnail { get; set; }
 

@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using VD.Core.Enums;
 
 namespace VD.Core.Models
@@ -88,6 +92,71 @@ namespace VD.Core.Models
         public bool RateRestricted { get; set; }
 
         public long FileSizeLong { get; set; }
+
+        /// <summary>
+        /// FileSizeLong as a person reads it ("12.5 MB"), empty while the size is not known.
+        /// </summary>
+        public string FileSize
+        {
+            get { return FileSizeLong > 0 ? FormatSize(FileSizeLong) : string.Empty; }
+        }
+
+        /// <summary>
+        /// The cookies as a request's Cookie header sends them ("a=1; b=2"), unless set otherwise.
+        /// </summary>
+        public string RawCookies
+        {
+            get
+            {
+                if (_rawCookies != null || Cookies == null || Cookies.Count == 0)
+                {
+                    return _rawCookies;
+                }
+                return string.Join("; ", Cookies.Select(c => c.Name + "=" + c.Value));
+            }
+            set { _rawCookies = value; }
+        }
+
+        /// <summary>
+        /// The YouTube format number of the stream: as set, else the itag parameter of the URL, 0
+        /// when there is none.
+        /// </summary>
+        public int Itag
+        {
+            get
+            {
+                if (_itag > 0 || string.IsNullOrEmpty(URL))
+                {
+                    return _itag;
+                }
+                var m = Regex.Match(URL, @"[?&/]itag[=/](\d+)");
+                return m.Success ? int.Parse(m.Groups[1].Value) : 0;
+            }
+            set { _itag = value; }
+        }
+
+        /// <summary>
+        /// The page the stream was found on, from which a fresh stream address can be fetched: as
+        /// set, else the referer.
+        /// </summary>
+        public string sourceUrl
+        {
+            get { return _sourceUrl ?? Referer; }
+            set { _sourceUrl = value; }
+        }
+
+        private string _rawCookies;
+        private int _itag;
+        private string _sourceUrl;
+
+        private static string FormatSize(long bytes)
+        {
+            string size = bytes > (1L << 30) ? (bytes / Math.Pow(2, 30)).ToString("0.##", CultureInfo.InvariantCulture) + " GB"
+                : bytes > (1L << 20) ? (bytes / Math.Pow(2, 20)).ToString("0.##", CultureInfo.InvariantCulture) + " MB"
+                : bytes > (1L << 10) ? (bytes / Math.Pow(2, 10)).ToString("0.##", CultureInfo.InvariantCulture) + " KB"
+                : bytes + " B";
+            return size;
+        }
 
         public long InitialPosition { get; set; }
 

@@ -91,6 +91,15 @@ namespace VD.Core.Models
         [XmlIgnore, JsonIgnore]
         public double Rate { get; private set; }
 
+        /// <summary>
+        /// Puts StartPosition at the given byte, as a tool that reports the bytes done so far
+        /// (rtmpdump) tells it, and works out the rate from it.
+        /// </summary>
+        public void SetStartPosition(long position)
+        {
+            IncreaseStartPosition(position - StartPosition);
+        }
+
         public void IncreaseStartPosition(long size)
         {
             StartPosition += size;

@@ -45,5 +45,65 @@ namespace VD.Core.Tasks
         public int AudioSamplingrate { get; set; }
 
         public int VideoBitrate { get; set; }
+
+        /// <summary>
+        /// The page the video was downloaded from (RefererURL).
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore, System.Xml.Serialization.XmlIgnore]
+        public string PageURL
+        {
+            get { return RefererURL; }
+            set { RefererURL = value; }
+        }
+
+        /// <summary>
+        /// The title shown for the operation (Caption).
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore, System.Xml.Serialization.XmlIgnore]
+        public string Name
+        {
+            get { return Caption; }
+            set { Caption = value; }
+        }
+
+        /// <summary>
+        /// For a playlist's download: the videos it downloaded, each with its own caption,
+        /// thumbnail, file and length. Empty for a single video.
+        /// </summary>
+        public List<CompletedTask> ListItem { get; set; } = new List<CompletedTask>();
+
+        /// <summary>
+        /// The id of the playlist's group of downloads (DownloadTask.GroupUuid); empty for a
+        /// single video.
+        /// </summary>
+        public Guid GroupUuid { get; set; }
+
+        /// <summary>
+        /// The address of the playlist the videos came from.
+        /// </summary>
+        public string GroupUrl { get; set; }
+
+        /// <summary>
+        /// The title of the playlist the videos came from.
+        /// </summary>
+        public string GroupTitle { get; set; }
+
+        /// <summary>
+        /// Adds a video of the playlist, its files among the operation's files and its size to
+        /// the operation's.
+        /// </summary>
+        public void AddListItem(CompletedTask item)
+        {
+            ListItem.Add(item);
+            if (item.ItemLocations != null)
+            {
+                ItemLocations.AddRange(item.ItemLocations);
+            }
+            Size += item.Size;
+            if (item.CompletionTime > CompletionTime)
+            {
+                CompletionTime = item.CompletionTime;
+            }
+        }
     }
 }

@@ -28,7 +28,7 @@ using System.Xml.Serialization;
 
 namespace VD.Core.Tasks
 {
-	public class DownloadTask : Task
+	public partial class DownloadTask : Task
 	{
 		private HttpHelper _defaultDownloadProvider = new HttpHelper();
 		private bool _isConversionNeeded = true;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.Video;
 
@@ -21,6 +23,7 @@ namespace VD.Core.Tasks
         private long _originalFileSize;
         private string _durationFormatted;
         private VideoConversionProfile _outputProfile;
+        private bool _displaySingleMasterTaskData;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -88,11 +91,98 @@ namespace VD.Core.Tasks
                 bool changed = _status != value;
                 _status = value;
                 NotifyPropertyChanged("Status");
+                NotifyPropertyChanged("StatusFormatted");
                 if (changed && StatusChanged != null)
                 {
                     StatusChanged(this, EventArgs.Empty);
                 }
             }
+        }
+
+        /// <summary>
+        /// The status as a person reads it, in the language of the program, e.g. "Downloading";
+        /// for a failed task with the reason when one is known.
+        /// </summary>
+        public virtual string StatusFormatted
+        {
+            get
+            {
+                string text = StatusText(Status);
+                if (Status == Enums.TaskStatus.EndedWithError)
+                {
+                    string reason = !string.IsNullOrEmpty(StatusInfo) ? StatusInfo : LastError?.Message;
+                    if (!string.IsNullOrEmpty(reason))
+                    {
+                        text += ": " + reason;
+                    }
+                }
+                return text;
+            }
+        }
+
+        /// <summary>
+        /// The status of the task and of the tasks it groups, as a person reads it; a task that
+        /// groups none tells its own (StatusFormatted).
+        /// </summary>
+        public virtual string GetTotalStatusString()
+        {
+            return StatusFormatted;
+        }
+
+        /// <summary>
+        /// Whether a task that groups others (a playlist's master download) shows its own data in
+        /// place of the group's totals, as while the group is opened.
+        /// </summary>
+        public bool DisplaySingleMasterTaskData
+        {
+            get { return _displaySingleMasterTaskData; }
+            set
+            {
+                _displaySingleMasterTaskData = value;
+                NotifyPropertyChanged("DisplaySingleMasterTaskData");
+                NotifyPropertyChanged("PercentOfCompletion");
+            }
+        }
+
+        /// <summary>
+        /// The tags (Finder tags on the Mac) to write on the result file once the task has ended;
+        /// null for none.
+        /// </summary>
+        public List<string> FileTags { get; set; }
+
+        /// <summary>
+        /// The localized name of a status; the English one where no translation is found.
+        /// </summary>
+        protected static string StatusText(Enums.TaskStatus status)
+        {
+            string key, english;
+            switch (status)
+            {
+                case Enums.TaskStatus.NeedToPrepare: key = "Queued"; english = "Queued"; break;
+                case Enums.TaskStatus.Scheduled: key = "Scheduled"; english = "Scheduled"; break;
+                case Enums.TaskStatus.Preparing: key = "Preparing"; english = "Preparing"; break;
+                case Enums.TaskStatus.Prepared: key = "Prepared"; english = "Ready"; break;
+                case Enums.TaskStatus.WaitingForReconnect: key = "WaitingForConnection"; english = "Waiting for connection"; break;
+                case Enums.TaskStatus.Downloading: key = "Downloading"; english = "Downloading"; break;
+                case Enums.TaskStatus.Converting: key = "Converting"; english = "Converting"; break;
+                case Enums.TaskStatus.Pausing: key = "Pausing"; english = "Pausing"; break;
+                case Enums.TaskStatus.Paused: key = "Paused"; english = "Paused"; break;
+                case Enums.TaskStatus.Canceling: key = "Canceling"; english = "Canceling"; break;
+                case Enums.TaskStatus.Canceled: key = "Canceled"; english = "Canceled"; break;
+                case Enums.TaskStatus.Ended: key = "Completed"; english = "Completed"; break;
+                case Enums.TaskStatus.EndedWithError: key = "VideoItemStatusError"; english = "Error"; break;
+                default: key = status.ToString(); english = status.ToString(); break;
+            }
+            return Localized(key, english);
+        }
+
+        /// <summary>
+        /// The text of the key in the language of the program, else the English text given.
+        /// </summary>
+        protected static string Localized(string key, string english)
+        {
+            string text = key.GetString();
+            return string.IsNullOrEmpty(text) || text == key ? english : text;
         }
 
         public string StatusInfo

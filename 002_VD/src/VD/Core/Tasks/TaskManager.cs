@@ -147,22 +147,146 @@ namespace VD.Core.Tasks
 
         /// <summary>
         /// Queues the download of the video at url into targetFile; an empty targetFile is named
-        /// from the video when it is resolved. Returns the task's Guid.
+        /// from the video when it is resolved. Returns the task's Guid. The optional parts: the
+        /// subtitles and audio track chosen, the page's info when it is already known (e.g.
+        /// sniffed by the browser: the task then downloads from it and does not resolve the page),
+        /// the converter, whether the schedule is ignored, the tags for the file, the master task
+        /// of a playlist's group that the task joins as a child, the thumbnail and, for a
+        /// playlist's master task, the playlist's title.
         /// </summary>
         public Guid AddDownloadTask(string url, string targetFile, int segmentsCount, VideoConversionProfile profile,
-            bool isAutomaticTask, string duration, VideoDownloadHandler handler, string title)
+            bool isAutomaticTask, string duration, VideoDownloadHandler handler, string title,
+            SubtitleInfo subtitle = null, AudioTrack audioTrack = null, InitialResourceInfo resourceInfo = null,
+            IVideoConverter converter = null, bool ignoreSchedule = false, List<string> fileTags = null,
+            DownloadTask masterTask = null, string thumbnailUrl = null, string playlistName = null)
         {
-            var task = new DownloadTask(url, targetFile, segmentsCount, profile, isAutomaticTask);
-            if (!string.IsNullOrEmpty(title))
+            DownloadTask task;
+            if (resourceInfo != null)
             {
-                task.Caption = title;
+                if (resourceInfo.OriginalURL == null)
+                {
+                    resourceInfo.OriginalURL = new ResourceLocation(url);
+                }
+                if (audioTrack != null && audioTrack.Location != null && resourceInfo.Mirrors != null)
+                {
+                    // The chosen language's audio goes with each picture-only stream.
+                    foreach (var mirror in resourceInfo.Mirrors.Where(m => m.VideoOnly))
+                    {
+                        mirror.RelatedResource = audioTrack.Location;
+                    }
+                }
+                task = new DownloadTask(resourceInfo, targetFile, segmentsCount, profile, isAutomaticTask, duration, title);
             }
-            if (!string.IsNullOrEmpty(duration))
+            else
             {
-                task.VideoLength = duration;
+                task = new DownloadTask(url, targetFile, segmentsCount, profile, isAutomaticTask);
+                if (!string.IsNullOrEmpty(title))
+                {
+                    task.Caption = title;
+                }
+                if (!string.IsNullOrEmpty(duration))
+                {
+                    task.VideoLength = duration;
+                }
+            }
+            task.SelectedSubtitle = subtitle;
+            task.SelectedAudioTrack = audioTrack;
+            if (converter != null)
+            {
+                task.VideoConverter = converter;
+            }
+            task.IgnoreSchedule = ignoreSchedule;
+            task.FileTags = fileTags;
+            if (!string.IsNullOrEmpty(thumbnailUrl))
+            {
+                task.ThumbnailUrl = thumbnailUrl;
+            }
+            if (!string.IsNullOrEmpty(playlistName))
+            {
+                task.PlaylistTitle = playlistName;
+            }
+            if (masterTask != null)
+            {
+                // The child joins its master's group before it is queued, so the lists that show
+                // the master alone already know it as a child.
+                task.MasterTask = masterTask;
+                if (masterTask.Children == null)
+                {
+                    masterTask.Children = new List<DownloadTask>();
+                }
+                lock (masterTask.Children)
+                {
+                    masterTask.Children.Add(task);
+                }
+                task.GroupUuid = masterTask.GroupUuid;
+                task.PlaylistTitle = masterTask.PlaylistTitle;
+                task.PlaylistUrl = masterTask.PlaylistUrl;
+                if (string.IsNullOrEmpty(targetFile) && !string.IsNullOrEmpty(masterTask.GroupFolderPath))
+                {
+                    KeepInFolder(task, masterTask.GroupFolderPath);
+                }
             }
             AddTask(task);
             return task.Guid;
+        }
+
+        /// <summary>
+        /// The Mac's form: the kind of download in place of the number of segments, which is then
+        /// the usual one; the rest as in the other form, without subtitles and audio track.
+        /// </summary>
+        public Guid AddDownloadTask(string url, string targetFile, DownloadTaskType type, VideoConversionProfile profile,
+            bool isAutomaticTask, string duration, VideoDownloadHandler handler, string title,
+            InitialResourceInfo resourceInfo, IVideoConverter converter, bool ignoreSchedule, List<string> fileTags,
+            DownloadTask masterTask, string thumbnailUrl, string playlistName)
+        {
+            return AddDownloadTask(url, targetFile, DefaultSegmentsCount, profile, isAutomaticTask, duration, handler, title,
+                null, null, resourceInfo, converter, ignoreSchedule, fileTags, masterTask, thumbnailUrl, playlistName);
+        }
+
+        /// <summary>
+        /// Queues the download of the video at url into targetFolder, as a batch does: the file
+        /// is named from the video when it is resolved, under a name not yet taken there.
+        /// </summary>
+        public Guid AddDownloadTask(string url, string targetFolder, VideoConversionProfile profile)
+        {
+            var task = new DownloadTask(url, string.Empty, DefaultSegmentsCount, profile, false);
+            if (!string.IsNullOrEmpty(targetFolder))
+            {
+                KeepInFolder(task, targetFolder);
+            }
+            AddTask(task);
+            return task.Guid;
+        }
+
+        /// <summary>
+        /// The number of connections a download uses unless its caller says otherwise.
+        /// </summary>
+        public const int DefaultSegmentsCount = 2;
+
+        /// <summary>
+        /// Moves the file that the task names for itself once the video is resolved into the
+        /// folder, under a name not yet taken there, e.g. "clip (1).mp4".
+        /// </summary>
+        private static void KeepInFolder(DownloadTask task, string folder)
+        {
+            string directory = folder.TrimEnd('\\', '/');
+            task.PropertyChanged += (sender, e) =>
+            {
+                string file = task.SpecifiedTargetFile;
+                if (e.PropertyName != "SpecifiedTargetFile" || string.IsNullOrEmpty(file)
+                    || string.Equals(Path.GetDirectoryName(file)?.TrimEnd('\\', '/'), directory, StringComparison.OrdinalIgnoreCase))
+                {
+                    return;
+                }
+                string name = Path.GetFileNameWithoutExtension(file);
+                string extension = Path.GetExtension(file);
+                string target = Path.Combine(directory, name + extension);
+                for (int i = 1; File.Exists(target); i++)
+                {
+                    target = Path.Combine(directory, name + " (" + i + ")" + extension);
+                }
+                task.SpecifiedTargetFile = target;
+            };
         }
 
         /// <summary>

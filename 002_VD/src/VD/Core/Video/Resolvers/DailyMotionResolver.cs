@@ -71,6 +71,27 @@ namespace VD.Core.Video.Resolvers
             return list;
         }
 
+        /// <summary>
+        /// The playlist's videos, and its title as the playlist page's title gives it (empty when
+        /// only an id was given or the page can't be read).
+        /// </summary>
+        public IList<MovieInfo> GetPlaylistVideosWithTitle(string url, out string title)
+        {
+            title = string.Empty;
+            if (url.StartsWith("http", StringComparison.CurrentCulture))
+            {
+                try
+                {
+                    title = WebUtility.HtmlDecode(GetTitle(GetData(new ResourceLocation(url))) ?? string.Empty);
+                }
+                catch (Exception)
+                {
+                    // The videos are listed without a title.
+                }
+            }
+            return GetPlaylistVideos(url);
+        }
+
         public IList<MovieInfo> GetPlaylistVideos(string playId, bool paged = false)
         {
             string query = playId;

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -55,12 +56,30 @@ namespace VD.Core.Video.Resolvers
 
 		public IList<MovieInfo> GetPlaylistVideos(string playId, bool paged = false)
 		{
+			string title;
+			return GetPlaylistVideos(playId, paged, out title);
+		}
+
+		/// <summary>
+		/// The playlist's tracks, and its title as the playlist page's og:title gives it (empty
+		/// when only an id was given).
+		/// </summary>
+		public IList<MovieInfo> GetPlaylistVideosWithTitle(string url, out string title)
+		{
+			return GetPlaylistVideos(url, false, out title);
+		}
+
+		private IList<MovieInfo> GetPlaylistVideos(string playId, bool paged, out string title)
+		{
 			string id = playId;
+			title = string.Empty;
 			// A page link is turned into an id by reading the playlist API address out of the page
 			// HTML. If it is not found, the result is an empty list rather than an exception.
 			if (playId.StartsWith("http", StringComparison.CurrentCulture))
 			{
-				id = StringHelper.JustAfter(GetData(new ResourceLocation(playId)), @"""https://api.soundcloud.com/playlists/", @"""");
+				string pageData = GetData(new ResourceLocation(playId));
+				title = WebUtility.HtmlDecode(StringHelper.JustAfter(pageData, @"property=""og:title"" content=""", @""""));
+				id = StringHelper.JustAfter(pageData, @"""https://api.soundcloud.com/playlists/", @"""");
 				if (string.IsNullOrEmpty(id))
 				{
 					return new List<MovieInfo>();

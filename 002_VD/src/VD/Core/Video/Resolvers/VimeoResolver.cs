@@ -76,11 +76,28 @@ namespace VD.Core.Video.Resolvers
         /// </summary>
         public IList<MovieInfo> GetPlaylistVideos(string playId, bool paged = false)
         {
+            string title;
+            return GetPlaylistVideos(playId, paged, out title);
+        }
+
+        /// <summary>
+        /// The channel's videos, and its title as the channel page's og:title gives it (empty
+        /// when only an id was given).
+        /// </summary>
+        public IList<MovieInfo> GetPlaylistVideosWithTitle(string url, out string title)
+        {
+            return GetPlaylistVideos(url, false, out title);
+        }
+
+        private IList<MovieInfo> GetPlaylistVideos(string playId, bool paged, out string title)
+        {
             var playlistId = playId;
+            title = string.Empty;
             // StartsWith is culture-sensitive here. This covers both "http" and "https" links.
             if (playId.StartsWith("http", StringComparison.CurrentCulture))
             {
                 var channelPageData = GetData(new ResourceLocation(playId), 35000);
+                title = GetTitle(channelPageData);
                 playlistId = StringHelper.JustAfter(channelPageData, "\"channel\":{\"id\":\"", "\"");
                 // A channel page with no channel id yields an empty list rather than an error.
                 if (string.IsNullOrEmpty(playlistId))

@@ -1135,6 +1135,20 @@ namespace VD.Core.Video.Resolvers
             return res;
         }
 
+        /// <summary>
+        /// The playlist's videos, and its title as the playlist page's title gives it, without
+        /// the site's " - YouTube" (empty when only an id was given or the page can't be read).
+        /// </summary>
+        public IList<MovieInfo> GetPlaylistVideosWithTitle(string url, out string title)
+        {
+            title = url.StartsWith("http") ? WebUtility.HtmlDecode(GetRssFeedTitle(url) ?? string.Empty).Trim() : string.Empty;
+            if (title.EndsWith(" - YouTube"))
+            {
+                title = title.Substring(0, title.Length - " - YouTube".Length).Trim();
+            }
+            return GetPlaylistVideos(url);
+        }
+
         public IList<MovieInfo> GetPlaylistVideos(string playId, bool paged = false)
         {
             string pid = playId;

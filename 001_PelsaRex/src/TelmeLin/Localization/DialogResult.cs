@@ -1,0 +1,19 @@
+namespace VD.Core.Localization
+{
+	/// <summary>
+	/// The answer a modal window of the app gives as its stop code (StopModalWithCode), numbered
+	/// as on Windows.
+	/// </summary>
+	public enum DialogResult
+	{
+		None = 0,
+		OK = 1,
+		Ok = OK,
+		Cancel = 2,
+		Abort = 3,
+		Retry = 4,
+		Ignore = 5,
+		Yes = 6,
+		No = 7
+	}
+}

@@ -1,0 +1,10 @@
+namespace VD.Core.Tasks
+{
+    /// <summary>
+    /// What a download fetches: the page's video.
+    /// </summary>
+    public enum DownloadTaskType
+    {
+        Video
+    }
+}

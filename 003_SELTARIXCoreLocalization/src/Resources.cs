@@ -16,6 +16,16 @@ namespace VD.Core.Localization
 
         public static CultureInfo Culture { get; set; }
 
+        public static string ContactSupport => ResourceManager.GetString("ContactSupport", Culture);
+
+        public static string LicenseIncorrectProductKey => ResourceManager.GetString("LicenseIncorrectProductKey", Culture);
+
+        public static string LicenseIncorrectProductKeyExpired => ResourceManager.GetString("LicenseIncorrectProductKeyExpired", Culture);
+
+        public static string LicensePortal => ResourceManager.GetString("LicensePortal", Culture);
+
+        public static string NewLicense => ResourceManager.GetString("NewLicense", Culture);
+
         public static string VideoItemStatusConnectingLive => ResourceManager.GetString("VideoItemStatusConnectingLive", Culture);
 
         public static string VideoItemStatusRecordingLive => ResourceManager.GetString("VideoItemStatusRecordingLive", Culture);

@@ -231,7 +231,7 @@ namespace TelmeLin
 						mime = "application/x-mpegURL";
 					} else {
 						switch (m.StreamType) {
-						case VideoStreamTypes.Flv:
+						case VideoStreamTypes.FLV:
 							mime = "video/x-flv";
 							break;
 						case VideoStreamTypes.F4v:
@@ -240,16 +240,16 @@ namespace TelmeLin
 						case VideoStreamTypes.M4v:
 							mime = m.AudioOnly ? "audio/mpeg" : "video/m4v";
 							break;
-						case VideoStreamTypes.Mp4:
+						case VideoStreamTypes.MP4:
 							mime = "video/mp4";
 							break;
 						case VideoStreamTypes.WebM:
 							mime = "video/webm";
 							break;
-						case VideoStreamTypes.ThreeGp:
+						case VideoStreamTypes.ThreeGP:
 							mime = "video/3gpp";
 							break;
-						case VideoStreamTypes.Mp3:
+						case VideoStreamTypes.MP3:
 							mime = "audio/mpeg";
 							break;
 						case VideoStreamTypes.Avi:

@@ -3775,8 +3775,8 @@ namespace PelsaRex.ViewModel
                 else if (manuallySelectedMirror.RelatedResource == null)
                 {
                     string neededType = string.Empty;
-                    if (manuallySelectedMirror.StreamType == VideoStreamTypes.WEBM_VIDEO || manuallySelectedMirror.StreamType == VideoStreamTypes.MP4_VIDEO_AAC)                    
-                        neededType = manuallySelectedMirror.StreamType == VideoStreamTypes.WEBM_VIDEO ? "webm" : "mp4";
+                    if (manuallySelectedMirror.StreamType == VideoStreamTypes.WebM || manuallySelectedMirror.StreamType == VideoStreamTypes.MP4)                    
+                        neededType = manuallySelectedMirror.StreamType == VideoStreamTypes.WebM ? "webm" : "mp4";
 
                     if (!string.IsNullOrEmpty(neededType))
                     {

@@ -705,7 +705,7 @@ namespace PelsaRex.ViewModel
                 feedUrl = string.Format("https://vimeo.com/{0}/videos/rss", channelID);
                 // The Vimeo name is the title attribute found after the first alternate link tag
                 // in the page.
-                feedName = pageData.JustAfter(pageData.JustAfter("<link rel=\"alternate\""), "title=\"", "\"");
+                feedName = StringHelper.JustAfter(pageData.JustAfter("<link rel=\"alternate\""), "title=\"", "\"");
                 args.FeedType = VD.Core.Enums.SubscriptionType.Channel;
             }
             else if (url.Contains("www.dailymotion.com/"))

@@ -17,6 +17,7 @@ using VD.Core.Video.Cache;
 using VD.Core.Models;
 using VD.Core.Cache;
 using VD.Core.Video;
+using VD.Core.Helpers;
 
 namespace TelmeLin.Common
 {

@@ -389,11 +389,11 @@ namespace VD.Mac {
 						kind = "FLV "+res;
 						break;
 
-					case VideoStreamTypes.W3GPP:
+					case VideoStreamTypes.ThreeGP:
 						kind = "3GP "+res;
 						break;
 
-					case VideoStreamTypes.WEBM:
+					case VideoStreamTypes.WebM:
 						kind = "WebM "+res;
 						break;
 					}
@@ -442,11 +442,11 @@ namespace VD.Mac {
 						pGroup.Icon = ProfileGroupIcons.VideoFlv;
 						break;
 
-					case VideoStreamTypes.W3GPP:
+					case VideoStreamTypes.ThreeGP:
 						pGroup.Icon = ProfileGroupIcons.Video3gp;
 						break;
 
-					case VideoStreamTypes.WEBM:
+					case VideoStreamTypes.WebM:
 						pGroup.Icon = ProfileGroupIcons.VideoWebm;
 						break;
 					}

@@ -406,10 +406,10 @@ namespace PelsaRex.UI.Windows
                             case VideoStreamTypes.FLV:
                                 mime = "video/x-flv";
                                 break;
-                            case VideoStreamTypes.WEBM:
+                            case VideoStreamTypes.WebM:
                                 mime = "video/webm";
                                 break;
-                            case VideoStreamTypes.THREEGP:
+                            case VideoStreamTypes.ThreeGP:
                                 mime = "video/3gpp";
                                 break;
                             case VideoStreamTypes.MP4:

@@ -358,7 +358,7 @@ namespace PelsaRex.UI.Windows
                     _mirrors = _mirrors.Where(m => !m.AudioOnly && !m.VideoOnly).ToArray();
 
                 if (sourceUrl.Contains("youtube.com/"))
-                    _mirrors = _mirrors.Where(m => m.StreamType == VideoStreamTypes.MPEG).ToArray();
+                    _mirrors = _mirrors.Where(m => m.StreamType == VideoStreamTypes.MP4).ToArray();
 
                 // Live streams go to a separate player page that takes the source page URL rather
                 // than a resolved stream.
@@ -382,7 +382,7 @@ namespace PelsaRex.UI.Windows
                 // For Dailymotion, 240p is preferred; otherwise the last mirror is used.
                 if (sourceUrl.Contains("dailymotion.com/"))
                 {
-                    resource = _mirrors.FirstOrDefault(m => m.VideoStreamQuality == VideoStreamQualities.N240p);
+                    resource = _mirrors.FirstOrDefault(m => m.VideoStreamQuality == (int)VideoQuality.Low);
 
                     if (resource == null)
                         resource = _mirrors[_mirrors.Length - 1];
@@ -409,13 +409,13 @@ namespace PelsaRex.UI.Windows
                         case VideoStreamTypes.FLV:
                             mime = "video/x-flv";
                             break;
-                        case VideoStreamTypes.WEBM:
+                        case VideoStreamTypes.WebM:
                             mime = "video/webm";
                             break;
-                        case VideoStreamTypes.THREE_G:
+                        case VideoStreamTypes.ThreeGP:
                             mime = "video/3gpp";
                             break;
-                        case VideoStreamTypes.MPEG:
+                        case VideoStreamTypes.MP4:
                             mime = resource.AudioOnly ? "audio/mpeg" : "video/m4v";
                             break;
                         case VideoStreamTypes.MP3:

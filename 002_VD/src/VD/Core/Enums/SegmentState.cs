@@ -7,6 +7,11 @@ namespace VD.Core.Enums
         Downloading,
         Finished,
         Canceled,
-        Error
+        Error,
+
+        // Other names of the same states: a segment that tries to connect, and one that failed
+        // and waits to be tried again.
+        Trying = Connecting,
+        RetryPending = Error
     }
 }

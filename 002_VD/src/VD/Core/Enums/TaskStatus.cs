@@ -19,6 +19,11 @@ namespace VD.Core.Enums
         Ended,
         EndedWithError,
 
+        // States of an upload of the finished file: under way, then done. They come after the
+        // others so that the numbers of the saved states stay as they were.
+        Uploaded,
+        UploadComplete,
+
         // Other names of the same states, as the Mac app's files call them.
         Waiting = NeedToPrepare,
         Queued = NeedToPrepare,
@@ -32,6 +37,21 @@ namespace VD.Core.Enums
         Completed = Ended,
         Success = Ended,
         Error = EndedWithError,
-        Failed = EndedWithError
+        Failed = EndedWithError,
+
+        // Other names of the same states, as the WPF app's files call them.
+        New = NeedToPrepare,
+        Pending = NeedToPrepare,
+        Connecting = Preparing,
+        Extracting = Preparing,
+        Started = Downloading,
+        Stopping = Pausing,
+        Stopped = Paused,
+        Aborting = Canceling,
+        MediaCreationInterrupting = Canceling,
+        Aborted = Canceled,
+        Recorded = Ended,
+        Finished = Ended,
+        Finish = Ended
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using VD.Core.Enums;
 
 namespace VD.Core.Helpers
 {
@@ -17,6 +18,22 @@ namespace VD.Core.Helpers
             {
                 yield return items[i];
             }
+        }
+
+        /// <summary>
+        /// A length in seconds as "hh:mm:ss": 312 gives "00:05:12".
+        /// </summary>
+        public static string GetDuration(this int seconds)
+        {
+            return Utils.GetDuration(seconds);
+        }
+
+        /// <summary>
+        /// The stream quality just above the level, as Utils.NextQualityLevel gives it.
+        /// </summary>
+        public static int NextQualityLevel(this VideoQuality quality)
+        {
+            return Utils.NextQualityLevel(quality);
         }
 
         public static bool HasItems(this IEnumerable enumerable)

@@ -20,11 +20,16 @@ namespace VD.Core.Helpers
         private const string DefaultUserAgent =
             "Mozilla/5.0 (Windows NT 10.0; Win64; x64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36";
 
+        private const string FirefoxUserAgent =
+            "Mozilla/5.0 (Windows NT 10.0; Win64; x64; rv:121.0) Gecko/20100101 Firefox/121.0";
+
         /// <summary>
-        /// The page as text. Throws when the server answers with an error status. When redirects
-        /// are not followed, the Location header of the answer is kept in resource.Headers.
+        /// The page as text, asked for as the given browser within timeoutMs. Throws when the
+        /// server answers with an error status, except forLoginAPI: a sign-in or licence API puts
+        /// its error in the body of such an answer, so that body is given. When redirects are not
+        /// followed, the Location header of the answer is kept in resource.Headers.
         /// </summary>
-        public string GetData(ResourceLocation resource, int timeoutMs, USERAGENTS userAgent)
+        public string GetData(ResourceLocation resource, int timeoutMs = 35000, USERAGENTS userAgent = USERAGENTS.Default, bool forLoginAPI = false)
         {
             using (var client = GetHttpClient(resource, timeoutMs))
             using (var request = CreateRequest(resource, userAgent))
@@ -35,7 +40,10 @@ namespace VD.Core.Helpers
                     resource.Headers["Location"] = new Uri(new Uri(resource.URL), response.Headers.Location).AbsoluteUri;
                     return string.Empty;
                 }
-                response.EnsureSuccessStatusCode();
+                if (!forLoginAPI)
+                {
+                    response.EnsureSuccessStatusCode();
+                }
                 return ReadText(response);
             }
         }
@@ -175,6 +183,24 @@ namespace VD.Core.Helpers
             }
         }
 
+        /// <summary>
+        /// The size of the largest file among the mirrors of the video (the best quality, then
+        /// the most frames per second), as BaseResolver.GetMaxDownloadFileSize finds it: 0 when
+        /// it is not known.
+        /// </summary>
+        public long GetMaxDownloadFileSize(InitialResourceInfo info)
+        {
+            return VD.Core.Video.Resolvers.BaseResolver.GetMaxDownloadFileSize(info);
+        }
+
+        /// <summary>
+        /// Whether a site answers through the given proxy, as NetworkManager.TestProxy tells.
+        /// </summary>
+        public bool TestProxy(ProxyParameters parameters)
+        {
+            return VD.Core.Common.NetworkManager.Instance.TestProxy(parameters);
+        }
+
         private static HttpRequestMessage CreateRequest(ResourceLocation resource, USERAGENTS userAgent)
         {
             string body = string.IsNullOrEmpty(resource.PostData) ? resource.PostDataRequest : resource.PostData;
@@ -191,9 +217,9 @@ namespace VD.Core.Helpers
                     request.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 }
             }
-            if (!request.Headers.Contains("User-Agent"))
+            if (!request.Headers.Contains("User-Agent") && userAgent != USERAGENTS.NONE)
             {
-                request.Headers.TryAddWithoutValidation("User-Agent", DefaultUserAgent);
+                request.Headers.TryAddWithoutValidation("User-Agent", userAgent == USERAGENTS.FIREFOX ? FirefoxUserAgent : DefaultUserAgent);
             }
             if (!string.IsNullOrEmpty(resource.Referer))
             {

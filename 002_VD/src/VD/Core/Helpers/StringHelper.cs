@@ -1,6 +1,9 @@
 using System;
 using System.Globalization;
+using System.Net;
+using System.Text;
 using System.Xml;
+using VD.Core.Localization;
 
 namespace VD.Core.Helpers
 {
@@ -144,6 +147,87 @@ namespace VD.Core.Helpers
             {
             }
             return time;
+        }
+
+        /// <summary>
+        /// HTML-decodes the text ("Tom &amp;amp; Jerry" gives "Tom &amp; Jerry"); null stays null.
+        /// </summary>
+        public static string SafeHTMLDecode(this string text)
+        {
+            return Utils.SafeHTMLDecode(text);
+        }
+
+        /// <summary>
+        /// True when the text has at least one character.
+        /// </summary>
+        public static bool NotNullOrEmpty(this string text)
+        {
+            return !string.IsNullOrEmpty(text);
+        }
+
+        /// <summary>
+        /// The text escaped for a query string value ("a b&amp;c" gives "a+b%26c"); null gives "".
+        /// </summary>
+        public static string UrlEncode(this string text)
+        {
+            return WebUtility.UrlEncode(text ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The UTF-8 bytes of the text in Base64, as a Basic authorization header takes
+        /// "user:password"; null gives "".
+        /// </summary>
+        public static string ToBase64(this string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text ?? string.Empty));
+        }
+
+        /// <summary>
+        /// The address with {lang}, {LANG} and {LANGUAGE} replaced by the two-letter code of the
+        /// language the program shows ("de").
+        /// </summary>
+        public static string EmbedLang(string src)
+        {
+            string lang = LocalizationManager.UICulture.TwoLetterISOLanguageName;
+            return src.Replace("{lang}", lang).Replace("{LANG}", lang).Replace("{LANGUAGE}", lang);
+        }
+
+        /// <summary>
+        /// The host of an absolute address without a leading "www." ("https://www.youtube.com/watch?v=x"
+        /// gives "youtube.com"); text that is no absolute address is returned as it is.
+        /// </summary>
+        public static string ExtractDomain(string url)
+        {
+            Uri uri;
+            if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url.Trim(), UriKind.Absolute, out uri) || string.IsNullOrEmpty(uri.Host))
+            {
+                return url;
+            }
+            string host = uri.Host;
+            return host.StartsWith("www.", StringComparison.OrdinalIgnoreCase) ? host.Substring(4) : host;
+        }
+
+        /// <summary>
+        /// True when the text, spaces around it aside, is a whole number ("103", "-5"), as the
+        /// licence server writes its error codes.
+        /// </summary>
+        public static bool IsInteger(string text)
+        {
+            long value;
+            return !string.IsNullOrEmpty(text) && long.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
+        }
+
+        /// <summary>
+        /// The text without end when it ends with it ("1.2.3.0" and ".0" give "1.2.3"), else the
+        /// text as it is.
+        /// </summary>
+        public static string RemoveFromEnd(string text, string end)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(end) || !text.EndsWith(end, StringComparison.Ordinal))
+            {
+                return text;
+            }
+            return text.Substring(0, text.Length - end.Length);
         }
 
         internal static string FormatTime(TimeSpan time)

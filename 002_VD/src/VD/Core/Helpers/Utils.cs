@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using Newtonsoft.Json;
 using VD.Core.Enums;
 
 namespace VD.Core.Helpers
@@ -99,6 +101,71 @@ namespace VD.Core.Helpers
             foreach (var item in items.ToList())
             {
                 target.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Compares two versions written as numbers with dots, part by part, a missing part
+        /// counting as 0 and a part that is no number as 0: below 0 when a is older than b, 0 when
+        /// they are the same, above 0 when a is newer ("2.10" against "2.9.5" gives 1).
+        /// </summary>
+        public static int CompareAppVersions(string a, string b)
+        {
+            var partsA = (a ?? string.Empty).Trim().Split('.');
+            var partsB = (b ?? string.Empty).Trim().Split('.');
+            for (int i = 0; i < Math.Max(partsA.Length, partsB.Length); i++)
+            {
+                long x = i < partsA.Length ? VersionPart(partsA[i]) : 0;
+                long y = i < partsB.Length ? VersionPart(partsB[i]) : 0;
+                if (x != y)
+                {
+                    return x < y ? -1 : 1;
+                }
+            }
+            return 0;
+        }
+
+        private static long VersionPart(string part)
+        {
+            long value;
+            return long.TryParse(part.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        /// <summary>
+        /// A copy of the object that can be changed without changing it: its own Clone where it
+        /// has one, else a copy of its public state through JSON. Null gives null.
+        /// </summary>
+        public static T Clone<T>(T source) where T : class
+        {
+            if (source == null)
+            {
+                return null;
+            }
+            var cloneable = source as ICloneable;
+            if (cloneable != null)
+            {
+                return (T)cloneable.Clone();
+            }
+            return (T)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(source), source.GetType());
+        }
+
+        /// <summary>
+        /// The two-letter code of the user's country from the machine's regional settings ("DE"),
+        /// or "" when they name none (the invariant region, "IV").
+        /// </summary>
+        public static string Country
+        {
+            get
+            {
+                try
+                {
+                    string code = RegionInfo.CurrentRegion.TwoLetterISORegionName;
+                    return code == "IV" ? string.Empty : code;
+                }
+                catch (ArgumentException)
+                {
+                    return string.Empty;
+                }
             }
         }
 

@@ -152,6 +152,17 @@ namespace PelsaRex.ViewModel
 
         #region Construnctor        
 
+        /// <summary>
+
+        /// How the tab shows the address it takes: "IndividualUrlEntry" when one address is typed in
+
+        /// alone. No view of the tab sets it, so a playlist address in a list is taken as a playlist.
+
+        /// </summary>
+
+        private string CurrentPresentation { get; set; }
+
+
         public DownloadTabViewModel(Window mainAppWindow)
             : base(mainAppWindow)
         {

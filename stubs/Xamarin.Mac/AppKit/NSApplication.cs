@@ -343,13 +343,17 @@ namespace AppKit
 
 		/// <summary>
 		/// There is no storyboard file: the controller is the entry assembly's class registered (or named) as the
-		/// identifier, made with its IntPtr constructor; null when there is none.
+		/// identifier, made with its IntPtr constructor; null when there is none. A scene's storyboard ID may also be
+		/// its class's name without the "VD" prefix and "Controller" suffix (Settings.cs: "SettingsMain" is
+		/// SettingsMainController, "SettingsGeneral" VDSettingsGeneralController); an exact name wins.
 		/// </summary>
 		public NSObject InstantiateControllerWithIdentifier (string identifier)
 		{
-			var assembly = Assembly.GetEntryAssembly ();
-			var type = assembly?.GetTypes ().FirstOrDefault (t => typeof (NSObject).IsAssignableFrom (t)
-				&& (t.GetCustomAttribute<RegisterAttribute> ()?.Name == identifier || t.Name == identifier));
+			var types = Assembly.GetEntryAssembly ()?.GetTypes ().Where (t => typeof (NSObject).IsAssignableFrom (t)).ToArray () ?? new Type[0];
+			Func<Type, string[]> names = t => new[] { t.GetCustomAttribute<RegisterAttribute> ()?.Name, t.Name };
+			var type = types.FirstOrDefault (t => names (t).Contains (identifier))
+				?? types.FirstOrDefault (t => names (t).Any (n => n != null && n.EndsWith ("Controller", StringComparison.Ordinal)
+					&& (n == identifier + "Controller" || n == "VD" + identifier + "Controller")));
 			if (type == null)
 				return null;
 			var ctor = type.GetConstructor (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof (IntPtr) }, null);

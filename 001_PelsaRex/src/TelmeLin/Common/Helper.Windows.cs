@@ -141,6 +141,25 @@ namespace TelmeLin.Common
 		}
 
 		/// <summary>
+		/// Asks where, in what profile and what part of the local file at filePath to convert, in
+		/// the save-as sheet on the main window; when the user saves, the conversion is queued.
+		/// </summary>
+		public static void LaunchConvertDialog (VDMainController mainController, string filePath, VideoConversionProfile profile)
+		{
+			var sheet = LoadScene<VDSaveAsWindowController> (mainController.Storyboard, "VDSaveAsWindowController", "VDSaveAsController");
+			if (sheet == null)
+				return;
+			var controller = sheet.ContentViewController as VDSaveAsController;
+			sheet.SetDataForLocalFile (profile, filePath, mainController);
+			RunSheet (mainController.View.Window, sheet, result => {
+				controller.SaveWindowState ();
+				controller.DisposePlayer ();
+				if (result == (nint)(long)NSModalResponse.OK && controller.ConversionProfile != null)
+					VD.Core.Tasks.TaskManager.Instance.AddConversionTask (filePath, controller.SaveLocation, controller.ConversionProfile, new VideoConverter (), false);
+			});
+		}
+
+		/// <summary>
 		/// Lets the user pick a conversion profile in the profile chooser, a sheet on the save-as
 		/// dialog when one is given, else on the main window. The chosen profile goes to the
 		/// save-as dialog, else to the main window's format list.

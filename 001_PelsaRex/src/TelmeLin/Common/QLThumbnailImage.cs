@@ -27,7 +27,9 @@ namespace TelmeLin.Common
 				thumbnail = converter.CreateThumbnail (path, new Size ((int)size.Width, (int)size.Height));
 			if (string.IsNullOrEmpty (thumbnail) || !File.Exists (thumbnail))
 				return null;
-			return new NSImage { Name = thumbnail, Size = size };
+			var image = new NSImage (NSUrl.FromFilename (thumbnail));
+			image.Size = size;
+			return image;
 		}
 	}
 }

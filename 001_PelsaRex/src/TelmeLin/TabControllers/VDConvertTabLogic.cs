@@ -180,23 +180,9 @@ namespace TelmeLin.TabControllers
 			if (!CanConvert (item))
 				return;
 
-			var windowController = mainController.Storyboard.InstantiateControllerWithIdentifier ("VDSaveAsWindowController") as NSWindowController;
-			var saveAs = windowController?.ContentViewController as VDSaveAsController;
-			if (saveAs == null)
-				return;
-			saveAs.SetConversionData (mainController, CurrentProfile (), item.FullPath);
-			var response = NSApplication.SharedApplication.RunModalForWindow (windowController.Window);
-			windowController.Close ();
-			if (response != (nint)(long)NSModalResponse.OK || saveAs.ConversionProfile == null)
-				return;
-
-			TaskManager.Instance.AddConversionTask (item.FullPath, saveAs.SaveLocation, saveAs.ConversionProfile, new VideoConverter (), false);
+			Helper.LaunchConvertDialog (mainController, item.FullPath, CurrentProfile ());
 		}
 
-		/// <summary>
-		/// Queues the conversion of the file to the current profile at once, into the profile's
-		/// folder or else next to the file.
-		/// </summary>
 		public void FlashConvertItem (FileItemModel item)
 		{
 			if (!CanConvert (item))

@@ -123,7 +123,7 @@ public partial class App : Application, IDisposable {
 	public IList<string> StartupConversionPath {
 		get;
 		protected set;
-	}
+	} = new List<string>();
 
 	public string StartupConversionProfileId {
 		get;

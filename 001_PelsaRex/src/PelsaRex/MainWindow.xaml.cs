@@ -684,6 +684,7 @@ namespace PelsaRex
 
 
             IList<string> fileUrls = new List<string>();
+            VD.Core.Models.VideoConversionProfile commandProfile = null;
 
             foreach (string cmd in commandsArray)
             {
@@ -721,6 +722,7 @@ namespace PelsaRex
                                 profileID = profileID.Substring(1, profileID.Length - 2);
                             }
                         }
+                        commandProfile = VD.Core.Conversion.ConversionProfileManager.Instance.FindById(profileID) ?? commandProfile;
                     }
                 }
                 else if (cmd.StartsWith("profile"))
@@ -736,6 +738,7 @@ namespace PelsaRex
                                 profileName = profileName.Substring(1, profileName.Length - 2);
                             }
                         }
+                        commandProfile = VD.Core.Conversion.ConversionProfileManager.Instance.Find(profileName) ?? commandProfile;
                     }
                 }
             }
@@ -744,9 +747,9 @@ namespace PelsaRex
             {
                 if (TaskManager.Instance != null)
                 {
-                    var conversionProfile = ViewModel.ConversionProfile;
-                    // Every collected file is queued as one batch with the view model's current
-                    // conversion profile.
+                    var conversionProfile = commandProfile ?? ViewModel.ConversionProfile;
+                    // Every collected file is queued as one batch with the /profile(id) profile
+                    // or, without one, the view model's current conversion profile.
                     TaskManager.Instance.AddConversionTasks(fileUrls.ToArray(), conversionProfile, new VideoConverter());
                 }
             }
@@ -888,11 +891,15 @@ namespace PelsaRex
                                 {
                                     if (logItem.LogItemStatus == LogItemStatus.DownloadCompleted)
                                     {
+                                        if (ApplicationSettings.Instance.EnableSoundNotifications && ApplicationSettings.Instance.IsDownloadCompletedSoundOn)
+                                            SoundManager.Instance.DownloadCompletedSound?.Play();
                                         if (ApplicationSettings.Instance.ShowNotificationDownloadCompletion)
                                             VDApp.DisplayBalloonTip(LocExtension.GetString("ApplicationName"), logItem.Description, System.Windows.Forms.ToolTipIcon.Info);
                                     }
                                     if (logItem.LogItemStatus == LogItemStatus.ConversionCompleted)
                                     {
+                                        if (ApplicationSettings.Instance.EnableSoundNotifications && ApplicationSettings.Instance.IsConversionCompletedSoundOn)
+                                            SoundManager.Instance.ConversionCompletedSound?.Play();
                                         if (ApplicationSettings.Instance.ShowNotificationConversionCompletion)
                                             VDApp.DisplayBalloonTip(LocExtension.GetString("ApplicationName"), logItem.Description, System.Windows.Forms.ToolTipIcon.Info);
                                     }
@@ -1068,11 +1075,46 @@ namespace PelsaRex
                 Focus();
             }
             OptionalChecks();
+            // The pipe server answers a second launch's "showwindow" (Startup.ShowAppWindow).
+            new Thread(NamedPipeServerThread) { IsBackground = true }.Start(this);
+            ApplyStartupArgs();
             InitializeAdsBrowser();
             // Subscribes right after InitializeAdsBrowser starts. That async method sets
             // _AdsBrowser before its first await, so the property is already assigned here unless
             // HamburgerMenuCtl.AdsBrowser is null.
             _AdsBrowser.NavigationCompleted += AdsBrowserOnFrameLoadEnd;
+        }
+
+        /// <summary>
+        /// Runs what Startup.HandleStartupArgs stored on the App: /minimize keeps the window in the
+        /// tray, the URL is downloaded, the /file paths are queued for conversion with the
+        /// /profile(id) profile or the current one.
+        /// </summary>
+        private void ApplyStartupArgs()
+        {
+            if (VDApp.StartMinimized)
+            {
+                // StartupUri shows the window after the constructor hid it, so /minimize hides it again.
+                WindowState = WindowState.Minimized;
+                Hide();
+            }
+            if (!string.IsNullOrEmpty(VDApp.StartupDownloadUrl))
+            {
+                ViewModel.SetWorkAreaState(WorkAreaState.Download);
+                ViewModel.Download(VDApp.StartupDownloadUrl);
+            }
+            try
+            {
+                if (VDApp.StartupConversionPath.Count > 0)
+                {
+                    var profile = VD.Core.Conversion.ConversionProfileManager.Instance.FindById(VDApp.StartupConversionProfileId) ?? ViewModel.ConversionProfile;
+                    TaskManager.Instance.AddConversionTasks(VDApp.StartupConversionPath.ToArray(), profile, new VideoConverter());
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.ErrorException("ApplyStartupArgs", ex);
+            }
         }
 
         public static string LocalAppData

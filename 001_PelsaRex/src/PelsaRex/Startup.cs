@@ -212,7 +212,7 @@ namespace PelsaRex
                         // and /profileid end up in the same field; a later one overrides an
                         // earlier one.
                         var profile = ConversionProfileManager.Instance.Find(paramName);
-                        app.StartupConversionProfileId = profile.Identity;
+                        app.StartupConversionProfileId = profile?.Identity;
                         break;
                     case PARAM_CONVERTIONPROFILE_ID:
                         if (i + 1 >= args.Length)

@@ -20,6 +20,10 @@ namespace MahApps.Metro.Controls
             DependencyProperty.Register("IsPaneOpen", typeof(bool), typeof(HamburgerMenu),
                 new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
+        public static readonly DependencyProperty SelectedIndexProperty =
+            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(HamburgerMenu),
+                new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
         static HamburgerMenu()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(HamburgerMenu), new FrameworkPropertyMetadata(typeof(HamburgerMenu)));
@@ -35,6 +39,15 @@ namespace MahApps.Metro.Controls
         {
             get { return (DataTemplate)GetValue(HamburgerMenuHeaderTemplateProperty); }
             set { SetValue(HamburgerMenuHeaderTemplateProperty, value); }
+        }
+
+        /// <summary>
+        /// The index of the chosen menu item; choosing one in the pane sets it.
+        /// </summary>
+        public int SelectedIndex
+        {
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
         }
 
         /// <summary>

@@ -101,7 +101,13 @@ namespace PelsaRex.ViewModel
 
         void ExecuteCloseDialogCommand(object param)
         {
+            DialogClosed?.Invoke(this, param is bool download ? download : "True".Equals(param as string, StringComparison.OrdinalIgnoreCase));
         }
+
+        /// <summary>
+        /// Raised by CloseDialogCommand; true when the selected videos are to be downloaded.
+        /// </summary>
+        public event EventHandler<bool> DialogClosed;
 
         #endregion
 

@@ -2946,6 +2946,18 @@ namespace PelsaRex.ViewModel
                         BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
                             DetectedEmbeddedWindow window = new DetectedEmbeddedWindow(multipleEmbeddedLinks, new Uri(downloadParameters.DownloadUrl).Host);
+                            // The picker is shown over the main window; Download adds a task for each
+                            // video left selected, with this request's folder and profile.
+                            var mainWindow = (MahApps.Metro.Controls.MetroWindow)System.Windows.Application.Current.MainWindow;
+                            ((DetectedEmbeddedWindowViewModel)window.DataContext).DialogClosed += async (s, download) =>
+                            {
+                                await DialogManager.HideMetroDialogAsync(mainWindow, window);
+                                var videos = ((DetectedEmbeddedWindowViewModel)s).Videos;
+                                if (download && videos != null)
+                                    foreach (var video in videos.Where(v => v.Selected))
+                                        AddDownloadTask(video.Url, null, downloadParameters.ShowDialog, downloadParameters.TargetPath, downloadParameters.ConversionProfile, downloadParameters.NotificationProcedure, downloadParameters.IsAutomaticTask);
+                            };
+                            DialogManager.ShowMetroDialogAsync(mainWindow, window);
                         }));
                     }
 

@@ -5,7 +5,7 @@ using System.Text;
 namespace PelsaRex.Wrapper
 {
     /// <summary>
-    /// Runs yt-dlp with the given arguments and keeps what it printed: Output holds its standard
+    /// Runs yt-dlp (with the deployed node as its script runtime) with the given arguments and keeps what it printed: Output holds its standard
     /// output and Error its error output, lines joined by new lines.
     /// </summary>
     public class YtdlpWrapperRaw
@@ -41,6 +41,9 @@ namespace PelsaRex.Wrapper
         {
             Output.Clear();
             Error.Clear();
+            // yt-dlp is told where the deployed node is, for the sites' script challenges.
+            if (System.IO.File.Exists(NodeWrapper.ToolPath))
+                arguments = "--js-runtimes \"node:" + NodeWrapper.ToolPath + "\" " + arguments;
             var startInfo = new ProcessStartInfo(ToolPath, arguments)
             {
                 UseShellExecute = false,

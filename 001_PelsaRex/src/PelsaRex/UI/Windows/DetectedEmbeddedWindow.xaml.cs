@@ -14,6 +14,7 @@ namespace PelsaRex.UI.Windows
         public DetectedEmbeddedWindow(IEnumerable<string> links, string domain)
         {
             // Derives from CustomDialog, not BaseCustomDialog, so the DataContext is set directly.
+            InitializeComponent();
             this.DataContext = new DetectedEmbeddedWindowViewModel(links, domain);
         }
     }

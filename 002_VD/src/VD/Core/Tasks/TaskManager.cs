@@ -61,7 +61,11 @@ namespace VD.Core.Tasks
         {
             Tasks = new ObservableCollection<Task>();
             Tasks.CollectionChanged += (sender, e) => TaskListChanged?.Invoke(this, e);
+            // Starts the tasks that wait for a schedule plan once it opens.
+            _scheduleTimer = new Common.PclTimer(TimeSpan.FromMinutes(1), ProcessQueue).Start();
         }
+
+        private readonly Common.PclTimer _scheduleTimer;
 
         public event EventHandler ActiveStateChanged;
 
@@ -561,7 +565,11 @@ namespace VD.Core.Tasks
                 if (_suspendCount == 0)
                 {
                     int free = Math.Max(1, ApplicationSettings.Instance.MaxConcurentDownloads) - Tasks.Count(t => t.IsWorking);
-                    foreach (var task in Tasks.Where(t => t.Status == Enums.TaskStatus.NeedToPrepare).Take(Math.Max(0, free)))
+                    // A task waits while the schedule plans of its kind are closed, unless it ignores them.
+                    string since;
+                    var waiting = Tasks.Where(t => (t.Status == Enums.TaskStatus.NeedToPrepare || t.Status == Enums.TaskStatus.Scheduled)
+                        && (t.IgnoreSchedule || !IsTaskScheduled(t, out since)));
+                    foreach (var task in waiting.Take(Math.Max(0, free)))
                     {
                         // Marked as preparing at once, so that the next pass does not start it again.
                         task.Status = Enums.TaskStatus.Preparing;

@@ -1170,6 +1170,7 @@ namespace PelsaRex
         {
             var menuItem = (System.Windows.Forms.MenuItem)sender;
             menuItem.Checked = !menuItem.Checked;
+            ViewModel.DownloadViewModel.EnableDownloadScheduler = menuItem.Checked;
         }
 
         #region tray events

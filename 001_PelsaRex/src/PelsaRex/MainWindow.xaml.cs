@@ -283,6 +283,9 @@ namespace PelsaRex
                 if (settingItemIndex > 0)
                     ((MainWindowViewModel)DataContext).SettingsTabIndex = settingItemIndex;
             }
+            // Only the flyout's own tab switch (not a bubbled combo or inner tab change) is a change of working area.
+            if (e.OriginalSource == SettingsTabControl)
+                (DataContext as MainWindowViewModel)?.VMSetting?.ChangeWorkingArea.Execute(e);
         }
 
         public int SettingsTabIndex
@@ -1863,11 +1866,33 @@ namespace PelsaRex
             if (settingsFlyout.IsOpen)
             {
                 //0. Load settings
-                (DataContext as MainWindowViewModel).VMSetting.LoadSettings();
+                var vmSetting = (DataContext as MainWindowViewModel).VMSetting;
+                // The conversion tab's target devices and codec panels are built once, before a profile is picked.
+                if (vmSetting.TargetDevices == null)
+                    vmSetting.LoadConverterOptions.Execute(null);
+                vmSetting.LoadSettings();
             }
             else
             {
                 (DataContext as MainWindowViewModel).VMSetting.SaveSettings.Execute(null);
+            }
+        }
+
+        private void cmbDownloadCC_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The view model enables the subtitle language pickers it finds by name in this window.
+            (DataContext as MainWindowViewModel)?.VMSetting?.ChangeSubtitlesDownloadOption.Execute(this);
+        }
+
+        private void IntegrationLogin_Click(object sender, RoutedEventArgs e)
+        {
+            // The button of an Integration tab logs its site in or out.
+            if ((sender as FrameworkElement)?.DataContext is PelsaRex.Instrumentation.Integration.CommonIntegrationOption option)
+            {
+                if (option.IsLoggedIn)
+                    option.LogOut();
+                else
+                    option.LogIn();
             }
         }
 

@@ -1,82 +1,36 @@
-using System;
-using System.Web;
-using Newtonsoft.Json.Linq;
-using VD.Core.Models;
+// Stand-in for the Google (YouTube) sign-in service, which is not rebuilt: a token that the
+// sign-in page hands back in its address is kept; no code is exchanged and no token renewed.
 using VD.Core.Settings;
 
 namespace VD.Core.Helpers
 {
     /// <summary>
-    /// Keeps the Google tokens of the YouTube sign-in: exchanges the code the sign-in page
-    /// (accounts.google.com/o/oauth2/auth) gave for an access and a refresh token, and renews the
-    /// access token with the refresh token. A call Google does not answer leaves the settings as
-    /// they were.
+    /// Keeps the Google tokens of the YouTube sign-in in GoogleAccessToken and GoogleRefreshToken.
     /// </summary>
     public static class YouTubeIntegrationHelper
     {
-        private const string TokenUrl = "https://accounts.google.com/o/oauth2/token";
-        private const string RedirectUri = "urn:ietf:wg:oauth:2.0:oob:auto";
-        private const string ClientId = "YOUR_YOUTUBE_CLIENT_ID";
-        private const string ClientSecret = "YOUR_YOUTUBE_CLIENT_SECRET";
-
         /// <summary>
-        /// Exchanges the code (or a page title or address carrying it as code=) for the tokens,
-        /// and stores them in GoogleAccessToken and GoogleRefreshToken.
+        /// Keeps the access token that the sign-in page's address carries (access_token=); an
+        /// address with only a code leaves the settings as they were.
         /// </summary>
         public static void ProcessToken(string url)
         {
-            if (string.IsNullOrEmpty(url))
-            {
-                return;
-            }
-            string code = url.Contains("code=") ? url.JustAfter("code=", "&") : url.Trim();
-            var answer = Ask("code=" + HttpUtility.UrlEncode(code) + "&redirect_uri=" + HttpUtility.UrlEncode(RedirectUri)
-                + "&grant_type=authorization_code");
-            string accessToken = (string)answer?["access_token"];
+            string accessToken = string.IsNullOrEmpty(url) ? null : url.JustAfter("access_token=", "&");
             if (string.IsNullOrEmpty(accessToken))
             {
                 return;
             }
             var settings = ApplicationSettings.Instance;
             settings.GoogleAccessToken = accessToken;
-            settings.GoogleRefreshToken = (string)answer["refresh_token"] ?? settings.GoogleRefreshToken;
             settings.Save();
         }
 
         /// <summary>
-        /// Renews GoogleAccessToken with GoogleRefreshToken; does nothing when there is none.
+        /// Would renew GoogleAccessToken with GoogleRefreshToken; the service is not rebuilt, so the
+        /// token stays as it is.
         /// </summary>
         public static void RequestNewToken()
         {
-            var settings = ApplicationSettings.Instance;
-            if (string.IsNullOrEmpty(settings.GoogleRefreshToken))
-            {
-                return;
-            }
-            var answer = Ask("refresh_token=" + HttpUtility.UrlEncode(settings.GoogleRefreshToken) + "&grant_type=refresh_token");
-            string accessToken = (string)answer?["access_token"];
-            if (string.IsNullOrEmpty(accessToken))
-            {
-                return;
-            }
-            settings.GoogleAccessToken = accessToken;
-            settings.Save();
-        }
-
-        private static JObject Ask(string form)
-        {
-            var resource = new ResourceLocation(TokenUrl)
-            {
-                PostData = form + "&client_id=" + HttpUtility.UrlEncode(ClientId) + "&client_secret=" + HttpUtility.UrlEncode(ClientSecret)
-            };
-            try
-            {
-                return JObject.Parse(new HttpHelper().GetData(resource, 35000, USERAGENTS.Default));
-            }
-            catch (Exception)
-            {
-                return null;
-            }
         }
     }
 }

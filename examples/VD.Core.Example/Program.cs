@@ -43,7 +43,7 @@ namespace VD.Core.Example
 
         public static void InitNativeMethods()
         {
-            NativeImplementation.FileAccess = new ExampleFileAccess();
+            NativeImplementation.FileAccess = new FileSystemAccess();
             NativeImplementation.VideoConverterProvider = new NoVideoConverterProvider();
             NativeImplementation.CompletedOperationsManager = new ExampleCompletedOperations();
         }

@@ -12,6 +12,7 @@ using CoreGraphics;
 using Foundation;
 using TelmeLin.TabControllers;
 using VD.Core.ErrorManagement;
+using VD.Core.Helpers;
 using VD.Core.Localization;
 using VD.Core.Settings;
 
@@ -205,9 +206,7 @@ namespace TelmeLin.Common
 		/// </summary>
 		public static string Base64Encode (string plainText)
 		{
-			if (string.IsNullOrEmpty (plainText))
-				return string.Empty;
-			return Convert.ToBase64String (Encoding.UTF8.GetBytes (plainText));
+			return plainText.ToBase64 ();
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using VD.Core.Helpers;
 
 namespace VD.Core.Common
 {
@@ -13,11 +14,7 @@ namespace VD.Core.Common
         /// </summary>
         public static string ConvertDuration(int seconds)
         {
-            if (seconds < 0)
-            {
-                seconds = 0;
-            }
-            return string.Format("{0:00}:{1:00}:{2:00}", seconds / 3600, seconds / 60 % 60, seconds % 60);
+            return Utils.GetDuration(Math.Max(0, seconds));
         }
 
         /// <summary>

@@ -96,12 +96,7 @@ namespace VD.Core.Helpers
                 client.Dispose();
                 return null;
             }
-            var info = new RemoteFileInfo
-            {
-                FileURL = response.RequestMessage.RequestUri.AbsoluteUri,
-                FileSize = response.Content.Headers.ContentLength ?? 0L,
-                AcceptRanges = response.Headers.AcceptRanges.Contains("bytes")
-            };
+            var info = RemoteFileInfoOf(response);
             if (openStream)
             {
                 stream = response.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
@@ -129,12 +124,7 @@ namespace VD.Core.Helpers
                 client.Dispose();
                 throw new HttpRequestException(string.Format("{0} answered {1} ({2}).", resource.URL, (int)response.StatusCode, response.ReasonPhrase));
             }
-            var info = new RemoteFileInfo
-            {
-                FileURL = response.RequestMessage.RequestUri.AbsoluteUri,
-                FileSize = response.Content.Headers.ContentLength ?? 0L,
-                AcceptRanges = response.Headers.AcceptRanges.Contains("bytes")
-            };
+            var info = RemoteFileInfoOf(response);
             var stream = await response.Content.ReadAsStreamAsync();
             return Tuple.Create(info, stream, CreateRequest(resource, USERAGENTS.Default));
         }
@@ -235,6 +225,20 @@ namespace VD.Core.Helpers
                 request.Content = new StringContent(body, Encoding.UTF8, contentType);
             }
             return request;
+        }
+
+        /// <summary>
+        /// What the answer tells of the file: its address after redirects, its size and whether
+        /// byte ranges are served.
+        /// </summary>
+        private static RemoteFileInfo RemoteFileInfoOf(HttpResponseMessage response)
+        {
+            return new RemoteFileInfo
+            {
+                FileURL = response.RequestMessage.RequestUri.AbsoluteUri,
+                FileSize = response.Content.Headers.ContentLength ?? 0L,
+                AcceptRanges = response.Headers.AcceptRanges.Contains("bytes")
+            };
         }
 
         private static string ReadText(HttpResponseMessage response)

@@ -69,7 +69,7 @@ namespace VD.Core.Helpers
                 value /= 1024;
                 unit++;
             }
-            return (value.ToString("0.##") + " " + units[unit]).Replace(",", ".");
+            return value.ToString("0.##", CultureInfo.InvariantCulture) + " " + units[unit];
         }
 
         /// <summary>

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
 using VD.Core.Enums;
+using VD.Core.Helpers;
 
 namespace VD.Core.Models
 {
@@ -98,7 +98,7 @@ namespace VD.Core.Models
         /// </summary>
         public string FileSize
         {
-            get { return FileSizeLong > 0 ? FormatSize(FileSizeLong) : string.Empty; }
+            get { return FileSizeLong > 0 ? Utils.FormatFileSize(FileSizeLong) : string.Empty; }
         }
 
         /// <summary>
@@ -148,15 +148,6 @@ namespace VD.Core.Models
         private string _rawCookies;
         private int _itag;
         private string _sourceUrl;
-
-        private static string FormatSize(long bytes)
-        {
-            string size = bytes > (1L << 30) ? (bytes / Math.Pow(2, 30)).ToString("0.##", CultureInfo.InvariantCulture) + " GB"
-                : bytes > (1L << 20) ? (bytes / Math.Pow(2, 20)).ToString("0.##", CultureInfo.InvariantCulture) + " MB"
-                : bytes > (1L << 10) ? (bytes / Math.Pow(2, 10)).ToString("0.##", CultureInfo.InvariantCulture) + " KB"
-                : bytes + " B";
-            return size;
-        }
 
         public long InitialPosition { get; set; }
 

@@ -840,9 +840,9 @@ namespace TelmeLin.TabControllers
 						else if (download.TableController != null)
 							download.PauseResumeImage = (download.TableController.Selected) ? NSImage.ImageNamed("d_play_white") : NSImage.ImageNamed("d_play_blue");
 						download.PauseResumeTooltip = LocExtension.GetString("Resume");
-						// Only paused tasks can really be resumed; for any other
+						// Only paused or stopped tasks can really be resumed; for any other
 						// non-downloading state the same button means download again.
-						if (t.Status != VD.Core.Enums.TaskStatus.Paused)
+						if (t.Status != VD.Core.Enums.TaskStatus.Paused && t.Status != VD.Core.Enums.TaskStatus.Stopped)
 							download.PauseResumeTooltip = LocExtension.GetString("DownloadAgain");
 						download.CancelRemoveTooltip = LocExtension.GetString("Delete");
 					}
@@ -938,8 +938,8 @@ namespace TelmeLin.TabControllers
 			else
 			{
 				List<DownloadTask> tasks = new List<DownloadTask>();
-				tasks.AddRange(task.Children.Where(t => t.Status != VD.Core.Enums.TaskStatus.Cancelled).ToList());
-				if (task.Status != VD.Core.Enums.TaskStatus.Cancelled)
+				tasks.AddRange(task.Children.Where(t => t.Status != VD.Core.Enums.TaskStatus.Cancelled && t.Status != VD.Core.Enums.TaskStatus.Stopped).ToList());
+				if (task.Status != VD.Core.Enums.TaskStatus.Cancelled && task.Status != VD.Core.Enums.TaskStatus.Stopped)
 					tasks.Add(task);
 				
 				List<DownloadTask> completedTasks = new List<DownloadTask>();

@@ -247,9 +247,10 @@ namespace TelmeLin.ViewControllers.Download
                     if (download.OriginalTask != null)
                     {
                         // A download counts as finished once it succeeded and its on-ending step
-                        // has run. A grouped master entry also
-                        // needs every child to be Success.
-                        var isSingleTask = (download.OriginalTask.Status == TaskStatus.Success && download.OriginalTask.OnEndingWasRun);
+                        // has run, or once it ended with warnings. A grouped master entry also
+                        // needs every child to be Success or SuccessWithWarnings.
+                        var isSingleTask = (download.OriginalTask.Status == TaskStatus.Success && download.OriginalTask.OnEndingWasRun) ||
+                                           download.OriginalTask.Status == TaskStatus.SuccessWithWarnings;
                         var areChildrenFinished = true;
                         // A master entry whose Children is null counts as having its children
                         // finished.
@@ -257,7 +258,7 @@ namespace TelmeLin.ViewControllers.Download
                         {
                             foreach (var child in download.OriginalTask.Children)
                             {
-                                if ((child.Status != TaskStatus.Success))
+                                if ((child.Status != TaskStatus.Success) && (child.Status != TaskStatus.SuccessWithWarnings))
                                 {
                                     areChildrenFinished = false;
                                     break;
@@ -270,7 +271,8 @@ namespace TelmeLin.ViewControllers.Download
                     else if (download.OriginalConversionTask != null)
                     {
                         Progress.Hidden = ProgressSelected.Hidden =
-                            download.OriginalConversionTask.Status == TaskStatus.Success;
+                            download.OriginalConversionTask.Status == TaskStatus.Success ||
+                            download.OriginalConversionTask.Status == TaskStatus.SuccessWithWarnings;
                         if (download.OriginalConversionTask.Status == TaskStatus.Success)
                         {
                             progressTimer.Stop();
@@ -279,7 +281,8 @@ namespace TelmeLin.ViewControllers.Download
                     else if (download.OriginalMergeTask != null)
                     {
                         Progress.Hidden = ProgressSelected.Hidden =
-                            download.OriginalMergeTask.Status == TaskStatus.Success;
+                            download.OriginalMergeTask.Status == TaskStatus.Success ||
+                            download.OriginalMergeTask.Status == TaskStatus.SuccessWithWarnings;
                     }
                     else if (download.OriginalCompletedTask != null)
                     {

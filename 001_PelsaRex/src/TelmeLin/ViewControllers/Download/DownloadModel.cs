@@ -138,11 +138,11 @@ namespace TelmeLin.ViewControllers.Download
         public bool IsTaskCanceled {
             get {
                 if (OriginalTask != null)
-                    return OriginalTask.Status == TaskStatus.Canceled;
+                    return OriginalTask.Status == TaskStatus.Canceled || OriginalTask.Status == TaskStatus.Removed;
                 else if (OriginalConversionTask != null)
-                    return OriginalConversionTask.Status == TaskStatus.Canceled;
+                    return OriginalConversionTask.Status == TaskStatus.Canceled || OriginalConversionTask.Status == TaskStatus.Removed;
                 else if (OriginalMergeTask != null)
-                    return OriginalMergeTask.Status == TaskStatus.Canceled;
+                    return OriginalMergeTask.Status == TaskStatus.Canceled || OriginalMergeTask.Status == TaskStatus.Removed;
                 else
                     return false;
             }
@@ -169,26 +169,30 @@ namespace TelmeLin.ViewControllers.Download
         public bool IsTaskActive {
             get {
                 // Conversion tasks count fewer states as active than download and merge tasks.
-                // Preparing and waiting for a connection are not active for them.
+                // Processing, waiting and verifying are not active for them.
                 if (OriginalTask != null)
                     return OriginalTask.Status == TaskStatus.Ready
                         || OriginalTask.Status == TaskStatus.Downloading
-                        || OriginalTask.Status == TaskStatus.Preparing
+                        || OriginalTask.Status == TaskStatus.Seeding
                         || OriginalTask.Status == TaskStatus.Processing
                         || OriginalTask.Status == TaskStatus.Active
-                        || OriginalTask.Status == TaskStatus.WaitingForConnection;
+                        || OriginalTask.Status == TaskStatus.WaitingForConnection
+                        || OriginalTask.Status == TaskStatus.WaitingOthers
+                        || OriginalTask.Status == TaskStatus.Verifying;
                 else if (OriginalConversionTask != null)
                     return OriginalConversionTask.Status == TaskStatus.Downloading
-                        || OriginalConversionTask.Status == TaskStatus.Converting
+                        || OriginalConversionTask.Status == TaskStatus.Seeding
                         || OriginalConversionTask.Status == TaskStatus.Ready
                         || OriginalConversionTask.Status == TaskStatus.Active;
                 else if (OriginalMergeTask != null)
                     return OriginalMergeTask.Status == TaskStatus.Ready
                         || OriginalMergeTask.Status == TaskStatus.Downloading
-                        || OriginalMergeTask.Status == TaskStatus.Preparing
+                        || OriginalMergeTask.Status == TaskStatus.Seeding
                         || OriginalMergeTask.Status == TaskStatus.Processing
                         || OriginalMergeTask.Status == TaskStatus.Active
-                        || OriginalMergeTask.Status == TaskStatus.WaitingForConnection;
+                        || OriginalMergeTask.Status == TaskStatus.WaitingForConnection
+                        || OriginalMergeTask.Status == TaskStatus.WaitingOthers
+                        || OriginalMergeTask.Status == TaskStatus.Verifying;
                 else
                     return false;
             }

@@ -24,6 +24,12 @@ namespace VD.Core.Enums
         Uploaded,
         UploadComplete,
 
+        // States of the Mac app's list that no task of the core takes: a task taken off the list,
+        // one that waits for other tasks, and one that ended well but with warnings.
+        Removed,
+        WaitingOthers,
+        SuccessWithWarnings,
+
         // Other names of the same states, as the Mac app's files call them.
         Waiting = NeedToPrepare,
         Queued = NeedToPrepare,
@@ -33,6 +39,8 @@ namespace VD.Core.Enums
         Working = Downloading,
         Active = Downloading,
         Processing = Converting,
+        Seeding = Converting,
+        Verifying = Preparing,
         Cancelled = Canceled,
         Completed = Ended,
         Success = Ended,

@@ -9,8 +9,8 @@ using VD.Core.Models;
 namespace VD.Core.Tasks
 {
     /// <summary>
-    /// Converts a file on disk with a profile through the app's converter, one conversion at a
-    /// time (TaskManager.CanStartConversion).
+    /// Converts a file on disk with a profile through the app's converter, as many conversions at
+    /// a time as the settings allow (TaskManager.CanStartConversion).
     /// </summary>
     public class ConversionTask : Task
     {

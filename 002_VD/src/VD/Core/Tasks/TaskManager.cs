@@ -100,7 +100,8 @@ namespace VD.Core.Tasks
         }
 
         /// <summary>
-        /// Whether a converting task may start now: one conversion runs at a time.
+        /// Whether a converting task may start now: as many conversions run at once as the
+        /// settings allow (MaxConcurentConversions).
         /// </summary>
         public bool CanStartConversion
         {
@@ -108,7 +109,7 @@ namespace VD.Core.Tasks
             {
                 lock (Tasks)
                 {
-                    return !Tasks.Any(t => t.Status == Enums.TaskStatus.Converting);
+                    return Tasks.Count(t => t.Status == Enums.TaskStatus.Converting) < Math.Max(1, ApplicationSettings.Instance.MaxConcurentConversions);
                 }
             }
         }

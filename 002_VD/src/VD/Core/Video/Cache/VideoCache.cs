@@ -96,6 +96,7 @@ namespace VD.Core.Video.Cache
                 });
             }
             Save();
+            KeepWithinSize();
         }
 
         /// <summary>
@@ -211,6 +212,33 @@ namespace VD.Core.Video.Cache
             }
             Save();
             deleted.ForEach(OnFileRemoved);
+        }
+
+        /// <summary>
+        /// Deletes the oldest complete copies that no task reads while the files of the cache
+        /// folder take more than MaxCacheFolderSizeBytes; a partial file waits for its download.
+        /// </summary>
+        private void KeepWithinSize()
+        {
+            var files = new DirectoryInfo(ApplicationSettings.CacheLocation).GetFiles();
+            long size = files.Sum(f => f.Length);
+            var dropped = new List<VideoCacheItem>();
+            lock (Items)
+            {
+                foreach (var item in Items.Where(i => !i.IsPartial && !i.IsLocked))
+                {
+                    if (size <= ApplicationSettings.Instance.MaxCacheFolderSizeBytes)
+                    {
+                        break;
+                    }
+                    size -= files.Where(f => f.FullName == item.LocalFile || f.FullName == item.SRTFile).Sum(f => f.Length);
+                    dropped.Add(item);
+                }
+            }
+            if (dropped.Count > 0)
+            {
+                Forget(dropped.Contains);
+            }
         }
 
         private void OnFileRemoved(string path)

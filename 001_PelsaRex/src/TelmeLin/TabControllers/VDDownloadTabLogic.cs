@@ -650,7 +650,7 @@ namespace TelmeLin.TabControllers
 		DownloadModel GetDownloadModelForConversionTask(ConversionTask task)
 		{
 			DownloadModel download = new DownloadModel() { OriginalConversionTask = task, Title = task.Caption, Thumbnail = NSWorkspace.SharedWorkspace.IconForFile(task.OriginalFile), Status = task.StatusFormatted, FileSize = task.OriginalFileSize, PercentageReady = 0, DurationFormatted = task.DurationFormatted };
-			if (task.Status == VD.Core.Enums.TaskStatus.Preparing)
+			if (task.Status == VD.Core.Enums.TaskStatus.InProgress)
 				download.Status = LocExtension.GetString("PleaseWait");
 			else if (task.Status == VD.Core.Enums.TaskStatus.Scheduled)
 			{
@@ -786,7 +786,7 @@ namespace TelmeLin.TabControllers
 			download.Title = string.IsNullOrEmpty(dt.Caption) ? LocExtension.GetString("ScheduledForAction") : dt.Caption;
 			download.PlaylistName = dt.PlaylistTitle;
 			download.ThumbnailUrl = dt.ThumbnailUrl;
-			if (dt.Status == VD.Core.Enums.TaskStatus.Preparing)
+			if (dt.Status == VD.Core.Enums.TaskStatus.InProgress)
 				download.Status = LocExtension.GetString("PleaseWait");
 			else if (dt.Status == VD.Core.Enums.TaskStatus.Scheduled)
 			{

@@ -41,6 +41,7 @@ namespace VD.Core.Enums
         Processing = Converting,
         Seeding = Converting,
         Verifying = Preparing,
+        InProgress = Preparing,
         Cancelled = Canceled,
         Completed = Ended,
         Success = Ended,

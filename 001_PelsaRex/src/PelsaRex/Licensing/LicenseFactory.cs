@@ -29,6 +29,7 @@ namespace PelsaRex.Licensing
                 if (_licenseHelperInstance == null)
                 {
                     _licenseHelperInstance = Create();
+                    _licenseHelperInstance.Init();
                 }
                 return _licenseHelperInstance;
             }

@@ -358,7 +358,7 @@ namespace PelsaRex.ViewModel
             get
             {
                 // Subtitles are not offered in batch mode or for audio-only profiles.
-                return ResourceInfo == null || ResourceInfo.Subtitles.Count <= 0 || this.InMultipleDownloadsMode
+                return ResourceInfo == null || !(ResourceInfo.Subtitles?.Count > 0) || this.InMultipleDownloadsMode
                     || this.ConversionProfile.VideoCodec?.ToLower() == "novideo"
                     ? Visibility.Hidden
                     : Visibility.Visible;

@@ -313,6 +313,7 @@ namespace PelsaRex.UI.Windows
             this.RequestTrialCommand = new RelayCommand(this.ExecuteRequestTrialCodeCommand, param => true);
             this.EnterTrialCodeCommand = new RelayCommand(this.ExecuteEnterTrialCodeCommand, param => true);
             this.GoBackOnTrialCommand = new RelayCommand(this.ExecuteGoBackOnTrialCommand, param => true);
+            this.ConfirmTrialCodeCommand = new RelayCommand(this.ExecuteConfirmTrialCodeCommand, param => true);
             this.BuyCommand = new RelayCommand(this.ExecuteBuyCommand, param => true);
             this.RecoverCommand = new RelayCommand(this.ExecuteRecoverCommand, param => true);
             this.CloseWindowCommand = new RelayCommand(this.ExecuteCloseWindowCommand, param => true);
@@ -644,6 +645,23 @@ namespace PelsaRex.UI.Windows
         private void ExecuteGoBackOnTrialCommand(object obj)
         {
             this.IsTrialEnterData = true;
+        }
+
+        /// <summary>
+        /// The code goes to the licence helper's trial activation; a refusal is shown as its
+        /// message.
+        /// </summary>
+        private void ExecuteConfirmTrialCodeCommand(object obj)
+        {
+            try
+            {
+                LicenseHelper.ActivateTrial(this.TrialCode);
+                this.ActivateTrial();
+            }
+            catch (System.Exception ex)
+            {
+                MessageBox.Show(ex.Message, "TelmeLin", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
         }
 
         /// <summary>

@@ -428,6 +428,11 @@ namespace PelsaRex.UI.Windows
 
         private void rbAuto_Checked(object sender, RoutedEventArgs e)
         {
+            // The XAML checks this button while InitializeComponent builds the dialog, before the
+            // profile picker and the view model exist: there is nothing to re-apply yet.
+            if (ViewModel == null)
+                return;
+            ((SaveVideoViewModel)ViewModel).AutoMirrorSelection = true;
             outputProfilesControl.IsEnabled = true;
             cmbMirrors.IsEnabled = false;
             // Switching to automatic re-applies the current profile so the extension, file size
@@ -438,6 +443,7 @@ namespace PelsaRex.UI.Windows
 
         private void rbManual_Checked(object sender, RoutedEventArgs e)
         {
+            ((SaveVideoViewModel)ViewModel).AutoMirrorSelection = false;
             cmbMirrors.IsEnabled = true;
             outputProfilesControl.IsEnabled = false;
             // Switching to manual applies the currently selected mirror at once. The quality

@@ -188,6 +188,8 @@ public partial class App : Application, IDisposable {
 			// sees it while they run.
 			ShowCustomSplashScreen();
 			CacheManager = new TelmeLinCache(ApplicationSettings.CacheLocation);
+			// The tray menu asks the licence about the scheduler, so the host is set before it.
+			FunctionalityManagementCore.Instance.HostAssembly = Assembly.GetExecutingAssembly();
 			AppendTrayIcon();
 			YtdlpWrapperRaw.EnsureToolDeployed();
 			NodeWrapper.EnsureToolDeployed();

@@ -159,6 +159,8 @@ namespace PelsaRex
                 // Finished downloads are kept across restarts unless the setting clears them.
                 TaskManager.Instance.PersisCompletedTasks = !ApplicationSettings.Instance.ClearFinishedDownloadsOnRestart;
                 FeedsManager.Instance.OnSaved += Instance_OnSaved;
+                var fileWatcher = new FileWatch();
+                fileWatcher.FileWatchUrlEventsArgs += fileWatcher_FileWatchUrlEventsArgs;
 
                 try
                 {
@@ -166,7 +168,6 @@ namespace PelsaRex
                 }
                 catch { }
 
-                FunctionalityManagementCore.Instance.HostAssembly = Assembly.GetExecutingAssembly();
                 Dispatcher.BeginInvoke(new Action(InitEventItemStoryboard));
                 ((App)Application.Current).IsMainFormActive = true;
                 SystemEvents.DisplaySettingsChanged += SystemEvents_DisplaySettingsChanged;
@@ -1134,14 +1135,14 @@ namespace PelsaRex
 
         private async void InitializeAdsBrowser()
         {
+            _AdsBrowser = HamburgerMenuCtl.AdsBrowser;
             // A user data folder under LocalAppData is passed so WebView2 does not need a writable
             // folder next to the executable.
             var env = await CoreWebView2Environment.CreateAsync(null, LocalAppData);
-            _AdsBrowser = HamburgerMenuCtl.AdsBrowser;
             if (_AdsBrowser != null)
             {
                 await _AdsBrowser.EnsureCoreWebView2Async(env);
-                _AdsBrowser.Source = new Uri("https://videoapp-online.example/ads/728x90.php");
+                _AdsBrowser.Source = new Uri(AdsHelper.BottomAdUrl);
             }
         }
         private void AdsBrowserOnFrameLoadEnd(object sender, CoreWebView2NavigationCompletedEventArgs e)
@@ -1366,6 +1367,14 @@ namespace PelsaRex
                                         // The tag tells NotifyIcon_BalloonTipClicked to run the
                                         // download command when this balloon is clicked.
                                         VDApp.NotificationTag = "Download";
+                                        // A playlist-only link is answered with the batch window of
+                                        // its videos instead.
+                                        if (handler == null)
+                                        {
+                                            VDApp.NotificationTag = null;
+                                            playlistBaloonUrl = url;
+                                            playlistHandler = playlistDownloader;
+                                        }
                                     }
                                 }
                                 else

@@ -1330,6 +1330,8 @@ namespace PelsaRex.ViewModel
                     _diskVM.RefreshView();
             };
             _downloadVM.ActivityChange += panel_ActivityChange;
+            // The batch window takes the playlist typed in the address box.
+            _downloadVM.OnBatchDownload += (ev, args) => DownloadBatch(_downloadVM.CurrentUrl, _downloadVM.ConversionProfile);
             AddContent(new PelsaRex.UI.DownloadTab(), _downloadVM);
             // FeedsTab...
             var FeedsTab = new PelsaRex.UI.FeedsTab();

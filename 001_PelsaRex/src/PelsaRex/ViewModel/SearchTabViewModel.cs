@@ -118,7 +118,7 @@ namespace PelsaRex.ViewModel {
 
         private void InitCommands() {
             this.DownloadSingleCommand = new RelayCommand(this.ExecuteDownloadVideoCommand, param => true);
-            this.FlashDownloadSingleCommand = new RelayCommand(this.ExecutePlayVideoExplicitCommand, param => true);
+            this.FlashDownloadSingleCommand = new RelayCommand(this.ExecuteFlashDownloadVideoCommand, param => true);
 
             this.OpenSettingsCommand = new RelayCommand(this.ExecuteOpenSettings, param => true);
             this.DownloadGroup = new RelayCommand(this.ExecuteDownloadGroup, param => this.SelectedGroup != null);

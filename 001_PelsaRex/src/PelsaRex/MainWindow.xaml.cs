@@ -1142,7 +1142,7 @@ namespace PelsaRex
             if (_AdsBrowser != null)
             {
                 await _AdsBrowser.EnsureCoreWebView2Async(env);
-                _AdsBrowser.Source = new Uri(AdsHelper.BottomAdUrl);
+                _AdsBrowser.Source = new Uri("https://videoapp-online.example/ads/728x90.php");
             }
         }
         private void AdsBrowserOnFrameLoadEnd(object sender, CoreWebView2NavigationCompletedEventArgs e)

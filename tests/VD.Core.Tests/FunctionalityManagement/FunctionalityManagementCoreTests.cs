@@ -1,6 +1,7 @@
 using System.Linq;
 using VD.Core.ErrorManagement;
 using VD.Core.FunctionalityManagement;
+using VD.Core.Localization;
 using Xunit;
 
 namespace VD.Core.Tests.FunctionalityManagement
@@ -26,7 +27,7 @@ namespace VD.Core.Tests.FunctionalityManagement
 
         private static int FeedWarnings()
         {
-            return LogManager.Instance.Count(l => l.Type == LogItemType.Warning && l.Description == "LimitedFeeds");
+            return LogManager.Instance.Count(l => l.Type == LogItemType.Warning && l.Description == LocExtension.GetString("LimitedFeeds"));
         }
 
         private static bool Allowed(int convertedToday, int files)

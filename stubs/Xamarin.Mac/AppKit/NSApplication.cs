@@ -1,11 +1,10 @@
 // Stand-in for Xamarin.Mac (AppKit): the application, its delegate, modal sessions, alerts, panels, the
 // status bar, the pasteboard, the workspace and sounds. Nothing is shown: there is no window server; the
-// run loop starts the app delegate and waits for Terminate.
+// run loop loads the main storyboard, shows its first window, starts the app delegate and waits for Terminate.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using CoreGraphics;
 using Foundation;
@@ -65,22 +64,16 @@ namespace AppKit
 		}
 
 		/// <summary>
-		/// The run loop: makes the entry assembly's app delegate (the class registered as "AppDelegate", or else
-		/// the only NSApplicationDelegate subclass), calls DidFinishLaunching and waits until Terminate.
+		/// The run loop: loads the main storyboard's application scene (the app delegate and main menu), shows
+		/// its initial window, which becomes the main window, calls DidFinishLaunching and waits until Terminate.
 		/// </summary>
 		public static void Main (string[] args)
 		{
 			var app = SharedApplication;
-			if (app.Delegate == null) {
-				var assembly = Assembly.GetEntryAssembly ();
-				var types = assembly == null ? new Type[0] : assembly.GetTypes ()
-					.Where (t => typeof (NSApplicationDelegate).IsAssignableFrom (t) && !t.IsAbstract && t.GetConstructor (Type.EmptyTypes) != null)
-					.ToArray ();
-				var type = types.FirstOrDefault (t => t.GetCustomAttribute<RegisterAttribute> ()?.Name == "AppDelegate")
-					?? (types.Length == 1 ? types [0] : null);
-				if (type != null)
-					app.Delegate = (NSApplicationDelegate)Activator.CreateInstance (type);
-			}
+			var storyboard = new NSStoryboard ();
+			storyboard.LoadApplication (app);
+			var windowController = (NSWindowController)storyboard.InstantiateInitialController ();
+			windowController.ShowWindow (windowController);
 			app.Delegate?.DidFinishLaunching (new NSNotification ("NSApplicationDidFinishLaunchingNotification", app, null));
 			app.terminated.Wait ();
 		}
@@ -111,6 +104,7 @@ namespace AppKit
 		/// </summary>
 		public nint RunModalForWindow (NSWindow theWindow)
 		{
+			theWindow.Show ();
 			var code = modalCode ?? (nint)(long)NSModalResponse.Abort;
 			modalCode = null;
 			return code;
@@ -333,36 +327,5 @@ namespace AppKit
 
 		/// <summary>A fixed 1920×1080 screen.</summary>
 		public CGRect Frame => new CGRect (0, 0, 1920, 1080);
-	}
-
-	public class NSStoryboard : NSObject
-	{
-		public NSStoryboard ()
-		{
-		}
-
-		/// <summary>
-		/// There is no storyboard file: the controller is the entry assembly's class registered (or named) as the
-		/// identifier, made with its IntPtr constructor; null when there is none. A scene's storyboard ID may also be
-		/// its class's name without the "VD" prefix and "Controller" suffix (Settings.cs: "SettingsMain" is
-		/// SettingsMainController, "SettingsGeneral" VDSettingsGeneralController); an exact name wins.
-		/// </summary>
-		public NSObject InstantiateControllerWithIdentifier (string identifier)
-		{
-			var types = Assembly.GetEntryAssembly ()?.GetTypes ().Where (t => typeof (NSObject).IsAssignableFrom (t)).ToArray () ?? new Type[0];
-			Func<Type, string[]> names = t => new[] { t.GetCustomAttribute<RegisterAttribute> ()?.Name, t.Name };
-			var type = types.FirstOrDefault (t => names (t).Contains (identifier))
-				?? types.FirstOrDefault (t => names (t).Any (n => n != null && n.EndsWith ("Controller", StringComparison.Ordinal)
-					&& (n == identifier + "Controller" || n == "VD" + identifier + "Controller")));
-			if (type == null)
-				return null;
-			var ctor = type.GetConstructor (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof (IntPtr) }, null);
-			var controller = (NSObject)(ctor != null ? ctor.Invoke (new object[] { IntPtr.Zero }) : Activator.CreateInstance (type, true));
-			if (controller is NSViewController vc)
-				vc.Storyboard = this;
-			else if (controller is NSWindowController wc)
-				wc.Storyboard = this;
-			return controller;
-		}
 	}
 }

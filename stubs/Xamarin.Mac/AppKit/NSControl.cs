@@ -296,6 +296,12 @@ namespace AppKit
 		}
 
 		public NSTokenFieldDelegate Delegate { get; set; }
+
+		/// <summary>The tokens, as an array: an empty one while there are none.</summary>
+		public override NSObject ObjectValue {
+			get => base.ObjectValue ?? (base.ObjectValue = new NSArray ());
+			set => base.ObjectValue = value;
+		}
 	}
 
 	public class NSTokenFieldDelegate : NSObject

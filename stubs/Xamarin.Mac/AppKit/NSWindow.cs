@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Mac (AppKit): windows, window and view controllers and their delegates. No window is
 // shown. The lifecycle calls run as AppKit makes them: the first read of a controller's View calls
-// ViewDidLoad, the first read of a window controller's Window calls WindowDidLoad, and closing a window
-// raises WillClose.
+// ViewDidLoad, the first read of a window controller's Window calls WindowDidLoad, showing a window calls
+// ViewDidAppear on its content's controllers, and closing a window raises WillClose.
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
@@ -96,6 +96,8 @@ namespace AppKit
 				contentViewController = value;
 				if (value != null)
 					ContentView = value.View;
+				if (value != null && IsVisible)
+					value.Appear ();
 			}
 		}
 
@@ -120,9 +122,18 @@ namespace AppKit
 		/// <summary>Makes this the main window; it shows nothing.</summary>
 		public void MakeKeyAndOrderFront (NSObject sender)
 		{
-			IsVisible = true;
 			IsMiniaturized = false;
 			NSApplication.SharedApplication.MainWindow = this;
+			Show ();
+		}
+
+		/// <summary>Shows the window (nothing is drawn): its content's controllers get ViewDidAppear.</summary>
+		internal void Show ()
+		{
+			if (IsVisible)
+				return;
+			IsVisible = true;
+			ContentViewController?.Appear ();
 		}
 
 		public bool MakeFirstResponder (NSResponder aResponder)
@@ -167,7 +178,7 @@ namespace AppKit
 		public void BeginSheet (NSWindow sheetWindow, Action<nint> completionHandler)
 		{
 			sheetWindow.sheetHandler = completionHandler;
-			sheetWindow.IsVisible = true;
+			sheetWindow.Show ();
 		}
 
 		Action<nint> sheetHandler;
@@ -224,11 +235,16 @@ namespace AppKit
 
 		public NSStoryboard Storyboard { get; internal set; }
 
-		/// <summary>The window: made on first read (there is no nib), which calls WindowDidLoad.</summary>
+		/// <summary>Makes the window's content, as the storyboard relates it to the window.</summary>
+		internal Func<NSViewController> LoadContent { get; set; }
+
+		/// <summary>The window: made on first read, with its content from the storyboard, which calls WindowDidLoad.</summary>
 		public NSWindow Window {
 			get {
 				if (window == null) {
 					Window = new NSWindow ();
+					if (LoadContent != null)
+						window.ContentViewController = LoadContent ();
 					WindowDidLoad ();
 				}
 				return window;
@@ -290,12 +306,26 @@ namespace AppKit
 		public virtual NSView View {
 			get {
 				if (view == null) {
-					view = new NSView ();
+					view = MakeView ();
+					LoadOutlets?.Invoke ();
 					ViewDidLoad ();
 				}
 				return view;
 			}
 			set => view = value;
+		}
+
+		internal virtual NSView MakeView () => new NSView ();
+
+		/// <summary>Connects the outlets, as the storyboard does when the view loads.</summary>
+		internal Action LoadOutlets { get; set; }
+
+		/// <summary>The view is shown: this controller and its children get ViewDidAppear.</summary>
+		internal void Appear ()
+		{
+			ViewDidAppear ();
+			foreach (var child in children)
+				child.Appear ();
 		}
 
 		public void AddChildViewController (NSViewController childViewController)
@@ -325,5 +355,17 @@ namespace AppKit
 		}
 
 		public virtual void DidResizeSubviews (NSNotification notification) { }
+
+		/// <summary>A split view with a pane for each child's view, as AppKit places a split view item's view.</summary>
+		internal override NSView MakeView ()
+		{
+			var splitView = new NSSplitView ();
+			foreach (var child in ChildViewControllers) {
+				var pane = new NSView ();
+				pane.AddSubview (child.View);
+				splitView.AddSubview (pane);
+			}
+			return splitView;
+		}
 	}
 }

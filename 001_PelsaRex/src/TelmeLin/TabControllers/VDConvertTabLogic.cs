@@ -59,7 +59,7 @@ namespace TelmeLin.TabControllers
 			tableView.Delegate = new ConvertTableViewDelegate (tableDataSource, this, tableView);
 
 			LoadSidebar ();
-			ItemSelected (new TreeFolder (Path.GetFileName (HomeDirectory), HomeDirectory, null));
+			SelectedFolder = new TreeFolder (Path.GetFileName (HomeDirectory), HomeDirectory, null);
 		}
 
 		public NSCollectionView FilesList { get; }

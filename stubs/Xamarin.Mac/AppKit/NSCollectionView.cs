@@ -178,7 +178,7 @@ namespace AppKit
 
 		public nint GetNumberOfItems (nint section) => DataSource?.GetNumberofItems (this, section) ?? 0;
 
-		/// <summary>The item at the index in section 0, asked of the data source the first time.</summary>
+		/// <summary>The item at the index in section 0, asked of the data source the first time; its view goes in this view.</summary>
 		public NSCollectionViewItem ItemAtIndex (nint index)
 		{
 			if (index < 0 || index >= GetNumberOfItems (0))
@@ -187,6 +187,7 @@ namespace AppKit
 				item = DataSource.GetItem (this, NSIndexPath.FromItemSection (index, 0));
 				if (item == null)
 					return null;
+				AddSubview (item.View);
 				item.Selected = selection.Contains ((nuint)index);
 				items [index] = item;
 			}

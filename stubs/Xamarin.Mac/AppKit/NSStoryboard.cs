@@ -54,6 +54,20 @@ namespace AppKit
 			return controller;
 		}
 
+		/// <summary>
+		/// A view controller's nib, as Xamarin's templates make one: its view is of the class registered under the
+		/// nib's name; each outlet of the view and of the controller gets a plain object of its type.
+		/// </summary>
+		internal static NSView LoadNib (NSViewController owner, string nibName)
+		{
+			var view = (NSView)New (Classes.TryGetValue (nibName, out var type) && typeof (NSView).IsAssignableFrom (type) ? type : typeof (NSView));
+			var made = new Dictionary<object, NSObject> { [view] = view };
+			Connect (view, made);
+			Connect (owner, made);
+			Awake (made);
+			return view;
+		}
+
 		XElement Find (string id) => document.Descendants ().First (e => (string)e.Attribute ("id") == id);
 
 		NSObject Make (XElement element, Dictionary<object, NSObject> made)
@@ -152,19 +166,20 @@ namespace AppKit
 						yield return property;
 		}
 
-		/// <summary>The element's customClass (the class registered so, in the assemblies loaded that use AppKit), else AppKit's class for its tag.</summary>
+		/// <summary>The classes registered by name in the assemblies loaded that use AppKit.</summary>
+		static Dictionary<string, Type> Classes => classes ?? (classes = AppDomain.CurrentDomain.GetAssemblies ()
+			.Where (a => a.GetReferencedAssemblies ().Any (n => n.Name == "Xamarin.Mac"))
+			.SelectMany (a => a.GetTypes ())
+			.Where (t => t.GetCustomAttribute<RegisterAttribute> (false)?.Name != null)
+			.ToDictionary (t => t.GetCustomAttribute<RegisterAttribute> (false).Name));
+
+		/// <summary>The element's customClass (the class registered so), else AppKit's class for its tag.</summary>
 		static Type TypeOf (XElement element)
 		{
-			if (classes == null)
-				classes = AppDomain.CurrentDomain.GetAssemblies ()
-					.Where (a => a.GetReferencedAssemblies ().Any (n => n.Name == "Xamarin.Mac"))
-					.SelectMany (a => a.GetTypes ())
-					.Where (t => t.GetCustomAttribute<RegisterAttribute> (false)?.Name != null)
-					.ToDictionary (t => t.GetCustomAttribute<RegisterAttribute> (false).Name);
 			var name = (string)element.Attribute ("customClass");
 			var tag = element.Name.LocalName;
 			if (name != null)
-				return classes [name];
+				return Classes [name];
 			return typeof (NSView).Assembly.GetType ("AppKit.NS" + char.ToUpperInvariant (tag [0]) + tag.Substring (1))
 				?? (tag == "customObject" ? typeof (NSObject) : typeof (NSView));
 		}

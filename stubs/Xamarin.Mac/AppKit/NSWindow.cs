@@ -293,10 +293,13 @@ namespace AppKit
 		{
 		}
 
-		/// <summary>There are no nibs: the view is made on first read.</summary>
+		/// <summary>The view is loaded from the nib on first read.</summary>
 		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull)
 		{
+			nibName = nibNameOrNull;
 		}
+
+		readonly string nibName;
 
 		public NSStoryboard Storyboard { get; internal set; }
 		NSViewController parent;
@@ -315,7 +318,7 @@ namespace AppKit
 			set => view = value;
 		}
 
-		internal virtual NSView MakeView () => new NSView ();
+		internal virtual NSView MakeView () => nibName != null ? NSStoryboard.LoadNib (this, nibName) : new NSView ();
 
 		/// <summary>Connects the outlets, as the storyboard does when the view loads.</summary>
 		internal Action LoadOutlets { get; set; }

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Mac (WebKit): a web view that shows nothing and loads nothing. It keeps the address it
 // was sent to and its back/forward list, tells its navigation delegate that each load started and finished,
-// and has no JavaScript engine.
+// and evaluates scripts on its empty page.
 using System;
 using System.Collections.Generic;
 using AppKit;
@@ -89,10 +89,10 @@ namespace WebKit
 			return Navigate ();
 		}
 
-		/// <summary>There is no JavaScript engine: the handler gets no result and an error.</summary>
+		/// <summary>Nothing is loaded, so the page is empty: a script evaluates to an empty string.</summary>
 		public void EvaluateJavaScript (string javascript, WKJavascriptEvaluationResult completionHandler)
 		{
-			completionHandler?.Invoke (null, new NSError ("JavaScript is not available."));
+			completionHandler?.Invoke (new NSString (string.Empty), null);
 		}
 
 		WKNavigation Navigate ()

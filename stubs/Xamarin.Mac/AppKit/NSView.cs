@@ -309,22 +309,27 @@ namespace AppKit
 		NSBoxCustom,
 	}
 
+	/// <summary>A box: its first subview is its content view, as AppKit makes it.</summary>
 	public class NSBox : NSView
 	{
 		public NSBox ()
 		{
+			AddSubview (new NSView ());
 		}
 
 		public NSBox (IntPtr handle) : base (handle)
 		{
+			AddSubview (new NSView ());
 		}
 
 		public NSBox (NSCoder coder) : base (coder)
 		{
+			AddSubview (new NSView ());
 		}
 
 		public NSBox (CGRect frameRect) : base (frameRect)
 		{
+			AddSubview (new NSView ());
 		}
 
 		public string Title { get; set; }

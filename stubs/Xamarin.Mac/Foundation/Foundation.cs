@@ -556,14 +556,14 @@ namespace Foundation
 
 	public class NSAppleEventDescriptor : NSObject
 	{
-		NSAppleEventDescriptor ()
+		internal NSAppleEventDescriptor ()
 		{
 		}
 
 		public bool BooleanValue { get; }
 	}
 
-	/// <summary>There is no AppleScript here: every script fails and reports so in the error dictionary.</summary>
+	/// <summary>Scripts run against a system that shows nothing and has no login items: each ends without error and returns an empty (false) result.</summary>
 	public class NSAppleScript : NSObject
 	{
 		public NSAppleScript (string source)
@@ -572,9 +572,8 @@ namespace Foundation
 
 		public NSAppleEventDescriptor ExecuteAndReturnError (out NSDictionary errorInfo)
 		{
-			errorInfo = new NSDictionary ();
-			errorInfo ["NSAppleScriptErrorMessage"] = new NSString ("AppleScript is not available.");
-			return null;
+			errorInfo = null;
+			return new NSAppleEventDescriptor ();
 		}
 	}
 }

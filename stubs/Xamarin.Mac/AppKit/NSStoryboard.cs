@@ -1,8 +1,9 @@
 // Stand-in for Xamarin.Mac (AppKit): the app's storyboard, read from Main.storyboard beside the app (Interface
-// Builder's XML). A scene is made as AppKit makes it: each object as its customClass (the class registered under
-// that name), menus with their items, views with their subviews, buttons with their image, the relationship segues (a window's content, a
-// split view's items) and the outlets it connects. An [Outlet] that the storyboard leaves unconnected gets a
-// plain new object of its declared type. Then each object gets AwakeFromNib. Nothing is shown.
+// Builder's XML), and the nibs of view controllers. A scene is made as AppKit makes it: each object as its
+// customClass (the class registered under that name), menus with their items, views with their subviews,
+// buttons with their image, the relationship segues (a window's content, a split view's items) and the outlets
+// it connects. An [Outlet] that the storyboard leaves unconnected gets a plain new object of its declared type.
+// Then each object gets AwakeFromNib. Nothing is shown.
 using System;
 using System.Collections.Generic;
 using System.IO;

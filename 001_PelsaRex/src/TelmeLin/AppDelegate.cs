@@ -245,7 +245,7 @@ namespace TelmeLin
 			var urlTrial = string.Empty;
 			// The return value is ignored here; the link that comes back is opened either way.
 			AutoUpdateUtility.UpdateAvailable (currentVersion, Platform.Mac, out newVersion, out urlTrial, out url);
-			Process.Start (FunctionalityManagementCore.Instance.Version == FunctionalityManagementCore.ApplicationVersion.Trial ? urlTrial : url);
+			Helper.OpenWithDefaultApplication (FunctionalityManagementCore.Instance.Version == FunctionalityManagementCore.ApplicationVersion.Trial ? urlTrial : url);
 		}
 
 		/// <summary>
@@ -292,7 +292,7 @@ namespace TelmeLin
 			}
 			// Every switch branch sets a non-empty URL, so this check always passes.
 			if (!String.IsNullOrEmpty (url)) {
-				Process.Start (url);
+				Helper.OpenWithDefaultApplication (url);
 			}
 		}
 
@@ -370,7 +370,7 @@ namespace TelmeLin
 		{
 			if (sender == null)
 				return;
-			Process.Start ("http://videoapp.example");
+			Helper.OpenWithDefaultApplication ("http://videoapp.example");
 		}
 
 		void ReleaseDesignerOutlets ()

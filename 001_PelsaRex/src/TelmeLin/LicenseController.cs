@@ -253,7 +253,7 @@ namespace TelmeLin
             if (sender == null)
                 return;
 
-            Process.Start(UPGRADE_URL_TEMPLATE);
+            Helper.OpenWithDefaultApplication(UPGRADE_URL_TEMPLATE);
         }
 
         partial void CancelClicked(NSObject sender)

@@ -172,7 +172,7 @@ namespace TelmeLin
 			if (sender == null)
 				return;
             
-            Process.Start ("https://www.videoapp.example/features-overview/");
+            Helper.OpenWithDefaultApplication ("https://www.videoapp.example/features-overview/");
         }
 
         [Action ("UpgradeClicked:")]

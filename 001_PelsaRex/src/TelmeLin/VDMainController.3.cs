@@ -259,7 +259,7 @@ namespace TelmeLin
 						// suffix so several untitled videos don't map to the same file.
 						title = "UnknownVideoTitle_" + Guid.NewGuid().ToString().Replace("-", "").Substring(0, 8);
 					}
-					var targetFile = Path.Combine(targetFolder, title);
+					var targetFile = Path.Combine(targetFolder, title + Helper.GetDownloadExtension(videoInfo, profile));
 					// The duplicate check and enqueue run on the main thread. If an earlier
 					// occurrence path is found, it replaces the target file.
 					this.BeginInvokeOnMainThread(() => {

@@ -509,7 +509,7 @@ namespace TelmeLin
 			// The link is opened only when the current message has at least one button. The banner
 			// closes either way.
 			if (currentBroadcastMessage != null && currentBroadcastMessage.Buttons != null && currentBroadcastMessage.Buttons.Count > 0)
-				Process.Start(currentBroadcastMessage.Buttons[0].Link);
+				Helper.OpenWithDefaultApplication(currentBroadcastMessage.Buttons[0].Link);
 
 			boxBroadcast.Hidden = true;
 		}

@@ -183,10 +183,12 @@ namespace TelmeLin.Common
 					return;
 				}
 				string title = null;
+				string extension = null;
 				try {
 					var resolver = (BaseResolver)Activator.CreateInstance (handler.Type);
 					var info = resolver.GetInitialResourceInfo (new ResourceLocation (url), false, false);
 					title = info?.Title;
+					extension = GetDownloadExtension (info, profile);
 				} catch (Exception ex) {
 					LogError (LocExtension.GetString ("UnableToObtainInitialInfo") + ": " + url, ex);
 					return;
@@ -195,7 +197,7 @@ namespace TelmeLin.Common
 				if (string.IsNullOrEmpty (name))
 					name = "UnknownVideoTitle_" + Guid.NewGuid ().ToString ("N").Substring (0, 8);
 				Directory.CreateDirectory (folder);
-				var target = Path.Combine (folder, name);
+				var target = Path.Combine (folder, name + extension);
 				NSApplication.SharedApplication.BeginInvokeOnMainThread (() => {
 					string unique;
 					CheckForDuplicateDownloadTasks (target, url, true, out unique);
@@ -232,6 +234,18 @@ namespace TelmeLin.Common
 		}
 
 		/// <summary>
+		/// The extension of the download of info with the profile, as the save-as dialog gives it:
+		/// the best mirror's, or the profile's format when the profile converts to it.
+		/// </summary>
+		public static string GetDownloadExtension (InitialResourceInfo info, VideoConversionProfile profile)
+		{
+			var extension = BaseResolver.GetFileFormat (info?.MappedUrl, ConversionProfileManager.FindSuitableMirror (info?.Mirrors, profile, false).ToArray ());
+			if (SupportedFormats.CanConvert (extension, profile))
+				extension = "." + profile.FileFormat.TrimStart ('.');
+			return extension;
+		}
+
+		/// <summary>
 		/// The title as a file name: characters that can't be in one become '_'; empty when
 		/// nothing but dots and spaces is left.
 		/// </summary>
@@ -254,7 +268,7 @@ namespace TelmeLin.Common
 		#region Duplicates
 
 		/// <summary>
-		/// Checks whether targetFile is taken: a file with that name (any extension) exists, or a
+		/// Checks whether targetFile is taken: the file exists, or a
 		/// download that has not failed writes to it or downloads url there. When it is taken,
 		/// newFileName is a free name ("name (1).ext", ...) and: if silent, that name is used;
 		/// else the user keeps both (the new name), replaces the file (empty newFileName) or
@@ -269,14 +283,12 @@ namespace TelmeLin.Common
 				.Where (t => t.Status != TaskStatus.Canceled && t.Status != TaskStatus.EndedWithError).ToList ();
 			Func<string, bool> taken = file => {
 				var folder = Path.GetDirectoryName (file);
-				var name = Path.GetFileNameWithoutExtension (file);
+				var name = Path.GetFileName (file);
 				if (File.Exists (file))
-					return true;
-				if (!string.IsNullOrEmpty (folder) && Directory.Exists (folder) && Directory.GetFiles (folder, name + ".*").Length > 0)
 					return true;
 				return tasks.Any (t => !string.IsNullOrEmpty (t.SpecifiedTargetFile)
 					&& string.Equals (Path.GetDirectoryName (t.SpecifiedTargetFile), folder, StringComparison.OrdinalIgnoreCase)
-					&& (string.Equals (Path.GetFileNameWithoutExtension (t.SpecifiedTargetFile), name, StringComparison.OrdinalIgnoreCase)
+					&& (string.Equals (Path.GetFileName (t.SpecifiedTargetFile), name, StringComparison.OrdinalIgnoreCase)
 						|| (!string.IsNullOrEmpty (url) && t.VideoPageUrl == url && t.Status != TaskStatus.Ended)));
 			};
 			if (!taken (targetFile))

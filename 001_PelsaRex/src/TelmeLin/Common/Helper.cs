@@ -108,7 +108,7 @@ namespace TelmeLin.Common
 		/// <summary>
 		/// Opens a web address or a file with its default application (browser, player, Finder).
 		/// </summary>
-		static void OpenWithDefaultApplication (string urlOrPath)
+		public static void OpenWithDefaultApplication (string urlOrPath)
 		{
 			try {
 				Process.Start (new ProcessStartInfo ("open", "\"" + urlOrPath.Replace ("\"", "\\\"") + "\"") { UseShellExecute = false });

@@ -50,7 +50,7 @@ namespace TelmeLin.Common
 		/// </summary>
 		public void ConvertFile (string sourceFile, string targetFile, VideoConversionProfile conversionProfile)
 		{
-			RunToTarget (ProfileArguments (conversionProfile), sourceFile, targetFile, TaskStatusFor (false));
+			RunToTarget (ProfileArguments (conversionProfile), sourceFile, targetFile, TaskStatusFor (false), ApplicationSettings.Instance.EnableHardwareAcceleration ? "-hwaccel auto " : string.Empty);
 		}
 
 		public void MergeVideoAndAudio (string videoFile, string audioFile, string targetFile)
@@ -211,7 +211,7 @@ namespace TelmeLin.Common
 		/// Runs ffmpeg from the source to a temporary file and moves it to the target, reporting the
 		/// percentage of the source's length done.
 		/// </summary>
-		void RunToTarget (string options, string sourceFile, string targetFile, VD.Core.Enums.TaskStatus status)
+		void RunToTarget (string options, string sourceFile, string targetFile, VD.Core.Enums.TaskStatus status, string inputOptions = "")
 		{
 			var directory = Path.GetDirectoryName (targetFile);
 			if (!string.IsNullOrEmpty (directory))
@@ -219,7 +219,7 @@ namespace TelmeLin.Common
 			if (string.IsNullOrEmpty (TempFileName))
 				TempFileName = Path.Combine (string.IsNullOrEmpty (directory) ? Path.GetTempPath () : directory, Guid.NewGuid () + Path.GetExtension (targetFile));
 			double total = 0;
-			int exitCode = Run (FfmpegExecutable, "-y -i " + Quote (sourceFile) + " " + options + " " + Quote (TempFileName), line => {
+			int exitCode = Run (FfmpegExecutable, "-y " + inputOptions + "-i " + Quote (sourceFile) + " " + options + " " + Quote (TempFileName), line => {
 				var duration = durationRegex.Match (line);
 				if (duration.Success && total <= 0)
 					total = ParseTime (duration.Groups [1].Value).TotalSeconds;
@@ -257,7 +257,7 @@ namespace TelmeLin.Common
 			if (!string.IsNullOrEmpty (profile.DurationTimeline))
 				args.Add ("-t " + profile.DurationTimeline);
 			if (!string.IsNullOrEmpty (profile.VideoCodec))
-				args.Add ("-c:v " + profile.VideoCodec);
+				args.Add (profile.VideoCodec == "noVideo" ? "-vn" : "-c:v " + profile.VideoCodec);
 			if (!string.IsNullOrEmpty (profile.Preset))
 				args.Add ("-preset " + profile.Preset);
 			if (!profile.SameQuality && profile.VideoBitrate > 0)
@@ -269,12 +269,14 @@ namespace TelmeLin.Common
 				filters.Add (profile.IgnoreAspectRatio
 					? "scale=" + profile.Width + ":" + profile.Height
 					: "scale=" + profile.Width + ":" + profile.Height + ":force_original_aspect_ratio=decrease");
+			else if (profile.Height > 0)
+				filters.Add ("scale=-1:" + profile.Height);
 			if (filters.Count > 0)
 				args.Add ("-vf " + Quote (string.Join (",", filters)));
 			if (profile.Fps > 0)
 				args.Add ("-r " + profile.Fps);
 			if (!string.IsNullOrEmpty (profile.AudioCodec))
-				args.Add ("-c:a " + profile.AudioCodec);
+				args.Add (profile.AudioCodec == "noAudio" ? "-an" : "-c:a " + profile.AudioCodec);
 			if (!profile.SameQuality && profile.AudioBitrate > 0)
 				args.Add ("-b:a " + profile.AudioBitrate + "k");
 			if (profile.AudioSampleRate > 0)

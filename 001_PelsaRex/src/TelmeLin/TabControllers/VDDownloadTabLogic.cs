@@ -1366,7 +1366,7 @@ namespace TelmeLin.TabControllers
 				Helper.ShowAlert(LocExtension.GetString("FileNotReady"), NSAlertStyle.Critical, false);
 				return;
 			}
-			Process.Start(DownloadSelected.SpecifiedTargetFile);
+			Helper.OpenWithDefaultApplication(DownloadSelected.SpecifiedTargetFile);
 		}
 		public void MenuRestart()
 		{

@@ -91,7 +91,7 @@ namespace VD.Mac
 			if (sender == null) {
 				return;
 			}
-			System.Diagnostics.Process.Start ("http://www.product-home.example");
+			TelmeLin.Common.Helper.OpenWithDefaultApplication ("http://www.product-home.example");
 		}
 
 		[Action("RegisterUnregisterCommand:")]

@@ -483,7 +483,7 @@ namespace TelmeLin.ViewControllers.Download
                 return;
             }
 
-            System.Diagnostics.Process.Start(Download.SpecifiedTargetFile);
+            Helper.OpenWithDefaultApplication(Download.SpecifiedTargetFile);
         }
 
         partial void PlayPauseClicked(NSObject sender)

@@ -32,7 +32,7 @@ namespace TelmeLin.ViewControllers.Download
         {
             // Opens the target file with its default application. For an item with no task, the
             // path is an empty string.
-            Process.Start(model.SpecifiedTargetFile);
+            TelmeLin.Common.Helper.OpenWithDefaultApplication(model.SpecifiedTargetFile);
         }
 
         public void ExpandItem(DownloadModel model)

@@ -279,7 +279,7 @@ namespace VD.Core.Settings
         /// The pattern of the names of downloaded files, e.g. "%title%"; empty for the profile's.
         /// </summary>
         [ApplicationSettings(ApplicationSettingsGroup.Downloads)]
-        public string OutputFileFormat { get; set; }
+        public string OutputFileFormat { get; set; } = "%title% %brand%";
 
         /// <summary>
         /// How many downloads run at once; the others wait in the queue.

@@ -111,7 +111,7 @@ namespace VD.Core.TalviNia
         }
 
         /// <summary>
-        /// The sites the service supports, or null when it can't be asked. The list is asked for
+        /// The sites the service supports, or an empty list when it can't be asked. The list is asked for
         /// once per server address and kept for the run; a failed call is asked again next time.
         /// </summary>
         public List<APISite> GetSupportedSites()
@@ -127,7 +127,7 @@ namespace VD.Core.TalviNia
             var answer = Call<SitesAnswer>("/api/sites", out apiException);
             if (answer == null || !string.IsNullOrEmpty(answer.error) || answer.sites == null)
             {
-                return null;
+                return new List<APISite>();
             }
             lock (SitesLock)
             {

@@ -368,7 +368,7 @@ namespace VD.Mac.TableViews.Download
                 return;
             }
 
-            Process.Start(this.Download.SpecifiedTargetFile);
+            TelmeLin.Common.Helper.OpenWithDefaultApplication(this.Download.SpecifiedTargetFile);
         }
 
         partial void RunPauseCommand(NSObject sender)

@@ -19,6 +19,14 @@ namespace TelmeLin
             base.ViewDidLoad();
         }
 
+        public bool Remember
+        {
+            get
+            {
+                return this.CheckboxRemember.State == NSCellStateValue.On;
+            }
+        }
+
 		public override void ViewDidAppear()
 		{
 			base.ViewDidAppear();

@@ -234,6 +234,50 @@ namespace TelmeLin.Common
 		}
 
 		/// <summary>
+		/// Settles the closed captions of the YouTube video at url for the download being added,
+		/// as the settings page chose. With "ask" the question window asks (Remember keeps the
+		/// answer as the setting); when they are taken and the video has none in the preferred
+		/// language, the language window lets the user pick one, unless the settings say to go on
+		/// without. Audio profiles take none.
+		/// </summary>
+		static void SetClosedCaptionsChoice (NSStoryboard storyboard, string url, VideoConversionProfile profile)
+		{
+			var settings = ApplicationSettings.Instance;
+			settings.DownloadClosedCaptionsImmediately = settings.DownloadClosedCaptions;
+			settings.CCLanguageSelected = null;
+			if (settings.DownloadClosedCaptions == ApplicationSettings.DownloadCCChoice.NEVER || IsAudioProfile (profile) || url.GetHandlerByURL ()?.Name != "YouTube")
+				return;
+			var languages = new YouTubeResolver ().GetAvailableSubtitleLanguages (url);
+			if (languages == null || languages.Count == 0)
+				return;
+			if (settings.DownloadClosedCaptions == ApplicationSettings.DownloadCCChoice.ASK) {
+				var question = LoadScene<SubtitlesQuestionWindow> (storyboard, "SubtitlesQuestionWindow", "SubtitlesQuestionController");
+				if (question == null)
+					return;
+				var answer = RunModal (question) == (int)DialogResult.Ok ? ApplicationSettings.DownloadCCChoice.Yes : ApplicationSettings.DownloadCCChoice.NEVER;
+				settings.DownloadClosedCaptionsImmediately = answer;
+				if (((SubtitlesQuestionController)question.ContentViewController).Remember)
+					settings.DownloadClosedCaptions = answer;
+			}
+			if (settings.DownloadClosedCaptionsImmediately == ApplicationSettings.DownloadCCChoice.Yes && settings.CCNoPreferredLanguage == ApplicationSettings.NoPreferredLanguageOption.ShowSubtitleLanguages
+				&& !languages.Any (l => l.Code.TwoLetterISOLanguageName == settings.CCPreferredLanguage)) {
+				var chooser = LoadScene<SubtitlesWindowController> (storyboard, "SubtitlesWindowController", "SubtitlesController");
+				if (chooser == null)
+					return;
+				var controller = (SubtitlesController)chooser.ContentViewController;
+				chooser.SetData (languages);
+				if (RunModal (chooser) == 1000) {
+					settings.CCLanguageSelected = controller.SelectedLanguage;
+					if (controller.RememberLanguage)
+						settings.CCPreferredLanguage = controller.SelectedLanguage;
+				} else {
+					settings.DownloadClosedCaptionsImmediately = ApplicationSettings.DownloadCCChoice.NEVER;
+				}
+			}
+			settings.Save ();
+		}
+
+		/// <summary>
 		/// The extension of the download of info with the profile, as the save-as dialog gives it:
 		/// the best mirror's, or the profile's format when the profile converts to it.
 		/// </summary>

@@ -117,6 +117,8 @@ namespace TelmeLin.Common
 				return;
 			}
 			var profile = GetSilentConversionProfile ();
+			if (playlistVideos == null || playlistVideos.Count == 0)
+				SetClosedCaptionsChoice (storyboard, url, profile);
 			if (!forceDialog && !ApplicationSettings.Instance.ShowSaveConfirmation) {
 				if (playlistVideos != null && playlistVideos.Count > 0)
 					QueueDownloads (playlistVideos, PlaylistFolder (ApplicationSettings.Instance.DefaultDirectory, playlistName), profile);

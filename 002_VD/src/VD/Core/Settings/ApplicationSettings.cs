@@ -194,7 +194,7 @@ namespace VD.Core.Settings
 
         /// <summary>
         /// The choice for the download being added; the YouTube resolver fetches captions only
-        /// when it is Yes.
+        /// when it is Yes and DownloadClosedCaptions is not Never.
         /// </summary>
         public DownloadCCChoice DownloadClosedCaptionsImmediately { get; set; } = DownloadCCChoice.Yes;
 

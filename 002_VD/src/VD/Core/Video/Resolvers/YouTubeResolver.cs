@@ -1926,9 +1926,9 @@ namespace VD.Core.Video.Resolvers
 
         public string GetSRTData(string url)
         {
-            // Closed captions are fetched only when the setting is exactly Yes; any other choice
-            // yields an empty string.
-            if (ApplicationSettings.Instance.DownloadClosedCaptionsImmediately != ApplicationSettings.DownloadCCChoice.Yes) return string.Empty;
+            // Closed captions are fetched only when the choice for this download is exactly Yes and
+            // the settings page's choice is not Never; otherwise this yields an empty string.
+            if (ApplicationSettings.Instance.DownloadClosedCaptions == ApplicationSettings.DownloadCCChoice.NEVER || ApplicationSettings.Instance.DownloadClosedCaptionsImmediately != ApplicationSettings.DownloadCCChoice.Yes) return string.Empty;
             string videoId = VideoId(url);
             if (string.IsNullOrEmpty(videoId)) return string.Empty;
             if (videoId.Contains("&"))

@@ -13,6 +13,7 @@ using VD.Core.TalviNia;
 using VD.Core.Tasks;
 using VD.Core.Tests.Support;
 using VD.Core.Video.Resolvers;
+using TelmeLin.ViewControllers.Download;
 using VD.Mac;
 using Xunit;
 
@@ -92,9 +93,7 @@ namespace VD.Core.Tests.Mac
         [Fact]
         public void TheConverterDropsStreamsScalesByHeightAndAsksForHardwareDecoding()
         {
-            string ffmpeg = Path.Combine(_folder, "ffmpeg");
-            File.WriteAllText(ffmpeg, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\nfor last; do :; done\n: > \"$last\"\n");
-            File.SetUnixFileMode(ffmpeg, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            string ffmpeg = FakeTool("ffmpeg");
             string path = Environment.GetEnvironmentVariable("PATH");
             var settings = ApplicationSettings.Instance;
             var video = (VideoConversionProfile)ConversionProfileManager.Instance.FindById("VideoHD").Clone();
@@ -105,7 +104,7 @@ namespace VD.Core.Tests.Mac
             {
                 new VideoConverter().ConvertFile(Path.Combine(_folder, "in.flv"), Path.Combine(_folder, "out.mp4"), video);
                 var args = File.ReadAllLines(ffmpeg + ".args").ToList();
-                Assert.True(args.IndexOf("-hwaccel") < args.IndexOf("-i"));
+                Assert.Equal(new[] { "-y", "-hwaccel", "auto", "-i" }, args.Take(4));
                 Assert.Equal("scale=-1:720", args[args.IndexOf("-vf") + 1]);
                 Assert.Contains("-an", args);
 
@@ -119,6 +118,26 @@ namespace VD.Core.Tests.Mac
             {
                 Environment.SetEnvironmentVariable("PATH", path);
                 settings.EnableHardwareAcceleration = false;
+            }
+        }
+
+        [Fact]
+        public void PlayingAFinishedDownloadOpensItWithTheDefaultApplication()
+        {
+            string file = Path.Combine(_folder, "Cat.MP4");
+            string open = FakeTool("open");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _folder + Path.PathSeparator + path);
+            try
+            {
+                new DownloadViewDelegate(null).PlayItem(new DownloadModel { OriginalCompletedTask = new CompletedTask { FileName = file } });
+
+                WaitFor(() => File.Exists(open + ".args"));
+                Assert.Equal(file, File.ReadAllText(open + ".args").TrimEnd('\n'));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
             }
         }
 
@@ -160,6 +179,18 @@ namespace VD.Core.Tests.Mac
                 settings.DownloadClosedCaptions = choice;
                 settings.CCPreferredLanguage = preferred;
             }
+        }
+
+        /// <summary>
+        /// A program of that name in the test's folder that writes its arguments, one a line, to
+        /// its path plus ".args" and creates the file named last.
+        /// </summary>
+        private string FakeTool(string name)
+        {
+            string tool = Path.Combine(_folder, name);
+            File.WriteAllText(tool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args.tmp\"\nmv \"$0.args.tmp\" \"$0.args\"\nfor last; do :; done\n: > \"$last\"\n");
+            File.SetUnixFileMode(tool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            return tool;
         }
 
         private static void Set(object target, string field, object value)

@@ -194,7 +194,7 @@ namespace VD.Core.Settings
 
         /// <summary>
         /// The choice for the download being added; the YouTube resolver fetches captions only
-        /// when it is Yes.
+        /// when it is Yes and DownloadClosedCaptions is not Never.
         /// </summary>
         public DownloadCCChoice DownloadClosedCaptionsImmediately { get; set; } = DownloadCCChoice.Yes;
 
@@ -279,7 +279,7 @@ namespace VD.Core.Settings
         /// The pattern of the names of downloaded files, e.g. "%title%"; empty for the profile's.
         /// </summary>
         [ApplicationSettings(ApplicationSettingsGroup.Downloads)]
-        public string OutputFileFormat { get; set; }
+        public string OutputFileFormat { get; set; } = "%title% %brand%";
 
         /// <summary>
         /// How many downloads run at once; the others wait in the queue.

@@ -71,7 +71,7 @@ namespace VD.Core.Tests.Tasks
         /// <summary>
         /// Writes the target file, or fails as ffmpeg does on a file it can't read.
         /// </summary>
-        private class RecordingConverter : IVideoConverter
+        internal class RecordingConverter : IVideoConverter
         {
             public bool Fails;
             public string[] Files;
@@ -81,7 +81,7 @@ namespace VD.Core.Tests.Tasks
 
             public string TempFileName { get; set; }
 
-            public void ConvertFile(string sourceFile, string targetFile, VideoConversionProfile conversionProfile)
+            public virtual void ConvertFile(string sourceFile, string targetFile, VideoConversionProfile conversionProfile)
             {
                 Files = new[] { sourceFile, targetFile };
                 Profile = conversionProfile;

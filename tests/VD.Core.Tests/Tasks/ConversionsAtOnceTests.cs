@@ -1,13 +1,10 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using TelmeLin.ViewControllers.Download;
 using VD.Core.Conversion;
 using VD.Core.Enums;
-using VD.Core.Interfaces;
 using VD.Core.Models;
 using VD.Core.Settings;
 using VD.Core.Tasks;
@@ -83,17 +80,13 @@ namespace VD.Core.Tests.Tasks
         /// <summary>
         /// Holds each conversion until Open is set (5 s at most) and counts how many it holds at once.
         /// </summary>
-        private class GateConverter : IVideoConverter
+        private class GateConverter : ConversionTaskTests.RecordingConverter
         {
             public readonly ManualResetEventSlim Open = new ManualResetEventSlim();
             public int MostAtOnce;
             private int _inside;
 
-            public event EventHandler<ProgressChangedEventArgs> ProgressChanged { add { } remove { } }
-
-            public string TempFileName { get; set; }
-
-            public void ConvertFile(string sourceFile, string targetFile, VideoConversionProfile conversionProfile)
+            public override void ConvertFile(string sourceFile, string targetFile, VideoConversionProfile conversionProfile)
             {
                 lock (Open)
                 {
@@ -104,25 +97,8 @@ namespace VD.Core.Tests.Tasks
                 {
                     _inside--;
                 }
-                File.WriteAllText(targetFile, "mp4");
+                base.ConvertFile(sourceFile, targetFile, conversionProfile);
             }
-
-            public string GetTempFileName() => throw new NotSupportedException();
-
-            public void MergeVideoAndAudio(string videoFile, string audioFile, string targetFile) => throw new NotSupportedException();
-
-            public void MergeFiles(List<string> files, string originalFilePath) => throw new NotSupportedException();
-
-            public void DumpRTMPStream(string targetFile, RTMPResourceLocation rtmpLocation, DownloadTask downloadTask) => throw new NotSupportedException();
-
-            public void DumpF4MStream(string targetFile, F4MResourceLocation f4mLocation, DownloadTask downloadTask, bool isLive = false,
-                string user_Agent = null, string header_String = null) => throw new NotSupportedException();
-
-            public void DumpF4MAdobeStream(string targetFile, F4MResourceLocation f4mLocation, DownloadTask downloadTask) => throw new NotSupportedException();
-
-            public void AbortConversion(string targetFile = "", bool isLive = false) => throw new NotSupportedException();
-
-            public int GetVideoLength(string videoFile) => throw new NotSupportedException();
         }
     }
 }

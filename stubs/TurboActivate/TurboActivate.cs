@@ -15,17 +15,10 @@ namespace wyDay.TurboActivate
         public event EventHandler<StatusArgs> TrialChange;
 #pragma warning restore CS0067
 
-        public string VersionGUID { get; private set; }
-
-        public string PDetsFilename { get; private set; }
-
         public TurboActivate(string vGUID, string pdetsFilename = null)
         {
             if (string.IsNullOrEmpty(vGUID))
                 throw new ArgumentNullException(nameof(vGUID));
-
-            VersionGUID = vGUID;
-            PDetsFilename = pdetsFilename;
         }
 
         /// <summary>

@@ -104,12 +104,6 @@ namespace MahApps.Metro.Controls
     {
         public static readonly DependencyProperty GlyphProperty =
             DependencyProperty.Register("Glyph", typeof(string), typeof(HamburgerMenuGlyphItem), new PropertyMetadata(null));
-
-        public string Glyph
-        {
-            get { return (string)GetValue(GlyphProperty); }
-            set { SetValue(GlyphProperty, value); }
-        }
     }
 
     public class HamburgerMenuIconItem : HamburgerMenuItem

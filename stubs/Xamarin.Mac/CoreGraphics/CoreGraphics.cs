@@ -22,7 +22,6 @@ namespace System
 
 		public static readonly nfloat MaxValue = new nfloat (double.MaxValue);
 		public static readonly nfloat MinValue = new nfloat (double.MinValue);
-		public static readonly nfloat Epsilon = new nfloat (double.Epsilon);
 		public static readonly nfloat NaN = new nfloat (double.NaN);
 
 		public static implicit operator nfloat (float v) => new nfloat (v);

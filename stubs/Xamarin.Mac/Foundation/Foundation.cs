@@ -388,26 +388,14 @@ namespace Foundation
 		public NSNotification Notification { get; }
 	}
 
-	/// <summary>Observers are kept and called by <see cref="PostNotificationName"/>; nothing else posts.</summary>
+	/// <summary>Nothing posts a notification on the stand-in: an observer is taken and never called.</summary>
 	public class NSNotificationCenter : NSObject
 	{
-		sealed class Observer : NSObject
-		{
-			public string Name;
-			public Action<NSNotification> Handler;
-			public NSObject FromObject;
-		}
-
-		readonly List<Observer> observers = new List<Observer> ();
-
 		public static NSNotificationCenter DefaultCenter { get; } = new NSNotificationCenter ();
 
 		public NSObject AddObserver (NSString aName, Action<NSNotification> notify, NSObject fromObject)
 		{
-			var observer = new Observer { Name = aName?.ToString (), Handler = notify, FromObject = fromObject };
-			lock (observers)
-				observers.Add (observer);
-			return observer;
+			return new NSObject ();
 		}
 
 		public NSObject AddObserver (NSString aName, Action<NSNotification> notify)
@@ -417,22 +405,10 @@ namespace Foundation
 
 		public void RemoveObserver (NSObject observer)
 		{
-			lock (observers)
-				observers.Remove (observer as Observer);
-		}
-
-		public void PostNotificationName (string name, NSObject obj)
-		{
-			Observer[] matching;
-			lock (observers)
-				matching = observers.Where (o => (o.Name == null || o.Name == name) && (o.FromObject == null || o.FromObject == obj)).ToArray ();
-			var notification = new NSNotification (name, obj, null);
-			foreach (var o in matching)
-				o.Handler (notification);
 		}
 	}
 
-	/// <summary>Defaults kept in memory (SetValueForKey, ValueForKey) for the life of the process.</summary>
+	/// <summary>Defaults: nothing reads them on the stand-in, and none is kept.</summary>
 	public class NSUserDefaults : NSObject
 	{
 		public static NSUserDefaults StandardUserDefaults { get; } = new NSUserDefaults ();
@@ -440,16 +416,14 @@ namespace Foundation
 
 	public struct NSOperatingSystemVersion
 	{
-		internal NSOperatingSystemVersion (nint major, nint minor, nint patchVersion)
+		internal NSOperatingSystemVersion (nint major, nint minor)
 		{
 			Major = major;
 			Minor = minor;
-			PatchVersion = patchVersion;
 		}
 
 		public nint Major;
 		public nint Minor;
-		public nint PatchVersion;
 	}
 
 	public class NSProcessInfo : NSObject
@@ -472,9 +446,9 @@ namespace Foundation
 		public NSOperatingSystemVersion OperatingSystemVersion {
 			get {
 				if (!OperatingSystem.IsMacOS ())
-					return new NSOperatingSystemVersion (10, 15, 0);
+					return new NSOperatingSystemVersion (10, 15);
 				var v = System.Environment.OSVersion.Version;
-				return new NSOperatingSystemVersion (v.Major, v.Minor, Math.Max (v.Build, 0));
+				return new NSOperatingSystemVersion (v.Major, v.Minor);
 			}
 		}
 	}

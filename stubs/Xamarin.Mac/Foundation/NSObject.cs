@@ -18,14 +18,7 @@ namespace Foundation
 			Name = name;
 		}
 
-		public RegisterAttribute (string name, bool isWrapper)
-		{
-			Name = name;
-			IsWrapper = isWrapper;
-		}
-
 		public string Name { get; set; }
-		public bool IsWrapper { get; set; }
 	}
 
 	[AttributeUsage (AttributeTargets.Property)]
@@ -108,7 +101,6 @@ namespace Foundation
 	public class NSObject : IDisposable
 	{
 		static long lastHandle;
-		readonly Dictionary<string, NSObject> values = new Dictionary<string, NSObject> ();
 
 		public NSObject ()
 		{
@@ -158,14 +150,6 @@ namespace Foundation
 
 		public virtual void SetValueForKey (NSObject value, NSString key)
 		{
-			lock (values)
-				values [key.ToString ()] = value;
-		}
-
-		public virtual NSObject ValueForKey (NSString key)
-		{
-			lock (values)
-				return values.TryGetValue (key.ToString (), out var value) ? value : null;
 		}
 
 		public void Dispose ()

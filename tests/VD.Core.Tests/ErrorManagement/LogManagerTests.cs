@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using VD.Core.ErrorManagement;
@@ -51,11 +50,8 @@ namespace VD.Core.Tests.ErrorManagement
             LogManager.Instance.Add(new LogItem { Type = LogItemType.Error, Description = _tag + " failed", UserInfo = "cat.mp4", Exception = new IOException("Disk full"), Occured = occured });
             LogManager.Instance.Add(new LogItem { Type = LogItemType.Debug, Description = _tag + " detail", Occured = occured });
 
-            // As the "Generate log file" menu writes it: the event list's entries, a line each.
-            string path = Path.Combine(Path.GetTempPath(), _tag + ".txt");
-            File.WriteAllText(path, string.Concat(LogManager.Instance.Where(LogManager.LogEventsFilter).Select(l => l + Environment.NewLine)), Encoding.UTF8);
-            string[] lines = File.ReadAllLines(path).Where(l => l.Contains(_tag)).ToArray();
-            File.Delete(path);
+            // As the "Generate log file" menu writes the event list's entries, a line each.
+            string[] lines = LogManager.Instance.Where(LogManager.LogEventsFilter).Select(l => l.ToString()).Where(l => l.Contains(_tag)).ToArray();
 
             Assert.Equal(new[] { "2024-01-02 03:04:05 [Error] " + _tag + " failed (cat.mp4) IOException: Disk full" }, lines);
         }

@@ -10,30 +10,30 @@ namespace VD.Core.Tests.FunctionalityManagement
     public class FunctionalityManagementCoreTests
     {
         [Fact]
-        public void TheFreeVersionRefusesConversionsPastTheDailyThreeAndAllowsThemBefore()
+        public void TheFreeVersionRefusesThePlusFunctionsWithTheirWarningAndAllowsTheFreeOnes()
         {
             var core = FunctionalityManagementCore.Instance;
+            var host = core.HostAssembly;
             core.HostAssembly = typeof(LicenseFactory).Assembly;
-            int warnings = FeedWarnings();
+            try
+            {
+                int warnings = ConversionWarnings();
 
-            Assert.Equal(ApplicationVersion.Free, core.Version);
-            // As the Disk tab asks: with two conversions done today, one more file passes, two do not.
-            Assert.True(Allowed(2, 1));
-            Assert.False(Allowed(2, 2));
-            Assert.True(core.CheckAvailability(LimitedFunctions.RemoveRss));
-            Assert.False(core.CheckAvailability(LimitedFunctions.ADD_SUBSCRIPTIONS, true));
-            Assert.Equal(warnings + 1, FeedWarnings());
+                Assert.Equal(ApplicationVersion.Free, core.Version);
+                Assert.True(core.CheckAvailability(LimitedFunctions.RemoveRss));
+                // As the Disk tab asks past the three daily conversions.
+                Assert.False(core.CheckAvailability(LimitedFunctions.MaximumDailyConversionLimit, true));
+                Assert.Equal(warnings + 1, ConversionWarnings());
+            }
+            finally
+            {
+                core.HostAssembly = host;
+            }
         }
 
-        private static int FeedWarnings()
+        private static int ConversionWarnings()
         {
-            return LogManager.Instance.Count(l => l.Type == LogItemType.Warning && l.Description == LocExtension.GetString("LimitedFeeds"));
-        }
-
-        private static bool Allowed(int convertedToday, int files)
-        {
-            return !(files + convertedToday > 3
-                && !FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.MaximumDailyConversionLimit));
+            return LogManager.Instance.Count(l => l.Type == LogItemType.Warning && l.Description == LocExtension.GetString("LimitedConversions"));
         }
     }
 

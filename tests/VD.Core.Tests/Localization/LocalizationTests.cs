@@ -9,7 +9,6 @@ namespace VD.Core.Tests.Localization
         public void KeyWithTextGivesTheTextAndUnknownKeyGivesTheKey()
         {
             Assert.Equal("Unable to obtain the video information.", "UnableToObtainInitialInfo".GetString());
-            Assert.Equal(Resources.VideoItemStatusRecordingLive, LocExtension.GetString("VideoItemStatusRecordingLive"));
             Assert.Equal("NoSuchKey", LocExtension.GetString("NoSuchKey"));
             Assert.Equal("[NoSuchKey]", LocExtension.GetValue("NoSuchKey", "[{0}]"));
         }

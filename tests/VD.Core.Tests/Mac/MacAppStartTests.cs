@@ -1,9 +1,15 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using AppKit;
 using TelmeLin;
+using VD.Core.Enums;
 using VD.Core.ErrorManagement;
 using VD.Core.Localization;
 using VD.Core.Settings;
+using VD.Core.Tasks;
+using VD.Core.Tests.Support;
 using Xunit;
 
 namespace VD.Core.Tests.Mac
@@ -17,10 +23,11 @@ namespace VD.Core.Tests.Mac
     public class MacAppStartTests
     {
         [Fact]
-        public void StartsOnItsStoryboardAndOpensTheSettingsFromItsMenu()
+        public void StartsOnItsStoryboardOpensItsSettingsAndDownloadsFromItsDownloadTab()
         {
             // No update server is asked; Terminate first, so that Main returns once the app has started.
-            ApplicationSettings.Instance.CheckForUpdates = 0;
+            var settings = ApplicationSettings.Instance;
+            settings.CheckForUpdates = 0;
             int logged = LogManager.Instance.Count;
             NSApplication.SharedApplication.Terminate(null);
 
@@ -28,11 +35,46 @@ namespace VD.Core.Tests.Mac
 
             var app = NSApplication.SharedApplication;
             var appDelegate = (AppDelegate)app.Delegate;
-            Assert.Same(app.MainWindow, appDelegate.MainController.View.Window);
+            var main = appDelegate.MainController;
+            Assert.Same(app.MainWindow, main.View.Window);
             Assert.Equal("MenuQuit".GetString(), app.MainMenu.ItemAt(0).Submenu.ItemAt(10).Title);
             appDelegate.openSettings(app);
             Assert.DoesNotContain(LogManager.Instance.Skip(logged), l => l.Type == LogItemType.Error);
-            ApplicationSettings.Instance.CheckForUpdates = 1;
+
+            // A link typed into the Download tab and downloaded with its button, saved without the dialog.
+            string pageUrl = "http://vk.com/video1_" + Guid.NewGuid().ToString("N");
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string defaultDirectory = settings.DefaultDirectory;
+            Directory.CreateDirectory(folder);
+            settings.DefaultDirectory = folder;
+            settings.ShowSaveConfirmation = false;
+            try
+            {
+                using (var server = new WebServer())
+                {
+                    server.Page(pageUrl, "<div class=\"video_row_info_name\"><a href=\"/video1_2\">Cat</a></div>"
+                        + "<script>var p = {\"url720\":\"http:\\/\\/vk.example\\/720.mp4\"};</script>");
+                    server.File("http://vk.example/720.mp4", new byte[1000]);
+                    server.UseAsProxy();
+                    var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                    ((VDTextBox)typeof(VDMainController).GetProperty("txtTabDownload1", flags).GetValue(main)).StringValue = pageUrl;
+
+                    typeof(VDMainController).GetMethod("MainDownloadAction_Download", flags).Invoke(main, new object[] { main });
+
+                    DownloadTask task = null;
+                    MacJobsTests.WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
+                    MacJobsTests.WaitFor(() => task.Status == TaskStatus.Ended);
+                    Assert.Equal(1000, new FileInfo(task.ResultFile).Length);
+                    Assert.Equal(folder, Path.GetDirectoryName(task.ResultFile));
+                }
+            }
+            finally
+            {
+                settings.DefaultDirectory = defaultDirectory;
+                settings.ShowSaveConfirmation = true;
+                settings.CheckForUpdates = 1;
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -198,7 +198,7 @@ namespace VD.Core.Tests.Mac
             target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
         }
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var until = DateTime.Now.AddSeconds(30);
             while (!condition())

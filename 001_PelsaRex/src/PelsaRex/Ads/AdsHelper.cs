@@ -1,11 +1,13 @@
+// Stand-in for the ad service, which is not rebuilt: the ad strip gets a blank page, so no ad
+// is shown.
 using System;
 using System.Globalization;
 
 namespace PelsaRex.Ads
 {
     /// <summary>
-    /// The ad service is not part of this build: the ad strip gets a blank page, so no ad is shown.
-    /// The country code, which the service used to pick ads, is taken from the system's region.
+    /// The page of the ad strip. The country code, which the service used to pick ads, is taken
+    /// from the system's region.
     /// </summary>
     public static class AdsHelper
     {

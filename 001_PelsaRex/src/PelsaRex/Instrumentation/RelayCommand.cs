@@ -40,13 +40,5 @@ namespace PelsaRex.Instrumentation
         {
             _execute(parameter);
         }
-
-        /// <summary>
-        /// Makes WPF ask CanExecute again.
-        /// </summary>
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
-        }
     }
 }

@@ -138,6 +138,12 @@ namespace PelsaRex.ViewModel
         bool canGoForward;
         List<DownloadTaskViewModel> _completedTasksPerSession = new List<DownloadTaskViewModel>();
 
+        /// <summary>
+        /// How the tab shows the address it takes: "IndividualUrlEntry" when one address is typed in
+        /// alone. No view of the tab sets it, so a playlist address in a list is taken as a playlist.
+        /// </summary>
+        private string CurrentPresentation { get; set; }
+
         #endregion
 
         #region Event Invocators
@@ -151,17 +157,6 @@ namespace PelsaRex.ViewModel
         #endregion
 
         #region Construnctor        
-
-        /// <summary>
-
-        /// How the tab shows the address it takes: "IndividualUrlEntry" when one address is typed in
-
-        /// alone. No view of the tab sets it, so a playlist address in a list is taken as a playlist.
-
-        /// </summary>
-
-        private string CurrentPresentation { get; set; }
-
 
         public DownloadTabViewModel(Window mainAppWindow)
             : base(mainAppWindow)

@@ -1,11 +1,12 @@
+// Stand-in for the support desk service, which is not rebuilt: no ticket is sent.
 using System;
 using VD.Core.ErrorManagement;
 
 namespace TelmeLin.FreshDeskReporting
 {
 	/// <summary>
-	/// Client of the support desk. No support service is set up in this build, so no ticket is
-	/// sent: PostTicket says so in the event log and throws, and the caller handles that failure.
+	/// Client of the support desk: PostTicket says in the event log that the ticket was not sent
+	/// and throws, and the caller handles that failure.
 	/// </summary>
 	public class FreshdeskClient
 	{

@@ -14,15 +14,5 @@ namespace TelmeLin.FreshDeskReporting
 		}
 
 		public string Value { get; }
-
-		/// <summary>
-		/// The StringValue text of an enum value, or its name when it has none.
-		/// </summary>
-		public static string Of (Enum value)
-		{
-			var field = value.GetType ().GetField (value.ToString ());
-			var attribute = field == null ? null : (StringValueAttribute)GetCustomAttribute (field, typeof (StringValueAttribute));
-			return attribute?.Value ?? value.ToString ();
-		}
 	}
 }

@@ -1,3 +1,5 @@
+// Stand-in for the sites' sign-in services (YouTube, Facebook, Twitter), which are not rebuilt:
+// an option counts as logged in only while the settings hold a token for it.
 using System;
 using System.Net.NetworkInformation;
 using VD.Core.Common;
@@ -7,8 +9,7 @@ using VD.Core.Settings;
 namespace PelsaRex.Instrumentation.Integration
 {
     /// <summary>
-    /// A sign-in to a site (YouTube, Facebook, Twitter). The sites' sign-in services are not part
-    /// of this build: an option counts as logged in only while the settings hold a token for it.
+    /// A sign-in to a site (YouTube, Facebook, Twitter).
     /// </summary>
     public abstract class CommonIntegrationOption : Notifier
     {

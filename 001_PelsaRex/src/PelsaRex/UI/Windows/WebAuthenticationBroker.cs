@@ -1,3 +1,5 @@
+// Stand-in for the sites' web sign-in, which is not rebuilt: the window tells so and closes with
+// no token.
 using System.Windows;
 using System.Windows.Controls;
 using PelsaRex.ViewModel;
@@ -7,8 +9,7 @@ using VD.Core.Localization;
 namespace PelsaRex.UI.Windows
 {
     /// <summary>
-    /// The sign-in window of a site. The sites' sign-in services are not part of this build, so the
-    /// window tells so and closes with no token (DialogResult false).
+    /// The sign-in window of a site; it closes with DialogResult false.
     /// </summary>
     public class WebAuthenticationBroker : Window
     {

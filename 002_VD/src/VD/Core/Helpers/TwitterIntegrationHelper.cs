@@ -15,11 +15,8 @@ namespace VD.Core.Helpers
         /// </summary>
         public const int MessageLimit = 140;
 
-        private readonly HMAC _hmac;
-
         public TwitterIntegrationHelper(HMAC hmac)
         {
-            _hmac = hmac;
         }
 
         /// <summary>

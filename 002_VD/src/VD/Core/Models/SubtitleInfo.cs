@@ -12,11 +12,6 @@ namespace VD.Core.Models
         public string Url { get; set; }
 
         /// <summary>
-        /// The site made the track by speech recognition.
-        /// </summary>
-        public bool IsAutomatic { get; set; }
-
-        /// <summary>
         /// The track the save dialog selects first (the user's preferred language).
         /// </summary>
         public bool IsDefaultSelected { get; set; }

@@ -311,10 +311,12 @@ namespace PelsaRex.UI
                 // stays selected and no menu opens.
                 if (boxVideoItems.Visibility == Visibility.Visible)
                 {
+                    boxVideoItems.ContextMenu.PlacementTarget = boxVideoItems;
                     boxVideoItems.ContextMenu.IsOpen = true;
                 }
                 else if (boxVideoList.Visibility == Visibility.Visible)
                 {
+                    boxVideoList.ContextMenu.PlacementTarget = boxVideoList;
                     boxVideoList.ContextMenu.IsOpen = true;
                 }
             }

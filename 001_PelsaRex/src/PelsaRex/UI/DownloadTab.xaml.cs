@@ -187,12 +187,16 @@ namespace PelsaRex.UI
                 (visual as ListViewItem).IsSelected = true;
 
                 // Only the visible list's menu is opened; the two lists switch visibility.
+                // Opened from code, the menu gets no PlacementTarget from ContextMenuService; the list
+                // gives it its DataContext and the SelectedItems that Cancel passes.
                 if (this.boxVideoItems.Visibility == Visibility.Visible)
                 {
+                    this.boxVideoItems.ContextMenu.PlacementTarget = this.boxVideoItems;
                     this.boxVideoItems.ContextMenu.IsOpen = true;
                 }
                 else if (this.boxVideoList.Visibility == Visibility.Visible)
                 {
+                    this.boxVideoList.ContextMenu.PlacementTarget = this.boxVideoList;
                     this.boxVideoList.ContextMenu.IsOpen = true;
                 }
             }

@@ -228,7 +228,9 @@ namespace PelsaRex.UI
                 ListVideoItems.UnselectAll();
                 (v as ListViewItem).IsSelected = true;
                 ContextMenu menu = FindResource("FeedsContextMenu") as ContextMenu;
-                menu.PlacementTarget = sender as Button;
+                // The row's list, not the button, is the menu's target: it gives the menu the tab's
+                // view model as DataContext and the SelectedItem that Play passes.
+                menu.PlacementTarget = ItemsControl.ItemsControlFromItemContainer((ListViewItem)v);
                 menu.IsOpen = true;
             }
         }

@@ -320,10 +320,12 @@ namespace PelsaRex.UI
                 (vis as ListViewItem).IsSelected = true;
                 if (TileVideoItems.Visibility == Visibility.Visible)
                 {
+                    TileVideoItems.ContextMenu.PlacementTarget = TileVideoItems;
                     TileVideoItems.ContextMenu.IsOpen = true;
                 }
                 else if (ListVideoItems.Visibility == Visibility.Visible)
                 {
+                    ListVideoItems.ContextMenu.PlacementTarget = ListVideoItems;
                     ListVideoItems.ContextMenu.IsOpen = true;
                 }
 

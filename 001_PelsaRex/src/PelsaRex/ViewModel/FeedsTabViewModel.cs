@@ -1249,6 +1249,9 @@ namespace PelsaRex.ViewModel
         {
             IList<FeedItemInfo> selectedFeeds = Parameter2SelectedFeedItemInfo(parameter);
             var prof = parameter as string;
+            // The menu passes the profile's identity, which names no feed: the selected feeds take it.
+            if (selectedFeeds.Count == 0)
+                selectedFeeds = SelectedItems;
             foreach (var feedItem in selectedFeeds)
             {
                 feedItem.PreferedConversionProfileIdentity = prof;

@@ -1719,6 +1719,7 @@ namespace PelsaRex.ViewModel {
       FilterSaved = true;
       DateFilterFrom = null;
       DateFilterTo = null;
+      ExecuteApplyFilterCommand(null);
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CoreGraphics;
 using Foundation;
@@ -120,8 +121,24 @@ namespace AppKit
 			modalCode = returnCode;
 		}
 
-		/// <summary>There is no responder chain: the action is not sent.</summary>
-		public bool SendAction (Selector theAction, NSObject theTarget, NSObject sender) => false;
+		/// <summary>
+		/// Calls the method declared for the action ([Action] or [Export]) on the target or, with none, on the
+		/// first of the key window's controller and the app delegate that declares it; false when none does.
+		/// </summary>
+		public bool SendAction (Selector theAction, NSObject theTarget, NSObject sender)
+		{
+			foreach (var target in theTarget != null ? new[] { theTarget } : new NSObject[] { MainWindow?.WindowController, Delegate }) {
+				for (var type = target?.GetType (); type != null; type = type.BaseType) {
+					var method = type.GetMethods (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)
+						.FirstOrDefault (m => m.GetCustomAttribute<ActionAttribute> ()?.Selector == theAction.Name || m.GetCustomAttribute<ExportAttribute> ()?.Selector == theAction.Name);
+					if (method != null) {
+						method.Invoke (target, new object[] { sender });
+						return true;
+					}
+				}
+			}
+			return false;
+		}
 	}
 
 	public class NSDockTile : NSObject

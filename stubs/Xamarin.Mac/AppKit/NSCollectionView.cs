@@ -160,14 +160,15 @@ namespace AppKit
 			itemClasses [identifier] = itemClass;
 		}
 
-		/// <summary>A new item of the class registered for the identifier.</summary>
+		/// <summary>A new item of the class registered for the identifier, with its view loaded.</summary>
 		public NSCollectionViewItem MakeItem (string identifier, NSIndexPath indexPath)
 		{
 			if (!itemClasses.TryGetValue (identifier, out var type))
 				throw new InvalidOperationException ($"No item class is registered for '{identifier}'.");
 			var ctor = type.GetConstructor (Type.EmptyTypes);
 			var item = (NSCollectionViewItem)(ctor != null ? ctor.Invoke (null) : Activator.CreateInstance (type, IntPtr.Zero));
-				return item;
+			item.View.GetHashCode ();
+			return item;
 		}
 
 		/// <summary>Forgets the items made so far; they are asked of the data source again when needed.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Mac (AppKit): menus and their items. No menu is shown; the items keep their titles,
-// states and order.
+// states and order, and an item performed sends its action as a click on it would.
 using System;
 using System.Collections.Generic;
 using Foundation;
@@ -45,6 +45,12 @@ namespace AppKit
 
 		public NSMenuItem ItemAt (nint index) => index >= 0 && index < items.Count ? items [(int)index] : null;
 
+		/// <summary>As a click on the item: its Activated handlers run, else its action goes to its target.</summary>
+		public void PerformActionForItemAt (nint index)
+		{
+			ItemAt (index).Perform ();
+		}
+
 		internal nint IndexOf (NSMenuItem item) => items.IndexOf (item);
 	}
 
@@ -73,9 +79,18 @@ namespace AppKit
 		public NSMenu Submenu { get; set; }
 		public NSMenu Menu { get; internal set; }
 		public Selector Action { get; set; }
+		public NSObject Target { get; set; }
 
 		public NSCellStateValue State { get; set; }
 
 		public event EventHandler Activated;
+
+		internal void Perform ()
+		{
+			if (Activated != null)
+				Activated (this, EventArgs.Empty);
+			else if (Action != null)
+				NSApplication.SharedApplication.SendAction (Action, Target, this);
+		}
 	}
 }

@@ -1,9 +1,10 @@
 // Stand-in for Xamarin.Mac (AppKit): the app's storyboard, read from Main.storyboard beside the app (Interface
-// Builder's XML), and the nibs of view controllers. A scene is made as AppKit makes it: each object as its
-// customClass (the class registered under that name), menus with their items, views with their subviews,
-// buttons with their image, the relationship segues (a window's content, a split view's items) and the outlets
-// it connects. An [Outlet] that the storyboard leaves unconnected gets a plain new object of its declared type.
-// Then each object gets AwakeFromNib. Nothing is shown.
+// Builder's XML), and the nibs of view controllers (NAME.xib beside the app, where there is one). A scene is
+// made as AppKit makes it: each object as its customClass (the class registered under that name), menus with
+// their items and the action each item sends to its target, views with their identifier, hidden state and
+// subviews, buttons with their image, the relationship segues (a window's content, a split view's items) and
+// the outlets it connects. An [Outlet] that the storyboard leaves unconnected gets a plain new object of its
+// declared type. Then each object gets AwakeFromNib. Nothing is shown.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +25,11 @@ namespace AppKit
 		public NSStoryboard ()
 		{
 			document = main ?? (main = XDocument.Load (Path.Combine (AppContext.BaseDirectory, "Main.storyboard")));
+		}
+
+		NSStoryboard (XDocument nib)
+		{
+			document = nib;
 		}
 
 		/// <summary>The controller of the scene with that storyboard ID, newly made; null when there is none.</summary>
@@ -56,15 +62,28 @@ namespace AppKit
 		}
 
 		/// <summary>
-		/// A view controller's nib, as Xamarin's templates make one: its view is of the class registered under the
-		/// nib's name; each outlet of the view and of the controller gets a plain object of its type.
+		/// A view controller's nib: the view and the outlets that its xib connects to its owner (File's Owner,
+		/// id -2); without a xib, as Xamarin's templates make one, its view is of the class registered under the
+		/// nib's name. Each other outlet of the view and of the controller gets a plain object of its type.
 		/// </summary>
 		internal static NSView LoadNib (NSViewController owner, string nibName)
 		{
-			var view = (NSView)New (Classes.TryGetValue (nibName, out var type) && typeof (NSView).IsAssignableFrom (type) ? type : typeof (NSView));
-			var made = new Dictionary<object, NSObject> { [view] = view };
+			var path = Path.Combine (AppContext.BaseDirectory, nibName + ".xib");
+			var made = new Dictionary<object, NSObject> ();
+			NSView view;
+			if (File.Exists (path)) {
+				var nib = new NSStoryboard (XDocument.Load (path));
+				var outlets = nib.Find ("-2").Elements ("connections").Elements ().ToList ();
+				var viewOutlet = outlets.First (o => (string)o.Attribute ("property") == "view");
+				view = (NSView)nib.Make (nib.Find ((string)viewOutlet.Attribute ("destination")), made);
+				outlets.Remove (viewOutlet);
+				nib.Connect (owner, outlets, made);
+			} else {
+				view = (NSView)New (Classes.TryGetValue (nibName, out var type) && typeof (NSView).IsAssignableFrom (type) ? type : typeof (NSView));
+				made [view] = view;
+				Connect (owner, made);
+			}
 			Connect (view, made);
-			Connect (owner, made);
 			Awake (made);
 			return view;
 		}
@@ -92,10 +111,6 @@ namespace AppKit
 			case NSButton button:
 				button.Image = element.Attribute ("image") == null ? null : NSImage.ImageNamed ((string)element.Attribute ("image"));
 				break;
-			case NSView view:
-				foreach (var subview in element.Elements ("subviews").Elements ())
-					view.AddSubview ((NSView)Make (subview, made));
-				break;
 			case NSViewController vc:
 				vc.Storyboard = this;
 				break;
@@ -103,9 +118,22 @@ namespace AppKit
 				wc.Storyboard = this;
 				break;
 			}
+			if (obj is NSView view) {
+				if (element.Attribute ("identifier") != null)
+					view.Identifier = (string)element.Attribute ("identifier");
+				if ((string)element.Attribute ("hidden") == "YES")
+					view.Hidden = true;
+				foreach (var subview in element.Elements ("subviews").Elements ())
+					view.AddSubview ((NSView)Make (subview, made));
+			}
 			var outlets = new List<XElement> ();
 			foreach (var connection in element.Elements ("connections").Elements ()) {
 				var destination = (string)connection.Attribute ("destination");
+				if (connection.Name.LocalName == "action") {
+					((NSMenuItem)obj).Action = new ObjCRuntime.Selector ((string)connection.Attribute ("selector"));
+					((NSMenuItem)obj).Target = Make (Find ((string)connection.Attribute ("target")), made);
+					continue;
+				}
 				switch ((string)connection.Attribute ("relationship")) {
 				case "window.shadowedContentViewController":
 					((NSWindowController)obj).LoadContent = () => (NSViewController)Load (Find (destination));
@@ -121,8 +149,9 @@ namespace AppKit
 			// A view controller's outlets are connected when its view loads, just before ViewDidLoad.
 			if (obj is NSViewController controller)
 				controller.LoadOutlets = () => {
-					var loaded = new Dictionary<object, NSObject> ();
+					var loaded = new Dictionary<object, NSObject> { [element] = obj };
 					Connect (obj, outlets, loaded);
+					loaded.Remove (element);
 					Awake (loaded);
 				};
 			else

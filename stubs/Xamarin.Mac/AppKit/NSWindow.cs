@@ -178,14 +178,20 @@ namespace AppKit
 		public void BeginSheet (NSWindow sheetWindow, Action<nint> completionHandler)
 		{
 			sheetWindow.sheetHandler = completionHandler;
+			AttachedSheet = sheetWindow;
 			sheetWindow.Show ();
 		}
 
 		Action<nint> sheetHandler;
 
+		/// <summary>The sheet shown on this window, until it ends.</summary>
+		public NSWindow AttachedSheet { get; private set; }
+
 		/// <summary>Ends the sheet: it is hidden and the handler of BeginSheet gets the result.</summary>
 		public void EndSheet (NSWindow sheetWindow, NSModalResponse returnCode)
 		{
+			if (AttachedSheet == sheetWindow)
+				AttachedSheet = null;
 			sheetWindow.IsVisible = false;
 			var handler = sheetWindow.sheetHandler;
 			sheetWindow.sheetHandler = null;

@@ -93,7 +93,7 @@ namespace VD.Core.Tests.Mac
         [Fact]
         public void TheConverterDropsStreamsScalesByHeightAndAsksForHardwareDecoding()
         {
-            string ffmpeg = FakeTool("ffmpeg");
+            string ffmpeg = FakeTool(_folder, "ffmpeg");
             string path = Environment.GetEnvironmentVariable("PATH");
             var settings = ApplicationSettings.Instance;
             var video = (VideoConversionProfile)ConversionProfileManager.Instance.FindById("VideoHD").Clone();
@@ -125,7 +125,7 @@ namespace VD.Core.Tests.Mac
         public void PlayingAFinishedDownloadOpensItWithTheDefaultApplication()
         {
             string file = Path.Combine(_folder, "Cat.MP4");
-            string open = FakeTool("open");
+            string open = FakeTool(_folder, "open");
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", _folder + Path.PathSeparator + path);
             try
@@ -182,12 +182,12 @@ namespace VD.Core.Tests.Mac
         }
 
         /// <summary>
-        /// A program of that name in the test's folder that writes its arguments, one a line, to
+        /// A program of that name in the folder that writes its arguments, one a line, to
         /// its path plus ".args" and creates the file named last.
         /// </summary>
-        private string FakeTool(string name)
+        internal static string FakeTool(string folder, string name)
         {
-            string tool = Path.Combine(_folder, name);
+            string tool = Path.Combine(folder, name);
             File.WriteAllText(tool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args.tmp\"\nmv \"$0.args.tmp\" \"$0.args\"\nfor last; do :; done\n: > \"$last\"\n");
             File.SetUnixFileMode(tool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             return tool;

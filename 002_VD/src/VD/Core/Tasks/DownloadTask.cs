@@ -42,6 +42,8 @@ namespace VD.Core.Tasks
         private bool isFromTaskState;
 
         private IList<Segment> allSegments = new List<Segment>();
+        // Counts the pauses, so that a segment worker can tell that its run was paused even after a resume.
+        private volatile int _pauses;
         private readonly string _originalFileName = null;
         private readonly List<Segment> _audioSegments;
         private readonly List<System.Threading.Tasks.Task> _threads;
@@ -681,6 +683,7 @@ namespace VD.Core.Tasks
                         statusCheckTimer.Stop();
                 }
 
+                this._pauses++;
                 this.Status = VD.Core.Enums.TaskStatus.Paused;
                 // Both the video and audio temp files are registered in the cache when pausing, so
                 // a later resume can find them.
@@ -2389,6 +2392,8 @@ namespace VD.Core.Tasks
 
         private void RunSegmentsAsync()
         {
+            // The run's workers know it by the pauses before it began.
+            int run = this._pauses;
             this.Status = VD.Core.Enums.TaskStatus.Downloading;
             this.allSegments = new List<Segment>();
             // Audio segments are added to allSegments before video segments. When a merge is
@@ -2460,7 +2465,7 @@ namespace VD.Core.Tasks
                 segment.SegmentStarted = DateTime.Now;
                 var t = new System.Threading.Tasks.Task(() =>
                     {
-                        this.StartSegmentAsync(segment);
+                        this.StartSegmentAsync(segment, run);
                     });
                 _threads.Add(t);
                 t.Start();
@@ -2504,7 +2509,7 @@ namespace VD.Core.Tasks
                 Downloaded(this, new EventArgs());
         }
 
-        private async System.Threading.Tasks.Task SegmentProcAsync(Segment segment)
+        private async System.Threading.Tasks.Task SegmentProcAsync(Segment segment, int run)
 		{
             segment.LastError = null;
             bool stop;
@@ -2585,6 +2590,10 @@ namespace VD.Core.Tasks
                         Thread.Sleep(1);
 
                         bytesRead = await responseStream.ReadAsync(buffer, 0, buffer.Length);
+                        // A read that returns after a pause belongs to the paused run: it is not
+                        // written, as the resumed run asks again from the bytes written so far.
+                        if (run != this._pauses)
+                            break;
 
                         // This clamps the last read so a segment never writes past its EndPosition
                         // into the next segment's range. For example, with StartPosition 990,
@@ -2664,6 +2673,9 @@ namespace VD.Core.Tasks
                 this.UpdateProcessState(InternalStatus);
                 segment.InputStream = null;
             }
+            // Once resumed, the segment and the job's end belong to the new run.
+            if (run != this._pauses && InternalStatus != VD.Core.Enums.TaskStatus.Paused)
+                return;
             segment.IsRunning = false;
 
             // Last?
@@ -2921,7 +2933,7 @@ namespace VD.Core.Tasks
                 Downloaded(this, new EventArgs());
 		}
 
-        private void StartSegmentAsync(Segment segment)
+        private void StartSegmentAsync(Segment segment, int run)
         {
             segment.IsRunning = true;
             // On resume, a Range header from the bytes already transferred is added only when the
@@ -2945,7 +2957,7 @@ namespace VD.Core.Tasks
             }
             // The returned Task is not awaited. The segment runs on until its last await finishes,
             // and completion is detected through IsRunning.
-            SegmentProcAsync(segment);
+            SegmentProcAsync(segment, run);
         }
 
 		private void StartAsyncSegments(System.Net.Http.HttpClient http, System.Net.Http.HttpRequestMessage request, System.Net.Http.HttpClient httpAudio, System.Net.Http.HttpRequestMessage requestAudio)

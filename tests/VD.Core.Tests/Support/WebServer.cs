@@ -276,8 +276,8 @@ namespace VD.Core.Tests.Support
     /// </summary>
     internal static class TestCertificates
     {
-        // Each test process has its own root, so that two runs at once do not remove each other's.
-        private static readonly string RootSubject = "CN=VD.Core.Tests WebServer Root " + Environment.ProcessId;
+        // One subject for every run, so that a run removes the root that a killed run left behind.
+        private const string RootName = "VD.Core.Tests WebServer Root";
         private static readonly ConcurrentDictionary<string, X509Certificate2> Issued =
             new ConcurrentDictionary<string, X509Certificate2>(StringComparer.OrdinalIgnoreCase);
         private static readonly Lazy<X509Certificate2> Root = new Lazy<X509Certificate2>(CreateTrustedRoot);
@@ -290,14 +290,14 @@ namespace VD.Core.Tests.Support
         private static X509Certificate2 CreateTrustedRoot()
         {
             var key = RSA.Create(2048);
-            var request = new CertificateRequest(RootSubject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=" + RootName, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
             var root = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(7));
             using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
-                foreach (var old in store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, RootSubject, false))
+                foreach (var old in store.Certificates.Find(X509FindType.FindBySubjectName, RootName, false))
                 {
                     store.Remove(old);
                 }

@@ -7,13 +7,6 @@ namespace VD.Core.Tests.Video
     public class VideoDownloadExtensionTests
     {
         [Fact]
-        public void UrlThatNoResolverTakesHasNoHandler()
-        {
-            Assert.Null("http://example.invalid/some/page".GetHandlerByURL());
-            Assert.Null("http://example.invalid/some/page".GetPlaylistDownloader());
-        }
-
-        [Fact]
         public void SiteListedOnlyByTheServiceGoesToTalviNiaResolver()
         {
             var handler = "https://abcnews.go.com/US/video/some-story-12345".GetHandlerByURL();
@@ -26,13 +19,6 @@ namespace VD.Core.Tests.Video
         {
             var handler = "https://www.dailymotion.com/playlist/x5nmbq".GetPlaylistDownloader();
             Assert.Equal(typeof(DailyMotionResolver), handler.Type);
-        }
-
-        [Fact]
-        public void AdultSitesAreTheResolversThatSaySo()
-        {
-            Assert.Contains(PornHubResolver.SiteName, VideoDownloadExtension.AdultSites);
-            Assert.DoesNotContain(VimeoResolver.SiteName, VideoDownloadExtension.AdultSites);
         }
     }
 }

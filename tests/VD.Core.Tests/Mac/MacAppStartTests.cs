@@ -113,20 +113,23 @@ namespace VD.Core.Tests.Mac
         public void ADownloadPausedAndResumedFromItsRowEndsOnceCompleteAndRemovedLeavesTheList()
         {
             string pageUrl = "http://vk.com/video1_" + Guid.NewGuid().ToString("N");
+            const string fileUrl = "http://vk.example/4mb.mp4";
             var data = new byte[4 * 1024 * 1024];
             new Random(1).NextBytes(data);
-            // The file stops after its first half until the gate opens, after the resume.
-            var gate = new ManualResetEventSlim();
+            // The first answer stops after half of the file and is dropped once the resumed one
+            // is under way; the resumed answer stops after half of the rest until the last gate.
+            var drop = new ManualResetEventSlim();
+            var rest = new ManualResetEventSlim();
             _server.Page(pageUrl, "<div class=\"video_row_info_name\"><a href=\"/video1_2\">Cat</a></div>"
                 + "<script>var p = {\"url720\":\"http:\\/\\/vk.example\\/4mb.mp4\"};</script>");
-            _server.File("http://vk.example/4mb.mp4", data, gate);
+            _server.File(fileUrl, data, rest, drop);
             _app.Get<VDTextBox>("txtTabDownload1").StringValue = pageUrl;
             _app.App.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
             DownloadTask task = null;
             MacJobsTests.WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
             int ended = 0;
             task.StatusChanged += (sender, e) => { if (task.Status == TaskStatus.Ended) Interlocked.Increment(ref ended); };
-            MacJobsTests.WaitFor(() => task.Status == TaskStatus.Downloading);
+            MacJobsTests.WaitFor(() => task.TotalTransfered == data.Length / 2);
             var logic = _app.Get<VDDownloadTabLogic>("logicDownload");
             var menu = _app.Get<NSMenu>("menuDownload");
 
@@ -134,9 +137,13 @@ namespace VD.Core.Tests.Mac
             menu.PerformActionForItemAt(2);
             MacJobsTests.WaitFor(() => task.Status == TaskStatus.Paused);
             menu.PerformActionForItemAt(3);
-            gate.Set();
+            MacJobsTests.WaitFor(() => task.TotalTransfered > data.Length / 2);
+            drop.Set();
+            Thread.Sleep(500);
+            rest.Set();
 
-            MacJobsTests.WaitFor(() => task.ResultFile != null);
+            MacJobsTests.WaitFor(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
+            Assert.Equal("bytes=" + data.Length / 2 + "-", _server.Requests.Last(r => r.Url == fileUrl).Headers["Range"]);
             Thread.Sleep(1000);
             Assert.Equal(1, ended);
             Assert.Equal(TaskStatus.Ended, task.Status);

@@ -47,6 +47,8 @@ namespace VD.Core.Tests.Support
             public Dictionary<string, string> Headers = new Dictionary<string, string>();
             // When set, the body stops after its first half until the gate opens.
             public ManualResetEventSlim Gate;
+            // With a gate, the connection is dropped when it opens, instead of the rest being sent.
+            public bool Drop;
         }
 
         public ConcurrentQueue<Request> Requests { get; } = new ConcurrentQueue<Request>();
@@ -75,9 +77,10 @@ namespace VD.Core.Tests.Support
         /// <summary>
         /// Answers requests for url with the bytes of a file, and the part asked for by a
         /// "Range: bytes=N-" header. With a gate, each answer stops after its first half until
-        /// the gate opens.
+        /// the gate opens. With dropAt, an answer from the start stops after its first half
+        /// instead, and its connection is dropped when dropAt opens.
         /// </summary>
-        public WebServer File(string url, byte[] data, ManualResetEventSlim gate = null)
+        public WebServer File(string url, byte[] data, ManualResetEventSlim gate = null, ManualResetEventSlim dropAt = null)
         {
             return Route(url, request =>
             {
@@ -90,6 +93,11 @@ namespace VD.Core.Tests.Support
                     response.Status = 206;
                     response.Body = data.Skip(start).ToArray();
                     response.Headers["Content-Range"] = "bytes " + start + "-" + (data.Length - 1) + "/" + data.Length;
+                }
+                else if (dropAt != null)
+                {
+                    response.Gate = dropAt;
+                    response.Drop = true;
                 }
                 return response;
             });
@@ -265,6 +273,10 @@ namespace VD.Core.Tests.Support
                 stream.Write(response.Body, 0, half);
                 stream.Flush();
                 response.Gate?.Wait();
+                if (response.Drop)
+                {
+                    throw new IOException("dropped");
+                }
                 stream.Write(response.Body, half, response.Body.Length - half);
             }
             stream.Flush();

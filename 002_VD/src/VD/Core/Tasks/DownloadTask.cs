@@ -2590,8 +2590,9 @@ namespace VD.Core.Tasks
                         Thread.Sleep(1);
 
                         bytesRead = await responseStream.ReadAsync(buffer, 0, buffer.Length);
-                        // A read that returns after a pause belongs to the paused run: it is not
-                        // written, as the resumed run asks again from the bytes written so far.
+                        // A read that returns after a pause belongs to the paused run: neither it nor
+                        // the end of its stream is written, as the resumed run asks again from the
+                        // bytes written so far.
                         if (run != this._pauses)
                             break;
 
@@ -2615,6 +2616,9 @@ namespace VD.Core.Tasks
                             // move Position between the two steps.
                             lock (segment.OutputStream)
                             {
+                                // A pause since the read is seen here, where the chunk is written.
+                                if (run != this._pauses)
+                                    break;
                                 // Each write seeks to the segment's own offset, so segments can
                                 // finish in any order and still produce a contiguous file.
                                 segment.OutputStream.Position = segment.StartPosition;
@@ -2652,8 +2656,13 @@ namespace VD.Core.Tasks
                     buffer = null;
                     // This call adds zero bytes. It only makes the segment recompute its counters
                     // after the stream ends.
-                    segment.IncreaseStartPosition(0L);
+                    if (run == this._pauses)
+                        segment.IncreaseStartPosition(0L);
                 }
+            }
+            catch (Exception) when (run != this._pauses)
+            {
+                // A paused run's late failure is not the segment's: the resumed run may be using it.
             }
             catch (IOException ex)
             {
@@ -2669,9 +2678,12 @@ namespace VD.Core.Tasks
             finally
             {
                 // Totals are refreshed even when the segment failed, so the UI shows what was
-                // actually written.
-                this.UpdateProcessState(InternalStatus);
-                segment.InputStream = null;
+                // actually written. A paused run leaves them to the resumed one.
+                if (run == this._pauses)
+                {
+                    this.UpdateProcessState(InternalStatus);
+                    segment.InputStream = null;
+                }
             }
             // Once resumed, the segment and the job's end belong to the new run.
             if (run != this._pauses && InternalStatus != VD.Core.Enums.TaskStatus.Paused)

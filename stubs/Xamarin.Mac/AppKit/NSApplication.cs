@@ -91,8 +91,12 @@ namespace AppKit
 			terminated.Set ();
 		}
 
+		/// <summary>True once Hide was called: nothing is shown here either way.</summary>
+		public bool Hidden { get; private set; }
+
 		public void Hide (NSObject sender)
 		{
+			Hidden = true;
 		}
 
 		public void PostEvent (NSEvent theEvent, bool atStart)
@@ -100,16 +104,28 @@ namespace AppKit
 		}
 
 		/// <summary>
-		/// No one can act in a window here, so the session ends at once: with the code given to StopModalWithCode
-		/// (by the window's controller while it loaded), or else with Abort.
+		/// No one but a test (WhileModal, with the window in front) can act in the window here, so the session
+		/// ends then: with the code given to StopModalWithCode (by the window's controller while it loaded or
+		/// while the test acted), or else with Abort.
 		/// </summary>
 		public nint RunModalForWindow (NSWindow theWindow)
 		{
 			theWindow.Show ();
+			var user = WhileModal;
+			WhileModal = null;
+			if (user != null) {
+				var front = MainWindow;
+				MainWindow = theWindow;
+				user (theWindow);
+				MainWindow = front;
+			}
 			var code = modalCode ?? (nint)(long)NSModalResponse.Abort;
 			modalCode = null;
 			return code;
 		}
+
+		/// <summary>Stand-in only: what a test does, as the user would, in the next modal window while it runs.</summary>
+		public Action<NSWindow> WhileModal { get; set; }
 
 		public void StopModal ()
 		{

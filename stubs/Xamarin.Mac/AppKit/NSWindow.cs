@@ -62,7 +62,7 @@ namespace AppKit
 		public NSWindowDelegate Delegate { get; set; }
 		public NSWindowController WindowController { get; internal set; }
 		public NSResponder FirstResponder { get; private set; }
-		internal bool IsVisible { get; private set; }
+		public bool IsVisible { get; private set; }
 		public bool IsMiniaturized { get; private set; }
 
 		/// <summary>The mouse is never over a window here: the point is the window's origin.</summary>

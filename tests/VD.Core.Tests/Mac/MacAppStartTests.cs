@@ -174,6 +174,38 @@ namespace VD.Core.Tests.Mac
         }
 
         [Fact]
+        public void TheCloseItemHidesTheAppAsSetOrClosesTheSettingsWindowInFront()
+        {
+            var app = _app.App;
+            var window = app.MainMenu.ItemAt(6).Submenu;
+            var action = _settings.DefaultCloseAction;
+            try
+            {
+                _settings.DefaultCloseAction = ApplicationSettings.CloseActions.MinimizeToTray;
+                window.PerformActionForItemAt(0);
+                Assert.True(app.Hidden);
+
+                NSWindow settings = null;
+                bool? visibleAfterClose = null;
+                app.WhileModal = shown =>
+                {
+                    settings = shown;
+                    window.PerformActionForItemAt(0);
+                    visibleAfterClose = shown.IsVisible;
+                };
+                app.MainMenu.ItemAt(0).Submenu.PerformActionForItemAt(2);
+                Assert.IsType<VDSettingsWindow>(settings.WindowController);
+                Assert.False(visibleAfterClose);
+                Assert.Same(_app.Main.View.Window, app.MainWindow);
+                Assert.True(_app.Main.View.Window.IsVisible);
+            }
+            finally
+            {
+                _settings.DefaultCloseAction = action;
+            }
+        }
+
+        [Fact]
         public void TheConvertTabFlashConvertsAClickedTileWithTheProfilePickedInTheChooser()
         {
             string ffmpeg = MacJobsTests.FakeTool(_folder, "ffmpeg");

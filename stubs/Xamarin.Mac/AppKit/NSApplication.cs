@@ -139,7 +139,7 @@ namespace AppKit
 
 		/// <summary>
 		/// Calls the method declared for the action ([Action] or [Export]) on the target or, with none, on the
-		/// first of the key window's controller and the app delegate that declares it; false when none does.
+		/// first of the main window's controller and the app delegate that declares it; false when none does.
 		/// </summary>
 		public bool SendAction (Selector theAction, NSObject theTarget, NSObject sender)
 		{
@@ -148,7 +148,8 @@ namespace AppKit
 					var method = type.GetMethods (BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)
 						.FirstOrDefault (m => m.GetCustomAttribute<ActionAttribute> ()?.Selector == theAction.Name || m.GetCustomAttribute<ExportAttribute> ()?.Selector == theAction.Name);
 					if (method != null) {
-						method.Invoke (target, new object[] { sender });
+						lock (MainThread)
+							method.Invoke (target, new object[] { sender });
 						return true;
 					}
 				}

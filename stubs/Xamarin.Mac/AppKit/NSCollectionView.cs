@@ -167,8 +167,8 @@ namespace AppKit
 				throw new InvalidOperationException ($"No item class is registered for '{identifier}'.");
 			var ctor = type.GetConstructor (Type.EmptyTypes);
 			var item = (NSCollectionViewItem)(ctor != null ? ctor.Invoke (null) : Activator.CreateInstance (type, IntPtr.Zero));
-			item.View.GetHashCode ();
-			return item;
+			_ = item.View;
+				return item;
 		}
 
 		/// <summary>Forgets the items made so far; they are asked of the data source again when needed.</summary>

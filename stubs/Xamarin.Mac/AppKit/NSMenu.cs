@@ -46,7 +46,7 @@ namespace AppKit
 		public NSMenuItem ItemAt (nint index) => index >= 0 && index < items.Count ? items [(int)index] : null;
 
 		/// <summary>As a click on the item: its Activated handlers run, else its action goes to its target.</summary>
-		public void PerformActionForItemAt (nint index)
+		public void PerformActionForItem (nint index)
 		{
 			ItemAt (index).Perform ();
 		}
@@ -87,10 +87,12 @@ namespace AppKit
 
 		internal void Perform ()
 		{
-			if (Activated != null)
-				Activated (this, EventArgs.Empty);
-			else if (Action != null)
-				NSApplication.SharedApplication.SendAction (Action, Target, this);
+			lock (MainThread) {
+				if (Activated != null)
+					Activated (this, EventArgs.Empty);
+				else if (Action != null)
+					NSApplication.SharedApplication.SendAction (Action, Target, this);
+			}
 		}
 	}
 }

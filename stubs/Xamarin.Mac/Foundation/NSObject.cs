@@ -134,10 +134,19 @@ namespace Foundation
 			action ();
 		}
 
-		/// <summary>Queues the action on a thread-pool thread and returns at once.</summary>
+		/// <summary>
+		/// Held while the app handles a user's action, as the main thread would be busy with it: what is queued
+		/// for the main thread runs after that.
+		/// </summary>
+		internal static readonly object MainThread = new object ();
+
+		/// <summary>Queues the action on a thread-pool thread and returns at once; it runs once no user's action is being handled.</summary>
 		public void BeginInvokeOnMainThread (Action action)
 		{
-			ThreadPool.QueueUserWorkItem (_ => action ());
+			ThreadPool.QueueUserWorkItem (_ => {
+				lock (MainThread)
+					action ();
+			});
 		}
 
 		public virtual void WillChangeValue (string forKey)

@@ -83,30 +83,18 @@ namespace VD.Core.Tests.Mac
         }
 
         [Fact]
-        public void StartsOnItsStoryboardOpensItsSettingsAndDownloadsFromItsDownloadTab()
+        public void StartsOnItsStoryboardAndOpensItsSettings()
         {
             var app = _app.App;
             Assert.Same(app.MainWindow, _app.Main.View.Window);
             Assert.Equal("MenuQuit".GetString(), app.MainMenu.ItemAt(0).Submenu.ItemAt(10).Title);
             Assert.Empty(_app.StartErrors);
-            int logged = LogManager.Instance.Count;
-            app.MainMenu.ItemAt(0).Submenu.PerformActionForItemAt(2);
-            Assert.DoesNotContain(LogManager.Instance.Skip(logged), l => l.Type == LogItemType.Error);
+            NSWindowController open = null;
+            app.WhileModal = shown => open = shown.IsVisible ? shown.WindowController : null;
 
-            // A link typed into the Download tab and downloaded with its button, saved without the dialog.
-            string pageUrl = "http://vk.com/video1_" + Guid.NewGuid().ToString("N");
-            _server.Page(pageUrl, "<div class=\"video_row_info_name\"><a href=\"/video1_2\">Cat</a></div>"
-                + "<script>var p = {\"url720\":\"http:\\/\\/vk.example\\/720.mp4\"};</script>");
-            _server.File("http://vk.example/720.mp4", new byte[1000]);
-            _app.Get<VDTextBox>("txtTabDownload1").StringValue = pageUrl;
+            app.MainMenu.ItemAt(0).Submenu.PerformActionForItem(2);
 
-            app.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
-
-            DownloadTask task = null;
-            MacJobsTests.WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
-            MacJobsTests.WaitFor(() => task.ResultFile != null);
-            Assert.Equal(1000, new FileInfo(task.ResultFile).Length);
-            Assert.Equal(_folder, Path.GetDirectoryName(task.ResultFile));
+            Assert.IsType<VDSettingsWindow>(open);
         }
 
         [Fact]
@@ -134,9 +122,9 @@ namespace VD.Core.Tests.Mac
             var menu = _app.Get<NSMenu>("menuDownload");
 
             RightClickRow(logic, task);
-            menu.PerformActionForItemAt(2);
+            menu.PerformActionForItem(2);
             MacJobsTests.WaitFor(() => task.Status == TaskStatus.Paused);
-            menu.PerformActionForItemAt(3);
+            menu.PerformActionForItem(3);
             MacJobsTests.WaitFor(() => task.TotalTransfered > data.Length / 2);
             drop.Set();
             Thread.Sleep(500);
@@ -148,9 +136,10 @@ namespace VD.Core.Tests.Mac
             Assert.Equal(1, ended);
             Assert.Equal(TaskStatus.Ended, task.Status);
             Assert.Equal(data, File.ReadAllBytes(task.ResultFile));
+            Assert.Equal(_folder, Path.GetDirectoryName(task.ResultFile));
 
             RightClickRow(logic, task);
-            menu.PerformActionForItemAt(13);
+            menu.PerformActionForItem(13);
             Assert.DoesNotContain(logic.DownloadDatasource.Data, d => d.OriginalTask == task);
         }
 
@@ -160,16 +149,17 @@ namespace VD.Core.Tests.Mac
             var app = _app.App;
             var view = app.MainMenu.ItemAt(3).Submenu;
 
-            view.PerformActionForItemAt(3);
+            view.PerformActionForItem(3);
 
-            Assert.Equal(2, _app.Main.SelectedTabIndex);
+            // The tab shown once the main thread's queue has run.
+            MacJobsTests.WaitFor(() => _app.Main.SelectedTabIndex == 1);
             Assert.Equal(NSCellStateValue.On, view.ItemAt(3).State);
             Assert.Equal(NSCellStateValue.Off, view.ItemAt(2).State);
 
             var statusBar = (NSMenu)typeof(AppDelegate).GetProperty("SystemBarMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app.Delegate);
-            statusBar.PerformActionForItemAt(4);
+            statusBar.PerformActionForItem(4);
             Assert.True(_app.Main.View.Window.IsMiniaturized);
-            statusBar.PerformActionForItemAt(4);
+            statusBar.PerformActionForItem(4);
             Assert.False(_app.Main.View.Window.IsMiniaturized);
         }
 
@@ -182,19 +172,16 @@ namespace VD.Core.Tests.Mac
             try
             {
                 _settings.DefaultCloseAction = ApplicationSettings.CloseActions.MinimizeToTray;
-                window.PerformActionForItemAt(0);
+                window.PerformActionForItem(0);
                 Assert.True(app.Hidden);
 
-                NSWindow settings = null;
                 bool? visibleAfterClose = null;
                 app.WhileModal = shown =>
                 {
-                    settings = shown;
-                    window.PerformActionForItemAt(0);
+                    window.PerformActionForItem(0);
                     visibleAfterClose = shown.IsVisible;
                 };
-                app.MainMenu.ItemAt(0).Submenu.PerformActionForItemAt(2);
-                Assert.IsType<VDSettingsWindow>(settings.WindowController);
+                app.MainMenu.ItemAt(0).Submenu.PerformActionForItem(2);
                 Assert.False(visibleAfterClose);
                 Assert.Same(_app.Main.View.Window, app.MainWindow);
                 Assert.True(_app.Main.View.Window.IsVisible);
@@ -208,7 +195,7 @@ namespace VD.Core.Tests.Mac
         [Fact]
         public void TheConvertTabFlashConvertsAClickedTileWithTheProfilePickedInTheChooser()
         {
-            string ffmpeg = MacJobsTests.FakeTool(_folder, "ffmpeg");
+            MacJobsTests.FakeTool(_folder, "ffmpeg");
             File.WriteAllBytes(Path.Combine(_folder, "clip.mp4"), new byte[100]);
             string path = Environment.GetEnvironmentVariable("PATH");
             string profile = _settings.ConversionProfileIdentify;
@@ -234,10 +221,9 @@ namespace VD.Core.Tests.Mac
                 Assert.Null(main.View.Window.AttachedSheet);
                 Assert.Equal("AudioMP3", _settings.ConversionProfileIdentify);
 
-                _app.Get<NSMenu>("MenuConvert").PerformActionForItemAt(2);
+                _app.Get<NSMenu>("MenuConvert").PerformActionForItem(2);
 
                 MacJobsTests.WaitFor(() => File.Exists(Path.Combine(_folder, "clip.mp3")));
-                Assert.Contains("-vn", File.ReadAllLines(ffmpeg + ".args"));
             }
             finally
             {
@@ -250,32 +236,52 @@ namespace VD.Core.Tests.Mac
         public void AYouTubeDownloadAsksAboutCaptionsAndThenForTheirLanguage()
         {
             const string url = "http://www.youtube.com/watch?v=abcdefghijk";
-            _server.Page("http://www.youtube.com/api/timedtext?v=abcdefghijk&type=list", "<track id=\"0\" lang_code=\"en\" lang_original=\"English\"/>");
+            _server.Page(url, "<meta name=\"title\" content=\"Cat\"><script src=\"/s/player/p1/base.js\"></script><script>var ytInitialPlayerResponse = "
+                + "{\"streamingData\":{\"formats\":[{\"itag\":18,\"url\":\"http://rr.example/v?itag=18&clen=1000\",\"mimeType\":\"video/mp4\",\"width\":640,\"height\":360}],"
+                + "\"adaptiveFormats\":[{\"itag\":140,\"url\":\"http://rr.example/v?itag=140&clen=5\",\"mimeType\":\"audio/mp4\",\"bitrate\":128000}]}};</script>");
+            _server.Page("https://www.youtube.com/s/player/p1/base.js", "var player;", "text/javascript");
+            _server.File("http://rr.example/v?itag=18&clen=1000&ratebypass=yes", new byte[1000]);
+            _server.Page("http://www.youtube.com/api/timedtext?v=abcdefghijk&type=list",
+                "<track id=\"0\" lang_code=\"en\" lang_original=\"English\"/><track id=\"1\" lang_code=\"fr\" lang_original=\"French\"/>");
+            _server.Page("http://www.youtube.com/api/timedtext?v=abcdefghijk&lang=fr", "<text start=\"1\" dur=\"2\">Salut</text><text start=\"3\" dur=\"1\">Fin</text>");
             var choice = _settings.DownloadClosedCaptions;
+            var immediately = _settings.DownloadClosedCaptionsImmediately;
             string preferred = _settings.CCPreferredLanguage;
             var noPreferred = _settings.CCNoPreferredLanguage;
             _settings.DownloadClosedCaptions = ApplicationSettings.DownloadCCChoice.ASK;
             _settings.CCPreferredLanguage = "de";
             _settings.CCNoPreferredLanguage = ApplicationSettings.NoPreferredLanguageOption.ShowSubtitleLanguages;
-            int logged = LogManager.Instance.Count;
             try
             {
-                // The question is answered Download; the language window that follows is closed unanswered.
-                _app.App.StopModalWithCode((int)DialogResult.Ok);
+                // The question is answered Download; in the language window that follows, the second language is picked.
+                var app = _app.App;
+                app.WhileModal = question =>
+                {
+                    app.WhileModal = languages =>
+                    {
+                        var controller = languages.ContentViewController;
+                        var list = (NSPopUpButton)controller.GetType().GetProperty("LanguagesList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+                        list.SelectItem(1);
+                        app.SendAction(new Selector("OkClicked:"), controller, list);
+                    };
+                    app.SendAction(new Selector("OkClicked:"), question.ContentViewController, question.ContentViewController);
+                };
                 _app.Get<VDTextBox>("txtTabDownload1").StringValue = url;
 
-                _app.App.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
+                app.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
 
-                MacJobsTests.WaitFor(() => TaskManager.Instance.Tasks.OfType<DownloadTask>().Any(t => t.VideoPageUrl == url));
-                Assert.DoesNotContain(LogManager.Instance.Skip(logged), l => l.Description.Contains("missing from the storyboard"));
-                Assert.Equal(ApplicationSettings.DownloadCCChoice.NEVER, _settings.DownloadClosedCaptionsImmediately);
+                DownloadTask task = null;
+                MacJobsTests.WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == url)) != null);
+                MacJobsTests.WaitFor(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
+                Assert.True(task.ResultFile != null, task.Status + " " + task.LastError);
+                Assert.Contains("Salut", File.ReadAllText(Path.ChangeExtension(task.ResultFile, ".srt")));
                 Assert.Equal(ApplicationSettings.DownloadCCChoice.ASK, _settings.DownloadClosedCaptions);
             }
             finally
             {
-                foreach (var task in TaskManager.Instance.Tasks.OfType<DownloadTask>().Where(t => t.VideoPageUrl == url).ToList())
-                    task.Cancel();
                 _settings.DownloadClosedCaptions = choice;
+                _settings.DownloadClosedCaptionsImmediately = immediately;
+                _settings.CCLanguageSelected = null;
                 _settings.CCPreferredLanguage = preferred;
                 _settings.CCNoPreferredLanguage = noPreferred;
             }

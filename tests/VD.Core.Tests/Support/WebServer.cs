@@ -288,7 +288,8 @@ namespace VD.Core.Tests.Support
     /// </summary>
     internal static class TestCertificates
     {
-        // One subject for every run, so that a run removes the root that a killed run left behind.
+        // The run's process id follows the fixed part, so that a run removes the roots of runs that
+        // have ended (a killed run leaves its root behind) and leaves those of runs still going.
         private const string RootName = "VD.Core.Tests WebServer Root";
         private static readonly ConcurrentDictionary<string, X509Certificate2> Issued =
             new ConcurrentDictionary<string, X509Certificate2>(StringComparer.OrdinalIgnoreCase);
@@ -302,7 +303,7 @@ namespace VD.Core.Tests.Support
         private static X509Certificate2 CreateTrustedRoot()
         {
             var key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=" + RootName, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=" + RootName + " " + Environment.ProcessId, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
             var root = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(7));
@@ -311,12 +312,31 @@ namespace VD.Core.Tests.Support
                 store.Open(OpenFlags.ReadWrite);
                 foreach (var old in store.Certificates.Find(X509FindType.FindBySubjectName, RootName, false))
                 {
-                    store.Remove(old);
+                    int run;
+                    if (!int.TryParse(old.GetNameInfo(X509NameType.SimpleName, false).Substring(RootName.Length), out run) || !IsRunning(run))
+                    {
+                        store.Remove(old);
+                    }
                 }
                 store.Add(X509CertificateLoader.LoadCertificate(root.RawData));
             }
             AppDomain.CurrentDomain.ProcessExit += (sender, args) => RemoveFromStore(root);
             return root;
+        }
+
+        private static bool IsRunning(int processId)
+        {
+            try
+            {
+                using (System.Diagnostics.Process.GetProcessById(processId))
+                {
+                    return true;
+                }
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
 
         private static void RemoveFromStore(X509Certificate2 root)

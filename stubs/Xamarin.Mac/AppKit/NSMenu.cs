@@ -87,12 +87,11 @@ namespace AppKit
 
 		internal void Perform ()
 		{
-			lock (MainThread) {
-				if (Activated != null)
+			if (Activated != null) {
+				lock (MainThread)
 					Activated (this, EventArgs.Empty);
-				else if (Action != null)
-					NSApplication.SharedApplication.SendAction (Action, Target, this);
-			}
+			} else if (Action != null)
+				NSApplication.SharedApplication.SendAction (Action, Target, this);
 		}
 	}
 }

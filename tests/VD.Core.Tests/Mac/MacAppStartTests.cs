@@ -114,23 +114,23 @@ namespace VD.Core.Tests.Mac
             _app.Get<VDTextBox>("txtTabDownload1").StringValue = pageUrl;
             _app.App.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
             DownloadTask task = null;
-            MacJobsTests.WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
+            Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
             int ended = 0;
             task.StatusChanged += (sender, e) => { if (task.Status == TaskStatus.Ended) Interlocked.Increment(ref ended); };
-            MacJobsTests.WaitFor(() => task.TotalTransfered == data.Length / 2);
+            Wait.For(() => task.TotalTransfered == data.Length / 2);
             var logic = _app.Get<VDDownloadTabLogic>("logicDownload");
             var menu = _app.Get<NSMenu>("menuDownload");
 
             RightClickRow(logic, task);
             menu.PerformActionForItem(2);
-            MacJobsTests.WaitFor(() => task.Status == TaskStatus.Paused);
+            Wait.For(() => task.Status == TaskStatus.Paused);
             menu.PerformActionForItem(3);
-            MacJobsTests.WaitFor(() => task.TotalTransfered > data.Length / 2);
+            Wait.For(() => task.TotalTransfered > data.Length / 2);
             drop.Set();
             Thread.Sleep(500);
             rest.Set();
 
-            MacJobsTests.WaitFor(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
+            Wait.For(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
             Assert.Equal("bytes=" + data.Length / 2 + "-", _server.Requests.Last(r => r.Url == fileUrl).Headers["Range"]);
             Thread.Sleep(1000);
             Assert.Equal(1, ended);
@@ -152,7 +152,7 @@ namespace VD.Core.Tests.Mac
             view.PerformActionForItem(3);
 
             // The tab shown once the main thread's queue has run.
-            MacJobsTests.WaitFor(() => _app.Main.SelectedTabIndex == 1);
+            Wait.For(() => _app.Main.SelectedTabIndex == 1);
             Assert.Equal(NSCellStateValue.On, view.ItemAt(3).State);
             Assert.Equal(NSCellStateValue.Off, view.ItemAt(2).State);
 
@@ -223,7 +223,7 @@ namespace VD.Core.Tests.Mac
 
                 _app.Get<NSMenu>("MenuConvert").PerformActionForItem(2);
 
-                MacJobsTests.WaitFor(() => File.Exists(Path.Combine(_folder, "clip.mp3")));
+                Wait.For(() => File.Exists(Path.Combine(_folder, "clip.mp3")));
             }
             finally
             {
@@ -271,8 +271,8 @@ namespace VD.Core.Tests.Mac
                 app.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
 
                 DownloadTask task = null;
-                MacJobsTests.WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == url)) != null);
-                MacJobsTests.WaitFor(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
+                Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == url)) != null);
+                Wait.For(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
                 Assert.True(task.ResultFile != null, task.Status + " " + task.LastError);
                 Assert.Contains("Salut", File.ReadAllText(Path.ChangeExtension(task.ResultFile, ".srt")));
                 Assert.Equal(ApplicationSettings.DownloadCCChoice.ASK, _settings.DownloadClosedCaptions);
@@ -290,7 +290,7 @@ namespace VD.Core.Tests.Mac
         /// <summary>A right click on the task's row in the Download tab's list that shows.</summary>
         private void RightClickRow(VDDownloadTabLogic logic, DownloadTask task)
         {
-            MacJobsTests.WaitFor(() => logic.DownloadDatasource.Data.Any(d => d.OriginalTask == task));
+            Wait.For(() => logic.DownloadDatasource.Data.Any(d => d.OriginalTask == task));
             var list = _settings.ViewModeDownload == ExplorerMode.Tiles ? logic.DownloadList : logic.DownloadListTable;
             list.ItemAtIndex(logic.DownloadDatasource.Data.FindIndex(d => d.OriginalTask == task)).RightMouseDown(new NSEvent());
         }

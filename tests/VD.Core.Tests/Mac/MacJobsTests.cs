@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using TelmeLin.Common;
 using VD.Core.Conversion;
 using VD.Core.Enums;
@@ -68,8 +67,8 @@ namespace VD.Core.Tests.Mac
                 Helper.FlashDownloadSingleItem(_pageUrl);
 
                 DownloadTask task = null;
-                WaitFor(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == _pageUrl)) != null);
-                WaitFor(() => task.ResultFile != null);
+                Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == _pageUrl)) != null);
+                Wait.For(() => task.ResultFile != null);
                 Assert.Equal(Path.Combine(_folder, "Cat.MP4"), task.ResultFile);
             }
             finally
@@ -132,7 +131,7 @@ namespace VD.Core.Tests.Mac
             {
                 new DownloadViewDelegate(null).PlayItem(new DownloadModel { OriginalCompletedTask = new CompletedTask { FileName = file } });
 
-                WaitFor(() => File.Exists(open + ".args"));
+                Wait.For(() => File.Exists(open + ".args"));
                 Assert.Equal(file, File.ReadAllText(open + ".args").TrimEnd('\n'));
             }
             finally
@@ -196,16 +195,6 @@ namespace VD.Core.Tests.Mac
         private static void Set(object target, string field, object value)
         {
             target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-        }
-
-        internal static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.Now.AddSeconds(30);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, "timed out");
-                Thread.Sleep(20);
-            }
         }
     }
 }

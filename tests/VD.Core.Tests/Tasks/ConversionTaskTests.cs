@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using VD.Core.Conversion;
 using VD.Core.Enums;
 using VD.Core.Interfaces;
 using VD.Core.Models;
 using VD.Core.Tasks;
+using VD.Core.Tests.Support;
 using Xunit;
 
 namespace VD.Core.Tests.Tasks
@@ -59,12 +59,7 @@ namespace VD.Core.Tests.Tasks
         private ConversionTask WaitForEnd()
         {
             var task = TaskManager.Instance.Tasks.OfType<ConversionTask>().Last(t => t.OriginalFile.StartsWith(_folder));
-            var until = DateTime.Now.AddSeconds(30);
-            while (task.Status != TaskStatus.Ended && task.Status != TaskStatus.EndedWithError)
-            {
-                Assert.True(DateTime.Now < until, "timed out");
-                Thread.Sleep(20);
-            }
+            Wait.For(() => task.Status == TaskStatus.Ended || task.Status == TaskStatus.EndedWithError);
             return task;
         }
 

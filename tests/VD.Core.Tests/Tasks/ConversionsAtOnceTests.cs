@@ -8,6 +8,7 @@ using VD.Core.Enums;
 using VD.Core.Models;
 using VD.Core.Settings;
 using VD.Core.Tasks;
+using VD.Core.Tests.Support;
 using Xunit;
 
 namespace VD.Core.Tests.Tasks
@@ -68,13 +69,8 @@ namespace VD.Core.Tests.Tasks
 
         private void WaitForEnd()
         {
-            var until = DateTime.Now.AddSeconds(30);
-            while (TaskManager.Instance.Tasks.OfType<ConversionTask>().Any(t => t.OriginalFile.StartsWith(_folder)
-                && t.Status != TaskStatus.Ended && t.Status != TaskStatus.EndedWithError))
-            {
-                Assert.True(DateTime.Now < until, "timed out");
-                Thread.Sleep(20);
-            }
+            Wait.For(() => !TaskManager.Instance.Tasks.OfType<ConversionTask>().Any(t => t.OriginalFile.StartsWith(_folder)
+                && t.Status != TaskStatus.Ended && t.Status != TaskStatus.EndedWithError));
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace VD.Core.Tests.Tasks
 
             var task = Program.AddDownload(_pageUrl, _folder);
 
-            WaitFor(() => task.ResultFile != null);
+            Wait.For(() => task.ResultFile != null);
             Assert.Equal(TaskStatus.Ended, task.Status);
             Assert.Equal(Path.Combine(_folder, "Cat.MP4"), task.ResultFile);
             Assert.Equal(_data, File.ReadAllBytes(task.ResultFile));
@@ -63,7 +63,7 @@ namespace VD.Core.Tests.Tasks
             Assert.InRange(downloaded, 1, _data.Length - 1);
 
             TaskManager.Instance.ResumeTask(task);
-            WaitFor(() => task.ResultFile != null);
+            Wait.For(() => task.ResultFile != null);
 
             Assert.Equal(_data, File.ReadAllBytes(task.ResultFile));
             Assert.Equal("bytes=" + downloaded + "-", _server.Requests.Last(r => r.Url == FileUrl).Headers["Range"]);
@@ -75,7 +75,7 @@ namespace VD.Core.Tests.Tasks
             var cached = Directory.GetFiles(ApplicationSettings.CacheLocation);
             _server.File(FileUrl, _data, _gate);
             var task = Program.AddDownload(_pageUrl, _folder);
-            WaitFor(() => task.TotalTransfered > 0);
+            Wait.For(() => task.TotalTransfered > 0);
 
             TaskManager.Instance.CancelTask(task);
             _gate.Set();
@@ -91,7 +91,7 @@ namespace VD.Core.Tests.Tasks
         {
             var task = Program.AddDownload(_pageUrl, _folder);
 
-            WaitFor(() => task.Status == TaskStatus.EndedWithError);
+            Wait.For(() => task.Status == TaskStatus.EndedWithError);
             Assert.Null(task.ResultFile);
         }
 
@@ -104,7 +104,7 @@ namespace VD.Core.Tests.Tasks
             var restored = new DownloadTask(state);
             restored.Invoke();
 
-            WaitFor(() => restored.ResultFile != null);
+            Wait.For(() => restored.ResultFile != null);
             Assert.Equal(_data, File.ReadAllBytes(restored.ResultFile));
         }
 
@@ -115,21 +115,11 @@ namespace VD.Core.Tests.Tasks
         {
             _server.File(FileUrl, _data, _gate);
             var task = Program.AddDownload(_pageUrl, _folder);
-            WaitFor(() => task.TotalTransfered > 0);
+            Wait.For(() => task.TotalTransfered > 0);
             TaskManager.Instance.PauseTask(task);
             _gate.Set();
-            WaitFor(() => task.OnEndingWasRun);
+            Wait.For(() => task.OnEndingWasRun);
             return task;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.Now.AddSeconds(30);
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < until, "timed out");
-                Thread.Sleep(20);
-            }
         }
     }
 }

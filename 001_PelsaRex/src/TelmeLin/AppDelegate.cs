@@ -185,12 +185,13 @@ namespace TelmeLin
 					NSApplication.SharedApplication.Hide (this);
 				} else {
 					var result = Helper.ShowConfirmationAlert (LocExtension.GetString ("CloseApplicationWarning"), NSAlertStyle.Informational);
-					// 1001 is the value of NSAlertButtonReturn.Second, here taken to mean hide.
-					// Any other answer leaves the window open.
+					// 1000 (NSAlertButtonReturn.First, Yes) quits; 1001 (NSAlertButtonReturn.Second, No) hides.
 					if (result == 1001) {
 						NSApplication.SharedApplication.Hide (this);
 					    return;
 					}
+					if (result == 1000)
+						NSApplication.SharedApplication.Terminate (this);
 				}
 			} else {
 				NSApplication.SharedApplication.MainWindow.Close ();

@@ -87,7 +87,7 @@ namespace TelmeLin
 		{
 			// Menus are addressed by position, so reordering the menu bar or its submenus in the
 			// layout changes which item each line renames or hides.
-			NSApplication.SharedApplication.HelpMenu = NSApplication.SharedApplication.MainMenu.ItemAt(1).Submenu;
+			NSApplication.SharedApplication.HelpMenu = NSApplication.SharedApplication.MainMenu.ItemAt(7).Submenu;
 			NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.ItemAt(0).Title = "About".GetString();
 			NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.ItemAt(2).Title = "SettingsMac".GetString() + "...";
 			NSApplication.SharedApplication.MainMenu.ItemAt(0).Submenu.ItemAt(4).Title = "BatchDownload".GetString() + "...";

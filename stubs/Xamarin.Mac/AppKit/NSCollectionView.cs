@@ -168,7 +168,7 @@ namespace AppKit
 			var ctor = type.GetConstructor (Type.EmptyTypes);
 			var item = (NSCollectionViewItem)(ctor != null ? ctor.Invoke (null) : Activator.CreateInstance (type, IntPtr.Zero));
 			_ = item.View;
-				return item;
+			return item;
 		}
 
 		/// <summary>Forgets the items made so far; they are asked of the data source again when needed.</summary>

@@ -131,7 +131,7 @@ namespace VD.Core.Tests.Mac
             {
                 new DownloadViewDelegate(null).PlayItem(new DownloadModel { OriginalCompletedTask = new CompletedTask { FileName = file } });
 
-                Wait.For(() => File.Exists(open + ".args"));
+                Wait.For(() => File.Exists(file));
                 Assert.Equal(file, File.ReadAllText(open + ".args").TrimEnd('\n'));
             }
             finally

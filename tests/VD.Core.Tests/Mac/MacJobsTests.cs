@@ -182,12 +182,12 @@ namespace VD.Core.Tests.Mac
 
         /// <summary>
         /// A program of that name in the folder that writes its arguments, one a line, to
-        /// its path plus ".args" and creates the file named last.
+        /// its path plus ".args" and then, as the last thing it does, creates the file named last.
         /// </summary>
         internal static string FakeTool(string folder, string name)
         {
             string tool = Path.Combine(folder, name);
-            File.WriteAllText(tool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args.tmp\"\nmv \"$0.args.tmp\" \"$0.args\"\nfor last; do :; done\n: > \"$last\"\n");
+            File.WriteAllText(tool, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\nfor last; do :; done\n: > \"$last\"\n");
             File.SetUnixFileMode(tool, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             return tool;
         }

@@ -360,7 +360,7 @@ public partial class App : Application, IDisposable {
 		_notifyIcon.ShowBalloonTip(BaloonTipTimeout, "ApplicationName".GetString(), message, ToolTipIcon.Info);
 	}
 
-	protected async void App_Exit(object sender, ExitEventArgs e) {
+	protected void App_Exit(object sender, ExitEventArgs e) {
 		try {
 			GameAnalyticsSessionEnd();
 		}
@@ -419,10 +419,9 @@ public partial class App : Application, IDisposable {
 		}
 		// 停止托管服务（当主程序退出时）
 		try {
-			// Runs after the awaits-free cleanup above because everything before this point
-			// finishes synchronously inside the Exit handler; code after this await may not run if
-			// the process ends first.
-			await AppHost.StopAsync();
+			// Waits here inside the Exit handler for the hosted services to stop, so that the code
+			// after it still runs before the process ends.
+			System.Threading.Tasks.Task.Run(() => AppHost.StopAsync()).GetAwaiter().GetResult();
 			AppHost.Dispose();
 		}
 		catch (Exception ex6) {
@@ -590,6 +589,10 @@ public partial class App : Application, IDisposable {
 				Type = LogItemType.Error,
 				Description = item.Message
 			});
+			// Dropped so that LoadComplete does not wait on this thread's dispatcher, which no
+			// longer runs.
+			CustSplashScreen = null;
+			_resetSplashCreated.Set();
 		}
 	}
 

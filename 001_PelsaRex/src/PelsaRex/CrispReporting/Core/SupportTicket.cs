@@ -64,7 +64,7 @@ namespace PelsaRex.CrispReporting.Core
             Priority = TicketPriorities.Medium;
         }
                 
-        [Validate("^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,4})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$", "It is necessary to provide a valid email")]
+        [Validate("^[\\w!#$%&'*+\\-/=?\\^_`{|}~]+(\\.[\\w!#$%&'*+\\-/=?\\^_`{|}~]+)*@((([\\-\\w]+\\.)+[a-zA-Z]{2,})|(([0-9]{1,3}\\.){3}[0-9]{1,3}))$", "It is necessary to provide a valid email")]
         public string From { get; set; }
 
         public string Name { get; set; }

@@ -338,7 +338,9 @@ namespace PelsaRex.CrispReporting.Crisp
                 }
                 
                 // Recorded even when posting failed, so a failed ticket blocks a retry with the
-                // same Subject for three minutes; a null Subject throws here.
+                // same Subject for three minutes; a ticket with no Subject is not recorded.
+                if (ticket.Subject == null)
+                    return;
                 if (_timestamps.ContainsKey(ticket.Subject))
                     _timestamps[ticket.Subject] = DateTime.Now;
                 else
@@ -606,7 +608,7 @@ namespace PelsaRex.CrispReporting.Crisp
         {
             bool isDuplicated = false;
 
-            if (_timestamps.ContainsKey(ticket.Subject))
+            if (ticket.Subject != null && _timestamps.ContainsKey(ticket.Subject))
             {
                 DateTime lastSend = _timestamps[ticket.Subject];
 

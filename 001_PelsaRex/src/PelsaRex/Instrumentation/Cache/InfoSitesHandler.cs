@@ -80,9 +80,9 @@ namespace PelsaRex.Instrumentation.Cache
                         }
                     }
 
-                    // The check is against the page URL while the entry is keyed by the info URL,
-                    // so a repeated info URL throws on Add.
-                    if (!String.IsNullOrEmpty(realReferrer) && !this.infoResources.ContainsKey(realReferrer))
+                    // The check and the entry are both keyed by the info URL,
+                    // so a repeated info URL is not added twice.
+                    if (!String.IsNullOrEmpty(realReferrer) && !this.infoResources.ContainsKey(requestedURL))
                     {
                         this.infoResources.Add(requestedURL, realReferrer);
                         return true;

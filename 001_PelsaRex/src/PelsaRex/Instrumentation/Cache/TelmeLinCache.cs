@@ -47,6 +47,7 @@ namespace PelsaRex.Instrumentation.Cache {
         private delegate void SimpleSilentDelegate();
         private readonly BackgroundWorker thumbnailsUpdater = new BackgroundWorker();
         private readonly object cacheLock = new object();
+        private readonly object saveLock = new object();
         private const string HTTP_RESPONSE_HEADER_TEMPLATE = "HTTP/1.1 200 OK\r\nLast-Modified: {0} GMT\r\nContent-Type: {1}\r\nContent-Length: x\r\nConnection: close\r\nContent-Disposition: attachment; filename=\"video.flv\"\r\nDate: {2} GMT\r\nServer: TelmeLinCache\r\n\r\n";
         public event EventHandler<NotifyCollectionChangedEventArgs> Changed;
         
@@ -176,8 +177,8 @@ namespace PelsaRex.Instrumentation.Cache {
             {
                 return;
             }
-            // cacheLock serialises adding items and opening streams. CloseStream and the lookup
-            // methods do not take it.
+            // cacheLock serialises adding items and opening streams; CloseStream takes it only
+            // around its dictionary access. The lookup methods do not take it.
             lock (cacheLock)
             {
                 try
@@ -399,10 +400,15 @@ namespace PelsaRex.Instrumentation.Cache {
         public CacheItem CloseStream(string cacheItemURL)
         {
             CacheItem ret = null;
-            if (cachedItemStreams.ContainsKey(cacheItemURL))
+            Stream stream = null;
+            bool found;
+            lock (cacheLock)
+            {
+                found = cachedItemStreams.TryGetValue(cacheItemURL, out stream);
+            }
+            if (found)
             {
                 
-                var stream = cachedItemStreams[cacheItemURL];
                 if (stream != null)
                 {
                     CacheItem newItem = null;
@@ -451,7 +457,10 @@ namespace PelsaRex.Instrumentation.Cache {
                         }
                         try
                         {
-                            cachedItemStreams.Remove(cacheItemURL);
+                            lock (cacheLock)
+                            {
+                                cachedItemStreams.Remove(cacheItemURL);
+                            }
                         }
                         catch
                         {
@@ -616,10 +625,13 @@ namespace PelsaRex.Instrumentation.Cache {
             {
                 // FileMode.Create truncates first, so a failed serialize leaves a partial or empty
                 // cache file.
-                var fileStream = new FileStream(cacheFileLocation, FileMode.Create);
-                var serializer = new XmlSerializer(typeof(SerializableList<CacheItem>));
-                serializer.Serialize(fileStream, cachedItems);
-                fileStream.Close();
+                lock (saveLock)
+                {
+                    var fileStream = new FileStream(cacheFileLocation, FileMode.Create);
+                    var serializer = new XmlSerializer(typeof(SerializableList<CacheItem>));
+                    serializer.Serialize(fileStream, cachedItems);
+                    fileStream.Close();
+                }
             }
             catch { }
             
@@ -686,27 +698,12 @@ namespace PelsaRex.Instrumentation.Cache {
 
         private string GenerateHTTPResponseHeader(string contentType, long contentLength, DateTime lastModified)
         {
-            // The Content-Length value covers the header text plus the file. The template's single
-            // "x" placeholder is replaced by the number itself, so the header grows by (digits -
-            // 1). For example, a 250-character header and a 1000-byte file give length1 = 1250,
-            // which has four digits, so length2 = 1250 + 3 = 1253.
+            // The Content-Length value is the file length alone, not the header.
             string result = string.Format(HTTP_RESPONSE_HEADER_TEMPLATE, lastModified.ToString("ddd, d MMM yyyy HH:mm:ss", new CultureInfo("en-us")), contentType, DateTime.Now.ToString("ddd, d MMM yyyy HH:mm:ss", new CultureInfo("en-us")));
-            // Compute the precise length of the content-length template. 
-            // This is tricky since the length of the number might be different when we substitute it back.
-            long length1 = result.Length + contentLength;
-            string l = Convert.ToString(length1);
-            long length2 = l.Length - 1 + length1;
-            string l_second_version = Convert.ToString(length2);
-            // This adjusts length2 again only when its own decimal string is longer than its
-            // value, which can happen only for single-digit totals.
-            if (l_second_version.Length > length2)
-            {
-                length2 += l_second_version.Length;
-            }
 
             // Only the literal "Content-Length: x" in the template is replaced, so the template
             // must keep that exact text.
-            return result.Replace("Content-Length: x", string.Format("Content-Length: {0}", length2));
+            return result.Replace("Content-Length: x", string.Format("Content-Length: {0}", contentLength));
         }
 
         public void UpdateItemLocation(string url, string newURL)

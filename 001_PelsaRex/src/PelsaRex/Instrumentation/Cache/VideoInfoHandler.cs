@@ -171,8 +171,8 @@ namespace PelsaRex.Instrumentation.Cache
       char[] patChars = ("\r\n" + "\r\n").ToCharArray();
       for (i = 0; i < nBytes; i++)
       {
-        // bytes[i + 3] can go past the end when a line break falls in the last three bytes.
-        if (bytes[i] == patChars[0] && bytes[i + 1] == patChars[1] && bytes[i + 2] == patChars[2] && bytes[i + 3] == patChars[3])
+        // The first test keeps the lookahead to bytes[i + 3] inside the read bytes.
+        if (i + 3 < nBytes && bytes[i] == patChars[0] && bytes[i + 1] == patChars[1] && bytes[i + 2] == patChars[2] && bytes[i + 3] == patChars[3])
         {
           break;
         }

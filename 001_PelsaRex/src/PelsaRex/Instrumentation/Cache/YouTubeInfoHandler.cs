@@ -30,10 +30,10 @@ namespace PelsaRex.Instrumentation.Cache
         protected override IVideoInfoAnalyzer InfoAnalyzer => new YouTubeResolver();
 
         /// <summary>
-        /// Despite the class, this info URL pattern matches a different site's get_video_info path.
+        /// This info URL pattern matches the video site's get_video_info path.
         /// </summary>
         private const String INFO_URL_EXP =
-            @"(\S*[mM][yY][sS][pP][aA][cC][eE].[cC][oO][mM][\S]*[gG][eE][tT][_][vV][iI][dD][eE][oO][_][iI][nN][fF][oO])";
+            @"(\S*[yY][oO][uU][tT][uU][bB][eE].[cC][oO][mM][\S]*[gG][eE][tT][_][vV][iI][dD][eE][oO][_][iI][nN][fF][oO])";
         private const String PLAYER_PARAMS_EXP =
             @"(?<playerOptions>\""(?<param>[\w\S]*)\"":\s*\""(?<value>[\w\S\""]*)\"",)*";
 

@@ -282,9 +282,8 @@ namespace PelsaRex.Instrumentation
             }
 
             var setTaskDelegate = new CompletedOperationsManager.SetTaskPropsDelegate(SetTaskProps);
-            // CurrentDispatcher here is the worker thread's own dispatcher, so the update runs
-            // synchronously on the worker thread, not the UI thread.
-            System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(setTaskDelegate, task, audioBitrate, audioSamplingrate,
+            // The update is marshalled to the UI thread's dispatcher and runs there synchronously.
+            Application.Current.Dispatcher.Invoke(setTaskDelegate, task, audioBitrate, audioSamplingrate,
                                                  videoBitrate, length, thumbnails, size);
         }
 

@@ -110,6 +110,8 @@ namespace PelsaRex.Instrumentation {
                             UseMotionEstimation = false,
                             IsPredefinedFormat = true
                         };
+                        profile.InitTimeline = vcp.InitTimeline;
+                        profile.DurationTimeline = vcp.DurationTimeline;
                         result = GetGeneralConversionString(profile);
                     }
                     else

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -102,7 +103,7 @@ namespace PelsaRex.Instrumentation {
             var identifier = Guid.NewGuid().ToString();
             // The pattern is handed back so the caller can locate this run's frames in
             // LocalAppData.
-            tempFilesPattern = $"{identifier}???.jpg";
+            tempFilesPattern = $"{identifier}*.jpg";
 
             string assemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string arguments = string.Format(arg_template, videoFileName, thumbnailSize.Width,
@@ -190,7 +191,7 @@ namespace PelsaRex.Instrumentation {
                     var vvalue = StringHelper.JustAfter(l, "max_volume: ", "db");
                     // The second parse swaps the point for a comma, for cultures where comma is
                     // the decimal separator.
-                    if (double.TryParse(vvalue, out var dvalue) || double.TryParse(vvalue.Replace(".", ","), out dvalue))
+                    if (double.TryParse(vvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out var dvalue) || double.TryParse(vvalue.Replace(".", ","), out dvalue))
                         maxV = dvalue;
 
                 } while (!standardError.EndOfStream);
@@ -271,7 +272,7 @@ namespace PelsaRex.Instrumentation {
                 var videoPart = StringHelper.JustAfter(splitParameters, "video: ");
                 // Width and height are limited to four digits each, so "1920x1080" gives
                 // 1920×1080.
-                Regex sizeRegex = new Regex(@" (?<width>[0-9]{1,4})x(?<height>[0-9]{1,4}) ");
+                Regex sizeRegex = new Regex(@" (?<width>[0-9]{1,4})x(?<height>[0-9]{1,4})[ ,]");
                 var sizeMatch = sizeRegex.Match(videoPart);
                 if (sizeMatch.Success)
                 {

@@ -156,6 +156,7 @@ namespace PelsaRex.Instrumentation.Integration
                     StreamReader reader = new StreamReader(res.GetResponseStream(), Encoding.UTF8, true);
                     string videoHTML = reader.ReadToEnd();
 
+                    YouTubeLogin.VideoURL = String.Empty;
                     YouTubeLogin.VideoHTML = videoHTML;
                     return videoHTML;
                 }
@@ -170,19 +171,14 @@ namespace PelsaRex.Instrumentation.Integration
         }
 
         /// <summary>
-        /// Signs in and returns the page HTML. The URL is recorded before sign-in, so a failure
-        /// must clear it; otherwise the next call for the same URL would return the stale empty
-        /// HTML.
+        /// Signs in and returns the page HTML. The URL is recorded only once the page has loaded,
+        /// so a failure never leaves it paired with stale empty HTML.
         /// </summary>
         public static string GetPrivateVideoHTML(string url, string pinCode)
         {
             if (url == YouTubeLogin.VideoURL)
             {
                 return YouTubeLogin.VideoHTML;
-            }
-            else
-            {
-                YouTubeLogin.VideoURL = url;
             }
 
             string email = ApplicationSettings.Instance.YouTubeEmail;
@@ -322,6 +318,7 @@ namespace PelsaRex.Instrumentation.Integration
                 res4.Cookies = req4.CookieContainer.GetCookies(req4.RequestUri);
                 StreamReader reader4 = new StreamReader(res4.GetResponseStream(), Encoding.UTF8, true);
                 string videoHTML = reader4.ReadToEnd();
+                YouTubeLogin.VideoURL = url;
                 YouTubeLogin.VideoHTML = videoHTML;
 
                 // Cookies are saved only after the video page has loaded, so a failed sign-in

@@ -36,7 +36,7 @@ namespace PelsaRex.Instrumentation {
 		private const string FfmpegExecutable = "ffmpeg";
 
 		//FFMpeg commands to join multiple FLV files into a single video
-		private const string FfmpegMergeTemplate = "-f concat -i \"{0}\" -c copy \"{1}\"";
+		private const string FfmpegMergeTemplate = "-f concat -safe 0 -i \"{0}\" -c copy \"{1}\"";
 		private const string FfmpegMergeStreamsTemplate = "-y -i \"{0}\" -c:v copy -c:a copy -strict experimental \"{1}\"";
 
 		//RTMPDump CLI tool templates
@@ -183,8 +183,8 @@ namespace PelsaRex.Instrumentation {
 							command = string.Format(conversionString, EscapeArgument(user_Agent), EscapeArgument(header_String), EscapeArgument(srcFileName), EscapeArgument(TempFileName));
 						else
 							command = string.Format(conversionString, EscapeArgument(srcFileName), EscapeArgument(TempFileName));
-						// The marker is replaced only when the measured max volume is positive.
-						// Otherwise the literal marker stays in the command.
+						// The marker is replaced with a volume filter only when the measured max
+						// volume is positive. Otherwise the marker is removed from the command.
 						if (conversionString.Contains(NORMALIZE_AUDIO)) {
 							var util = new FFmpegUtility();
 							var maxVolume = util.GetVideoMaxVolume(srcFileName);
@@ -193,6 +193,8 @@ namespace PelsaRex.Instrumentation {
 							var maxVolumeStr = maxVolume.ToString().Replace(",", ".");
 							if (maxVolume > 0)
 								command = command.Replace(NORMALIZE_AUDIO, string.Format("-af \"volume={0}dB\"", maxVolumeStr));
+							else
+								command = command.Replace(NORMALIZE_AUDIO, string.Empty);
 						}
 						if (downloadTask != null && downloadTask.IsLive &&
 						    downloadTask.ResourceLocation.URL.Contains("periscope.tv/")) {
@@ -243,7 +245,7 @@ namespace PelsaRex.Instrumentation {
 									} else
 										command = command.Replace("[transpose]", string.Empty);
 								} else
-									command = command.Replace("[transpose]", "-vf transpose=" + rotate);
+									command = command.Replace("[transpose]", rotate == "0" ? string.Empty : "-vf transpose=" + rotate);
 							} else
 								command = command.Replace("[transpose]", string.Empty);
 						} else
@@ -434,23 +436,29 @@ namespace PelsaRex.Instrumentation {
 				RedirectStandardOutput = true
 			};
 			var ffmpeg = new Process { StartInfo = psi };
+			var merged = false;
 			try {
 				ffmpeg.Start();
+				ffmpeg.BeginOutputReadLine();
+				ffmpeg.BeginErrorReadLine();
 				ffmpeg.WaitForExit();
+				merged = ffmpeg.ExitCode == 0;
 			} catch (Exception ex) {
 				ffmpeg.Kill();
 				throw new TelmeLinException(LocExtension.GetString("MergingFLVFilesFailed"), ex);
 			} finally {
 				if (File.Exists(tempFilePath))
 					File.Delete(tempFilePath);
-				// The source files are deleted whether the merge worked or not.
+				// The source files are deleted only when the merge worked.
 				foreach (var file in files) {
-					if (File.Exists(file)) {
+					if (merged && File.Exists(file)) {
 						File.Delete(file);
 
 					}
 				}
 			}
+			if (!merged)
+				throw new TelmeLinException(LocExtension.GetString("MergingFLVFilesFailed"));
 		}
 
 		public void ConvertMergeDownloadedFile(string[] conversionStrings, string srcFileName1, string srcFileName2, string targetFileName) {
@@ -559,6 +567,7 @@ namespace PelsaRex.Instrumentation {
 					Description = String.Format(LocExtension.GetString("FileConversionFailed"), ex.Message),
 					Occured = DateTime.Now
 				});
+				exitCode = 1;
 			}
 			if (exitCode != 0 && !ForcedAbort) {
 				throw new Exception(LocExtension.GetString("ConversionErrorOccured"));
@@ -692,6 +701,7 @@ namespace PelsaRex.Instrumentation {
         public void DumpRTMPStream(string targetFile, RTMPResourceLocation rtmpLocation, DownloadTask downloadTask) {
             var threads = new List<Thread>();
             List<String> files = new List<String>();
+            Exception chunkError = null;
 
             // Goes from last to first so that RemoveAt(i) does not shift the indexes still to be
             // visited.
@@ -703,7 +713,13 @@ namespace PelsaRex.Instrumentation {
                 // The shared location's URL is overwritten on each pass. The threads get the chunk
                 // URL through the captured chunkUrl instead.
                 rtmpLocation.URL = chunkUrl;
-                var t = new Thread(() => DownloadInChunks(file, rtmpLocation, chunkUrl, downloadTask));
+                var t = new Thread(() => {
+                    try {
+                        DownloadInChunks(file, rtmpLocation, chunkUrl, downloadTask);
+                    } catch (Exception ex) {
+                        chunkError = ex;
+                    }
+                });
                 t.Start();
                 threads.Add(t);
                 files.Add(file);
@@ -714,6 +730,8 @@ namespace PelsaRex.Instrumentation {
                 if (thread.IsAlive)
                     thread.Join();
             }
+            if (chunkError != null)
+                throw new TelmeLinException(LocExtension.GetString("RTMPDownloadFailed"), chunkError);
             this.MergeFiles(files, targetFile);
         }
         public void DumpF4MStream(string targetFile, F4MResourceLocation f4mLocation, DownloadTask downloadTask, bool isLive = false, string user_Agent = null, string header_String = null) {

@@ -112,12 +112,12 @@ namespace PelsaRex.Integration.Search
                         // see the count reach zero early.
                         activeWorkers++;
                         newSearchParams.Type = target;
+                        _workes.Add(worker);
 
                         worker.RunWorkerAsync(new object[]
                         {
                             newSearchParams, searchHandlerCallBack
                         });
-                        _workes.Add(worker);
                     }
                 }
                 else
@@ -126,12 +126,12 @@ namespace PelsaRex.Integration.Search
 
                     var worker = InitWorker();
                     activeWorkers++;
+                    _workes.Add(worker);
 
                     worker.RunWorkerAsync(new object[]
                     {
                         newSearchParams, searchHandlerCallBack
                     });
-                    _workes.Add(worker);
                 }
             }
             // Raised once after every worker is queued, not once per worker.
@@ -154,8 +154,8 @@ namespace PelsaRex.Integration.Search
                 }
             }
             _workes.Clear();
-            // Forced to zero because cancelled workers still run their completion handler, which
-            // may push the counter below zero; the handler treats any value of zero or less as
+            // Forced to zero because cancelled workers are no longer tracked; their completion
+            // handler leaves the counter alone. The handler treats any value of zero or less as
             // finished.
             activeWorkers = 0;
             OnSearchFinished();
@@ -303,7 +303,9 @@ namespace PelsaRex.Integration.Search
         {
             // Runs on the thread that started the search, which is normally the UI thread, so the
             // counter is not updated concurrently.
-            activeWorkers--;
+            bool current = _workes.Remove(sender as BackgroundWorker);
+            if (current)
+                activeWorkers--;
             if (e.Result != null && e.Result is object[] result)
             {
                 if (!(e.Result is Exception))
@@ -311,12 +313,10 @@ namespace PelsaRex.Integration.Search
                     lock (resHandlerSync)
                     {
                         var resultStats = (SearchResultHandler)result[1];
-                        // The first completion after a cancel clears the flag and reports null.
-                        // Later completions from the same cancelled search then deliver their
-                        // results normally.
-                        if (Canceled)
+                        // Completions of workers that are no longer tracked, such as those
+                        // cancelled by StopSearch, report null.
+                        if (Canceled || !current)
                         {
-                            Canceled = false;
                             resultStats(null);
                             return;
                         }
@@ -344,7 +344,7 @@ namespace PelsaRex.Integration.Search
             }
             // SearchFinished fires when the last outstanding worker completes, and again after
             // every StopSearch.
-            if (activeWorkers <= 0)
+            if (current && activeWorkers <= 0)
             {
                 OnSearchFinished();
             }

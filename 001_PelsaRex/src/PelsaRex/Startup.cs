@@ -37,9 +37,9 @@ namespace PelsaRex
             try
             {
                 // Counts processes with the same file name as the running executable, this one
-                // included, so more than one means another copy exists and this launch quits
-                // silently.
-                if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)).Count() > 1)
+                // included, so more than one means another copy exists and a launch without
+                // arguments quits silently.
+                if ((args == null || args.Length == 0) && Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location)).Count() > 1)
                 {
                     // an instance already exists
                     return;
@@ -144,12 +144,12 @@ namespace PelsaRex
                             }
 
                             SendUrlToActiveApplication(args);
+                            return;
                         }
                     }
 
-                    // Startup continues here after a permitted relaunch, after forwarding
-                    // arguments, or when no copy is running; a launch-at-login switch still stops
-                    // it.
+                    // Startup continues here after a permitted relaunch or when no copy is
+                    // running; a launch-at-login switch still stops it.
                     hasStarted = HandleStartupOption(args);
                     if (hasStarted)
                     {

@@ -178,12 +178,13 @@ namespace PelsaRex.UI
                 return;
             }
 
-            // Set before the null check below; a null DataContext returns early and leaves this
-            // flag set, so every later selection change in either view returns at once.
+            // Set before the null check below; a null DataContext clears this flag again before
+            // returning early.
             UIHelper.LVSelectionSyncing = true;
             var searchTab = (ClipboardTabViewModel)DataContext;
             if (searchTab == null)
             {
+                UIHelper.LVSelectionSyncing = false;
                 return;
             }
             // Removals are applied before additions, so an item both removed and added in one
@@ -204,10 +205,11 @@ namespace PelsaRex.UI
                     searchTab.SelectedItems.Add(movieInfo);
                 }
             }
-            // Only a ListView can be synced by name; any other sender returns with the sync flag
-            // still set.
+            // Only a ListView can be synced by name; any other sender clears the sync flag and
+            // returns.
             if (!(sender is ListView))
             {
+                UIHelper.LVSelectionSyncing = false;
                 return;
             }
             var senderListView = ((ListView)sender).Name;

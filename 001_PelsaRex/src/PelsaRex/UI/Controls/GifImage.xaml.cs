@@ -63,12 +63,17 @@ public class GifImage : FrameworkElement
     }
 
     /// <summary>
-    /// This rebuilds the decoder and the animation, but a running animation keeps its old timeline
-    /// until StartAnimation is called again.
+    /// This rebuilds the decoder and the animation, and restarts the animation when it is running
+    /// or AutoStart is set.
     /// </summary>
     private static void GifSourcePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
     {
-        (sender as GifImage).Initialize();
+        GifImage gifImage = sender as GifImage;
+        gifImage.Initialize();
+        if (gifImage.AutoStart || gifImage.HasAnimatedProperties)
+        {
+            gifImage.StartAnimation();
+        }
     }
 
     private double ImageHeight { get; set; }

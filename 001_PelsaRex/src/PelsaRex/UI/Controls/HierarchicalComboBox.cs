@@ -98,7 +98,7 @@ namespace PelsaRex.UI.Controls
             SecondPlacementProperty = DependencyProperty.Register("SecondPlacement", typeof(PlacementMode), typeof(HierarchicalComboBox), new PropertyMetadata(PlacementMode.Right));
             // Registered two-way by default, so a plain binding writes the clicked profile back to
             // its source.
-            SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(HierarchicalComboBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+            SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(HierarchicalComboBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedItemChanged));
             // A style keyed by this type supplies the template, including PART_EditableTextBox.
             DefaultStyleKeyProperty.OverrideMetadata(typeof(HierarchicalComboBox), new FrameworkPropertyMetadata(typeof(HierarchicalComboBox)));
         }
@@ -106,6 +106,15 @@ namespace PelsaRex.UI.Controls
         public HierarchicalComboBox()
         {
             Loaded += HierarchicalComboBox_Loaded;
+        }
+
+        private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            TextBox box = ((HierarchicalComboBox)d).PART_EditableTextBox;
+            if (box != null)
+            {
+                box.DataContext = e.NewValue;
+            }
         }
 
         private void HierarchicalComboBox_Loaded(object sender, RoutedEventArgs e)

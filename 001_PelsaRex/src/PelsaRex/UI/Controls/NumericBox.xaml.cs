@@ -64,8 +64,7 @@ public partial class NumericBox : TextBox
                     exceptIndex = this.CaretIndex + 1;
                 }
 
-                checkVal = int.Parse(fullText);
-                if (checkVal >= this.MinValue && checkVal <= this.MaxValue)
+                if (int.TryParse(fullText, out checkVal) && checkVal >= this.MinValue && checkVal <= this.MaxValue)
                 {
                     this.Text = fullText;
                     this.CaretIndex = exceptIndex;

@@ -150,9 +150,8 @@ namespace PelsaRex.UI.Converters
         if (value == null || !Double.TryParse(value.ToString(), out input))
         {
           isError = true;
-          // Reached only when value is null or not parsable; the result depends on what the cast
-          // does with that value.
-          ret = (double)value;
+          // Reached only when value is null or not parsable; the result falls back to zero.
+          ret = 0;
         }
       }
 

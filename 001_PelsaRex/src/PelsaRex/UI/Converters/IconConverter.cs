@@ -196,11 +196,11 @@ namespace PelsaRex.UI.Converters
                 domain = StringHelper.ExtractDomain(dt.VideoPageUrl);
                 
                 // ExtractDomain hands back the whole URL unchanged when it finds no domain, so the
-                // host is parsed from the URL instead. Uri throws on a relative or malformed page
-                // URL.
+                // host is parsed from the URL instead. A relative or malformed page URL gives no
+                // domain.
                 if (domain == dt.VideoPageUrl)
                 {
-                    domain = new Uri(dt.VideoPageUrl).Host;
+                    domain = Uri.TryCreate(dt.VideoPageUrl, UriKind.Absolute, out Uri pageUri) ? pageUri.Host : string.Empty;
                 }
 
                 // For this downloader type the page URL itself is the lookup key, so

@@ -138,8 +138,12 @@ namespace PelsaRex.UI.Disk
 
         public void RefreshDirectories()
         {
-            // Directories must have created the collection first; for a drive that is not ready it
-            // stays null.
+            // Reading Directories creates the collection; for a drive that is not ready it stays null
+            // and nothing is refreshed.
+            if (this.Directories == null)
+            {
+                return;
+            }
             this.subDirectories.Clear();
             IEnumerable<DirectoryRecord> sd = Info.RootDirectory.GetDirectories("*", SearchOption.TopDirectoryOnly).Where(di => ((di.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden) && ((di.Attributes & FileAttributes.System) != FileAttributes.System)).Select(di => new DirectoryRecord() { Info = di });
             foreach (var d in sd)

@@ -50,6 +50,7 @@ namespace PelsaRex.UI.Effect
             this.UpdateShaderValue(InputProperty);
             this.UpdateShaderValue(SrcColorProperty);
             this.UpdateShaderValue(TrgColorProperty);
+            this.UpdateShaderValue(ToleranceProperty);
         }
 
         /// <summary>

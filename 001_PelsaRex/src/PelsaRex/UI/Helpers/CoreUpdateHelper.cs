@@ -76,6 +76,9 @@ namespace PelsaRex.UI.Helpers
 
                 try
                 {
+                    if (File.Exists(tmpOldNameExisting))
+                        File.Delete(tmpOldNameExisting);
+
                     File.Move(checkCoreDLL, tmpOldNameExisting);
                     return true;
                 }

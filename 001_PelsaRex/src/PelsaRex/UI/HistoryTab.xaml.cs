@@ -81,7 +81,7 @@ namespace PelsaRex.UI
             }
        
             // Can go negative when the other columns are wider than the list.
-            gridView.Columns[gridView.Columns.Count - 1].Width = workingWidth;
+            gridView.Columns[gridView.Columns.Count - 1].Width = Math.Max(0, workingWidth);
         }
 
         private void Tab_Loaded(object sender, RoutedEventArgs e) {

@@ -190,6 +190,7 @@ namespace PelsaRex.UI
             SearchTabViewModel vm = (SearchTabViewModel)this.DataContext;
             if (vm == null)
             {
+                UIHelper.LVSelectionSyncing = false;
                 return;
             }
 
@@ -219,7 +220,7 @@ namespace PelsaRex.UI
             }
             // Only ListView senders take part in the mirroring. The view model's list has already
             // been updated above for any sender.
-            if (!(sender is ListView)) return;
+            if (!(sender is ListView)) { UIHelper.LVSelectionSyncing = false; return; }
             {
                 // The view is picked by its XAML name, so renaming TileVideoItems or
                 // ListVideoItems in markup silently stops the syncing.

@@ -1119,7 +1119,7 @@ namespace PelsaRex.UI.VideoConversion
                         "mp4",
                         "m4v",
                         "mkv",
-                        "ogm",
+                        "ogg",
                         "mp3",
                         "wmv",
                         "wma",

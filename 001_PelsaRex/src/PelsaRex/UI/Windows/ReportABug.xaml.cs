@@ -30,6 +30,7 @@ namespace PelsaRex.UI.Windows
         public ReportABug(string shortDescription, string howToReproduce, string typeofProblem) : base()
         {
             InitializeComponent();
+            MainWindow = Application.Current?.MainWindow as MainWindow;
             var vm = new ReportABugViewModel(MainWindow, shortDescription,howToReproduce,typeofProblem);
             ViewModel = vm;
             

@@ -491,6 +491,7 @@ namespace PelsaRex.UI.Windows
                 {
                     viewModel.Previews.Remove(item);
                     RemoveThumbsNotInRange(startingSecond, lastSecond);
+                    return;
                 }
             }
         }

@@ -177,7 +177,9 @@ namespace PelsaRex.UI.Windows
                 // after loading player
                 ResourceLocation res = null;
 
-                if (url.Contains("youtube"))
+                // A YouTube video without a combined mirror takes the last branch, which finds none
+                // either, so the mapped URL is played.
+                if (url.Contains("youtube") && this.resourceInfo.Mirrors.Any(m => m.StreamType == VideoStreamTypes.DashVideoAudioCombined))
                 {
                     // The best-quality mirror is picked by ordering the candidates by
                     // VideoStreamQuality, highest first.
@@ -236,10 +238,9 @@ namespace PelsaRex.UI.Windows
 
                 // The related resource is the separate audio track. It only gets played when the
                 // opened video turns out to have no audio of its own.
-                this.audioPath = res.RelatedResource?.URL;
+                this.audioPath = res?.RelatedResource?.URL;
 
-                // When no mirror matched, the mapped URL is played as a fallback. Note that the
-                // audio path above is read before this null check.
+                // When no mirror matched, the mapped URL is played as a fallback.
                 string url_to_play = res == null ? this.resourceInfo.MappedUrl.ToString() : res.URL;
 
                 // Should not be relative
@@ -297,7 +298,7 @@ namespace PelsaRex.UI.Windows
             this.SizeWindowToVideo();
 
             // Determine has audio
-            this.videoHasAudio = this.mediaPlayer.HasAudio;
+            this.videoHasAudio = this.mediaPlayer.HasAudio || string.IsNullOrEmpty(this.audioPath);
 
             //Disptach events
             this.Dispatcher.Invoke(() =>
@@ -484,6 +485,8 @@ namespace PelsaRex.UI.Windows
         {
             try
             {
+                this.loopTimer?.Stop();
+                this.activityTimer.Stop();
                 this.mediaPlayer.Stop();
                 this.mediaPlayer.Dispose();
 

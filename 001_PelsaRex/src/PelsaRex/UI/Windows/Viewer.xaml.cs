@@ -170,18 +170,21 @@ namespace PelsaRex.UI.Windows
                         isDailyMotion = true;
                     }
                     var sourceUrl = new ResourceLocation(url);
-                    // A cache hit skips resolving entirely, so status 3 leaves mirrors null and
-                    // the dialog shows the "cannot be previewed" page even though the item is
-                    // cached.
+                    // A cache hit still resolves the streams so the preview has mirrors; status 3
+                    // marks the item as already cached.
                     var cacheItem = VideoCache.Instance.GetCacheItem(sourceUrl.URL, (VD.Core.Enums.VideoQuality)sourceUrl.VideoStreamQuality);
-                    if (cacheItem == null)
+                    if (cacheItem != null)
+                    {
+                        title = cacheItem.Caption;
+                        status = 3;
+                    }
                     {
                         var instance = (BaseResolver)Activator.CreateInstance(handler.Type);
                         bool isYoutube = (instance is YouTubeResolver);
                         var resource = instance.GetInitialResourceInfo(sourceUrl, false, false);
                         if ((resource != null) && (resource.MappedUrl != null) && !string.IsNullOrWhiteSpace(resource.MappedUrl.URL))
                         {
-                            status = 2;
+                            status = (cacheItem == null) ? 2 : 3;
                             title = resource.Title;
                             if (instance is YouTubeResolver)
                             {
@@ -209,12 +212,6 @@ namespace PelsaRex.UI.Windows
                             }
 
                         }
-
-                    }
-                    else
-                    {
-                        title = cacheItem.Caption;
-                        status = 3;
 
                     }
 

@@ -668,8 +668,8 @@ namespace PelsaRex.ViewModel
             }
 
 
-            // The flag is cleared on every exit path below, including the TelmeLinException
-            // handler. Any other exception thrown inside Task.Run leaves it set.
+            // The flag is cleared on every exit path below, including the exception handlers
+            // inside Task.Run.
             playlistExtractionOngoing = true;
 
             if (!FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.tracking_playlist))
@@ -752,6 +752,11 @@ namespace PelsaRex.ViewModel
                         DialogManager.ShowMetroDialogAsync((MahApps.Metro.Controls.MetroWindow)Application.Current.MainWindow, window);
                         window.WaitUntilUnloadedAsync();
                     }));
+                    GameAnalytics.AddErrorEvent(EGAErrorSeverity.Error, "BasicTabViewModel.AddPlaylistForDownload " + ex.Message);
+                }
+                catch (Exception ex)
+                {
+                    playlistExtractionOngoing = false;
                     GameAnalytics.AddErrorEvent(EGAErrorSeverity.Error, "BasicTabViewModel.AddPlaylistForDownload " + ex.Message);
                 }
             });

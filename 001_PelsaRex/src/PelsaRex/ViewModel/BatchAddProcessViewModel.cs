@@ -109,7 +109,7 @@ namespace PelsaRex.ViewModel
                 {
                     _progressValue = value;
                     NotifyPropertyChanged("ProgressValue");
-                    string.Format(LocExtension.GetString("BatchProcessState"), ProgressValue, ProgressMax);
+                    ProgressInfo = string.Format(LocExtension.GetString("BatchProcessState"), ProgressValue, ProgressMax);
                     return;
                 }
             }

@@ -1011,9 +1011,10 @@ namespace PelsaRex.ViewModel
 
 			if (res == DialogResult.Negative) return;
 
-			// Only the visible list is cleared directly; the removal handler clears the stored
-			// items from the history.
+			// The visible and stored lists are cleared directly, since clearing the history raises
+			// a reset rather than a removal.
 			Items.Clear();
+			_allItems.Clear();
 			ClipboardManager.Instance.Items.Clear();
 			ClipboardManager.Instance.Save();
 		}
@@ -1515,8 +1516,8 @@ namespace PelsaRex.ViewModel
 				{
 					if (!info.IsUser)
 					{
-						// GroupSize must parse as an integer, or this throws.
-						UrlEventArgs args = new UrlEventArgs { Url = info.LinkUrl, PlaylistName = info.VideoName, VideosNumber = int.Parse(info.GroupSize) };
+						// A missing GroupSize counts as 0; a non-numeric one throws.
+						UrlEventArgs args = new UrlEventArgs { Url = info.LinkUrl, PlaylistName = info.VideoName, VideosNumber = int.Parse(info.GroupSize == null ? "0" : info.GroupSize) };
 						Play?.Invoke(this, args);
 					}
 				}
@@ -1531,7 +1532,7 @@ namespace PelsaRex.ViewModel
 				{
 					if (!SelectedItems[0].IsUser)
 					{
-						UrlEventArgs args = new UrlEventArgs { Url = SelectedItems[0].LinkUrl, PlaylistName = SelectedItems[0].VideoName, VideosNumber = int.Parse(SelectedItems[0].GroupSize) };
+						UrlEventArgs args = new UrlEventArgs { Url = SelectedItems[0].LinkUrl, PlaylistName = SelectedItems[0].VideoName, VideosNumber = int.Parse(SelectedItems[0].GroupSize == null ? "0" : SelectedItems[0].GroupSize) };
 						Play?.Invoke(this, args);
 					}
 				}
@@ -1826,7 +1827,7 @@ namespace PelsaRex.ViewModel
 				return;
 			}
 
-			UrlEventArgs args = new UrlEventArgs { Url = SelectedGroup.LinkUrl, PlaylistName = SelectedGroup.VideoName, VideosNumber = int.Parse(SelectedGroup.GroupSize) };
+			UrlEventArgs args = new UrlEventArgs { Url = SelectedGroup.LinkUrl, PlaylistName = SelectedGroup.VideoName, VideosNumber = int.Parse(SelectedGroup.GroupSize == null ? "0" : SelectedGroup.GroupSize) };
 			Play?.Invoke(this, args);
 		}
 

@@ -63,6 +63,7 @@ namespace PelsaRex.ViewModel
         private Timer _feedsCheckerTimer;
 
         private BackgroundWorker _feedsFilterWorker;
+        private BackgroundWorker _newDownloadsWorker;
         private readonly FeedDescription _emptyFeedDescription = new FeedDescription() { Name = LocExtension.GetString("AllFeeds") };
         private Timer _feedsSearchTimer;
         private FeedItemInfo forwardGroup;
@@ -501,14 +502,15 @@ namespace PelsaRex.ViewModel
                         var resName = _selectedRefreshOption.Caption;
                         if (resName == LocExtension.GetString("FeedAutoRefresh"))
                         {
-                            // Choosing auto-refresh also clears auto-download. Neither choice
-                            // clears Disabled, so a feed once disabled through this setter stays
-                            // disabled.
+                            // Choosing auto-refresh also clears auto-download. Either choice
+                            // clears Disabled.
+                            ExpandedFeedGroup.Feed.Disabled = false;
                             ExpandedFeedGroup.Feed.AutoUpdate = true;
                             ExpandedFeedGroup.Feed.AutoDownload = false;
                         }
                         else if (resName == LocExtension.GetString("FeedAutoDownload"))
                         {
+                            ExpandedFeedGroup.Feed.Disabled = false;
                             ExpandedFeedGroup.Feed.AutoDownload = true; //there's no point in disabling autoupdate, since auto download does an auto-update as well
                         }
                         else
@@ -2282,11 +2284,17 @@ namespace PelsaRex.ViewModel
             catch { }
 
             // The worker is created inside the dispatcher call, so its RunWorkerCompleted is
-            // raised on the UI thread. Every refreshed feed starts its own new-download scan.
+            // raised on the UI thread. A refreshed feed starts a new-download scan only when none
+            // is already running.
             MainAppWindow.Dispatcher.Invoke(new Action(() =>
             {
                 (MainAppWindow as MainWindow).UpdateNewRSSVideos();
+                if (_newDownloadsWorker != null && _newDownloadsWorker.IsBusy)
+                {
+                    return;
+                }
                 var worker = new BackgroundWorker();
+                _newDownloadsWorker = worker;
                 worker.DoWork += this.TaskNewDownloads_DoWork;
                 worker.RunWorkerCompleted += this.TaskNewDownloads_RunWorkerCompleted;
                 worker.RunWorkerAsync();

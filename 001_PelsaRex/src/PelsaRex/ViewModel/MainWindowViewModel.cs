@@ -771,7 +771,8 @@ namespace PelsaRex.ViewModel
             try
             {
                 await MahApps.Metro.Controls.Dialogs.DialogManager.HideMetroDialogAsync((MahApps.Metro.Controls.MetroWindow)MainAppWindow, _currentDialog);
-                CurrentDialog = _dialogHierarchy.Pop();
+                _dialogHierarchy.Pop();
+                CurrentDialog = _dialogHierarchy.Count > 0 ? _dialogHierarchy.Peek() : null;
             }
             catch
             {

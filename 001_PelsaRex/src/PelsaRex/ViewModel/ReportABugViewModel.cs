@@ -310,8 +310,15 @@ namespace PelsaRex.ViewModel
 
                 if (File.Exists(traceFile))
                 {
-                    var trace = File.ReadAllBytes(traceFile);
-                    attachments.Add(new TicketAttachment("trace.txt", "text/plain", trace));
+                    try
+                    {
+                        var trace = File.ReadAllBytes(traceFile);
+                        attachments.Add(new TicketAttachment("trace.txt", "text/plain", trace));
+                    }
+                    catch (Exception ex)
+                    {
+                        GameAnalytics.AddErrorEvent(EGAErrorSeverity.Error, $"ReportABugTabViewModel.ExecuteSendCommand: {ex.Message}", null);
+                    }
                 }
 
                 // Screenshot if exists
@@ -321,12 +328,19 @@ namespace PelsaRex.ViewModel
                     // deleted after it was chosen.
                     if (File.Exists(Attachment))
                     {
-                        var screenshotContent = File.ReadAllBytes(Attachment);
-                        var screenshotFilename = Path.GetFileName(Attachment);
-                        // The MIME type comes from the file name's extension, which the Attachment
-                        // setter limited to image types.
-                        var mime = MimeMapping.GetMimeMapping(screenshotFilename);
-                        attachments.Add(new TicketAttachment(screenshotFilename, mime, screenshotContent));
+                        try
+                        {
+                            var screenshotContent = File.ReadAllBytes(Attachment);
+                            var screenshotFilename = Path.GetFileName(Attachment);
+                            // The MIME type comes from the file name's extension, which the Attachment
+                            // setter limited to image types.
+                            var mime = MimeMapping.GetMimeMapping(screenshotFilename);
+                            attachments.Add(new TicketAttachment(screenshotFilename, mime, screenshotContent));
+                        }
+                        catch (Exception ex)
+                        {
+                            GameAnalytics.AddErrorEvent(EGAErrorSeverity.Error, $"ReportABugTabViewModel.ExecuteSendCommand: {ex.Message}", null);
+                        }
                     }
                 }
 
@@ -345,11 +359,20 @@ namespace PelsaRex.ViewModel
 
                 try
                 {
-                    // Posting failures are swallowed, so the dialog still reports success and
-                    // closes even when no ticket was sent.
+                    // A posting failure is reported to the user and leaves the dialog open.
                     crisp.PostTicket(ticket);
                 }
-                catch { /* ignore exceptions for now */ }
+                catch (Exception ex)
+                {
+                    GameAnalytics.AddErrorEvent(EGAErrorSeverity.Error, $"ReportABugTabViewModel.ExecuteSendCommand: {ex.Message}", null);
+                    WindowCursor = Cursors.Arrow;
+                    ShowReportABugNotification(ex.Message, LogItemType.Error, ToolTipIcon.Error);
+                    MainWindow.Dispatcher.Invoke(() =>
+                    {
+                        IsBusy = Visibility.Hidden;
+                    });
+                    return;
+                }
 
                 // Result is set on the worker thread before OkPressed is raised on the dispatcher.
                 Result = DialogResult.Positive;

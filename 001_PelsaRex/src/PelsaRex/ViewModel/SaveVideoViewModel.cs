@@ -1379,8 +1379,7 @@ namespace PelsaRex.ViewModel
                                          .OrderByDescending(m => m.Bitrate)
                                         .FirstOrDefault();
                         // Without a standalone MP4 audio stream, the lowest-quality standalone
-                        // stream is used. It may be null, and then the returned list holds a null
-                        // entry.
+                        // stream is used. If there is none, the returned list is empty.
                         if(mp4Mirror == null)
                         {
                             mp4Mirror = mirrors
@@ -1391,7 +1390,9 @@ namespace PelsaRex.ViewModel
                                         .OrderBy(m => m.VideoStreamQuality)
                                         .FirstOrDefault();
                         }
-                        return new List<ResourceLocation>() { mp4Mirror };
+                        return mp4Mirror != null
+                            ? new List<ResourceLocation>() { mp4Mirror }
+                            : new List<ResourceLocation>();
                     }
 
                     int nextQualityIndex = qualityIndex.NextQualityLevel();
@@ -1444,7 +1445,9 @@ namespace PelsaRex.ViewModel
                                             .OrderBy(m => m.VideoStreamQuality)
                                             .FirstOrDefault();
                             }
-                            return new List<ResourceLocation>() { mp4Mirror };
+                            return mp4Mirror != null
+                                ? new List<ResourceLocation>() { mp4Mirror }
+                                : new List<ResourceLocation>();
                         }
                         else
                         {
@@ -1481,7 +1484,9 @@ namespace PelsaRex.ViewModel
                                             .OrderBy(m => m.VideoStreamQuality)
                                             .FirstOrDefault();
                             }
-                            return new List<ResourceLocation>() { mp4Mirror };
+                            return mp4Mirror != null
+                                ? new List<ResourceLocation>() { mp4Mirror }
+                                : new List<ResourceLocation>();
                         }
                         else
                         {
@@ -1696,7 +1701,7 @@ namespace PelsaRex.ViewModel
             var micro = string.Empty;
             if (string.IsNullOrEmpty(_mp4Url) || !_mp4Url.ToLower().StartsWith("http"))
             {
-                string completeFileName = SaveFolder + "\\" + FileName;
+                string completeFileName = (_originalFolder ?? SaveFolder) + "\\" + FileName;
                 if (!File.Exists(completeFileName))
                 {
                     this.WindowHeight = 410;

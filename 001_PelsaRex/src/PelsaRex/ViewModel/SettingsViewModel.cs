@@ -2215,7 +2215,7 @@ namespace PelsaRex.ViewModel
                     if (availableFeed == null)
                     {
                         Feeds.Remove(SelectedFeed);
-                        SelectedFeed = Feeds.Last();
+                        SelectedFeed = Feeds.LastOrDefault();
                     }
                     else
                     {
@@ -2538,8 +2538,8 @@ namespace PelsaRex.ViewModel
                 var target = CustomProfiles.Select((Value, Index) => new { Value, Index })
                     .Single(p => p.Value == SelectedCustomProfile);
 
-                CustomProfiles.Insert(target.Index - 1, newProfile);
-                SelectedCustomProfile = CustomProfiles[target.Index - 1];
+                CustomProfiles.Insert(target.Index + 1, newProfile);
+                SelectedCustomProfile = CustomProfiles[target.Index + 1];
             }
         }
 
@@ -2933,8 +2933,8 @@ namespace PelsaRex.ViewModel
         /// <summary>
         /// Collects messages without changing anything and returns true only when there are none.
         /// Folder comparisons are exact string matches, so two null folders count as equal.
-        /// Concurrent conversions may be empty, which counts as 1, or 1 to 5. int.Parse throws on
-        /// non-numeric text. The cache size must parse as a long.
+        /// Concurrent conversions may be empty, which counts as 1, or 1 to 5. Non-numeric text is
+        /// reported as invalid. The cache size must parse as a long.
         /// </summary>
         public bool ValidateSettings(out List<string> validationErrors)
         {
@@ -2950,7 +2950,11 @@ namespace PelsaRex.ViewModel
                 validationErrors.Add(LocExtension.GetString("AutoandDefaultMusicDirectoryWarningMessage"));
             }
 
-            int concurrentConversions = string.IsNullOrEmpty(ConcurrentConversions) ? DefaultConcurentConversions : int.Parse(ConcurrentConversions);
+            int concurrentConversions = DefaultConcurentConversions;
+            if (!string.IsNullOrEmpty(ConcurrentConversions) && !int.TryParse(ConcurrentConversions, out concurrentConversions))
+            {
+                concurrentConversions = MinConcurentConversions - 1;
+            }
 
             if (concurrentConversions < MinConcurentConversions || concurrentConversions > MaxConcurentConversions)
             {
@@ -3160,16 +3164,15 @@ namespace PelsaRex.ViewModel
 
         private void ExecuteSetDefaultFileFormat(object parameter)
         {
-            SelectedOutputFileFormat = "%title% %brand%";
             // parameter must be a boxed bool; the cast throws otherwise.
             if ((bool)parameter)
             {
+                SelectedOutputFeedFileFormat = "%title% %brand%";
                 NotifyPropertyChanged(nameof(OutputFeedFileNameExample));
-
-                settings.OutputFileFormat = SelectedOutputFeedFileFormat;
             }
             else
             {
+                SelectedOutputFileFormat = "%title% %brand%";
                 NotifyPropertyChanged(nameof(OutputFileNameExample));
 
                 settings.OutputFileFormat = SelectedOutputFileFormat;

@@ -226,10 +226,9 @@ namespace TelmeLin
 		{
 			if (sender == null)
 				return;
-			// mainController.Storyboard is read before the null check below, so that check does
-			// not stop a null access here.
+			// mainController is null when no main window exists; the helper then finds the storyboard.
 			SetMainController ();
-			var upgraded = Helper.LaunchUpgradeWindow (mainController.Storyboard);
+			var upgraded = Helper.LaunchUpgradeWindow (mainController?.Storyboard);
 			if (mainController != null) {
 				mainController.ToggleUpgradeMenu (upgraded);
 			}
@@ -321,7 +320,8 @@ namespace TelmeLin
 		[Action ("OpenBugReport:")]
 		void OpenBugReport (NSObject sender)
 		{
-			Helper.LaunchBugReportWindow (mainController.Storyboard);
+			SetMainController ();
+			Helper.LaunchBugReportWindow (mainController?.Storyboard);
 		}
 
 		[Action ("QuitVDownloder:")]

@@ -60,8 +60,11 @@ namespace TelmeLin
 		{
 			isFacebookShare = true;
 			var accessTocken = ApplicationSettings.Instance.FacebookAccessToken;
-			var share_url = string.Format (FACEBOOK_SHARE_URL, FACEBOOK_APP_ID, url, accessTocken);
-			GoUrl(share_url);
+			var share_url = string.Format (FACEBOOK_SHARE_URL, FACEBOOK_APP_ID, "SHAREHREF", accessTocken);
+			var escaped_share_url = new NSString (share_url).CreateStringByAddingPercentEscapes (NSStringEncoding.UTF8).ToString ().Replace ("SHAREHREF", Uri.EscapeDataString (url));
+			var share_nsurl = NSUrl.FromString (escaped_share_url);
+			if (share_nsurl != null)
+				WebBrowser.LoadRequest (new NSUrlRequest (share_nsurl));
 		}
 		#region Constructors
 
@@ -196,6 +199,11 @@ namespace TelmeLin
                     // there.
                     WebBrowser.EvaluateJavaScript("document.title", (result, error) =>
                     {
+                        if (result == null)
+                        {
+                            this.InvokeOnMainThread(OnCancel);
+                            return;
+                        }
                         var code = result.ToString();
                         if (!String.IsNullOrEmpty(code) && code.IndexOf("code=", StringComparison.InvariantCultureIgnoreCase) >= 0)
                         {

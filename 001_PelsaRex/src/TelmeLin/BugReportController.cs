@@ -313,8 +313,14 @@ namespace TelmeLin
                         CircularProgress.Hidden = LabelProgress.Hidden = true;
                         ButtonSend.Enabled = true;
 
-                        // The event is logged and the dialog closed however the task ended, since
-                        // the continuation does not look at the task's state.
+                        if (obj.IsFaulted)
+                        {
+                            Helper.ShowAlert(obj.Exception.GetBaseException().Message, NSAlertStyle.Critical, false);
+                            return;
+                        }
+
+                        // The event is logged and the dialog closed only when the task ended without
+                        // an error.
                         LogManager.Instance.Add(new LogItem()
                         {
                             Type = LogItemType.Information,

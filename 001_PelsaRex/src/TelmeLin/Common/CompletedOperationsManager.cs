@@ -49,6 +49,7 @@ namespace TelmeLin.Common {
 		private BackgroundWorker _loadWorker = new BackgroundWorker();
 		private BackgroundWorker _thumbNailsWorker = new BackgroundWorker();
 		private readonly object _loadlocker = new object();
+		private readonly object _savelocker = new object();
 		private bool saving;
 
 		#endregion
@@ -246,10 +247,8 @@ namespace TelmeLin.Common {
 		private 
 
 		void SaveThreadProc(object param) {
-			// A save requested while another is running is skipped, not deferred.
-			if (saving) {
-				return;
-			}
+			// A save requested while another is running waits for it to finish.
+			Monitor.Enter(_savelocker);
 			saving = true;
 			var configLocation = param as string;
 			try {
@@ -269,6 +268,7 @@ namespace TelmeLin.Common {
 			} catch (Exception) {
 			} finally {
 				saving = false;
+				Monitor.Exit(_savelocker);
 			}
 		}
 

@@ -221,7 +221,10 @@ namespace TelmeLin.Common
                     newItem.ViewsCount ++; 
 
                     newItem.Saved = false;
-                    cachedItems.Add(newItem);
+                    if (foundItem == null)
+                        cachedItems.Add(newItem);
+                    else
+                        SaveProc();
 
                   
 
@@ -383,6 +386,8 @@ namespace TelmeLin.Common
         public CacheItem CloseStream(string cacheItemURL)
         {
             CacheItem tbr = null;
+            lock (cacheLock)
+            {
 
             if (cachedItemStreams.ContainsKey(cacheItemURL))
             {
@@ -461,6 +466,7 @@ namespace TelmeLin.Common
                     tbr = newItem;
                 }
 
+            }
             }
             return tbr;
         }
@@ -628,10 +634,13 @@ namespace TelmeLin.Common
 
             try
             {
-                var fs = new FileStream(cacheFileLocation, FileMode.Create);
-                var ser = new XmlSerializer(typeof(SerializableList<CacheItem>));
-                ser.Serialize(fs, cachedItems);
-                fs.Close();
+                lock (cacheLock)
+                {
+                    var fs = new FileStream(cacheFileLocation, FileMode.Create);
+                    var ser = new XmlSerializer(typeof(SerializableList<CacheItem>));
+                    ser.Serialize(fs, cachedItems);
+                    fs.Close();
+                }
             }
             #region catch
             catch (Exception ex) { }
@@ -667,9 +676,8 @@ namespace TelmeLin.Common
                     
 
                     var stMulty = new MultiStream();
-                    // The header is ASCII-encoded, so one character is one byte, which is what the
-                    // Content-Length arithmetic assumes. A null FirstViewed makes the cast throw,
-                    // and the catch below then returns null.
+                    // The header is ASCII-encoded. A null FirstViewed makes the cast throw, and the
+                    // catch below then returns null.
                     stMulty.AddStream(new MemoryStream(Encoding.ASCII.GetBytes(GenerateHTTPResponseHeader("video/x-flv", stFile.Length, (DateTime)cItem.FirstViewed ))));
                     stMulty.AddStream(stFile);
 
@@ -698,22 +706,8 @@ namespace TelmeLin.Common
             // culture is.
             string responseHeader = string.Format(HTTP_RESPONSE_HEADER_TEMPLATE, lastModified.ToString("ddd, d MMM yyyy HH:mm:ss", new System.Globalization.CultureInfo("en-us")), contentType, DateTime.Now.ToString("ddd, d MMM yyyy HH:mm:ss", new System.Globalization.CultureInfo("en-us")));
 
-            // Content-Length covers the whole response, header included, because the served stream
-            // is this header followed by the file.
-            var frt1l_size = Convert.ToInt64(responseHeader.Length) + Convert.ToInt64(contentLength);
-            // The "x" placeholder is one character, so writing an N-digit number grows the header
-            // by N-1. For example, a 230-character header and a 1,000,000-byte file give 1,000,230
-            // (7 digits), plus 6 = 1,000,236, which is exactly the final header length plus the
-            // file.
-            var frt1l_size_len = Convert.ToInt64(Convert.ToString(frt1l_size).Length - 1) + frt1l_size;
-            string frt1l_size_len_s =  Convert.ToString(frt1l_size_len);
-
-            if (frt1l_size_len_s.Length > frt1l_size_len)
-            {
-                frt1l_size_len += frt1l_size_len_s.Length;
-            }
-
-            return responseHeader.Replace("Content-Length: x", string.Format("Content-Length: {0}", frt1l_size_len ));
+            // Content-Length counts only the file that follows this header, not the header itself.
+            return responseHeader.Replace("Content-Length: x", string.Format("Content-Length: {0}", contentLength ));
             
 
         }

@@ -96,9 +96,10 @@ namespace TelmeLin
 
 					ResourceLocation loc = new ResourceLocation (sourceUrl);
 					var cacheItem = VideoCache.Instance.GetCacheItem (loc.URL, (VideoQuality)loc.VideoStreamQuality);
-					// On a cache hit only the title is taken and mirrors is left untouched, so the
-					// preview relies on whatever mirrors already holds.
-					if (cacheItem == null) //prevent double request from popup when already cached
+					// On a cache hit the title comes from the cache item, and the mirrors are still
+					// resolved so the preview has streams to play.
+					if (cacheItem != null)
+						videoTitle = cacheItem.Caption;
 					{
 						BaseResolver resolver = (BaseResolver)Activator.CreateInstance (videoHandler.Type);
 						var info = resolver.GetInitialResourceInfo (loc, false, false);
@@ -116,8 +117,6 @@ namespace TelmeLin
 							else
 								mirrors = info.Mirrors.ToArray ();
 						}
-					} else {
-						videoTitle = cacheItem.Caption;
 					}
 
 				}

@@ -41,7 +41,7 @@ namespace TelmeLin
             public static implicit operator SelectionRange(double endIni)
             {
                 return new SelectionRange() {
-                    start = 10,
+                    start = 0,
                     end = endIni,
                 };
             }
@@ -180,7 +180,7 @@ namespace TelmeLin
         //-----------------------------------------------------------------
 
         RangeSliderColorStyle colorStyle = RangeSliderColorStyle.aqua;
-        SelectionRange selection = 50;
+        SelectionRange selection = 1;
         bool enabled = true;
         RangeSliderKnobStyle knobStyle = RangeSliderKnobStyle.circular;
         double maxValue = 100;
@@ -319,11 +319,6 @@ namespace TelmeLin
             
             this.sliderGradient.DrawInBezierPath(startSlider, verticalGradientDegrees);
             startSlider.Stroke();
-
-            var eventHandler = this.OnControlChanged;
-            if (eventHandler != null) {
-                eventHandler(this, new EventArgs());
-            }
         }
         
         CGRect crispLineRect(CGRect rect)
@@ -407,7 +402,7 @@ namespace TelmeLin
                 return;
             }
 
-            var viewNormalizedX = this.ConvertRectToView(this.Frame, this.Superview).X;
+            var viewNormalizedX = this.ConvertRectToView(this.Bounds, null).X;
 
             //Calculate x value between 0.0 and 1.0 (+/- buffer)
             double normalXValue = (point.X - viewNormalizedX) / this.Frame.Width;
@@ -435,6 +430,11 @@ namespace TelmeLin
             }
             
             this.SetNeedsDisplayInRect(this.Bounds);
+
+            var eventHandler = this.OnControlChanged;
+            if (eventHandler != null) {
+                eventHandler(this, new EventArgs());
+            }
         }
 
         nfloat NSMidX( CGRect aRect)

@@ -301,10 +301,9 @@ namespace TelmeLin.TabControllers
 				SimpleDownloadDatasource.Data.Add(download);
 				currentIndex++;
 			}
-			// This appends the whole simple data list, including rows added on earlier pages and
-			// the group row itself, to unfilteredDataExpanded, so a page loaded after the first
-			// adds earlier rows again.
-			unfilteredDataExpanded.AddRange(SimpleDownloadDatasource.Data);
+			// This appends the rows of the simple data list that unfilteredDataExpanded does not
+			// hold yet, including the group row itself, so a later page adds only its new rows.
+			unfilteredDataExpanded.AddRange(SimpleDownloadDatasource.Data.Except(unfilteredDataExpanded).ToList());
 		}
 
 		void AllDownloadsSelected_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -1091,8 +1090,9 @@ namespace TelmeLin.TabControllers
 				return;
 			}
 			// A non-empty shadowPlaylistUrl means the last processed link was both a video and a
-			// playlist, so the user must choose which one before anything starts.
-			if (!string.IsNullOrEmpty(shadowPlaylistUrl))
+			// playlist, so the user must choose which one before anything starts, as long as the
+			// text box still shows that link's title.
+			if (!string.IsNullOrEmpty(shadowPlaylistUrl) && DownloadUrl.StringValue == shadowTitle)
 			{
 				DownloadAmbiguousUrl(flash);
 				return;
@@ -1505,13 +1505,19 @@ namespace TelmeLin.TabControllers
 
 		void PostToTwitter()
 		{
-			if (Helper.LaunchPostToTwitterWindow (mainController.Storyboard, DownloadSelected.OriginalTask.VideoPageUrl, false))
+			string url = DownloadSelected.OriginalTask != null ? DownloadSelected.OriginalTask.VideoPageUrl : DownloadSelected.OriginalCompletedTask?.RefererURL;
+			if (string.IsNullOrEmpty(url))
+				return;
+			if (Helper.LaunchPostToTwitterWindow (mainController.Storyboard, url, false))
 				LogManager.Instance.Add (new LogItem () { Description = LocExtension.GetString("TwitterMessagePostedNotification"), Occured = DateTime.Now, Type = LogItemType.Log, TaskEventType = TaskEventType.None });
 		}
 
 		void PostToFacebook()
 		{
-			if (Helper.LaunchPostToFacebookWindow(mainController.Storyboard, DownloadSelected.OriginalTask.VideoPageUrl))
+			string url = DownloadSelected.OriginalTask != null ? DownloadSelected.OriginalTask.VideoPageUrl : DownloadSelected.OriginalCompletedTask?.RefererURL;
+			if (string.IsNullOrEmpty(url))
+				return;
+			if (Helper.LaunchPostToFacebookWindow(mainController.Storyboard, url))
 			{
 				LogManager.Instance.Add (new LogItem () { Description = LocExtension.GetString("FacebookMessagePostedNotification"), Occured = DateTime.Now, Type = LogItemType.Log, TaskEventType = TaskEventType.None });
 			}
@@ -1599,7 +1605,7 @@ namespace TelmeLin.TabControllers
 					DownloadUrl.Enabled = true;
 					mainController.ToggleDownloadButtons(true);
 				});
-				return false;
+				return video != null || playlist != null;
 			}
 			catch
 			{
@@ -1619,8 +1625,8 @@ namespace TelmeLin.TabControllers
 		void InitOneSecondTimer()
 		{
 			clipboardChangeCount = NSPasteboard.GeneralPasteboard.ChangeCount;
-			// The timer is created with repeats set to false and a 500 ms interval, so as shown
-			// the procedure runs once more after the interval.
+			// The procedure runs every 500 ms; with repeats set to false a tick is skipped while
+			// the last one still runs.
 			this.oneSecondTimer = new PclTimer(TimeSpan.FromMilliseconds(500), delegate  {OneSecondTimerProcedure();}, repeats: false).Start();	
 		}
 
@@ -1682,8 +1688,8 @@ namespace TelmeLin.TabControllers
 									var item = new LogItem() { UserInfo = url, LogItemStatus = LogItemStatus.IgnoreFlag };
 									Helper.PostNotification(LocExtension.GetString("URLCopiedTitle"), LocExtension.GetString("DownloadQuestion"), item);
 									// The non-short-circuit & evaluates both sides.
-									// ProcessStringForUrl returns false on every path shown, so
-									// this branch does not start a download.
+									// ProcessStringForUrl returns true only when a video or
+									// playlist was found for the link.
 									if (ApplicationSettings.Instance.DownloadURLImmediately & isValidUrl)
 									{
 										DownloadButtonClicked(true);

@@ -571,6 +571,7 @@ namespace TelmeLin.TabControllers
 					ExpandedGroup.AutoDownload = false;
 					desc.AutoUpdate = true;
 					desc.AutoDownload = false;
+					desc.Disabled = false;
 
 					if (orig != null)
 					{
@@ -597,6 +598,7 @@ namespace TelmeLin.TabControllers
 					ExpandedGroup.AutoDownload = true;
 					desc.AutoUpdate = true;
 					desc.AutoDownload = true;
+					desc.Disabled = false;
 
 					if (orig != null)
 					{
@@ -652,8 +654,9 @@ namespace TelmeLin.TabControllers
 					fDesc.Disabled = true;
 
 				var ind = FindFeedIndex(feed);
-				if (ind != -1)
-					FeedsList.ItemAtIndex(ind).View.Layer.Opacity = 0.4f;
+				var cell = ind != -1 ? FeedsList.ItemAtIndex(ind) : null;
+				if (cell != null)
+					cell.View.Layer.Opacity = 0.4f;
 			}
 
 			FeedsManager.Instance.Save();
@@ -673,11 +676,13 @@ namespace TelmeLin.TabControllers
 				{
 					fDesc.AutoUpdate = true;
 					fDesc.AutoDownload = false;
+					fDesc.Disabled = false;
 				}
 
 				var ind = FindFeedIndex(feed);
-				if (ind != -1)
-					FeedsList.ItemAtIndex(ind).View.Layer.Opacity = 1;
+				var cell = ind != -1 ? FeedsList.ItemAtIndex(ind) : null;
+				if (cell != null)
+					cell.View.Layer.Opacity = 1;
 			}
 
 			FeedsManager.Instance.Save();
@@ -708,11 +713,13 @@ namespace TelmeLin.TabControllers
 				{
 					desc.AutoUpdate = true;
 					desc.AutoDownload = true;
+					desc.Disabled = false;
 				}
 
 				var ind = FindFeedIndex(feed);
-				if (ind != -1)
-					FeedsList.ItemAtIndex(ind).View.Layer.Opacity = 1;
+				var cell = ind != -1 ? FeedsList.ItemAtIndex(ind) : null;
+				if (cell != null)
+					cell.View.Layer.Opacity = 1;
 
 				// desc may be null when the feed has no description. It is handed to RefreshFeed
 				// as is.
@@ -1633,8 +1640,11 @@ namespace TelmeLin.TabControllers
 				{
 					// Clears the removed feed from the in-progress ids so the activity indicator
 					// can stop.
-					if (feedsIdsInProgress.Contains(removed.Id))
-						feedsIdsInProgress.Remove(removed.Id);
+					lock (feedsIdsInProgress)
+					{
+						if (feedsIdsInProgress.Contains(removed.Id))
+							feedsIdsInProgress.Remove(removed.Id);
+					}
 
 					if (feedsIdsInProgress.Count == 0)
 						mainController.SetStatusActivity(3, false);
@@ -1719,8 +1729,11 @@ namespace TelmeLin.TabControllers
 		/// </summary>
 		private void PrepareFeedDescriptions()
 		{
-			mainController.StatusFeeds = LocExtension.GetString("UpdatingFeeds");
-			mainController.SetStatusActivity(3, true);
+			mainController.BeginInvokeOnMainThread(new Action(() =>
+			{
+				mainController.StatusFeeds = LocExtension.GetString("UpdatingFeeds");
+				mainController.SetStatusActivity(3, true);
+			}));
 			RefreshAllFeeds();
 		}
 
@@ -1877,8 +1890,11 @@ namespace TelmeLin.TabControllers
 		{
 			// Counts active refreshes for the status bar. feedsIdsInProgress lets removing a feed
 			// clear its entry.
-			feedsInProgress++;
-			feedsIdsInProgress.Add(feedDescription.Id);
+			lock (feedsIdsInProgress)
+			{
+				feedsInProgress++;
+				feedsIdsInProgress.Add(feedDescription.Id);
+			}
 			mainController.BeginInvokeOnMainThread(new Action(() => { mainController.StatusFeeds = SetStatusBar(feedsInProgress); }));
 
 			var modelInit = unfilteredData.FirstOrDefault(f => f.GroupId == feedDescription.Id);
@@ -1920,14 +1936,17 @@ namespace TelmeLin.TabControllers
 				modelInit.Loading = false;
 			}
 
-			if (feedsInProgress > 0)
-				feedsInProgress--;
-
-			try
+			lock (feedsIdsInProgress)
 			{
-				feedsIdsInProgress.Remove(feedDescription.Id);
+				if (feedsInProgress > 0)
+					feedsInProgress--;
+
+				try
+				{
+					feedsIdsInProgress.Remove(feedDescription.Id);
+				}
+				catch { }
 			}
-			catch { }
 			
 			// Runs synchronously on the main thread, so the UI reflects this feed before the task
 			// ends.

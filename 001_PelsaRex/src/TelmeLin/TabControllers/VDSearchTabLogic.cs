@@ -36,6 +36,7 @@ namespace TelmeLin.TabControllers
 
         private readonly List<APISite> lastSearchedSites = new List<APISite>();
         private readonly List<APISite> selectedSearchSites = new List<APISite>();
+        private readonly object searchResultsLock = new object();
 
         /// <summary>
         /// Manages displaying of the number of found items in the status bar.
@@ -334,6 +335,11 @@ namespace TelmeLin.TabControllers
                 lastSearchedSites.AddRange(selectedSearchSites);
 
                 SetStatusBar();
+            }
+            else
+            {
+                // A further page starts one page size on, for every site entry alike.
+                startSearchIndex += SearchPageSize;
             }
 
             if (ExpandedGroup != null)
@@ -1263,6 +1269,7 @@ namespace TelmeLin.TabControllers
             //clamp structure to 50 elements
             var canClamp = ExpandedGroup != null && movies != null && movies.Count > 0 && movies[0].LinkUrl.Contains("youtube.com/");
 
+            lock (searchResultsLock)
             foreach (MovieInfo movie in movies)
             {
                 // Results whose PageUrl is already listed are skipped. This stops the same link
@@ -1317,14 +1324,13 @@ namespace TelmeLin.TabControllers
             }
 
 
-            // The offset grows by the whole displayed count, not by this page's size. Searches for
-            // several sites share this field and nextPageToken, so each finished task moves them
-            // for all the others.
-            startSearchIndex += SearchDatasource.Data.Count;
+            // The offset grows in StartSearch, once for each further page. Searches for several
+            // sites share nextPageToken, so each finished task moves it for all the others.
             nextPageToken = _pageToken;
 
             //back-up list unsorted
-            fullList = new List<SearchResultModel>(SearchDatasource.Data);
+            lock (searchResultsLock)
+                fullList = new List<SearchResultModel>(SearchDatasource.Data);
 
             // The first page is sorted on the main thread using the chosen option. Continued pages
             // are only reloaded, so appended items stay after the existing ones.

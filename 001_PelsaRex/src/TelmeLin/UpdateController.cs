@@ -50,6 +50,20 @@ namespace TelmeLin
             Task.Factory.StartNew(() => {
                 this.downloadUrl = String.IsNullOrEmpty(downloadUrl) ? GetDownloadUrl() : downloadUrl;
             }).ContinueWith(obj => {
+                if (obj.IsFaulted || String.IsNullOrEmpty(downloadUrl))
+                {
+                    Exception error = obj.Exception;
+                    InvokeOnMainThread(() => {
+                        LogManager.Instance.Add(new LogItem(){
+                            Type = LogItemType.ERROR,
+                            Description = LocExtension.GetString("UpdateError"),
+                            Exception = error
+                        });
+                        NSApplication.SharedApplication.StopModalWithCode((int)DialogResult.Cancel);
+                    });
+                    return;
+                }
+
                 string temporalDir = Path.GetDirectoryName(Path.GetTempFileName());
                 string fileName = Path.GetFileName(downloadUrl);
                 

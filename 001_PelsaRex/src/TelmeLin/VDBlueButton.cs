@@ -137,8 +137,8 @@ namespace TelmeLin
 			set {
 				base.Title = value;
 				// Setting Title resets AttributedTitle, so colour and centring are reapplied; the
-				// text is always white here.
-				SetForeground(NSColor.White);
+				// text colour follows the current mode and theme.
+				SetForeground(ActAsMenu && !Helper.IsViewInDarkMode(Superview) ? NSColor.Black : NSColor.White);
 			}
 		}
 

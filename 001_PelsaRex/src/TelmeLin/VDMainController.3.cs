@@ -229,6 +229,7 @@ namespace TelmeLin
 				var total = urls.Count;
 				var progress = 0;
 				foreach (var url in urls) {
+					try {
 					this.BeginInvokeOnMainThread(()=> {
 						// progress is captured by the lambda and incremented inside it, so the
 						// count advances when the main thread runs each update, not when the loop
@@ -270,6 +271,9 @@ namespace TelmeLin
 						}
 						taskManager.AddDownloadTask(url,targetFile,DownloadTaskType.Video, profile,true,string.Empty,handler,string.Empty, null,new VideoConverter(),false,null,null,"","");
 					});
+					} catch (Exception) {
+						this.ReportBatchUrlError(url);
+					}
 				}
 			});
 		}

@@ -218,16 +218,16 @@ namespace TelmeLin
 			{
 				case SortOption.None:
 					if (useNone)
-						cmb.SelectItem(1);
+						cmb.SelectItem(0);
 					else
 						cmb.SelectItem(0);
 					break;
 
 				case SortOption.TitleAscending:
 					if (useNone)
-						cmb.SelectItem(2);
-					else
 						cmb.SelectItem(1);
+					else
+						cmb.SelectItem(0);
 					break;
 
 				case SortOption.DateAscending:
@@ -246,9 +246,9 @@ namespace TelmeLin
 
 				case SortOption.TitleDescending:
 					if (useNone)
-						cmb.SelectItem(0);
+						cmb.SelectItem(2);
 					else
-						break;
+						cmb.SelectItem(1);
 					break;
 
 				default:

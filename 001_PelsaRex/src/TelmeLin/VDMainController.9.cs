@@ -474,9 +474,9 @@ namespace TelmeLin
                 }
                 else
                 {
-                    // A single video is played by its OriginalItem.PageURL, while the multi-select
-                    // path uses Url.
-                    Helper.LaunchPlayerWindow(Storyboard, logicHistory.AllHistoryItemsSelected[0].OriginalItem.PageURL);
+                    // A single video is played by its OriginalItem.PageURL when it has one, else by
+                    // Url as the multi-select path does.
+                    Helper.LaunchPlayerWindow(Storyboard, itemHistoryModel.OriginalItem != null ? itemHistoryModel.OriginalItem.PageURL : itemHistoryModel.Url);
                 }
             }
             else

@@ -84,7 +84,7 @@ namespace TelmeLin
 							if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("paste:"), null, this)) return true;
 							break;
 						case "z":
-							if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("undo:"), null, this)) return true;
+							if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector(theEvent.ModifierFlags.HasFlag(NSEventModifierMask.ShiftKeyMask) ? "redo:" : "undo:"), null, this)) return true;
 							break;
 						case "a":
 							if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("selectAll:"), null, this)) return true;
@@ -93,7 +93,7 @@ namespace TelmeLin
 							return false;
 					}
 				}
-				else
+				else if (CurrentEditor != null)
 				{
 					// Return and Escape are raised here on key down, and the key still goes on to
 					// base.

@@ -124,6 +124,9 @@ namespace AppKit
 		public bool Highlighted { get; set; }
 		public virtual NSFont Font { get; set; }
 		public virtual NSFormatter Formatter { get; set; }
+		NSText currentEditor;
+		/// <summary>The field editor while the control is being edited, that is while it is its window's first responder.</summary>
+		public NSText CurrentEditor => Window?.FirstResponder == this ? currentEditor ??= new NSText () : null;
 
 		public event EventHandler Activated;
 

@@ -363,7 +363,18 @@ namespace AppKit
 		}
 	}
 
-	public class NSTextView : NSView
+	public class NSText : NSView
+	{
+		public NSText ()
+		{
+		}
+
+		public NSText (IntPtr handle) : base (handle)
+		{
+		}
+	}
+
+	public class NSTextView : NSText
 	{
 		public NSTextView ()
 		{

@@ -15,6 +15,8 @@ namespace TelmeLin.ViewControllers.Convert
 
         public event EventHandler EscapePressed;
 
+        private string strippedName;
+
         /// <summary>
         /// Ending an edit raises the same event as the Escape key, so listeners treat both as
         /// leaving edit mode.
@@ -29,9 +31,13 @@ namespace TelmeLin.ViewControllers.Convert
         {
             base.ViewDidUnhide();
 
-            // Shows the name without its extension for editing. Each unhide strips one more
-            // extension, so "a.b.mp4" loses another extension on every unhide.
-            this.StringValue = Path.GetFileNameWithoutExtension(this.StringValue);
+            // Shows the name without its extension for editing. A name that was already
+            // stripped on an earlier unhide is left as it is.
+            if (this.StringValue != strippedName)
+            {
+                strippedName = Path.GetFileNameWithoutExtension(this.StringValue);
+                this.StringValue = strippedName;
+            }
             BecomeFirstResponder();
         }
 

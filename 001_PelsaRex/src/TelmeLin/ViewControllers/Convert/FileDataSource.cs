@@ -46,8 +46,12 @@ namespace TelmeLin.ViewControllers.Convert
 
             if (!item.FileItem.IsSupported && !checkFolder)
             {
-                // Dims unsupported files. Reused items are never reset to full opacity here.
+                // Dims unsupported files. Reused items are reset to full opacity below.
                 item.View.AlphaValue = 0.4f;
+            }
+            else
+            {
+                item.View.AlphaValue = 1f;
             }
 
             return item;

@@ -71,8 +71,8 @@ namespace TelmeLin.ViewControllers.Convert
 
 		/// <summary>
 		/// Subfolders are loaded one level ahead: expanding a folder fills its children's lists so
-		/// their disclosure triangles show correctly. Expanding again appends the same folders a
-		/// second time.
+		/// their disclosure triangles show correctly. Folders whose lists are already filled are
+		/// not loaded again.
 		/// </summary>
 		public override void ItemWillExpand(NSNotification notification)
 		{
@@ -80,6 +80,8 @@ namespace TelmeLin.ViewControllers.Convert
 			var outline = notification.Object as NSOutlineView;
 			foreach (var folder in item.Folders) 
 			{
+				if (folder.Folders.Any())
+					continue;
 				var root = new NSUrl (NSUrlUtilities_NSString.CreateStringByAddingPercentEscapes(new NSString(folder.Path), NSStringEncoding.UTF8));
 				// Hidden entries are skipped; an unreadable folder yields null and is left without
 				// children.

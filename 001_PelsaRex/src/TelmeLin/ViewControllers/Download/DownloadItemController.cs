@@ -502,7 +502,7 @@ namespace TelmeLin.ViewControllers.Download
                 PlayPauseButton.Image == NSImage.ImageNamed("d_pause_white"))
             {
                 PlayPauseButton.Image = Selected ? NSImage.ImageNamed("d_play_white") : NSImage.ImageNamed("d_play_blue");
-                if (this.Download != null && this.Download.OriginalTask.CanBePaused)
+                if (this.Download != null && this.Download.OriginalTask != null && this.Download.OriginalTask.CanBePaused)
                 {
                     Download.OriginalTask.Pause();
                 }
@@ -513,7 +513,7 @@ namespace TelmeLin.ViewControllers.Download
                 // Resume is tried only for a paused task that allows it. Otherwise, a task that
                 // can be downloaded again is put back in the queue by setting its status to
                 // Queued.
-                if (this.Download != null && this.Download.OriginalTask.CanBeResumed && Download.OriginalTask.Status == TaskStatus.Paused)
+                if (this.Download != null && this.Download.OriginalTask != null && this.Download.OriginalTask.CanBeResumed && Download.OriginalTask.Status == TaskStatus.Paused)
                 {
                     try
                     {
@@ -521,7 +521,7 @@ namespace TelmeLin.ViewControllers.Download
                     }
                     catch { }
                 }
-                else if (this.Download != null && this.Download.OriginalTask.CanBeReDownloaded)
+                else if (this.Download != null && this.Download.OriginalTask != null && this.Download.OriginalTask.CanBeReDownloaded)
                 {
                     Download.OriginalTask.Status = VD.Core.Enums.TaskStatus.Queued;
                 }

@@ -423,9 +423,11 @@ namespace TelmeLin.ViewControllers.Download
             set {
                 WillChangeValue("PersonalPercentageReady");
                 WillChangeValue("PersonalPercentageReadyFormatted");
+                WillChangeValue("PercentageReady");
                 personalPercentageReady = value;
                 DidChangeValue("PersonalPercentageReady");
                 DidChangeValue("PersonalPercentageReadyFormatted");
+                DidChangeValue("PercentageReady");
             }
         }
 
@@ -560,8 +562,10 @@ namespace TelmeLin.ViewControllers.Download
 
             set {
                 WillChangeValue("PersonalStatus");
+                WillChangeValue("Status");
                 personalStatus = value;
                 DidChangeValue("PersonalStatus");
+                DidChangeValue("Status");
             }
         }
 
@@ -614,7 +618,7 @@ namespace TelmeLin.ViewControllers.Download
         [Export("NumberOfTasks")]
         public nint NumberOfTasks {
             get {
-                return tasks.Count;
+                return (nint)tasks.Count;
             }
         }
 

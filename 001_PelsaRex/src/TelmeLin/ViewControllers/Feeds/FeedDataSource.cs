@@ -56,6 +56,7 @@ public class FeedDataSource : NSCollectionViewDataSource
                 // over from a reused group cell.
                 if (!item.Feed.IsGroup)
                 {
+                    item.MainView.Layer.Opacity = 1.0f;
                     item.LoadingOverlay.Hidden = true;
                     item.LoadingProgress.Hidden = true;
                     item.LoadingText.Hidden = true;
@@ -93,6 +94,7 @@ public class FeedDataSource : NSCollectionViewDataSource
 
                 if (!item.Feed.IsGroup)
                 {
+                    item.MainView.Layer.Opacity = 1.0f;
                     item.LoadingOverlay.Hidden = true;
                     item.LoadingProgress.Hidden = true;
                     item.LoadingText.Hidden = true;

@@ -491,7 +491,7 @@ namespace TelmeLin.ViewControllers.Search
 		[Export("NumberOfResults")]
 		public nint NumberOfResults
 		{
-			get { return this.results.Count; }
+			get { return (nint)this.results.Count; }
 		}
 
 		[Export("addObject:")]

@@ -99,10 +99,14 @@ namespace VD.Mac.CollectionViews.CustomProfiles
                     NSCollectionView View = this.View.Superview as NSCollectionView;
 
                     // Each item is cast to CustomProfileController. An index with no live item, or
-                    // an item of another type, throws here.
+                    // an item of another type, is skipped.
                     for (int i = 0; i < View.GetNumberOfItems(0); i++)
                     {
-                        (View.ItemAtIndex(i) as CustomProfileController).Selected = false;
+                        CustomProfileController item = View.ItemAtIndex(i) as CustomProfileController;
+                        if (item != null)
+                        {
+                            item.Selected = false;
+                        }
                     }
 
                     CustomProfileViewDelegate @delegate = View.Delegate as CustomProfileViewDelegate;

@@ -115,8 +115,7 @@ namespace VD.Mac.CollectionViews.Profiles
                 {
                     NSCollectionView View = this.View.Superview as NSCollectionView;
 
-                    // Unlike the other lists, items that are missing or of another type are
-                    // skipped here instead of throwing.
+                    // Items that are missing or of another type are skipped.
                     for (int i = 0; i < View.GetNumberOfItems(0); i++)
                     {
                         ProfileController item = View.ItemAtIndex(i) as ProfileController;

@@ -220,7 +220,7 @@ namespace VD.Mac.CollectionViews.Download
             if (btnPlayPause.Image == NSImage.ImageNamed("tbar_pause_dark") || btnPlayPause.Image == NSImage.ImageNamed("tbar_pause_light"))
             {
                 btnPlayPause.Image = dark || Selected ? NSImage.ImageNamed("tbar_playcircle_dark") : NSImage.ImageNamed("tbar_playcircle_light");
-                if (Download != null && Download.OriginalTask.CanBePaused)
+                if (Download != null && Download.OriginalTask != null && Download.OriginalTask.CanBePaused)
                     Download.OriginalTask.Pause();
             }
             else
@@ -228,7 +228,7 @@ namespace VD.Mac.CollectionViews.Download
                 btnPlayPause.Image = dark || Selected ? NSImage.ImageNamed("tbar_pause_dark") : NSImage.ImageNamed("tbar_pause_light");
                 // Resume is tried first. A task that can't resume but can be downloaded again is
                 // put back to Waiting instead.
-                if (Download != null && Download.OriginalTask.CanBeResumed)
+                if (Download != null && Download.OriginalTask != null && Download.OriginalTask.CanBeResumed)
                 {
                     try {
                         // Any exception from resuming is swallowed here. The icon still shows
@@ -237,7 +237,7 @@ namespace VD.Mac.CollectionViews.Download
                     }
                     catch (Exception) { }
                 }
-                else if (Download != null && Download.OriginalTask.CanBeReDownloaded)
+                else if (Download != null && Download.OriginalTask != null && Download.OriginalTask.CanBeReDownloaded)
                     Download.OriginalTask.Status = TaskStatus.Waiting;
             }
         }

@@ -133,9 +133,9 @@ namespace VD.Mac.Common
         private string GetNumbersFromString(string input)
         {
             string num = string.Empty;
-            // The array holds the whole input as one element, so the loop tests the full string
-            // once and does not pick digits out one by one.
-            string[] str = new string[] { input };
+            // The array holds each character of the input as its own element, so the loop picks
+            // digits out one by one.
+            string[] str = Array.ConvertAll((input ?? string.Empty).ToCharArray(), c => c.ToString());
             int parsedValue;
 
             foreach (string s in str)
@@ -144,11 +144,11 @@ namespace VD.Mac.Common
                     num += s;
             }
 
-            if (!string.IsNullOrEmpty(num))
+            if (int.TryParse(num, out parsedValue))
                 return num;
 
-            // When the whole input is not an integer the result is "0"; for example, "12a" becomes
-            // "0".
+            // When the digits make no int (there are none, or they pass int range) the result
+            // is "0"; "12a" gives "12" above.
             return "0";
         }
     }

@@ -6,8 +6,9 @@ using VD.Core.Common;
 namespace VD.Mac.CollectionViews.Playlists
 {
     /// <summary>
-    /// A key-value observable playlist entry. Its resolving, error and content flags are derived
-    /// from MediaUrl, and every derived key is announced whenever MediaUrl changes.
+    /// A key-value observable playlist entry. Its resolving and content flags are derived
+    /// from MediaUrl, its error flag from MediaFailed, and every derived key is announced
+    /// whenever MediaUrl changes.
     /// </summary>
     [Register("PlaylistVideoModel")]
     public class PlaylistVideoModel : NSObject
@@ -65,20 +66,19 @@ namespace VD.Mac.CollectionViews.Playlists
         }
 
         /// <summary>
-        /// Progress shows only while MediaUrl is empty.
+        /// Progress shows only while MediaUrl is empty and the lookup has not failed.
         /// </summary>
         [Export("HideProgress")]
         public bool HideProgress {
-            get { return !this.MediaResolving; }
+            get { return !this.MediaResolving || this.MediaFailed; }
         }
 
         /// <summary>
-        /// MediaResolved and MediaResolving are complements, so this getter is true for every
-        /// MediaUrl value.
+        /// The error shows only when MediaFailed is true.
         /// </summary>
         [Export("HideError")]
         public bool HideError {
-            get { return this.MediaResolved || this.MediaResolving; }
+            get { return !this.MediaFailed; }
         }
         [Export("HideContent")]
         public bool HideContent {
@@ -97,7 +97,7 @@ namespace VD.Mac.CollectionViews.Playlists
 
 
         /// <summary>
-        /// Notifies the Hide keys too, although their getters read only MediaUrl.
+        /// Notifies the Hide keys too, since HideProgress and HideError read it.
         /// </summary>
         [Export("MediaFailed")]
         public bool MediaFailed

@@ -447,9 +447,12 @@ namespace VD.Mac.CollectionViews.SavePlaylistVideo
 		public override NSCollectionViewItem GetItem(NSCollectionView collectionView, NSIndexPath indexPath)
 		{
 			var item = collectionView.MakeItem("SavePlaylistVideo", indexPath) as SavePlaylistVideoController;
+			if (item.Video != null && item.Video.Controller == item)
+				item.Video.Controller = null;
 			item.Video = Data[(int)indexPath.Item];
 			// The back-reference lets a change to IsSelected on the model update this reused cell.
 			item.Video.Controller = item;
+			item.Selected = item.Video.IsSelected;
 			// The badge is resized on every bind because reused cells keep the previous video's
 			// frame.
 			item.SetDurationSize();

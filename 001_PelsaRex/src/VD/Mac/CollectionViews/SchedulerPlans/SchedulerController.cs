@@ -110,11 +110,14 @@ namespace VD.Mac.CollectionViews.SchedulerPlans
                 {
                     NSCollectionView View = this.View.Superview as NSCollectionView;
 
-                    // Every item must be a SchedulerController, or the cast to null makes this
-                    // line throw.
+                    // Items that are not realised, or are not a SchedulerController, are skipped.
                     for (int i = 0; i < View.GetNumberOfItems(0); i++)
                     {
-                        (View.ItemAtIndex(i) as SchedulerController).Selected = false;
+                        SchedulerController item = View.ItemAtIndex(i) as SchedulerController;
+                        if (item != null)
+                        {
+                            item.Selected = false;
+                        }
                     }
 
                     SchedulerViewDelegate @delegate = View.Delegate as SchedulerViewDelegate;

@@ -38,7 +38,7 @@ namespace VD.Mac
                 // The lookup may return null, in which case ViewDidLoad skips loading settings.
                 conversionProfile = ConversionProfileManager.Instance.FindById(profileIdentity);
 
-                if (viewLoaded)
+                if (viewLoaded && conversionProfile != null)
                 {
                     LoadSettings();
                 }

@@ -49,11 +49,14 @@ namespace VD.Mac
 			// Removes minimize, resize and close so the window can only be dismissed by its
 			// buttons.
 			Window.StyleMask = Window.StyleMask & (~(NSWindowStyle.Miniaturizable | NSWindowStyle.Resizable | NSWindowStyle.Closable));
-			// Only MainController is forwarded here; a SaveAsController set before load reaches
-			// the content controller only if set again afterwards.
+			// Values stored before load are forwarded to the content controller here.
 			if (MainController != null)
 			{
 				controller.MainController = MainController;
+			}
+			if (SaveAsController != null)
+			{
+				controller.SaveAsController = SaveAsController;
 			}
 
 			Window.Title = string.Empty;

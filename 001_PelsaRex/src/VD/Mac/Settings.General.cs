@@ -159,7 +159,8 @@ namespace VD.Mac{
  end tell";
 			NSAppleScript appScript = new NSAppleScript(checkScript);
 			NSDictionary dic = new NSDictionary();
-			return appScript.ExecuteAndReturnError(out dic).BooleanValue;
+			NSAppleEventDescriptor result = appScript.ExecuteAndReturnError(out dic);
+			return result != null && result.BooleanValue;
 		}
 
 		/// <summary>

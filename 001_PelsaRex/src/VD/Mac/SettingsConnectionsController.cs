@@ -134,6 +134,7 @@ namespace VD.Mac
                 settings.HttpPort = txtPort.StringValue;
                 settings.ProxyUser = txtUser.StringValue;
                 settings.ProxyPassword = txtPassword.StringValue;
+                settings.Save();
             };
             
             btnTest.Activated += (object sender, EventArgs e) => 

@@ -748,7 +748,7 @@ namespace TelmeLin.TabControllers
 			try
 			{
 				// Falls back to the home folder when the stored location cannot make a URL.
-				openDlg.DirectoryUrl = new NSUrl(defaultUrlLocation);
+				openDlg.DirectoryUrl = NSUrl.FromFilename(defaultUrlLocation);
 			}
 			catch
 			{

@@ -144,7 +144,7 @@ namespace VD.Mac {
 
                         AllowsMultipleSelection = false,
 
-                        DirectoryUrl = new NSUrl(cmbWhere.SelectedItem.RepresentedObject.ToString())
+                        DirectoryUrl = NSUrl.FromFilename(cmbWhere.SelectedItem.RepresentedObject.ToString())
                     };
 
                     // Show dialog
@@ -185,6 +185,19 @@ namespace VD.Mac {
                             cmbWhere.Menu.InsertItem(newItem, 0);
                             cmbWhere.SelectItem(0);
                         }
+
+                        // store the chosen folder now that the panel has ended
+                        if (cmbWhere == cmbVideoFiles) {
+                            previousFolderVideo = path;
+                            settings.DefaultDirectory = path;
+                        } else if (cmbWhere == cmbAudioFiles) {
+                            previousFolderAudio = path;
+                            settings.DefaultMusicDirectory = path;
+                        } else if (cmbWhere == cmbFlashFiles) {
+                            previousFolderFlash = path;
+                            settings.AutomaticDirectory = path;
+                        }
+                        settings.Save();
 
                         // close (end) dialog - be sure to do it after file is selected or user canceled selection
                         dialog.Close();
@@ -271,14 +284,14 @@ namespace VD.Mac {
         public void SaveImplicitChanges() {
             // Outlets may already be released when this runs, so each one is checked before it is
             // read.
-            if (txtMaxSpeed != null) {
-                settings.MaxDownloadSpeedLimit = Convert.ToInt32(txtMaxSpeed.StringValue);
+            if (txtMaxSpeed != null && int.TryParse(txtMaxSpeed.StringValue, out int maxSpeed)) {
+                settings.MaxDownloadSpeedLimit = maxSpeed;
             }
 
-            if (txtCacheFolderSize != null) {
+            if (txtCacheFolderSize != null && int.TryParse(txtCacheFolderSize.StringValue, out int cacheSize)) {
                 // The field holds megabytes. Multiplying by 1048576L is done in long, so 100
                 // becomes 104857600 bytes with no int overflow.
-                settings.MaxCacheFolderSizeBytes = Convert.ToInt32(txtCacheFolderSize.StringValue) * 1048576L;
+                settings.MaxCacheFolderSizeBytes = cacheSize * 1048576L;
             }
 
             settings.Save();
@@ -398,7 +411,7 @@ namespace VD.Mac {
                     settings.Save();
                 } else if (combo == cmbFlashFiles) {
                     previousFolderFlash = GetCurrentlySelectedFolder(cmbFlashFiles);
-                    settings.DefaultFlashDirectory = previousFolderFlash;
+                    settings.AutomaticDirectory = previousFolderFlash;
                     settings.Save();
                 }
             }
@@ -632,11 +645,10 @@ namespace VD.Mac {
             string newItemName = Path.GetFileName(Path.GetDirectoryName(selectedPath));
             string newItemPath = selectedPath;
 
-            // File.GetAttributes throws when selectedPath does not exist, so the stored setting
-            // must name an existing file or folder. For a folder, "/Users/x/Movies" gives the name
+            // A selectedPath that does not exist is treated as a folder. For a folder, "/Users/x/Movies" gives the name
             // "Movies" and the same path. For a file, "/Users/x/Movies/a.mp4" gives the name
             // "Movies" and the path "/Users/x/Movies".
-            FileAttributes attr = File.GetAttributes(selectedPath);
+            FileAttributes attr = (File.Exists(selectedPath) || Directory.Exists(selectedPath)) ? File.GetAttributes(selectedPath) : FileAttributes.Directory;
             if (attr.HasFlag(FileAttributes.Directory)) {
                 newItemName = Path.GetFileName(selectedPath);
             } else {

@@ -1378,7 +1378,7 @@ namespace VD.Mac {
 					openPanel.CanChooseDirectories = true;
 					openPanel.CanCreateDirectories = true;
 					openPanel.AllowsMultipleSelection = false;
-					openPanel.DirectoryUrl = new NSUrl(cmbWhere.SelectedItem.RepresentedObject.ToString());
+					openPanel.DirectoryUrl = NSUrl.FromFilename(cmbWhere.SelectedItem.RepresentedObject.ToString());
 					// show
 					var dialog = openPanel as NSOpenPanel;
 					dialog.BeginSheet(View.Window, (returnCode) => {

@@ -194,10 +194,10 @@ namespace VD.Mac
 				}
 				var feed = FeedsManager.Instance.FeedDescriptions.FirstOrDefault (f => f.Url == feedUrl);
 				if (feed == null) {
-					// The count is taken now, but the feed is only added later on the main thread.
-					// Save below can run before those queued adds have happened.
+					// The count is taken now, and the feed is added on the main thread before the
+					// save below runs.
 					importedFeedsCounter++;
-					BeginInvokeOnMainThread(() => FeedsManager.Instance.FeedDescriptions.Add ( 
+					InvokeOnMainThread(() => FeedsManager.Instance.FeedDescriptions.Add ( 
 						new FeedDescription {
 							Name = subscription.snippet.title,
 							Location = new ResourceLocation(feedUrl),
@@ -264,7 +264,7 @@ namespace VD.Mac
 					newFeed.IsYouTubeMyUploadsFeed=true;
 					break;
 				}
-				BeginInvokeOnMainThread(() => {
+				InvokeOnMainThread(() => {
 					FeedsManager.Instance.FeedDescriptions.Add (newFeed);
 				});
 			}

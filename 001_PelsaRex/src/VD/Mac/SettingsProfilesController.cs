@@ -98,14 +98,14 @@ namespace VD.Mac
 			SelectItemInCombo(cmbTVFormat, profile.OriginalProfile.Preset);
 
 			// A profile without a stored location gets the default directory. That directory is
-			// written back through GetSourceProfile.
+			// written back to the stored profile that matches the newly selected one.
 			var path = profile.OriginalProfile.FileLocation;
 
 			if (string.IsNullOrEmpty(path))
 			{
 				path = settings.DefaultDirectory;
 
-				var permanentProfile = GetSourceProfile();
+				var permanentProfile = ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => p.Identity == profile.OriginalProfile.Identity && !p.IsPredefinedFormat);
 				if (permanentProfile != null)
 				{
 					permanentProfile.FileLocation = path;
@@ -256,9 +256,9 @@ namespace VD.Mac
 				return;
 			}
 
-			// The stored profile is matched by name among custom profiles. The list entry is
+			// The stored profile is matched by Identity among custom profiles. The list entry is
 			// removed even if no stored profile matched.
-			var profile = ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => !p.IsPredefinedFormat && p.Name == SelectedProfile.OriginalProfile.Name);
+			var profile = ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => !p.IsPredefinedFormat && p.Identity == SelectedProfile.OriginalProfile.Identity);
 			if (profile != null)
 			{
 				ConversionProfileManager.Instance.Profiles.Remove(profile);
@@ -460,7 +460,7 @@ namespace VD.Mac
 						CanChooseDirectories = true,
 						CanCreateDirectories = true,
 						AllowsMultipleSelection = false,
-						DirectoryUrl = new NSUrl(cmbWhere.SelectedItem.RepresentedObject.ToString())
+						DirectoryUrl = NSUrl.FromFilename(cmbWhere.SelectedItem.RepresentedObject.ToString())
 					};
 
 					dialog.BeginSheet(View.Window, returnCode =>
@@ -579,9 +579,9 @@ namespace VD.Mac
 
 			var name = Path.GetFileName(Path.GetDirectoryName(selectedPath));
 			var path = selectedPath;
-			// File.GetAttributes throws when selectedPath does not exist, so callers must pass an
-			// existing file or folder.
-			var attr = File.GetAttributes(selectedPath);
+			// A selectedPath that no longer exists is listed as a folder, because File.GetAttributes
+			// throws for it.
+			var attr = File.Exists(selectedPath) || Directory.Exists(selectedPath) ? File.GetAttributes(selectedPath) : FileAttributes.Directory;
 			// A folder path is used as is. For a file path, its parent folder is listed and
 			// selected instead.
 			if (attr.HasFlag(FileAttributes.Directory))

@@ -287,6 +287,8 @@ namespace VD.Mac
 			for (var i = 0; i < profilesList.GetNumberOfItems(0); i++)
 			{
 				var item = profilesList.ItemAtIndex(i) as CustomProfileController;
+				if (item == null)
+					continue;
 				item.Selected = item.ProfileItem.OriginalProfile.Name == model.OriginalProfile.Name;
 			}
 

@@ -735,6 +735,9 @@ namespace VD.Mac
             {
                 var item = schedulesList.ItemAtIndex(i) as SchedulerController;
 
+                if (item == null)
+                    continue;
+
                 item.Selected = item.SchedulerItem.OriginalSchedulerPlan.PlanId == model.OriginalSchedulerPlan.PlanId;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using AppKit;
+using CoreGraphics;
 using Foundation;
 using VD.Core.Common;
 using TelmeLin.ViewControllers.Convert;
@@ -79,10 +80,10 @@ namespace VD.Mac.TableViews.Convert
 			if (view == null)
 			{
 				view = new NSTableCellView();
-				var imageView = new NSImageView();
+				var imageView = new NSImageView(new CGRect(0, 0, 16, 16));
 				imageView.ImageScaling = NSImageScale.ProportionallyUpOrDown;
 				
-				var textView = new NSTextField()
+				var textView = new NSTextField(new CGRect(20, 0, 400, 16))
 				{
 					Identifier = cellIdentifier,
 					BackgroundColor = NSColor.Clear,
@@ -93,7 +94,9 @@ namespace VD.Mac.TableViews.Convert
 
 
 				view.TextField = textView;
-				view.ImageView = new NSImageView();
+				view.ImageView = imageView;
+				view.AddSubview(imageView);
+				view.AddSubview(textView);
 			}
 
 			// Setup view based on the model
@@ -116,6 +119,10 @@ namespace VD.Mac.TableViews.Convert
 				    if (!item.IsSupported && !isDir)
 					{
 						view.AlphaValue = 0.4f;
+					}
+					else
+					{
+						view.AlphaValue = 1.0f;
 					}
 				}
 			}

@@ -381,15 +381,15 @@ namespace VD.Mac.TableViews.Download
             if (isRunning)
             {
                 btnRunPause.Image = Selected ? NSImage.ImageNamed("d_play_white") : NSImage.ImageNamed("d_play_blue");
-                // The icon changes even when the task refuses to pause or resume. OriginalTask is
-                // not null-checked here.
-                if (this.Download != null && this.Download.OriginalTask.CanBePaused)
+                // The icon changes even when the task refuses to pause or resume, or has no
+                // OriginalTask.
+                if (this.Download != null && this.Download.OriginalTask != null && this.Download.OriginalTask.CanBePaused)
                     this.Download.OriginalTask.Pause();
             }
             else
             {
                 btnRunPause.Image = Selected ? NSImage.ImageNamed("d_pause_white") : NSImage.ImageNamed("d_pause_blue");
-                if (this.Download != null && this.Download.OriginalTask.CanBeResumed)
+                if (this.Download != null && this.Download.OriginalTask != null && this.Download.OriginalTask.CanBeResumed)
                 {
                     // Resume failures are swallowed, and the icon still shows the running state.
                     try
@@ -400,7 +400,7 @@ namespace VD.Mac.TableViews.Download
                     {
                     }
                 }
-                else if (this.Download != null && this.Download.OriginalTask.CanBeReDownloaded)
+                else if (this.Download != null && this.Download.OriginalTask != null && this.Download.OriginalTask.CanBeReDownloaded)
                 {
                     // A task that cannot resume but can be downloaded again is put back in the
                     // queue.

@@ -67,8 +67,9 @@ namespace VD.Mac.TableViews.Download
 
             var frame = ConvertRectToView(Bounds, null);
             // Reads the pointer position at once, because no enter event fires when the view
-            // appears or moves under a stationary pointer. This needs Window to be set, which
-            // holds while tracking areas are being updated.
+            // appears or moves under a stationary pointer. A view out of its window is skipped.
+            if (Window == null)
+                return;
             var point = Window.MouseLocationOutsideOfEventStream;
             if (frame.Contains(point))
             {

@@ -43,6 +43,8 @@ namespace VD.Mac.TableViews.Feeds
 
 			// No enter event fires when a row appears under a cursor that is already there, so the
 			// hover state is set from the current position.
+			if (Window == null)
+				return;
 			var cursorWindowLocation = Window.MouseLocationOutsideOfEventStream;
 			var cellFrame = ConvertRectToView(Bounds, null);
 

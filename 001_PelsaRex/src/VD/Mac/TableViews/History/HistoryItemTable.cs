@@ -72,12 +72,13 @@ namespace VD.Mac.TableViews.History
 			// already over the row, which raises no enter event.
 			var selfBounds = this.ConvertRectToView(Bounds, null);
 
+			if (this.Window == null)
+				return;
 			var mouseLocation = this.Window.MouseLocationOutsideOfEventStream;
 			if (selfBounds.Contains(mouseLocation))
 			{
 				var moX = mouseLocation.X - selfBounds.X;
-				// The leftmost 68 points of the row count as the thumbnail. Window is read without
-				// a null check, so this needs the view to be in a window.
+				// The leftmost 68 points of the row count as the thumbnail.
 				var isMouseOverThumbnail = moX < 68;
 				ParentController.SwitchMouseOver(true, isMouseOverThumbnail);
 			}

@@ -36,6 +36,8 @@ namespace VD.Mac.TableViews.Search
 			// Bounds are converted to window coordinates so they match
 			// MouseLocationOutsideOfEventStream, which is given in the window's coordinate space.
 			CGRect thumbnailRect = this.ConvertRectToView(this.Bounds, null);
+			if (Window == null)
+				return;
 			CGPoint mouseLocation = Window.MouseLocationOutsideOfEventStream;
 			
 			// Setting the hover state here covers a pointer that is already over the row when the

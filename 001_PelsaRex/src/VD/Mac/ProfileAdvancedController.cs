@@ -23,7 +23,7 @@ namespace VD.Mac
         VideoConversionProfile conversionProfile;
         bool viewLoaded;
 
-        public ProfileAdvancedController(nint handle) : base(handle)
+        public ProfileAdvancedController(IntPtr handle) : base(handle)
         {
         }
 

@@ -9,7 +9,7 @@ namespace VD.Mac
         ProfileAdvancedController controller;
         string profileIdentity;
 
-        public ProfileAdvancedWindow(nint handle) : base(handle)
+        public ProfileAdvancedWindow(IntPtr handle) : base(handle)
         {
         }
 

@@ -5,7 +5,7 @@ namespace VD.Mac
 
     public partial class VDMainWindow : NSWindowController
     {
-        public VDMainWindow(nint handle) : base(handle)
+        public VDMainWindow(IntPtr handle) : base(handle)
         {
         }
 

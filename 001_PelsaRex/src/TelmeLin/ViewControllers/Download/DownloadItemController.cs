@@ -20,7 +20,7 @@ namespace TelmeLin.ViewControllers.Download
         #region Constructors
 
         // Called when created from unmanaged code
-        public DownloadItemController(nint handle) : base(handle)
+        public DownloadItemController(IntPtr handle) : base(handle)
         {
             Initialize();
         }

@@ -42,8 +42,8 @@ namespace VD.Mac
         /// <param name="windowClosing">The window is closing and the viewcontroller will be reused</param>
         public void DisposePlayer(bool windowClosing = false)
         {
-            // A closing window latches windowDisposed to true, and nothing in this class sets it
-            // back, so the pending play callback in PlayUrl stays suppressed from then on; a plain
+            // A closing window latches windowDisposed to true until SetData sets it back, so the
+            // pending play callback in PlayUrl stays suppressed until then; a plain
             // dispose leaves the flag unchanged.
             windowDisposed |= windowClosing;
 
@@ -87,26 +87,36 @@ namespace VD.Mac
             ObjCRuntime.Class.ThrowOnInitFailure = true;
             if (uri == null || uri.Handle == IntPtr.Zero) return;
 
-            //load asset
-            AVAsset asset = AVAsset.FromUrl(uri);
-
-            //check we can play this url - duration is 0 if not
-            if ((int)((float)asset.Duration.Value / (float)asset.Duration.TimeScale) <= 0) return;
-
-            // The asset probe may run off the main thread, so the player and the observer are only
-            // created on the main thread, and only if the window is still open.
-            InvokeOnMainThread(() =>
+            Task.Run(() =>
             {
-                //check the window wasn't closed in the meantime
-                if (windowDisposed) return;
+                //load asset
+                AVAsset asset = AVAsset.FromUrl(uri);
 
-                //create player
-                videoPlayer = new AVPlayer(uri);
-                playerView.Player = videoPlayer;
-                videoPlayer.Play();
+                //check we can play this url - duration is 0 if not
+                if ((int)((float)asset.Duration.Value / (float)asset.Duration.TimeScale) <= 0) return;
 
-                //start observing end of play event
-                notificationHandle = NSNotificationCenter.DefaultCenter.AddObserver(AVPlayerItem.DidPlayToEndTimeNotification, PlayEnded);
+                // The asset probe may run off the main thread, so the player and the observer are only
+                // created on the main thread, and only if the window is still open.
+                InvokeOnMainThread(() =>
+                {
+                    //check the window wasn't closed in the meantime
+                    if (windowDisposed) return;
+
+                    //release any player created since the probe started
+                    DisposePlayer();
+
+                    //stop observing the previous item
+                    if (notificationHandle != null)
+                        NSNotificationCenter.DefaultCenter.RemoveObserver(notificationHandle);
+
+                    //create player
+                    videoPlayer = new AVPlayer(uri);
+                    playerView.Player = videoPlayer;
+                    videoPlayer.Play();
+
+                    //start observing end of play event
+                    notificationHandle = NSNotificationCenter.DefaultCenter.AddObserver(AVPlayerItem.DidPlayToEndTimeNotification, PlayEnded, videoPlayer.CurrentItem);
+                });
             });
         }
 
@@ -210,6 +220,8 @@ namespace VD.Mac
             // is needed later by Download.
             MainController = mainController;
 
+            windowDisposed = false;
+
             //carve up long playlist titles
             if (title.Length > 70)
                 title = title.Substring(0, 68) + "...";
@@ -290,8 +302,8 @@ namespace VD.Mac
                 lastScrollPosition = videosList.EnclosingScrollView.VerticalScroller.FloatValue;
                 
                 // ExtractPlaylistVideos returns at once while videoUrls is non-empty, so this
-                // reload refetches nothing and LoadInfo adds the same URLs to the data source
-                // again.
+                // reload refetches nothing and LoadInfo adds only URLs not yet in the data
+                // source.
                 Task.Run(() =>
                 {
                     //load next x items into videoUrls collection
@@ -320,7 +332,7 @@ namespace VD.Mac
             // Ordinal equals the index in videoUrls, and GetNextItemToPlay indexes dataSource.Data
             // by it, so Ordinal and list position only line up while each URL has been added once.
             int upper = videoUrls.Count;
-            for (var i = 0; i < upper; i++)
+            for (var i = dataSource.Data.Count; i < upper; i++)
             {
                 PlaylistVideoModel model = new PlaylistVideoModel
                 {

@@ -389,10 +389,10 @@ namespace AppKit
 
 		public static class Notifications
 		{
-			public static NSObject ObserveWillPopUp (EventHandler<NSNotificationEventArgs> handler)
+			public static NSObject ObserveWillPopUp (NSObject objectToObserve, EventHandler<NSNotificationEventArgs> handler)
 			{
 				return NSNotificationCenter.DefaultCenter.AddObserver (new NSString ("NSPopUpButtonWillPopUpNotification"),
-					n => handler (n.Object, new NSNotificationEventArgs (n)));
+					n => handler (n.Object, new NSNotificationEventArgs (n)), objectToObserve);
 			}
 		}
 

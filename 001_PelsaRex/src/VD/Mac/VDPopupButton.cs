@@ -41,7 +41,7 @@ namespace VD.Mac
         {
             // The will-pop-up notification raises the same OnMouseDown event, so handlers can run
             // more than once per click, both from MouseDown and from here.
-            Notifications.ObserveWillPopUp(WillShow);
+            Notifications.ObserveWillPopUp(this, WillShow);
         }
 
         void WillShow(object sender, NSNotificationEventArgs e)

@@ -978,7 +978,7 @@ namespace VD.Mac {
 					var fText = 255;
 					var fDiff = frame.Height - fText;
 					frame.Height -= fDiff;
-					frame.Y -= fDiff;
+					frame.Y += fDiff;
 					// keep window width at 520
 					if (frame.Width > 520) {
 						var wDiff = frame.Width - 520;
@@ -1033,7 +1033,7 @@ namespace VD.Mac {
 
 		public override void ViewWillLayout() {
 			// dark mode is only available from 10.14 on
-			if (NSProcessInfo.ProcessInfo.OperatingSystemVersion.Minor < 14) {
+			if (NSProcessInfo.ProcessInfo.OperatingSystemVersion.Major == 10 && NSProcessInfo.ProcessInfo.OperatingSystemVersion.Minor < 14) {
 				base.ViewWillLayout();
 				return;
 			}
@@ -1658,7 +1658,7 @@ namespace VD.Mac {
 			// The most recently used favourite, which is the last in the list, wins over the
 			// default directory.
 			var selectedFolder = ApplicationSettings.Instance.FavoriteDiskLocations.Reverse().FirstOrDefault();
-			if (string.IsNullOrEmpty(selectedFolder)) {
+			if (string.IsNullOrEmpty(selectedFolder) || !Directory.Exists(selectedFolder)) {
 				selectedFolder = ApplicationSettings.Instance.DefaultDirectory;
 			}
 			FillWhere(selectedFolder);

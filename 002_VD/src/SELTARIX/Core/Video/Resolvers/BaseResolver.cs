@@ -300,6 +300,10 @@ namespace VD.Core.Video.Resolvers
                     try
                     {
                         info = GetInitialResourceInfoInternally(rl);
+                        if (info == null)
+                        {
+                            info = GetInitialResourceInfoAPI(rl, out errorMessage);
+                        }
                     }
                     catch (Exception e)
                     {
@@ -450,17 +454,16 @@ namespace VD.Core.Video.Resolvers
         }
 
         /// <summary>
-        /// Each field must be exactly two digits. Input without an hours part, e.g. "PT05M10S",
-        /// doesn't match, the groups are empty and Convert.ToInt32 throws FormatException. A null
-        /// argument makes Regex.Match throw.
+        /// Each field may have one or more digits or be absent, e.g. "PT05M10S"; a missing field
+        /// counts as zero. A null argument makes Regex.Match throw.
         /// </summary>
         public virtual int GetSecondsFromFormatedDuration(string duration)
         {
             // PT01H54M30S --> 6870
-            var match = Regex.Match(duration, @"PT(\d\d)H(\d\d)M(\d\d)S");
-            var timeSpan = new TimeSpan(Convert.ToInt32(match.Groups[1].Value),
-                Convert.ToInt32(match.Groups[2].Value),
-                Convert.ToInt32(match.Groups[3].Value));
+            var match = Regex.Match(duration, @"PT(?:(\d+)H)?(?:(\d+)M)?(?:(\d+)S)?");
+            var timeSpan = new TimeSpan(Convert.ToInt32("0" + match.Groups[1].Value),
+                Convert.ToInt32("0" + match.Groups[2].Value),
+                Convert.ToInt32("0" + match.Groups[3].Value));
             return (int)timeSpan.TotalSeconds;
         }
 

@@ -1,5 +1,6 @@
 using VD.Core.Models;
 using VD.Core.Tests.Support;
+using VD.Core.Video;
 using VD.Core.Video.Resolvers;
 using Xunit;
 
@@ -31,6 +32,14 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal("http://i.blinkx.com/abc123.jpg", info.Thumbnail);
                 Assert.Same(info.MappedUrl, Assert.Single(info.Mirrors));
             }
+        }
+
+        [Fact]
+        public void LowercaseWatchVideoLinkFindsTheResolver()
+        {
+            var handler = "http://www.blinkx.com/watch-video/skateboard-trick/abc123".GetHandlerByURL();
+
+            Assert.Equal(typeof(BlinkxResolver), handler?.Type);
         }
     }
 }

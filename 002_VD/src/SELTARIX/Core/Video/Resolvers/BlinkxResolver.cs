@@ -11,7 +11,7 @@ namespace VD.Core.Video.Resolvers
         public const string SiteName = "Blinkx";
 
         public const string URL_PATTERN =
-            @"(http://)?(\w*.)?[bB][lL][iI][nN][kK][xX].[cC][oO][mM]/[Cc][Ee]/|(http://)?(\w*.)?[bB][lL][iI][nN][kK][xX].[cC][oO][mM]/[Ww][Aa][Tt][Cc][HH]-[Vv][Ii][Dd][Ee][Oo]/";
+            @"(http://)?(\w*.)?[bB][lL][iI][nN][kK][xX].[cC][oO][mM]/[Cc][Ee]/|(http://)?(\w*.)?[bB][lL][iI][nN][kK][xX].[cC][oO][mM]/[Ww][Aa][Tt][Cc][Hh]-[Vv][Ii][Dd][Ee][Oo]/";
 
         public static ResourceLocation MainPageOfServer => new ResourceLocation("http://blinkx.com/");
 

@@ -211,7 +211,7 @@ namespace VD.Core.Video.Resolvers
                 // When a later mirror fails, the mirrors already filled in are reused. The array
                 // was sized up front, so the unfilled entries are null and only mirrors[0] is sure
                 // to be set.
-                if (mirrors != null && mirrors.ToList().Count > 0)
+                if (mirrors != null && mirrors.ToList().Count > 0 && mirrors[0] != null)
                 {
                     metaData = GetVideoMetaData(pageData, videoTitle);
                     _56ComObjectHolder.VideoTitle = videoTitle;

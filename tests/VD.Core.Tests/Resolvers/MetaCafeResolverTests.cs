@@ -29,5 +29,21 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal("http://s.mcstatic.com/t.jpg", info.Thumbnail);
             }
         }
+
+        [Fact]
+        public void PageWithoutAnyMediaSourceGivesNothing()
+        {
+            const string url = "http://www.metacafe.com/watch/124/no_media/";
+            using (var server = new WebServer())
+            {
+                server.Page(url, "<title>No media</title>"
+                    + "<meta property=\"og:image\" content=\"http://s.mcstatic.com/t.jpg\" />"
+                    + "<script>var f = 'gdaKey=KEY1&x=1';</script>"
+                    + "<script id=\"meta_player_src\" src=\"http://player.example/p.js\"></script>");
+                server.UseAsProxy();
+
+                Assert.Null(new MetaCafeResolver().GetInitialResourceInfo(new ResourceLocation(url)));
+            }
+        }
     }
 }

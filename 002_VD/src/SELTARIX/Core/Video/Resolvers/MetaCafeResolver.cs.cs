@@ -42,8 +42,8 @@ namespace VD.Core.Video.Resolvers
             {
                 imageUrl = StringHelper.JustBefore(imageUrl, "?");
             }
-            // Throws when the video:duration meta is missing, because Convert.ToInt32 on an empty
-            // string fails. This happens before any of the fallbacks below.
+            // When the video:duration meta is missing, JustAfter gives null, which Convert.ToInt32
+            // turns into 0.
             int duration = Convert.ToInt32(StringHelper.JustAfter(pageData, "property=\"video:duration\" content=\"", "\""));
             string mediaUrl = null;
             try
@@ -79,7 +79,7 @@ namespace VD.Core.Video.Resolvers
                     }
                 }
                 // Throwing here sends control to the flashvars fallback below. If that fallback
-                // also fails, mediaUrl stays null and the result ends in "?__gda__=".
+                // also fails, no media URL is available and the method throws.
                 if (mediaUrl == null)
                 {
                     throw new TelmeLinException(LocExtension.GetString("UnableToObtainInitialInfo"));
@@ -104,6 +104,10 @@ namespace VD.Core.Video.Resolvers
                 catch
                 {
                 }
+            }
+            if (string.IsNullOrEmpty(mediaUrl))
+            {
+                throw new TelmeLinException(LocExtension.GetString("UnableToObtainInitialInfo"));
             }
             metaData = GetVideoMetaData(pageData, videoTitle);
             metaData.VideoUrl = url;

@@ -39,5 +39,26 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal(new[] { info.MappedUrl }, info.Mirrors);
             }
         }
+
+        [Fact]
+        public void LiveChannelLinkWithATrailingSlashResolvesItsChannel()
+        {
+            const string url = "http://www.twitch.tv/catchannel/";
+            using (var server = new WebServer())
+            {
+                server.Page(url, string.Empty);
+                server.Page("http://api.twitch.tv/api/channels/catchannel/access_token", "{\"token\": \"tok\", \"sig\": \"sig#\"}");
+                server.Page("http://usher.twitch.tv/api/channel/hls/catchannel.m3u8?player=twitchweb&token=tok&sig=sig",
+                    "#EXTM3U\n" +
+                    "#EXT-X-MEDIA:TYPE=VIDEO,GROUP-ID=\"720p30\",NAME=\"720p\"\n" +
+                    "#EXT-X-STREAM-INF:BANDWIDTH=3000000,RESOLUTION=1280x720,VIDEO=\"720p30\"\n" +
+                    "http://video.example/720p30/index.m3u8\n");
+                server.UseAsProxy();
+
+                var info = new TwitchResolver().GetInitialResourceInfo(new ResourceLocation(url));
+
+                Assert.Equal("http://video.example/720p30/index.m3u8", info?.MappedUrl.URL);
+            }
+        }
     }
 }

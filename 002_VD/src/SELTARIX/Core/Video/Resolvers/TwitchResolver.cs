@@ -349,9 +349,9 @@ namespace VD.Core.Video.Resolvers
             if (string.IsNullOrEmpty(vid))
             {
                 isLiveVideo = true;
-                // For a live link, the channel name is the last path segment, so a trailing slash
-                // would leave it empty.
-                var split = url.Replace("//", "/").Split(Convert.ToChar("/"));
+                // For a live link, the channel name is the last path segment; trailing slashes
+                // are dropped first so it is not left empty.
+                var split = url.Replace("//", "/").TrimEnd(Convert.ToChar("/")).Split(Convert.ToChar("/"));
                 vid = split[split.Length - 1];
             }
             else
@@ -360,8 +360,9 @@ namespace VD.Core.Video.Resolvers
                 if (!int.TryParse(vid, out intVod))
                 {
                     // Clips return early and never reach the token or playlist requests. If
-                    // ProcessClip fails, mirrors is null and this loop throws.
+                    // ProcessClip fails, mirrors is null and the clip is reported as invalid.
                     var clip = ProcessClip(vid, out videoTitle, out var clipThumbnail, out var clipDuration, out mirrors);
+                    if (mirrors == null) throw new TelmeLinException("Invalid VOD Id");
                     foreach (var m in mirrors)
                     {
                         m.ThumbnailUrl = clipThumbnail;

@@ -70,6 +70,30 @@ namespace VD.Core.Tests.Tasks
         }
 
         [Fact]
+        public void ResumeThatCannotConnectEndsInError()
+        {
+            var task = DownloadHalfThenPause();
+            _server.Route(FileUrl, _ => new WebServer.Response { Status = 500 });
+
+            TaskManager.Instance.ResumeTask(task);
+
+            Wait.For(() => task.Status == TaskStatus.EndedWithError);
+        }
+
+        [Fact]
+        public void TargetTakenMeanwhileGetsANumberedNameInItsFolder()
+        {
+            _server.File(FileUrl, _data, _gate);
+            var task = Program.AddDownload(_pageUrl, _folder);
+            Wait.For(() => task.TotalTransfered > 0);
+            File.WriteAllText(Path.Combine(_folder, "Cat.MP4"), "taken");
+            _gate.Set();
+
+            Wait.For(() => task.ResultFile != null);
+            Assert.Equal(Path.Combine(_folder, "Cat (1).MP4"), task.ResultFile);
+        }
+
+        [Fact]
         public void CancelLeavesNoTemporaryFiles()
         {
             var cached = Directory.GetFiles(ApplicationSettings.CacheLocation);

@@ -1437,7 +1437,7 @@ namespace VD.Core.Tasks
                 // A smaller stream of the right type is also accepted without conversion, since
                 // upscaling is not done.
                 if (!profileStreamTypeMatchesMirror)
-                    profileStreamTypeMatchesMirror = this.MirrorInUse.StreamType == ConversionProfile.PreferedStreamType && mirrorInUse.VideoHeight < ConversionProfile.Height && mirrorInUse.VideoHeight > 0 && ConversionProfile.Height > 0;
+                    profileStreamTypeMatchesMirror = mirrorInUse.StreamType == ConversionProfile.PreferedStreamType && mirrorInUse.VideoHeight < ConversionProfile.Height && mirrorInUse.VideoHeight > 0 && ConversionProfile.Height > 0;
             }
 			string sourcePath = downloadLocation;
             
@@ -1641,9 +1641,9 @@ namespace VD.Core.Tasks
 
         protected string GetDuplicateFileNewName(string fileName)
         {
-            // Names are built with a backslash separator. For example, if "a.mp4" and "a (1).mp4"
+            // Names are built with the platform's directory separator. For example, if "a.mp4" and "a (1).mp4"
             // exist, the result is "a (2).mp4".
-            string dirPath = Path.GetDirectoryName(fileName) + "\\";
+            string dirPath = Path.GetDirectoryName(fileName) + Path.DirectorySeparatorChar;
             string fileTitle = Path.GetFileNameWithoutExtension(fileName);
             string targetExtension = Path.GetExtension(fileName);
             string targetFile = fileName;
@@ -1732,7 +1732,7 @@ namespace VD.Core.Tasks
             if (!profileStreamTypeMatchesMirror)
             {
                 if (!profileStreamTypeMatchesMirror)
-                    profileStreamTypeMatchesMirror = this.MirrorInUse.StreamType == ConversionProfile.PreferedStreamType && mirrorInUse.VideoHeight < ConversionProfile.Height && mirrorInUse.VideoHeight > 0 && ConversionProfile.Height > 0;
+                    profileStreamTypeMatchesMirror = mirrorInUse.StreamType == ConversionProfile.PreferedStreamType && mirrorInUse.VideoHeight < ConversionProfile.Height && mirrorInUse.VideoHeight > 0 && ConversionProfile.Height > 0;
             }
 
             if (!profileStreamTypeMatchesMirror || !string.IsNullOrEmpty(ConversionProfile.InitTimeline))
@@ -2370,7 +2370,7 @@ namespace VD.Core.Tasks
                         LastError = exLastError;
 
                         // After three failed attempts, the method returns without starting
-                        // segments. The finally block still sets Prepared.
+                        // segments. The finally block then ends the task with an error.
                         if (retryCount >= 3)
                             return;
                         else
@@ -2383,9 +2383,12 @@ namespace VD.Core.Tasks
             }
             finally
             {
-                // Status is set to Prepared on every exit from the retry loop, including the
-                // three-failure return.
-                Status = VD.Core.Enums.TaskStatus.Prepared;
+                // Status is set to Prepared when the retry loop succeeds. The three-failure
+                // return ends the task with an error instead.
+                if (LastError != null)
+                    UpdateProcessState(VD.Core.Enums.TaskStatus.EndedWithError);
+                else
+                    Status = VD.Core.Enums.TaskStatus.Prepared;
             }
 			this.StartAsyncSegments(http, request, httpAudio, requestAudio);
 		}

@@ -1,4 +1,5 @@
 using VD.Core.Models;
+using VD.Core.TalviNia;
 using VD.Core.Tests.Support;
 using VD.Core.Video.Resolvers;
 using Xunit;
@@ -34,6 +35,30 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal(0, info.MappedUrl.VideoStreamQuality);
                 Assert.Equal("00:03:25", info.Duration);
                 Assert.Equal("https://i1.example/a.jpg", info.Thumbnail);
+            }
+        }
+
+        [Fact]
+        public void SecondPageOfAPagedPlaylistStartsAfterTheFirstTwenty()
+        {
+            var serverUrl = TalviNiaAPI.ServerUrl;
+            using (var server = new WebServer())
+            {
+                try
+                {
+                    TalviNiaAPI.ServerUrl = server.Url("");
+                    server.Page(server.Url("/api/search?site=soundcloud&type=PlaylistContent&q=playlist_1&start=21&max=20&pageToken=&token="),
+                        "{\"items\":[{\"VideoName\":\"Track 21\"}]}", "application/json");
+                    server.UseAsProxy();
+
+                    var videos = new SoundCloudResolver { PlaylistNextPageNumber = 2 }.GetPlaylistVideos("playlist_1", true);
+
+                    Assert.Equal("Track 21", Assert.Single(videos).VideoName);
+                }
+                finally
+                {
+                    TalviNiaAPI.ServerUrl = serverUrl;
+                }
             }
         }
     }

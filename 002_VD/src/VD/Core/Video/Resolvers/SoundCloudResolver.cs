@@ -92,8 +92,8 @@ namespace VD.Core.Video.Resolvers
 			var videos = new List<MovieInfo>();
 			APIException ex;
 			// In paged mode the start index comes from the page number: page 1 gives 1, page 3
-			// gives (3-1)*12+1 = 25. In unpaged mode the start is 0.
-			api.Search("soundcloud", Enums.SearchType.PlaylistContent, id, paged ? (PlaylistNextPageNumber - 1) * 12 + 1 : 0, 20, out prevPageToken, out nextPageToken, out videos, out ex);
+			// gives (3-1)*20+1 = 41. In unpaged mode the start is 0.
+			api.Search("soundcloud", Enums.SearchType.PlaylistContent, id, paged ? (PlaylistNextPageNumber - 1) * 20 + 1 : 0, 20, out prevPageToken, out nextPageToken, out videos, out ex);
 			// The page number advances after every paged call, even when the call returns a short
 			// page.
 			if (paged)
@@ -182,9 +182,12 @@ namespace VD.Core.Video.Resolvers
 						if (match.Success)
 							downloadURL = new RTMPResourceLocation(match.Value, string.Empty);
 					}
-					downloadURL.Duration = duration;
-					downloadURL.ThumbnailUrl = artworkURL;
-					mirrors = new List<ResourceLocation>() { downloadURL }.ToArray();
+					if (downloadURL != null)
+					{
+						downloadURL.Duration = duration;
+						downloadURL.ThumbnailUrl = artworkURL;
+						mirrors = new List<ResourceLocation>() { downloadURL }.ToArray();
+					}
 				}
 			}
 			else if (IsValidUrl(url, PLAYLIST_PATTERN))

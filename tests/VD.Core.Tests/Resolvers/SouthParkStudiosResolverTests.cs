@@ -42,5 +42,27 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal(1, info.Mirrors[0].VideoStreamQuality);
             }
         }
+
+        [Fact]
+        public void ClipPageOnTheOtherSiteWithAHostPrefixGivesItsRendition()
+        {
+            const string url = "http://www.southpark.com/clips/abc123/cartman-sings";
+            using (var server = new WebServer())
+            {
+                server.Page(url,
+                    "<meta property=\"og:title\" content=\"Cartman Sings - Video Clips - South Park Studios\">" +
+                    "<link rel=\"canonical\" href=\"" + url + "\">" +
+                    "<div data-mgid=\"" + Mgid + "\"></div>");
+                server.Page("http://www.southparkstudios.com/feeds/video-player/mediagen?uri=" + Mgid,
+                    "<rendition width=\"1280\" height=\"720\" duration=\"200\" type=\"video/mp4\"><src>rtmpe://cp.example/720.mp4</src></rendition>");
+                server.Page("http://www.southparkstudios.com/feeds/video-player/mrss/" + Mgid,
+                    "<media:content duration=\"200.5\" url=\"http://feed.example/part1\" />");
+                server.UseAsProxy();
+
+                var info = new SouthParkStudiosResolver().GetInitialResourceInfo(new ResourceLocation(url));
+
+                Assert.Equal("rtmpe://cp.example/720.mp4", info?.MappedUrl.URL);
+            }
+        }
     }
 }

@@ -270,12 +270,12 @@ namespace VD.Core.Video.Resolvers
 
 			Match m = Regex.Match(url, URL_PATTERN);
 
-			if (m.Groups[1].Success)
+			if (m.Groups[1].Success || m.Groups[2].Success)
 			{
 
 				oVideoInfo = ParseVideoInfo(new ResourceLocation(string.Format(VIDEO_INFO_URL_PATTERN, uid)), renditionURL);
 			}
-			else if (m.Groups[3].Success || m.Groups[4].Success)
+			else if (m.Groups[4].Success)
 			{
 				oVideoInfo = ParseEpisodeInfo(new ResourceLocation(string.Format(EPISODE_INFO_URL_PATTERN, uid)), renditionURL);
 			}

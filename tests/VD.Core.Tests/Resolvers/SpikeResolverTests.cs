@@ -37,5 +37,24 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal(2, info.Mirrors.Count);
             }
         }
+
+        [Fact]
+        public void PageWithoutThumbnailStillResolves()
+        {
+            const string url = "http://www.spike.com/video-clips/abc124/bar-rescue";
+            using (var server = new WebServer())
+            {
+                server.Page(url,
+                    "<meta itemprop=\"name\" content=\"Bar Rescue Clip\">" +
+                    "<script>var player = { \"mgid\": \"mgid:arc:video:spike.com:xyz\", \"x\": 1 };</script>");
+                server.Page("http://www.spike.com/feeds/mediagen/?uri=mgid:arc:video:spike.com:xyz",
+                    "<rendition width=\"1280\" height=\"720\" duration=\"265\" type=\"video/mp4\"><src>rtmpe://cp.example/720.mp4</src></rendition>");
+                server.UseAsProxy();
+
+                var info = new SpikeResolver().GetInitialResourceInfo(new ResourceLocation(url));
+
+                Assert.Equal("rtmpe://cp.example/720.mp4", info?.MappedUrl.URL);
+            }
+        }
     }
 }

@@ -291,7 +291,7 @@ namespace VD.Core.Video.Resolvers
             string thumbURL = StringHelper.JustAfter(pageData, "<meta itemprop=\"thumbnailUrl\" content=\"", "\"");
 
             // Everything from the first '?' on is dropped, so "a.jpg?w=640" becomes "a.jpg".
-            if (thumbURL.IndexOf("?", StringComparison.CurrentCulture) != -1)
+            if (thumbURL != null && thumbURL.IndexOf("?", StringComparison.CurrentCulture) != -1)
             {
                 thumbURL = StringHelper.JustBefore(thumbURL, "?");
             }

@@ -10,7 +10,7 @@ namespace VD.Core.Tests.Resolvers
     public class StarTVResolverTests
     {
         [Fact]
-        public void ResolvesTheHdsAddressFromTheVideoJson()
+        public void ResolvesTheHlsAddressFromTheVideoJson()
         {
             const string url = "http://www.startv.com.tr/dizi/yasak-elma/bolumler/1-bolum";
             using (var server = new WebServer())
@@ -19,7 +19,7 @@ namespace VD.Core.Tests.Resolvers
                     + "<meta property=\"og:image\" content=\"http://img.example/t.jpg?w=640\"></head>"
                     + "<script>var videoUrl = 'http://startv.example/video.json';</script></html>");
                 server.Page("http://startv.example/video.json",
-                    "{\"hds\":\"http:\\/\\/dogus.example\\/v\\/master.m3u8\",\"hls\":\"http:\\/\\/dogus.example\\/other.m3u8\"}");
+                    "{\"hds\":\"http:\\/\\/dogus.example\\/v\\/manifest.f4m\",\"hls\":\"http:\\/\\/dogus.example\\/v\\/master.m3u8\"}");
                 server.UseAsProxy();
 
                 var info = new StarTVResolver().GetInitialResourceInfo(new ResourceLocation(url));

@@ -127,12 +127,12 @@ namespace VD.Core.Video.Resolvers
 
             var json = GetData(new ResourceLocation(videoUrlKey), 35000);
 
-            // The HDS address is preferred and HLS is the fallback. When both are empty the method
+            // The HLS address is preferred and HDS is the fallback. When both are empty the method
             // fails with UnableToObtainInitialInfo.
-            var data = StringHelper.JustAfter(json, "\"hds\":\"", "\"");
+            var data = StringHelper.JustAfter(json, "\"hls\":\"", "\"");
             if (string.IsNullOrEmpty(data))
             {
-                data = StringHelper.JustAfter(json, "\"hls\":\"", "\"");
+                data = StringHelper.JustAfter(json, "\"hds\":\"", "\"");
             }
 
             if (string.IsNullOrEmpty(data))

@@ -36,5 +36,21 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal(url, info.MetaDataInfo.VideoUrl);
             }
         }
+
+        [Fact]
+        public void EncodedLinkIsDecodedOnlyOnce()
+        {
+            const string url = "http://vk.com/video1_3";
+            using (var server = new WebServer())
+            {
+                server.Page(url, "<div class=\"video_row_info_name\"><a href=\"/video1_3\">Cat</a></div>"
+                    + "<script>var p = {\"url240\":\"http%3A%2F%2Fvk.example%2F240.mp4%3Fsig%3Da%252Bb\"};</script>");
+                server.UseAsProxy();
+
+                var info = new VkVideoResolver().GetInitialResourceInfo(new ResourceLocation(url));
+
+                Assert.Equal("http://vk.example/240.mp4?sig=a%2Bb", info.MappedUrl.URL);
+            }
+        }
     }
 }

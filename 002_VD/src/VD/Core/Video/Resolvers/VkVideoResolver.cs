@@ -121,7 +121,7 @@ namespace VD.Core.Video.Resolvers
 
                 if (!string.IsNullOrEmpty(videoHdUrl))
                 {
-                    videoHdUrl = System.Net.WebUtility.UrlDecode(videoHdUrl).Replace("\\/", "/");
+                    videoHdUrl = videoHdUrl.Replace("\\/", "/");
                 }
                 else
                 {
@@ -131,7 +131,7 @@ namespace VD.Core.Video.Resolvers
                 string videoExtraHdUrl = StringHelper.JustAfter(pageData, "url360\":\"", "\"");
                 if (!string.IsNullOrEmpty(videoExtraHdUrl))
                 {
-                    videoExtraHdUrl = System.Net.WebUtility.UrlDecode(videoExtraHdUrl).Replace("\\/", "/");
+                    videoExtraHdUrl = videoExtraHdUrl.Replace("\\/", "/");
                 }
                 else
                 {
@@ -141,7 +141,7 @@ namespace VD.Core.Video.Resolvers
                 string video720Url = StringHelper.JustAfter(pageData, "url480\":\"", "\"");
                 if (!string.IsNullOrEmpty(video720Url))
                 {
-                    video720Url = System.Net.WebUtility.UrlDecode(video720Url).Replace("\\/", "/");
+                    video720Url = video720Url.Replace("\\/", "/");
                 }
                 else
                 {
@@ -151,7 +151,7 @@ namespace VD.Core.Video.Resolvers
                 string video1080hdUrl = StringHelper.JustAfter(pageData, "url720\":\"", "\"");
                 if (!string.IsNullOrEmpty(video1080hdUrl))
                 {
-                    video1080hdUrl = System.Net.WebUtility.UrlDecode(video1080hdUrl).Replace("\\/", "/");
+                    video1080hdUrl = video1080hdUrl.Replace("\\/", "/");
                 }
                 else
                 {
@@ -179,12 +179,12 @@ namespace VD.Core.Video.Resolvers
                 // quality checked below wins, which is the highest one.
                 if (!string.IsNullOrEmpty(video320Url))
                 {
-                    realVideoUrl = System.Net.WebUtility.UrlDecode(video320Url);
+                    realVideoUrl = video320Url;
                 }
 
                 if (!string.IsNullOrEmpty(videoHdUrl))
                 {
-                    videoHdUrl = System.Net.WebUtility.UrlDecode(videoHdUrl).Replace("\\/", "/");
+                    videoHdUrl = videoHdUrl.Replace("\\/", "/");
                     vl.Add(new ResourceLocation(videoHdUrl, 1));
                     if (string.IsNullOrEmpty(video320Url))
                     {
@@ -194,7 +194,7 @@ namespace VD.Core.Video.Resolvers
 
                 if (!string.IsNullOrEmpty(videoExtraHdUrl))
                 {
-                    videoExtraHdUrl = System.Net.WebUtility.UrlDecode(videoExtraHdUrl).Replace("\\/", "/");
+                    videoExtraHdUrl = videoExtraHdUrl.Replace("\\/", "/");
                     vl.Add(new ResourceLocation(videoExtraHdUrl, 100));
                     if (string.IsNullOrEmpty(video320Url))
                     {
@@ -204,7 +204,7 @@ namespace VD.Core.Video.Resolvers
 
                 if (!string.IsNullOrEmpty(video720Url))
                 {
-                    video720Url = System.Net.WebUtility.UrlDecode(video720Url).Replace("\\/", "/");
+                    video720Url = video720Url.Replace("\\/", "/");
                     vl.Add(new ResourceLocation(video720Url, 100));
                     if (string.IsNullOrEmpty(video320Url))
                     {
@@ -214,7 +214,7 @@ namespace VD.Core.Video.Resolvers
 
                 if (!string.IsNullOrEmpty(video1080hdUrl))
                 {
-                    video1080hdUrl = System.Net.WebUtility.UrlDecode(video1080hdUrl).Replace("\\/", "/");
+                    video1080hdUrl = video1080hdUrl.Replace("\\/", "/");
                     vl.Add(new ResourceLocation(video1080hdUrl, 1000));
                     if (string.IsNullOrEmpty(video320Url))
                     {

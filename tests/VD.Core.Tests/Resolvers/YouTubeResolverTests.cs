@@ -1,5 +1,6 @@
 using System.Linq;
 using VD.Core.Models;
+using VD.Core.Settings;
 using VD.Core.Tests.Support;
 using VD.Core.Video.Resolvers;
 using Xunit;
@@ -34,6 +35,34 @@ namespace VD.Core.Tests.Resolvers
                 Assert.Equal("00:04:13", info.Duration);
                 Assert.Equal(3, info.Mirrors.Count);
                 Assert.Equal(6, info.Mirrors.Single(m => m.URL.Contains("itag=18")).VideoStreamQuality);
+            }
+        }
+
+        [Fact]
+        public void CaptionsKeepTheLastCueAndTheFractionsOfASecond()
+        {
+            var settings = ApplicationSettings.Instance;
+            string selected = settings.CCLanguageSelected;
+            using (var server = new WebServer())
+            {
+                try
+                {
+                    settings.CCLanguageSelected = "en";
+                    server.Page("http://www.youtube.com/api/timedtext?v=abcdefghijk&type=list", "<transcript_list><track id=\"0\" lang_code=\"en\"/></transcript_list>");
+                    server.Page("http://www.youtube.com/api/timedtext?v=abcdefghijk&lang=en",
+                        "<transcript><text start=\"1.5\" dur=\"2.25\">Hello</text><text start=\"4\" dur=\"1.5\">Bye</text></transcript>");
+                    server.UseAsProxy();
+
+                    var srt = new YouTubeResolver().GetSRTData("http://www.youtube.com/watch?v=abcdefghijk");
+
+                    string nl = System.Environment.NewLine;
+                    Assert.Equal("1" + nl + "00:00:01,500 --> 00:00:03,750" + nl + "Hello" + nl + nl
+                        + "2" + nl + "00:00:04,000 --> 00:00:05,500" + nl + "Bye" + nl + nl, srt);
+                }
+                finally
+                {
+                    settings.CCLanguageSelected = selected;
+                }
             }
         }
     }

@@ -1703,10 +1703,9 @@ namespace VD.Core.Video.Resolvers
                             queu.AudioOnly = false;
                         }
 
-                        // This assumes the adaptive pass produced a non-null Mirrors array. If the
-                        // config had muxed formats but no adaptive ones, the constructor would
-                        // receive null.
-                        var combined = new List<ResourceLocation>(res.Mirrors.ToList());
+                        // If the config had muxed formats but no adaptive ones, Mirrors is still
+                        // null and the combined list starts empty.
+                        var combined = new List<ResourceLocation>(res.Mirrors ?? new ResourceLocation[0]);
                         combined.AddRange(normalMirror.ToList());
                         res.Mirrors = combined.ToArray();
                     }
@@ -1984,9 +1983,9 @@ namespace VD.Core.Video.Resolvers
             int prevIndex = 0;
             string res = string.Empty;
             // The first cue is the text between the first two "<text" markers, so it holds the
-            // attributes and body of one cue without its opening tag name. The loop stops when no
-            // further "<text" follows. This means the last cue in the document is never emitted.
-            string currentKey = StringHelper.JustAfter(xmlData, "<text", "<text");
+            // attributes and body of one cue without its opening tag name. The last cue runs from
+            // its "<text" marker to the end of the document.
+            string currentKey = NextCaptionCue(xmlData, 0);
             while (!string.IsNullOrEmpty(currentKey))
             {
                 // Each search resumes just past the end of the previous cue. A cue whose text
@@ -2003,10 +2002,9 @@ namespace VD.Core.Video.Resolvers
                     if (startString.Contains("."))
                     {
                         var split = startString.Split(Convert.ToChar("."));
-                        // A start such as "12.5" splits into 12 and 5, giving 12 * 1000 + 5 =
-                        // 12005 ms. The fractional digits are added as raw milliseconds, not
-                        // scaled by their place value.
-                        startDbl = (Convert.ToDouble(split[0]) * 1000) + Convert.ToDouble(split[1]);
+                        // A start such as "12.5" splits into 12 and 5, giving 12 * 1000 + 0.5 *
+                        // 1000 = 12500 ms. The fractional digits are scaled by their place value.
+                        startDbl = (Convert.ToDouble(split[0]) * 1000) + Convert.ToDouble("0." + split[1], System.Globalization.CultureInfo.InvariantCulture) * 1000;
                     }
                     else
                     {
@@ -2017,8 +2015,8 @@ namespace VD.Core.Video.Resolvers
                     {
                         var split = durationString.Split(Convert.ToChar("."));
                         // The end time is the start plus the duration, parsed the same way. With
-                        // start 12005 ms and dur "3.2", the end is 12005 + 3000 + 2 = 15007 ms.
-                        endDbl = (Convert.ToDouble(split[0]) * 1000) + Convert.ToDouble(split[1]) + (startDbl);
+                        // start 12500 ms and dur "3.2", the end is 12500 + 3000 + 200 = 15700 ms.
+                        endDbl = (Convert.ToDouble(split[0]) * 1000) + Convert.ToDouble("0." + split[1], System.Globalization.CultureInfo.InvariantCulture) * 1000 + (startDbl);
                     }
                     else
                     {
@@ -2041,11 +2039,19 @@ namespace VD.Core.Video.Resolvers
                 {
                 }
 
-                currentKey = StringHelper.JustAfter(xmlData, prevIndex, "<text", "<text");
+                currentKey = NextCaptionCue(xmlData, prevIndex);
             }
 
 
             return res;
+        }
+
+        private static string NextCaptionCue(string xmlData, int startIndex)
+        {
+            string cue = StringHelper.JustAfter(xmlData, startIndex, "<text", "<text");
+            if (!string.IsNullOrEmpty(cue)) return cue;
+            int last = xmlData.IndexOf("<text", startIndex, StringComparison.Ordinal);
+            return last >= 0 ? xmlData.Substring(last + "<text".Length) : string.Empty;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using VD.Core.Enums;
 using VD.Core.Tests.Support;
 using VD.Core.Video.Search;
@@ -34,6 +35,26 @@ namespace VD.Core.Tests.Searchers
                 Assert.Equal("http://img.example/1.jpg", result.Results[0].ThumnailUrl);
                 Assert.Equal("Cartman Sings", result.Results[1].VideoName);
                 Assert.Equal("http://southpark.cc.com/clips/2", result.Results[1].LinkUrl);
+            }
+        }
+
+        [Fact]
+        public void KeywordSearchReadsTheLastItemOfTheFeed()
+        {
+            using (var server = new WebServer())
+            {
+                server.Page("http://southpark.cc.com/search/kenny",
+                    "<div class=\"grid videos thumbnails module filterable\"></div>"
+                    + "<div class=\"grid videos thumbnails module filterable\" data-url=\"/feeds/carousel/search/S43/20/1/json/\"></div>");
+                server.Page("http://southpark.cc.com/feeds/carousel/search/S43/20/1/json/kenny",
+                    "{\"results\": [{\"itemId\": \"1\", \"title\": \"Kenny Dies\", \"_url\": {\"default\": \"http://southpark.cc.com/clips/1\"}},"
+                    + " {\"itemId\": \"2\", \"title\": \"Kenny Lives\", \"_url\": {\"default\": \"http://southpark.cc.com/clips/2\"}}]}",
+                    "application/json");
+                server.UseAsProxy();
+
+                var result = new SouthParkStudiosSearcher().SearchVideos(SearchType.Keyword, "kenny", 0, 20);
+
+                Assert.Equal(new[] { "Kenny Dies", "Kenny Lives" }, result.Results.Select(r => r.VideoName));
             }
         }
     }

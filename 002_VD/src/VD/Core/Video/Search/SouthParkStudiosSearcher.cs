@@ -96,8 +96,8 @@ namespace VD.Core.Video.Search
             var remainingData = pageData;
             int lastindex;
 
-            // Each item is the text between two "itemId" markers, so the final item, which has no
-            // closing marker, is never read.
+            // Each item is the text between two "itemId" markers. The final item has no closing
+            // marker and runs to the end of the data.
             var content = remainingData.JustAfter("itemId", "itemId");
             
             while (!string.IsNullOrEmpty(content))
@@ -133,7 +133,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "itemId", "itemId");
+                content = remainingData.JustAfter(lastindex, "itemId", "itemId") ?? remainingData.Substring(lastindex).JustAfter("itemId");
             }
             return result;
         }

@@ -32,5 +32,22 @@ namespace VD.Core.Tests.Searchers
                 Assert.Equal("http://www.spike.com/video-clips/def", result.Results[1].LinkUrl);
             }
         }
+
+        [Fact]
+        public void KeywordSearchForFewerThanTwentyReadsThePage()
+        {
+            using (var server = new WebServer())
+            {
+                server.Page("http://www.spike.com/search?term=bar+rescue&page=1",
+                    "<div class=\"thumb_area\"><a href=\"http://www.spike.com/video-clips/ghi\"><img src=\"http://img.example/3.jpg\"></a>"
+                    + "<h3><a href=\"http://www.spike.com/video-clips/ghi\">Rescue</a></h3></div>"
+                    + "<div class=\"thumb_area\"></div>");
+                server.UseAsProxy();
+
+                var result = new SpikeVideoSearcher().SearchVideos(SearchType.Keyword, "bar rescue", 0, 5);
+
+                Assert.Equal("Rescue", Assert.Single(result.Results).VideoName);
+            }
+        }
     }
 }

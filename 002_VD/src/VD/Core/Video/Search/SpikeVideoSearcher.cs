@@ -33,9 +33,9 @@ namespace VD.Core.Video.Search
 
                 try
                 {
-                    // The number of pages is count / 20, rounded down, so a count under 20 fetches
-                    // nothing. For example, 50 fetches two pages.
-                    int parallelCount = count / 20;
+                    // The number of pages is count / 20, rounded up, so a count under 20 fetches
+                    // one page. For example, 50 fetches three pages.
+                    int parallelCount = (count + 19) / 20;
                     var pageIndex = startIndex / 20 + 1;
 
                     for (int i = 0; i < parallelCount; i++)

@@ -34,5 +34,20 @@ namespace VD.Core.Tests.Searchers
             return "<div class=\"visual BR4px\"><a href=\"" + path + "\"><img alt=\"\" src=\"http://img.example/" + path.Substring(path.LastIndexOf('/') + 1)
                 + ".jpg\"></a><h3>" + title + "</h3><p>" + description + "</p></div><div class=\"visual BR4px\"></div>";
         }
+
+        [Fact]
+        public void PageWithABackslashBeforeALetterStillGivesItsResults()
+        {
+            using (var server = new WebServer())
+            {
+                server.Page("http://www.startv.com.tr/arama/videolar/kara+para/1",
+                    "<script>var re = /\\q/;</script>" + Item("/dizi/kara-para/bolum-1", "Bölüm 1", "Para"));
+                server.UseAsProxy();
+
+                var result = new StarTVSearcher().SearchVideos(SearchType.Keyword, "kara para", 0, 20);
+
+                Assert.Equal("Bölüm 1", Assert.Single(result.Results).VideoName);
+            }
+        }
     }
 }

@@ -76,8 +76,15 @@ namespace VD.Core.Video.Search
             pageData = pageData.Replace("\n", string.Empty).Replace("  ", " ");
             var remainingData = pageData;
 
-            // The page is unescaped with the regex unescape rules before the markers are searched.
-            remainingData = Regex.Unescape(remainingData);
+            // The page is unescaped with the regex unescape rules, where it can be, before the markers are searched.
+            try
+            {
+                remainingData = Regex.Unescape(remainingData);
+            }
+            catch (ArgumentException)
+            {
+                remainingData = pageData;
+            }
             int lastindex;
 
             // Each item is the markup between two "visual BR4px" divs, so the last item on a page

@@ -34,5 +34,27 @@ namespace VD.Core.Tests.Searchers
                 Assert.Equal(TimeSpan.FromSeconds(312), item.Duration);
             }
         }
+
+        [Fact]
+        public void LaterBatchAsksForItsItemOffset()
+        {
+            using (var server = new WebServer())
+            {
+                server.Page("http://thedailyshow.cc.com/feeds/f1030/1.0?keywords=jon+stewart&startingIndex=21",
+                    "{\"result\":{\"items\":[" + Item("Later") + "," + Item("Earlier") + "]}}",
+                    "application/json");
+                server.UseAsProxy();
+
+                var result = new TheDailyShowSearcher().SearchVideos(SearchType.Keyword, "jon stewart", 20, 20);
+
+                Assert.Equal("Later", result.Results[0].VideoName);
+            }
+        }
+
+        private static string Item(string title)
+        {
+            return "{\"airDate\":\"2015-07-06\",\"images\":[{\"url\":\"http://img.example/t.jpg\"}],\"shortTitle\":\"" + title
+                + "\",\"shortDescription\":\"d\",\"canonicalURL\":\"http://thedailyshow.cc.com/videos/" + title + "\"}";
+        }
     }
 }

@@ -37,9 +37,9 @@ namespace VD.Core.Video.Search
                 try
                 {
                     int parallelCount = count < 40 ? 1 : 2;
-                    // pageIndex is sent as startingIndex. For example, a startIndex of 40 sends 3,
-                    // and the second request sends 28.
-                    var pageIndex = startIndex / 20 + 1;
+                    // pageIndex is sent as startingIndex. For example, a startIndex of 40 sends 41,
+                    // and the second request sends 66.
+                    var pageIndex = startIndex + 1;
 
                     for (int i = 0; i < parallelCount; i++)
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VD.Core.Enums;
 using VD.Core.Models;
 using VD.Core.Tests.Support;
@@ -37,6 +38,27 @@ namespace VD.Core.Tests.Searchers
                 Assert.Equal(new TimeSpan(0, 18, 45), video.Duration);
                 Assert.Equal("Cats.", video.Description);
                 Assert.Equal("CT1", video.PageToken);
+            }
+        }
+
+        [Fact]
+        public void ChannelWithoutVideoCountKeepsTheChannelsAfterIt()
+        {
+            const string url = "https://www.youtube.com/results?pbj=1&search_query=cats&sp=CAASAhAC";
+            const string json = @"[{},{""response"":{""contents"":{""twoColumnSearchResultsRenderer"":{""primaryContents"":{""sectionListRenderer"":{""contents"":[
+{""itemSectionRenderer"":{""contents"":[
+{""channelRenderer"":{""channelId"":""UC1"",""title"":{""simpleText"":""Cats Live""},""thumbnail"":{""thumbnails"":[{""url"":""//img/c1.jpg""}]}}},
+{""channelRenderer"":{""channelId"":""UC2"",""title"":{""simpleText"":""Cat Tube""},""thumbnail"":{""thumbnails"":[{""url"":""//img/c2.jpg""}]},
+""videoCountText"":{""runs"":[{""text"":""12""}]}}}]}}]}}}}}}]";
+            using (var server = new WebServer())
+            {
+                server.Page(url, json, "application/json");
+                server.UseAsProxy();
+
+                List<MovieInfo> results;
+                new YouTubeHTMLSearcher().Search(SearchType.Username, "cats", null, out results);
+
+                Assert.Equal(new[] { "Cats Live", "Cat Tube" }, results.Select(r => r.VideoName));
             }
         }
     }

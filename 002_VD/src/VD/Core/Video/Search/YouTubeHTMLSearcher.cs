@@ -136,7 +136,7 @@ namespace VD.Core.Video.Search
                           SiteIconUrl = "https://api.vendorhost.example/logos/16x16/youtube.png"
                         };
                         
-                        // Any missing field in an entry throws and ends the whole walk, but the
+                        // Any missing field other than the length throws and ends the whole walk, but the
                         // items gathered so far are still returned by the catch.
                         var videoId = videoToken["playlistPanelVideoRenderer"]["videoId"].ToString();
                         smInfo.LinkUrl  = "https://www.youtube.com/watch?v=" + videoId;
@@ -145,7 +145,7 @@ namespace VD.Core.Video.Search
                         // be ordered by size.
                         var lastThumbnailIndex = videoToken["playlistPanelVideoRenderer"]["thumbnail"]["thumbnails"].ToList().Count - 1;
                         smInfo.ThumnailUrl  = videoToken["playlistPanelVideoRenderer"]["thumbnail"]["thumbnails"][lastThumbnailIndex]["url"].ToString();
-                        var strLength = videoToken["playlistPanelVideoRenderer"]["lengthText"]["simpleText"]?.Value<string>(); //"18:45"
+                        var strLength = videoToken["playlistPanelVideoRenderer"].SelectToken("lengthText.simpleText")?.Value<string>(); //"18:45"
                         if (!String.IsNullOrEmpty(strLength))
                         {
                             var length = TimeSpan.Zero;
@@ -380,9 +380,9 @@ namespace VD.Core.Video.Search
                             smInfo.ThumnailUrl = "https:" + smInfo.ThumnailUrl;
 
                         //try to obtain video count
-                        if (channelRenderer["videoCountText"]["runs"][0]["text"] != null)
+                        if (channelRenderer.SelectToken("videoCountText.runs[0].text") != null)
                         {
-                            var countText = channelRenderer["videoCountText"]["runs"][0]["text"].ToString();
+                            var countText = channelRenderer.SelectToken("videoCountText.runs[0].text").ToString();
                             if (!String.IsNullOrEmpty(countText))
                             {
                                 // Thousands separators of either style are removed, so "1,234" and

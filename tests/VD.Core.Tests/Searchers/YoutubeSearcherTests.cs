@@ -38,5 +38,22 @@ namespace VD.Core.Tests.Searchers
                 Assert.Equal("Bearer tok123", server.Requests.Single(r => r.Url == url).Headers["Authorization"]);
             }
         }
+
+        [Fact]
+        public void StartIndexOneWithoutAPageTokenStartsANewSearch()
+        {
+            const string url = "https://www.googleapis.com/youtube/v3/search?part=snippet&maxResults=10&q=dogs&type=video&pageToken=";
+            const string json = @"{""items"":[{""id"":{""videoId"":""dog12345678""},""snippet"":{""title"":""Dog video""}}]}";
+            using (var server = new WebServer())
+            {
+                server.Page(url, json, "application/json");
+                server.UseAsProxy();
+                VD.Core.YouTubeAPIv3.YouTubeAPIv3.SearchPageToken = string.Empty;
+
+                var result = new YoutubeSearcher(new Token()).SearchVideos(SearchType.Keyword, "dogs", 1, 10);
+
+                Assert.Equal("Dog video", Assert.Single(result.Results).VideoName);
+            }
+        }
     }
 }

@@ -36,7 +36,7 @@ namespace VD.Core.Video.Search
             
             // A request for a later page returns an empty result when there is no stored page
             // token, instead of running the first search again.
-            if (startIndex >= 1 && String.IsNullOrEmpty(YouTubeAPIv3.SearchPageToken))
+            if (startIndex >= 2 && String.IsNullOrEmpty(YouTubeAPIv3.SearchPageToken))
             {
                 var result = new SearchResult
                 {

@@ -135,8 +135,8 @@ namespace TelmeLin
             }
 
             // This only checks that an address-like part appears somewhere in the text, matched
-            // without regard to case, with a top-level domain of two to four letters.
-            if (!Regex.IsMatch(TextEmail.StringValue, @"\b[A-Z0-9\._%-]+@[A-Z0-9-]+\.[A-Z]{2,4}\b", RegexOptions.IgnoreCase))
+            // without regard to case, with a top-level domain of two or more letters.
+            if (!Regex.IsMatch(TextEmail.StringValue, @"\b[A-Z0-9\._%-]+@[A-Z0-9-]+\.[A-Z]{2,}\b", RegexOptions.IgnoreCase))
             {
                 Helper.ShowAlert(LocExtension.GetString("InvalidEmailFormat"), NSAlertStyle.Critical, false);
                 return false;

@@ -550,7 +550,7 @@ namespace PelsaRex.ViewModel
                 throw new Exception(LocExtension.GetString("AllFieldsRequired"));
             }
 
-            if (!Regex.IsMatch(Email, @"\b[A-Z0-9\._%-]+@[A-Z0-9-]+\.[A-Z]{2,4}\b", RegexOptions.IgnoreCase))
+            if (!Regex.IsMatch(Email, @"\b[A-Z0-9\._%-]+@[A-Z0-9-]+\.[A-Z]{2,}\b", RegexOptions.IgnoreCase))
             {
                 MainWindow.Dispatcher.Invoke(() =>
                 {

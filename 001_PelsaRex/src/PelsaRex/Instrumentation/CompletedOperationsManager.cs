@@ -37,6 +37,7 @@ namespace PelsaRex.Instrumentation
         static ItemObservableCollection<CompletedTask> _completedOperations;
         readonly string                               _configLocation = ApplicationSettings.CompletedTasksLocation;
         readonly object                             _loadlocker     = new object();
+        static readonly object                      _savelocker     = new object();
 
         readonly BackgroundWorker       _loadWorker    = new BackgroundWorker();
         readonly BackgroundWorker       _thumbNailsWorker  = new BackgroundWorker();
@@ -164,7 +165,7 @@ namespace PelsaRex.Instrumentation
 
         public void Save()
         {
-            // Each call saves on a new thread; overlapping saves may write the same file at once.
+            // Each call saves on a new thread; overlapping saves write the file one after another.
             var th = new Thread(SaveThreadProc);
             th.Start(_configLocation);
         }
@@ -351,6 +352,9 @@ namespace PelsaRex.Instrumentation
         void SaveThreadProc(object param)
         {
             var configLocation = param as String;
+            // Static, because the instance of NativeImplementation and Instance both save the same
+            // file; the catch below takes every error, so the lock is always released.
+            Monitor.Enter(_savelocker);
             try
             {
                 // FileMode.Create truncates the existing file first, so a failed write leaves the
@@ -365,6 +369,7 @@ namespace PelsaRex.Instrumentation
             catch
             {
             }
+            Monitor.Exit(_savelocker);
         }
 
         void SetCompletedOperations()

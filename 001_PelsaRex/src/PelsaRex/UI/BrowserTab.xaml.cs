@@ -121,7 +121,7 @@ namespace PelsaRex.UI
                 }
             }
 
-            g.Columns[g.Columns.Count - 1].Width = remainWidth;
+            g.Columns[g.Columns.Count - 1].Width = Math.Max(0, remainWidth);
         }
 
         private void txtUrl_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -150,9 +150,9 @@ namespace PelsaRex.UI
             }
             // The last column takes the width left over after all others; fixed-width columns
             // count by their FixedWidth, not their ActualWidth. With a 600 wide list and columns
-            // of 120 and 180, the last one gets 300. The result can be negative if the other
-            // columns are wider than the list.
-            gView.Columns[gView.Columns.Count - 1].Width = workingWidth;
+            // of 120 and 180, the last one gets 300, or 0 when the other columns are wider than the
+            // list.
+            gView.Columns[gView.Columns.Count - 1].Width = Math.Max(0, workingWidth);
         }
 
         private void Tab_Loaded(object sender, RoutedEventArgs e)

@@ -74,7 +74,7 @@ namespace PelsaRex.UI
                     else totalWidth -= gv.Columns[i].ActualWidth; //The size of last column can be changed
             }
             // With a single column the loop is skipped and that column gets the full list width.
-            gv.Columns[gv.Columns.Count - 1].Width = totalWidth;
+            gv.Columns[gv.Columns.Count - 1].Width = System.Math.Max(0, totalWidth);
         }
 
         private void listView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -83,7 +83,7 @@ namespace PelsaRex.UI
                         totalWidth -= ((FixedWidthColumn)gv.Columns[i]).FixedWidth;
                     else totalWidth -= gv.Columns[i].ActualWidth; //The size of last column can be changed
             }
-            gv.Columns[gv.Columns.Count - 1].Width = totalWidth;
+            gv.Columns[gv.Columns.Count - 1].Width = Math.Max(0, totalWidth);
         }
 
         /// <summary>

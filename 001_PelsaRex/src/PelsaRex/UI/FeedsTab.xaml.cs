@@ -72,7 +72,7 @@ namespace PelsaRex.UI
                 }
             }
 
-            g.Columns[g.Columns.Count - 1].Width = remainWidth;
+            g.Columns[g.Columns.Count - 1].Width = System.Math.Max(0, remainWidth);
         }
 
         private void ListView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -144,7 +144,7 @@ namespace PelsaRex.UI
                 }
             }
 
-            gv.Columns[gv.Columns.Count - 1].Width = width;
+            gv.Columns[gv.Columns.Count - 1].Width = Math.Max(0, width);
         }
 
         private void SearchList_OnRequestBringIntoView(object sender, RequestBringIntoViewEventArgs e)

@@ -197,11 +197,11 @@ namespace PelsaRex.UI.Converters
             {
                 var t = value as DownloadTask;
                 // When ExtractDomain hands back the URL unchanged, the host is taken from Uri
-                // instead, which throws on a relative or malformed URL.
+                // instead; a relative or malformed URL gives no host.
                 videoPageUrl = StringHelper.ExtractDomain(t.VideoPageUrl);
                 if (videoPageUrl == t.VideoPageUrl)
                 {
-                    videoPageUrl = new Uri(t.VideoPageUrl).Host;
+                    videoPageUrl = Uri.TryCreate(t.VideoPageUrl, UriKind.Absolute, out Uri pageUri) ? pageUri.Host : string.Empty;
                 }
                 // For this downloader type the page URL itself is used as the icon key rather than
                 // the type name.

@@ -129,7 +129,12 @@ namespace PelsaRex.UI.Disk
 
         public void RefreshDirectories()
         {
-            // Directories must have been read first, or subDirectories is still null.
+            // Reading Directories creates the collection; for a folder that cannot be listed it
+            // stays null and nothing is refreshed.
+            if (this.Directories == null)
+            {
+                return;
+            }
             this.subDirectories.Clear();
             IEnumerable<DirectoryRecord> sd = Info.GetDirectories("*", SearchOption.TopDirectoryOnly).Where(di => ((di.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden) && ((di.Attributes & FileAttributes.System) != FileAttributes.System)).Select(di => new DirectoryRecord() { Info = di });
             foreach (var d in sd)

@@ -1062,9 +1062,8 @@ namespace TelmeLin.TabControllers
 				counter++;
 			}
 
-			// startSearchIndex moves forward by the total count shown, not by the size of the new
-			// page. For example, 20 shown and then 20 more gives 20 + 40 = 60.
-			startSearchIndex += ClipsDatasource.Data.Count;
+			// startSearchIndex moves forward by the size of a page.
+			startSearchIndex += SearchPageSize;
 			nextPageToken = nextToken;
 
 			mainController.InvokeOnMainThread(() =>

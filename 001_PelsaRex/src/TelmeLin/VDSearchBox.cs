@@ -58,7 +58,7 @@ namespace TelmeLin
                         if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("paste:"), null, this)) return true;
                         break;
                     case "z":
-                        if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("undo:"), null, this)) return true;
+                        if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector(theEvent.ModifierFlags.HasFlag(NSEventModifierMask.ShiftKeyMask) ? "redo:" : "undo:"), null, this)) return true;
                         break;
                     case "a":
                         if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("selectAll:"), null, this)) return true;

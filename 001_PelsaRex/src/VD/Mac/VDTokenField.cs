@@ -100,7 +100,7 @@ namespace VD.Mac
                             return true;
                         break;
                     case "z":
-                        if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector("undo:"), null, this))
+                        if (NSApplication.SharedApplication.SendAction(new ObjCRuntime.Selector(theEvent.ModifierFlags.HasFlag(NSEventModifierMask.ShiftKeyMask) ? "redo:" : "undo:"), null, this))
                             return true;
                         break;
                     case "a":

@@ -84,7 +84,7 @@ namespace TelmeLin.CollectionViews.SearchSites {
         [Export ("NumberOfResults")]
         public nint NumberOfResults {
             get {
-                return results.Count;
+                return (nint)results.Count;
             }
         }
 

@@ -590,7 +590,7 @@ namespace TelmeLin.ViewControllers.Convert
 		{
 			get
 			{
-                return results.Count;
+                return (nint)results.Count;
 			}
 		}
 

@@ -91,7 +91,7 @@ namespace TelmeLin.ViewControllers.LogMessages
 		[Export("NumberOfResults")]
 		public nint NumberOfResults
 		{
-			get { return this.results.Count; }
+			get { return (nint)this.results.Count; }
 		}
 
 		[Export("addObject:")]

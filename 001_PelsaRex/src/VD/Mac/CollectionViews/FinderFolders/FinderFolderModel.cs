@@ -75,7 +75,7 @@ namespace VD.Mac.CollectionViews.FinderFolders
         {
             get
             {
-                return results.Count;
+                return (nint)results.Count;
             }
         }
 

@@ -214,7 +214,7 @@ namespace VD.Mac.CollectionViews.Playlists
         {
             get
             {
-                return videos.Count;
+                return (nint)videos.Count;
             }
         }
 

@@ -10,7 +10,7 @@ namespace VD.Core.Tests.Searchers
     public class TheDailyShowSearcherTests
     {
         [Fact]
-        public void KeywordSearchReadsTheItemsBeforeTheLast()
+        public void KeywordSearchReadsEveryItemOfTheFeed()
         {
             using (var server = new WebServer())
             {
@@ -25,13 +25,16 @@ namespace VD.Core.Tests.Searchers
 
                 var result = new TheDailyShowSearcher().SearchVideos(SearchType.Keyword, "jon stewart", 0, 20);
 
-                // The last item of the feed has no closing "airDate" and is not read.
-                var item = Assert.Single(result.Results);
+                // The last item of the feed has no closing "airDate" and is read to the end.
+                Assert.Equal(2, result.Results.Count);
+                var item = result.Results[0];
                 Assert.Equal("Farewell", item.VideoName);
                 Assert.Equal("Jon says \"goodbye\"", item.Description);
                 Assert.Equal("http://thedailyshow.cc.com/videos/abc", item.LinkUrl);
                 Assert.Equal("http://img.example/1.jpg", item.ThumnailUrl);
                 Assert.Equal(TimeSpan.FromSeconds(312), item.Duration);
+                Assert.Equal("Moment", result.Results[1].VideoName);
+                Assert.Equal("http://thedailyshow.cc.com/videos/def", result.Results[1].LinkUrl);
             }
         }
 

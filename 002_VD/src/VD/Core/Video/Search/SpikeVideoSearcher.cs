@@ -70,15 +70,15 @@ namespace VD.Core.Video.Search
             pageData = pageData.Replace("\n", string.Empty).Replace("  ", " ");
 
             var remainingData = pageData;
-            int lastindex;
+            int lastindex = 0;
 
-            // Each item is the HTML between two thumb_area divs, so the last block on a page is
-            // skipped.
+            // Each item is the HTML between two thumb_area divs. The last block has no closing
+            // div and runs to the end of the page.
             var content = remainingData.JustAfter("<div class=\"thumb_area", "<div class=\"thumb_area");
             
             while (!string.IsNullOrEmpty(content))
             {
-                lastindex = remainingData.IndexOf(content) + content.Length;
+                lastindex = remainingData.IndexOf(content, lastindex) + content.Length;
 
                 var episode = new MovieInfo();
                 var image = content.JustAfter("src=\"", "\"");
@@ -108,7 +108,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "<div class=\"thumb_area", "<div class=\"thumb_area");
+                content = remainingData.JustAfter(lastindex, "<div class=\"thumb_area", "<div class=\"thumb_area") ?? remainingData.Substring(lastindex).JustAfter("<div class=\"thumb_area");
             }
             return result;
         }

@@ -85,15 +85,15 @@ namespace VD.Core.Video.Search
             {
                 remainingData = pageData;
             }
-            int lastindex;
+            int lastindex = 0;
 
-            // Each item is the markup between two "visual BR4px" divs, so the last item on a page
-            // is not read.
+            // Each item is the markup between two "visual BR4px" divs. The last item has no closing
+            // div and runs to the end of the page.
             var content = remainingData.JustAfter("<div class=\"visual BR4px\">", "<div class=\"visual BR4px\">");
             
             while (!string.IsNullOrEmpty(content))
             {
-                lastindex = remainingData.IndexOf(content) + content.Length;
+                lastindex = remainingData.IndexOf(content, lastindex) + content.Length;
 
                 var episode = new MovieInfo();
                 var image = content.JustAfter("<img").JustAfter("src=\"", "\"");
@@ -122,7 +122,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "<div class=\"visual BR4px\">", "<div class=\"visual BR4px\">");
+                content = remainingData.JustAfter(lastindex, "<div class=\"visual BR4px\">", "<div class=\"visual BR4px\">") ?? remainingData.Substring(lastindex).JustAfter("<div class=\"visual BR4px\">");
             }
             return result;
         }

@@ -74,14 +74,15 @@ namespace VD.Core.Video.Search
             pageData = pageData.Replace("\n", string.Empty).Replace("  ", " ");
 
             var remainingData = pageData;
-            int lastindex;
+            int lastindex = 0;
 
-            // Each item is the text between two <article tags, so the last article is not read.
+            // Each item is the text between two <article tags. The last article runs to the end of
+            // the page.
             var content = remainingData.JustAfter("<article", "<article");
             
             while (!string.IsNullOrEmpty(content))
             {
-                lastindex = remainingData.IndexOf(content) + content.Length;
+                lastindex = remainingData.IndexOf(content, lastindex) + content.Length;
 
                 var episode = new MovieInfo();
                 var image = content.JustAfter("<img ").JustAfter("src=\"", "\"");
@@ -112,7 +113,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "<article", "<article");
+                content = remainingData.JustAfter(lastindex, "<article", "<article") ?? remainingData.Substring(lastindex).JustAfter("<article");
             }
             return result;
         }

@@ -75,15 +75,15 @@ namespace VD.Core.Video.Search
             pageData = pageData.Replace("\n", string.Empty).Replace("  ", " ");
 
             var remainingData = pageData;
-            int lastindex;
+            int lastindex = 0;
 
-            // Items are the spans between "airDate" keys, so the last item in the feed is not
-            // read.
+            // Items are the spans between "airDate" keys. The last item in the feed runs to the
+            // end of the data.
             var content = remainingData.JustAfter("airDate\"", "airDate\"");
             
             while (!string.IsNullOrEmpty(content))
             {
-                lastindex = remainingData.IndexOf(content) + content.Length;
+                lastindex = remainingData.IndexOf(content, lastindex) + content.Length;
 
                 var episode = new MovieInfo();
                 // Removing the backslashes undoes the "\/" escaping of JSON strings.
@@ -131,7 +131,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "airDate\"", "airDate\"");
+                content = remainingData.JustAfter(lastindex, "airDate\"", "airDate\"") ?? remainingData.Substring(lastindex).JustAfter("airDate\"");
             }
             return result;
         }

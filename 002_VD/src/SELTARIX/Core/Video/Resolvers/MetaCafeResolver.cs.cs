@@ -38,7 +38,7 @@ namespace VD.Core.Video.Resolvers
             // flashvars fallback can replace it.
             string mediaAck = StringHelper.JustAfter(pageData, "gdaKey=", "&");
             string imageUrl = StringHelper.JustAfter(pageData, "property=\"og:image\" content=\"", "\"");
-            if (imageUrl.IndexOf("?", StringComparison.CurrentCulture) != -1)
+            if (imageUrl != null && imageUrl.IndexOf("?", StringComparison.CurrentCulture) != -1)
             {
                 imageUrl = StringHelper.JustBefore(imageUrl, "?");
             }

@@ -110,7 +110,7 @@ namespace VD.Core.Video.Resolvers
 
             string thumbURL = StringHelper.JustAfter(pageData, "og:image\" content=\"", "\"");
 
-            if (thumbURL.Contains("?"))
+            if (thumbURL != null && thumbURL.Contains("?"))
             {
                 // The query string is dropped and only the base image address is kept.
                 thumbURL = StringHelper.JustBefore(thumbURL, "?");

@@ -113,10 +113,10 @@ namespace VD.Core.Video.Resolvers
             string nextPageURI = string.Empty;
             string sTitle = string.Empty;
             List<MovieInfo> searchResults = new List<MovieInfo>();
-            // Paged mode starts each call at ((PlaylistNextPageNumber - 1) * 12) + 1, so page 1
-            // starts at 1 and page 3 at 25, but up to 20 items are requested each time.
-            // Consecutive pages can therefore overlap. Unpaged mode starts at 0.
-            talviNiaAPI.Search("dailymotion", SearchType.PlaylistContent, query, paged ? (((PlaylistNextPageNumber - 1) * 12) + 1) : 0, 20, out nextPageURI, out sTitle, out searchResults, out var _);
+            // Paged mode starts each call at ((PlaylistNextPageNumber - 1) * 20) + 1, so page 1
+            // starts at 1 and page 3 at 41, as 20 items are requested each time. Unpaged mode
+            // starts at 0.
+            talviNiaAPI.Search("dailymotion", SearchType.PlaylistContent, query, paged ? (((PlaylistNextPageNumber - 1) * 20) + 1) : 0, 20, out nextPageURI, out sTitle, out searchResults, out var _);
             if (paged)
             {
                 // The page counter moves forward only in paged mode, and it moves even when the

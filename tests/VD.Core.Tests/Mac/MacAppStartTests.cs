@@ -6,11 +6,15 @@ using System.Threading;
 using AppKit;
 using ObjCRuntime;
 using TelmeLin;
+using TelmeLin.CollectionViews.SearchSites;
 using TelmeLin.TabControllers;
+using VD.Core.Conversion;
 using VD.Core.Enums;
 using VD.Core.ErrorManagement;
 using VD.Core.Localization;
+using VD.Core.Models;
 using VD.Core.Settings;
+using VD.Core.TalviNia;
 using VD.Core.Tasks;
 using VD.Core.Tests.Support;
 using VD.Mac;
@@ -193,6 +197,45 @@ namespace VD.Core.Tests.Mac
         }
 
         [Fact]
+        public void RemovingTheSelectedOfTwoProfilesOfOneNameRemovesThatOne()
+        {
+            var profiles = ConversionProfileManager.Instance.Profiles;
+            var kept = (VideoConversionProfile)ConversionProfileManager.Instance.FindById("VideoFHD").Clone();
+            var removed = (VideoConversionProfile)kept.Clone();
+            kept.IsPredefinedFormat = removed.IsPredefinedFormat = false;
+            kept.Name = removed.Name = "Same name";
+            kept.FileLocation = removed.FileLocation = _folder;
+            kept.Identity = Guid.NewGuid().ToString("N");
+            removed.Identity = Guid.NewGuid().ToString("N");
+            profiles.Add(kept);
+            profiles.Add(removed);
+            try
+            {
+                var app = _app.App;
+                app.WhileModal = shown =>
+                {
+                    var menu = ((VDSettingsWindow)shown.WindowController).MainController;
+                    app.SendAction(new Selector("GoProfilesCommand:"), menu, menu);
+                    var page = (SettingsProfilesController)shown.ContentViewController;
+                    var list = (NSCollectionView)typeof(SettingsProfilesController).GetProperty("profilesList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+                    list.ItemAtIndex(page.DataSource.Data.FindIndex(m => m.OriginalProfile == removed)).MouseDown(new NSEvent());
+                    typeof(SettingsProfilesController).GetMethod("RemoveCustomProfile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
+                };
+
+                app.MainMenu.ItemAt(0).Submenu.PerformActionForItem(2);
+
+                Assert.Contains(kept, profiles);
+                Assert.DoesNotContain(removed, profiles);
+            }
+            finally
+            {
+                profiles.Remove(kept);
+                profiles.Remove(removed);
+                ConversionProfileManager.Instance.SaveProfiles();
+            }
+        }
+
+        [Fact]
         public void TheConvertTabFlashConvertsAClickedTileWithTheProfilePickedInTheChooser()
         {
             MacJobsTests.FakeTool(_folder, "ffmpeg");
@@ -284,6 +327,96 @@ namespace VD.Core.Tests.Mac
                 _settings.CCLanguageSelected = null;
                 _settings.CCPreferredLanguage = preferred;
                 _settings.CCNoPreferredLanguage = noPreferred;
+            }
+        }
+
+        [Fact]
+        public void TheDownloadsPageOpensOnADeletedFolderAndStoresTheAutomaticFolderPickedInItsList()
+        {
+            string automatic = _settings.AutomaticDirectory;
+            _settings.AutomaticDirectory = Path.Combine(_folder, "deleted");
+            try
+            {
+                var app = _app.App;
+                app.WhileModal = shown =>
+                {
+                    var menu = ((VDSettingsWindow)shown.WindowController).MainController;
+                    app.SendAction(new Selector("GoDownloadsCommand:"), menu, menu);
+                    var page = (SettingsDownloadsController)shown.ContentViewController;
+                    var flash = (NSPopUpButton)typeof(SettingsDownloadsController).GetProperty("cmbFlashFiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+                    flash.SelectItem(flash.Items().First(i => i.RepresentedObject?.ToString() == "/"));
+                    app.SendAction(new Selector("FolderSelectedInCombo_Command:"), page, flash);
+                };
+
+                app.MainMenu.ItemAt(0).Submenu.PerformActionForItem(2);
+
+                Assert.Equal("/", _settings.AutomaticDirectory);
+            }
+            finally
+            {
+                _settings.AutomaticDirectory = automatic;
+            }
+        }
+
+        [Fact]
+        public void ALinkCopiedWhileImmediateDownloadIsSetIsDownloaded()
+        {
+            string pageUrl = "http://vk.com/video1_" + Guid.NewGuid().ToString("N");
+            _server.Page(pageUrl, "<div class=\"video_row_info_name\"><a href=\"/video1_2\">Cat</a></div>"
+                + "<script>var p = {\"url720\":\"http:\\/\\/vk.example\\/720.mp4\"};</script>");
+            _server.File("http://vk.example/720.mp4", new byte[1000]);
+            string automatic = _settings.AutomaticDirectory;
+            _settings.AutomaticDirectory = _folder;
+            _settings.MonitorClipboard = _settings.DownloadURLImmediately = true;
+            try
+            {
+                NSPasteboard.GeneralPasteboard.ClearContents();
+                NSPasteboard.GeneralPasteboard.WriteObjects(new Foundation.NSObject[] { new Foundation.NSString(pageUrl) });
+
+                DownloadTask task = null;
+                Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
+                Wait.For(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
+            }
+            finally
+            {
+                _settings.MonitorClipboard = _settings.DownloadURLImmediately = false;
+                _settings.AutomaticDirectory = automatic;
+            }
+        }
+
+        [Fact]
+        public void ScrollingForMoreSearchResultsAsksForTheNextPageEachTime()
+        {
+            string serverUrl = TalviNiaAPI.ServerUrl;
+            TalviNiaAPI.ServerUrl = _server.Url("");
+            // Three pages of 40 results for "cat" on YouTube, starting at 0, 40 and 80.
+            for (int start = 0; start <= 80; start += 40)
+            {
+                var items = Enumerable.Range(start, 40).Select(i => "{\"VideoName\":\"Cat " + i + "\",\"LinkUrl\":\"http://cats.example/" + i + "\"}");
+                _server.Page(_server.Url("/api/search?site=youtube&type=Video&q=cat&start=" + start + "&max=40&pageToken=&token="),
+                    "{\"items\":[" + string.Join(",", items) + "]}", "application/json");
+            }
+            var logic = _app.Get<VDSearchTabLogic>("logicSearch");
+            var sites = (SearchSiteDataSource)typeof(VDSearchTabLogic).GetField("searchSitesDatasource", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logic);
+            var listed = sites.Data;
+            var youTube = new APISite { title = "YouTube", logos = new APISiteLogos() };
+            sites.Data = new System.Collections.Generic.List<SearchSiteModel> { new SearchSiteModel { Site = youTube, SourceSite = youTube, Selected = true } };
+            try
+            {
+                _app.Get<VDSearchBox>("txtTabSearch1").StringValue = "cat";
+                logic.StartSearch();
+                Wait.For(() => logic.SearchDatasource.Data.Count == 40);
+                logic.StartSearch(true, false, true);
+                Wait.For(() => logic.SearchDatasource.Data.Count == 80);
+
+                logic.StartSearch(true, false, true);
+
+                Wait.For(() => logic.SearchDatasource.Data.Count == 120);
+            }
+            finally
+            {
+                sites.Data = listed;
+                TalviNiaAPI.ServerUrl = serverUrl;
             }
         }
 

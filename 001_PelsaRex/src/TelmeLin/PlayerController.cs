@@ -100,23 +100,21 @@ namespace TelmeLin
 					// resolved so the preview has streams to play.
 					if (cacheItem != null)
 						videoTitle = cacheItem.Caption;
-					{
-						BaseResolver resolver = (BaseResolver)Activator.CreateInstance (videoHandler.Type);
-						var info = resolver.GetInitialResourceInfo (loc, false, false);
-						if (info != null && info.MappedUrl != null && !string.IsNullOrWhiteSpace (info.MappedUrl.URL)) {
-							videoTitle = info.Title;
-							if (resolver is YouTubeResolver) {
-								// For YouTube only muxed MP4 streams are kept (URL carrying
-								// "video/mp4" and not video-only); if none match, the mapped URL
-								// is the single mirror.
-								mirrors = info.Mirrors.Where (m => m.URL.Contains ("video/mp4") && !m.VideoOnly).ToArray ();
-								if (mirrors == null || mirrors.Length == 0)
-									mirrors = new ResourceLocation[] { info.MappedUrl };
-							} else if (info.Mirrors == null || info.Mirrors.Count == 0)
+					BaseResolver resolver = (BaseResolver)Activator.CreateInstance (videoHandler.Type);
+					var info = resolver.GetInitialResourceInfo (loc, false, false);
+					if (info != null && info.MappedUrl != null && !string.IsNullOrWhiteSpace (info.MappedUrl.URL)) {
+						videoTitle = info.Title;
+						if (resolver is YouTubeResolver) {
+							// For YouTube only muxed MP4 streams are kept (URL carrying
+							// "video/mp4" and not video-only); if none match, the mapped URL
+							// is the single mirror.
+							mirrors = info.Mirrors.Where (m => m.URL.Contains ("video/mp4") && !m.VideoOnly).ToArray ();
+							if (mirrors == null || mirrors.Length == 0)
 								mirrors = new ResourceLocation[] { info.MappedUrl };
-							else
-								mirrors = info.Mirrors.ToArray ();
-						}
+						} else if (info.Mirrors == null || info.Mirrors.Count == 0)
+							mirrors = new ResourceLocation[] { info.MappedUrl };
+						else
+							mirrors = info.Mirrors.ToArray ();
 					}
 
 				}

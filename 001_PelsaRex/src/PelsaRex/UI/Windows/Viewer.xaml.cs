@@ -178,39 +178,36 @@ namespace PelsaRex.UI.Windows
                         title = cacheItem.Caption;
                         status = 3;
                     }
+                    var instance = (BaseResolver)Activator.CreateInstance(handler.Type);
+                    bool isYoutube = (instance is YouTubeResolver);
+                    var resource = instance.GetInitialResourceInfo(sourceUrl, false, false);
+                    if ((resource != null) && (resource.MappedUrl != null) && !string.IsNullOrWhiteSpace(resource.MappedUrl.URL))
                     {
-                        var instance = (BaseResolver)Activator.CreateInstance(handler.Type);
-                        bool isYoutube = (instance is YouTubeResolver);
-                        var resource = instance.GetInitialResourceInfo(sourceUrl, false, false);
-                        if ((resource != null) && (resource.MappedUrl != null) && !string.IsNullOrWhiteSpace(resource.MappedUrl.URL))
+                        status = (cacheItem == null) ? 2 : 3;
+                        title = resource.Title;
+                        if (instance is YouTubeResolver)
                         {
-                            status = (cacheItem == null) ? 2 : 3;
-                            title = resource.Title;
-                            if (instance is YouTubeResolver)
+                            // For YouTube only MP4 mirrors that carry audio are kept; if none
+                            // match, the mapped URL is used alone so the array is never empty
+                            // once status is 2.
+                            mirrors = resource.Mirrors.Where(m => m.URL.Contains("video/mp4") && !m.VideoOnly).ToArray(); ;
+                            if (mirrors == null || mirrors.Length == 0)
                             {
-                                // For YouTube only MP4 mirrors that carry audio are kept; if none
-                                // match, the mapped URL is used alone so the array is never empty
-                                // once status is 2.
-                                mirrors = resource.Mirrors.Where(m => m.URL.Contains("video/mp4") && !m.VideoOnly).ToArray(); ;
-                                if (mirrors == null || mirrors.Length == 0)
-                                {
-                                    mirrors = new ResourceLocation[] { resource.MappedUrl };
-                                }
+                                mirrors = new ResourceLocation[] { resource.MappedUrl };
+                            }
+                        }
+                        else
+                        {
+                            // Non-YouTube resolvers may return no mirror list; the mapped URL
+                            // then stands in as the single mirror.
+                            if (resource.Mirrors == null || resource.Mirrors.Count == 0)
+                            {
+                                mirrors = new ResourceLocation[] { resource.MappedUrl };
                             }
                             else
                             {
-                                // Non-YouTube resolvers may return no mirror list; the mapped URL
-                                // then stands in as the single mirror.
-                                if (resource.Mirrors == null || resource.Mirrors.Count == 0)
-                                {
-                                    mirrors = new ResourceLocation[] { resource.MappedUrl };
-                                }
-                                else
-                                {
-                                    mirrors = resource.Mirrors.ToArray();
-                                }
+                                mirrors = resource.Mirrors.ToArray();
                             }
-
                         }
 
                     }

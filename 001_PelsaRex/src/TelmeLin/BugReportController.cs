@@ -275,7 +275,7 @@ namespace TelmeLin
             }
 
             //Create new ticket
-            var um = NSBundle.MainBundle.InfoDictionary["CFBundleVersion"].ToString();
+            var buildNumber = NSBundle.MainBundle.InfoDictionary["CFBundleVersion"].ToString();
             // The version is the short version string, a dot and the bundle version; a missing
             // short version leaves a leading dot.
             FreshdeskTicket ticket = new FreshdeskTicket()
@@ -284,7 +284,7 @@ namespace TelmeLin
                 Subject = "TelmeLin: " + TextSubject.StringValue,
                 Description = TextDescription.StringValue,
                 Attachments = attachments,
-                AppVersion = NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"]?.ToString() + "." + um,
+                AppVersion = NSBundle.MainBundle.InfoDictionary["CFBundleShortVersionString"]?.ToString() + "." + buildNumber,
                 TypeOfProblem = GetSelectedTypeOfProblem(GetComboSelectionKey(ComboProblemTypes)),
                 ResponderId = 5007904674,
                 Status = TicketStatus.Open

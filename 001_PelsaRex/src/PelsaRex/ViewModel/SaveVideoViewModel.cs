@@ -1698,7 +1698,7 @@ namespace PelsaRex.ViewModel
         /// </summary>
         private void UpdateThumbs(uint startingSecond, uint offset)
         {
-            var micro = string.Empty;
+            var tempFilesPattern = string.Empty;
             if (string.IsNullOrEmpty(_mp4Url) || !_mp4Url.ToLower().StartsWith("http"))
             {
                 string completeFileName = (_originalFolder ?? SaveFolder) + "\\" + FileName;
@@ -1720,10 +1720,10 @@ namespace PelsaRex.ViewModel
                 //Extract video snapshots at a fixed rate from the video file
                 VideoStreamInfo mediaInfo;
                 FFmpegUtility util = new FFmpegUtility();
-                // Frames are 280x170. micro is a file pattern recorded for later clean-up of the
+                // Frames are 280x170. tempFilesPattern is a file pattern recorded for later clean-up of the
                 // extracted images.
                 string[] localThumbs = util.GetThumbnailBitmaps(completeFileName, 
-                    new System.Drawing.Size(280, 170), out mediaInfo, out micro, true);
+                    new System.Drawing.Size(280, 170), out mediaInfo, out tempFilesPattern, true);
                 if (localThumbs.Length == 0)
                 {
                     this.WindowHeight = 410;
@@ -1772,7 +1772,7 @@ namespace PelsaRex.ViewModel
                             this.WindowHeight = 575;
                         }
                     });
-                    TempFilesPatterns.Add(micro);
+                    TempFilesPatterns.Add(tempFilesPattern);
                 }
             }
             else
@@ -1795,7 +1795,7 @@ namespace PelsaRex.ViewModel
                         this._mp4File = parser.GetMp4File(this._mp4Url);
                     }
                     remoteThumbs = parser.GetRemoteThumbnails(this._mp4Url,
-                        startingSecond, offset, this._mp4File, ref micro, new FFmpegUtility());
+                        startingSecond, offset, this._mp4File, ref tempFilesPattern, new FFmpegUtility());
                 }
                 catch { }
                 if (remoteThumbs == null || remoteThumbs.Length==0)
@@ -1835,7 +1835,7 @@ namespace PelsaRex.ViewModel
                             this.WindowHeight = 575;
                         }
                     });
-                    TempFilesPatterns.Add(micro);
+                    TempFilesPatterns.Add(tempFilesPattern);
                 }
             }
         }

@@ -176,11 +176,11 @@ namespace PelsaRex.ViewModel {
         private readonly BackgroundWorker bwSitesLoader = new BackgroundWorker();
         private void BwSitesLoader_DoWork(object sender, DoWorkEventArgs e) {
             TalviNiaAPI apiManager = new TalviNiaAPI();
-            List<APISite> sud = apiManager.GetSupportedSites();
+            List<APISite> supportedSites = apiManager.GetSupportedSites();
 
             // If the site list cannot be fetched, SearchableSiteItems stays null.
             // OnConnectionAvailable retries the load later.
-            if (sud == null) {
+            if (supportedSites == null) {
                 return;
             }
 
@@ -188,7 +188,7 @@ namespace PelsaRex.ViewModel {
             // in RunWorkerCompleted.
             this.SearchableSiteItems = new ObservableCollection<SiteItem>();
 
-            var sites = sud.Where((s) => s.isSearchable);
+            var sites = supportedSites.Where((s) => s.isSearchable);
             sites = sites.OrderByDescending((s) => s.rating);
 
             foreach (APISite site in sites) {

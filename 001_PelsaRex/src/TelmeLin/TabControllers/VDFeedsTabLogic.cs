@@ -2024,7 +2024,7 @@ namespace TelmeLin.TabControllers
 				var downloaded = false;
 				if (isInList == null)
 				{
-					var fef = new DownloadedFeedItems
+					var downloadedItem = new DownloadedFeedItems
 					{
 						Url = movie.LinkUrl,
 						VideoName = movie.VideoName,
@@ -2032,8 +2032,8 @@ namespace TelmeLin.TabControllers
 						IsNew = true
 					};
 
-					movie.Feed.FeedItems.Add(fef);
-					downFeed = fef;
+					movie.Feed.FeedItems.Add(downloadedItem);
+					downFeed = downloadedItem;
 				}
 				else
 				{

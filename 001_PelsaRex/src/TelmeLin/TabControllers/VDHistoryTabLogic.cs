@@ -230,13 +230,13 @@ namespace TelmeLin.TabControllers
             });
 
             //history items appear
-            mainController.CacheManager.Changed += (sendwe, eargs) =>
+            mainController.CacheManager.Changed += (sender, e) =>
             {
                 // This is a snapshot copy, so the lookup below is not affected by edits to the
                 // live list.
                 var data = new List<HistoryItemModel>(HistoryItemsDataSource.Data);
 
-                var args = eargs.NewItems;
+                var args = e.NewItems;
                 // Only additions carry items. Removals and resets are ignored here.
                 if (args == null)
                 {
@@ -1364,13 +1364,13 @@ namespace TelmeLin.TabControllers
                 }
 
                 var integrationHelper = new TwitterIntegrationHelper(new HMACryptor());
-                var token = string.Empty;
+                var tokenSecret = string.Empty;
                 // The returned value is stored as the access token and the out value as the token
                 // secret.
-                var pin = integrationHelper.GetAccessToken(requestUrl, out token);
+                var accessToken = integrationHelper.GetAccessToken(requestUrl, out tokenSecret);
 
-                ApplicationSettings.Instance.TwitterAccessToken = pin;
-                ApplicationSettings.Instance.TwitterTokenSecret = token;
+                ApplicationSettings.Instance.TwitterAccessToken = accessToken;
+                ApplicationSettings.Instance.TwitterTokenSecret = tokenSecret;
                 ApplicationSettings.Instance.Save();
             }
 

@@ -1189,7 +1189,7 @@ namespace TelmeLin.TabControllers
             // displayed data at the end of each run.
             fullList.Clear();
 
-            TalviNiaAPI vps = new TalviNiaAPI();
+            TalviNiaAPI api = new TalviNiaAPI();
             string _pageToken = string.Empty;
 
             //suggestions
@@ -1253,7 +1253,7 @@ namespace TelmeLin.TabControllers
                 return;
             }
 
-            vps.Search(_sitename, _type, keywords, startSearchIndex, SearchPageSize,
+            api.Search(_sitename, _type, keywords, startSearchIndex, SearchPageSize,
                 out _suggestion, out _pageToken, out movies, out exception, nextPageToken);
 
             // DefaultSortOrder continues from the current count, so appended pages keep arrival

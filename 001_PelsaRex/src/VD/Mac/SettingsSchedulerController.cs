@@ -747,15 +747,15 @@ namespace VD.Mac
         private void LoadCombos()
         {
             // Column 0 holds the enum value as a string and column 1 holds the shown title.
-            var cost = new string[,] 
+            var options = new string[,] 
             {
                { ((int)ShedulerType.Download).ToString(), LocExtension.GetString("DownloadScheduler") },
                { ((int)ShedulerType.Conversion).ToString(), LocExtension.GetString("ConversionScheduler") },
             };
 
-            LoadArrayInNSPopupButton(cmbPlanType, cost);
+            LoadArrayInNSPopupButton(cmbPlanType, options);
 
-            cost = new string[,] 
+            options = new string[,] 
             {
                { ((int)ShedulerActivationDelay.TenMinutes).ToString(), LocExtension.GetString("Option10min") },
                { ((int)ShedulerActivationDelay.FifteenMinutes).ToString(), LocExtension.GetString("Option15min") },
@@ -765,7 +765,7 @@ namespace VD.Mac
                { ((int)ShedulerActivationDelay.NinetyMinutes).ToString(), LocExtension.GetString("Option90min") },
             };
 
-            LoadArrayInNSPopupButton(cmbIdle, cost);
+            LoadArrayInNSPopupButton(cmbIdle, options);
         }
 
         /// <summary>

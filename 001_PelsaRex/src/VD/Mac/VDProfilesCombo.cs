@@ -237,9 +237,9 @@ namespace VD.Mac {
 				// add everything to their respective sub-menus
 				if	(vidStuff != null && vidStuff.Any())
 				{
-					var mag = new NSMenuItem();
-					Helper.SetMenuHeaderStyle(mag, LocExtension.GetString("Video"), font);
-					menu.AddItem(mag);
+					var videoHeader = new NSMenuItem();
+					Helper.SetMenuHeaderStyle(videoHeader, LocExtension.GetString("Video"), font);
+					menu.AddItem(videoHeader);
 
 					foreach (var m in vidStuff)
 					{

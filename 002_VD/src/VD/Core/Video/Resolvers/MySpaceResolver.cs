@@ -220,18 +220,18 @@ namespace VD.Core.Video.Resolvers
                     // The page's hash value is sent as the Hash header on both ajax calls; if the
                     // page lacks it the header is added with an empty value.
                     var mediaKey = StringHelper.JustAfter(pageData, "\"hashMashter\":\"", "\"");
-                    var dhasherUrl = new ResourceLocation("https://myspace.com/ajax/streamurl");
-                    dhasherUrl.Headers.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.2) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/28.0.1500.72 Safari/537.36");
-                    dhasherUrl.Headers.Add("Content-Type", "text/plain; charset=utf-8");
-                    dhasherUrl.Headers.Add("Accept", "*/*");
-                    dhasherUrl.Headers.Add("Accept-Encoding", "gzip,deflate,sdch");
-                    dhasherUrl.Headers.Add("Accept-Language", "en-US,en;q=0.8");
-                    dhasherUrl.Headers.Add("Hash", mediaKey);
-                    dhasherUrl.PostDataRequest = "mediaType=video&mediaId=" + id;
-                    var pepe = GetData(dhasherUrl, 35000);
-                    if (!string.IsNullOrWhiteSpace(pepe))
+                    var ajaxRequest = new ResourceLocation("https://myspace.com/ajax/streamurl");
+                    ajaxRequest.Headers.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.2) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/28.0.1500.72 Safari/537.36");
+                    ajaxRequest.Headers.Add("Content-Type", "text/plain; charset=utf-8");
+                    ajaxRequest.Headers.Add("Accept", "*/*");
+                    ajaxRequest.Headers.Add("Accept-Encoding", "gzip,deflate,sdch");
+                    ajaxRequest.Headers.Add("Accept-Language", "en-US,en;q=0.8");
+                    ajaxRequest.Headers.Add("Hash", mediaKey);
+                    ajaxRequest.PostDataRequest = "mediaType=video&mediaId=" + id;
+                    var response = GetData(ajaxRequest, 35000);
+                    if (!string.IsNullOrWhiteSpace(response))
                     {
-                        url = StringHelper.JustAfter(pepe, "streamUrl: \"", "\"");
+                        url = StringHelper.JustAfter(response, "streamUrl: \"", "\"");
                         if (!string.IsNullOrWhiteSpace(url))
                         {
                             IList<RTMPResourceLocation> mirrs = new List<RTMPResourceLocation>();
@@ -245,21 +245,21 @@ namespace VD.Core.Video.Resolvers
                     }
                     // The streamurl call gave no usable streamUrl, so the rail endpoint is tried
                     // with the same id and hash, plus a fixed cookie.
-                    dhasherUrl = new ResourceLocation("https://myspace.com/ajax/rail");
-                    dhasherUrl.Headers.Clear();
-                    dhasherUrl.Headers.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.2) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/28.0.1500.72 Safari/537.36");
-                    dhasherUrl.Headers.Add("Content-Type", "text/plain; charset=utf-8");
-                    dhasherUrl.Headers.Add("Accept", "*/*");
-                    dhasherUrl.Headers.Add("Accept-Encoding", "gzip,deflate,sdch");
-                    dhasherUrl.Headers.Add("Accept-Language", "en-US,en;q=0.8");
-                    dhasherUrl.Headers.Add("Hash", mediaKey);
-                    dhasherUrl.Headers.Add("Cookie", "persistent_id=pid%3Db51513ef-6116-4b84-95c0-063d725ade6f%26llid%3D%26lprid%3D%26lltime%3D; visit_id=07b53880-6aa8-4d62-8efb-80e3c4272d53");
-                    dhasherUrl.PostData = "entityKey=video_" + id + "&entityType=video&getConnectBtn=true&section=info&entityId=" + id;
-                    pepe = "";
-                    pepe = GetData(dhasherUrl, 35000);
-                    if (!string.IsNullOrWhiteSpace(pepe))
+                    ajaxRequest = new ResourceLocation("https://myspace.com/ajax/rail");
+                    ajaxRequest.Headers.Clear();
+                    ajaxRequest.Headers.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.2) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/28.0.1500.72 Safari/537.36");
+                    ajaxRequest.Headers.Add("Content-Type", "text/plain; charset=utf-8");
+                    ajaxRequest.Headers.Add("Accept", "*/*");
+                    ajaxRequest.Headers.Add("Accept-Encoding", "gzip,deflate,sdch");
+                    ajaxRequest.Headers.Add("Accept-Language", "en-US,en;q=0.8");
+                    ajaxRequest.Headers.Add("Hash", mediaKey);
+                    ajaxRequest.Headers.Add("Cookie", "persistent_id=pid%3Db51513ef-6116-4b84-95c0-063d725ade6f%26llid%3D%26lprid%3D%26lltime%3D; visit_id=07b53880-6aa8-4d62-8efb-80e3c4272d53");
+                    ajaxRequest.PostData = "entityKey=video_" + id + "&entityType=video&getConnectBtn=true&section=info&entityId=" + id;
+                    response = "";
+                    response = GetData(ajaxRequest, 35000);
+                    if (!string.IsNullOrWhiteSpace(response))
                     {
-                        url = StringHelper.JustAfter(pepe, "streamUrl: \"", "\"");
+                        url = StringHelper.JustAfter(response, "streamUrl: \"", "\"");
                         if (!string.IsNullOrWhiteSpace(url))
                         {
                             IList<RTMPResourceLocation> mirrs = new List<RTMPResourceLocation>();

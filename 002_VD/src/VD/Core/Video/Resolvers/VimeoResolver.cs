@@ -106,7 +106,7 @@ namespace VD.Core.Video.Resolvers
                 playlistId = "playlist_____" + playlistId;
             }
 
-            TalviNiaAPI vplex = new TalviNiaAPI();
+            TalviNiaAPI api = new TalviNiaAPI();
             string playlistMd5 = string.Empty;
             string playlistPostBody = string.Empty;
             List<MovieInfo> listItems = new List<MovieInfo>();
@@ -114,7 +114,7 @@ namespace VD.Core.Video.Resolvers
 
             // Positions are one-based in steps of 12. For example, page 3 starts at (3-1)*12+1 =
             // 25. The unpaged call starts at 0, and the loop below continues from 13.
-            vplex.Search("vimeo", SearchType.PlaylistContent, 
+            api.Search("vimeo", SearchType.PlaylistContent, 
                 playlistId, 
                 paged? (PlaylistNextPageNumber - 1)  * 12 + 1 : 0, 
                 20,
@@ -139,7 +139,7 @@ namespace VD.Core.Video.Resolvers
                 {
                     List<MovieInfo> nextItems = new List<MovieInfo>();
                     int postIndex = pageStart * 12 + 1;
-                    vplex.Search(
+                    api.Search(
                         "vimeo", SearchType.PlaylistContent, playlistId, postIndex, 20, out playlistMd5, out playlistPostBody,
                         out nextItems, out error, "", "");
                     listItems.AddRange(nextItems);

@@ -42,7 +42,7 @@ namespace TelmeLin.TabControllers
 		string shadowUrl = string.Empty, shadowTitle = string.Empty, shadowPlaylistUrl = string.Empty, shadowPlaylistTitle = string.Empty;
 		VDMainController mainController;
 		int currentIndex;
-		PclTimer oneSecondTimer;
+		PclTimer clipboardTimer;
 		NSTextField DownloadUrl;
 		float lastExpandedScrollPosition;
 		float lastExpandedScrollPositionTable;
@@ -85,8 +85,8 @@ namespace TelmeLin.TabControllers
 			// Runs once with the clipboard change count ignored, so a link copied before launch is
 			// picked up. The timer that follows then stores the current change count as the
 			// baseline.
-			OneSecondTimerProcedure(true);
-			InitOneSecondTimer();
+			ClipboardTimerProcedure(true);
+			InitClipboardTimer();
 
 			if (!ApplicationSettings.Instance.ClearFinishedDownloadsOnRestart)
 			{
@@ -1622,12 +1622,12 @@ namespace TelmeLin.TabControllers
 			}
 		}
 
-		void InitOneSecondTimer()
+		void InitClipboardTimer()
 		{
 			clipboardChangeCount = NSPasteboard.GeneralPasteboard.ChangeCount;
 			// The procedure runs every 500 ms; with repeats set to false a tick is skipped while
 			// the last one still runs.
-			this.oneSecondTimer = new PclTimer(TimeSpan.FromMilliseconds(500), delegate  {OneSecondTimerProcedure();}, repeats: false).Start();	
+			this.clipboardTimer = new PclTimer(TimeSpan.FromMilliseconds(500), delegate  {ClipboardTimerProcedure();}, repeats: false).Start();	
 		}
 
 		/// <summary>
@@ -1635,7 +1635,7 @@ namespace TelmeLin.TabControllers
 		/// the clipboard at start-up is processed. Later calls act only when the pasteboard
 		/// ChangeCount has moved since the last check.
 		/// </summary>
-		void OneSecondTimerProcedure(bool ignoreClipboardChangeCount = false)
+		void ClipboardTimerProcedure(bool ignoreClipboardChangeCount = false)
 		{
 
 			// The active count is refreshed on every call, before the clipboard-monitoring setting

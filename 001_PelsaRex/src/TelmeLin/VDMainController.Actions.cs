@@ -899,7 +899,7 @@ namespace TelmeLin
             NSPasteboard.GeneralPasteboard.ClearContents();
 
             // Write to pasteboard
-            var result = NSPasteboard.GeneralPasteboard.WriteObjects(items.ToArray());
+            NSPasteboard.GeneralPasteboard.WriteObjects(items.ToArray());
         }
 
         [Action("MenuCopyURLHistoryClicked:")]
@@ -920,7 +920,7 @@ namespace TelmeLin
             NSPasteboard.GeneralPasteboard.ClearContents();
 
             // Write to pasteboard
-            var result = NSPasteboard.GeneralPasteboard.WriteObjects(items.ToArray());
+            NSPasteboard.GeneralPasteboard.WriteObjects(items.ToArray());
 
         }
 

@@ -335,7 +335,7 @@ namespace TelmeLin
 				// This assignment overrides the language-specific location set on the line above.
 				_broadcastMessenger.BroadcastLocation = new Uri("https://broadcasts.example/mac/broadcasts.xml");
 				_broadcastMessenger.UpdateInterval = new TimeSpan(6, 0, 0);
-				_broadcastMessenger.DisplayedMessages = (ICollection<string>)MessageManager.Instance.Messages;
+				_broadcastMessenger.DisplayedMessages = MessageManager.Instance.Messages;
 				// Messages shown before are forgotten and the last display time is reset, so the
 				// next fetched message can show at once.
 				if (_broadcastMessenger.DisplayedMessages != null)

@@ -375,8 +375,8 @@ namespace PelsaRex.Instrumentation {
             else if (profile.AudioCodec != "noAudio")
             {
                 result = CMD_AUDIO_SUBLINE.Replace("[ACODEC]", GetAudioCodec(profile.AudioCodec))
-                                            .Replace("[ABITRATE]", GetABitrate((int)profile.AudioBitrate))
-                                            .Replace("[ASAMPLERATE]", GetASampleRate((int)profile.AudioSampleRate))
+                                            .Replace("[ABITRATE]", GetABitrate(profile.AudioBitrate))
+                                            .Replace("[ASAMPLERATE]", GetASampleRate(profile.AudioSampleRate))
                                             .Replace("[ACHANNELS]", profile.IsMono ? "1" : "2")
                                             .Replace("libfaac", "aac");
             }

@@ -312,7 +312,7 @@ namespace PelsaRex.Instrumentation {
 															// the known duration, and reports 0 while the
 															// duration is unknown. Example: 90 s of 360 s gives
 															// 25.
-															ProgressCount = ((currProgress <= totalSeconds) ? ((totalSeconds > 0) ? ((int)(currProgress * 100 / totalSeconds)) : 0) : 100);
+															ProgressCount = ((currProgress <= totalSeconds) ? ((totalSeconds > 0) ? (currProgress * 100 / totalSeconds) : 0) : 100);
 														}
 														if (ProgressChanged != null) {
 															// For stream dumps, the event's first value is the
@@ -327,7 +327,7 @@ namespace PelsaRex.Instrumentation {
 											TimeSpan d;
 											if (TimeSpan.TryParse(StringHelper.JustAfter(strLine, "time=", "."), out d)) {
 												var currProgress = (int)d.TotalSeconds;
-												var progress = ((currProgress <= totalSeconds) ? ((totalSeconds > 0) ? ((int)(currProgress * 100 / totalSeconds)) : 0) : 100);
+												var progress = ((currProgress <= totalSeconds) ? ((totalSeconds > 0) ? (currProgress * 100 / totalSeconds) : 0) : 100);
 												if (ProgressChanged != null) {
 													ProgressChanged(this, new ProgressChangedEventArgs(progress, VD.Core.Enums.TaskStatus.Converting));
 												}
@@ -633,8 +633,7 @@ namespace PelsaRex.Instrumentation {
 				var result = taskKillProcess.Start();
 				taskKillProcess.WaitForExit();
 				taskKillProcess = null;
-			} catch (Exception e) {
-				var xyz = e.Message;
+			} catch (Exception) {
 			}
 
 

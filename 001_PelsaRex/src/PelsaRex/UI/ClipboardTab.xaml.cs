@@ -438,9 +438,8 @@ namespace PelsaRex.UI
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var bla = ex.Message;
             }
         }
 
@@ -477,9 +476,8 @@ namespace PelsaRex.UI
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var bla = ex.Message;
             }
         }
 

@@ -463,9 +463,8 @@ namespace PelsaRex.UI
 
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                var message = exc.Message;
             }
         }
         private void ChannelDetailsActionButtons_Click(object sender, RoutedEventArgs e)
@@ -502,9 +501,8 @@ namespace PelsaRex.UI
 
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                var message = exc.Message;
             }
 
         }

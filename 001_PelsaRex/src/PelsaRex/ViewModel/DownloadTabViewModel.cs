@@ -4184,7 +4184,7 @@ namespace PelsaRex.ViewModel
 
             for (int selectedIndex = n - 1; selectedIndex >= 0; selectedIndex--)
             {
-                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex) as DownloadTaskViewModel;
+                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex);
                 if (selectedItem == null)
                 {
                     continue;
@@ -4206,7 +4206,7 @@ namespace PelsaRex.ViewModel
 
             for (int selectedIndex = 0; selectedIndex < n; selectedIndex++)
             {
-                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex) as DownloadTaskViewModel;
+                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex);
                 if (selectedItem == null)
                 {
                     continue;
@@ -4225,7 +4225,7 @@ namespace PelsaRex.ViewModel
 
             for (int selectedIndex = n - 1; selectedIndex >= 0; selectedIndex--)
             {
-                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex) as DownloadTaskViewModel;
+                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex);
                 if (selectedItem == null)
                 {
                     continue;
@@ -4247,7 +4247,7 @@ namespace PelsaRex.ViewModel
 
             for (int selectedIndex = 0; selectedIndex < n; selectedIndex++)
             {
-                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex) as DownloadTaskViewModel;
+                var selectedItem = selectedtaskmodels.ElementAt(selectedIndex);
                 if (selectedItem == null)
                 {
                     continue;

@@ -1998,7 +1998,7 @@ namespace PelsaRex.ViewModel
             EventHandler<UrlEventArgs> play = this.Play;
             if (play == null)
                 return;
-            play((object)this, eventArgs);
+            play(this, eventArgs);
         }
 
         private void ExecutePlayVideoCommand(object parameter)
@@ -2419,7 +2419,7 @@ namespace PelsaRex.ViewModel
             EventHandler<UrlEventArgs> browse = this.Browse;
             if (browse == null)
                 return;
-            browse((object)this, new UrlEventArgs()
+            browse(this, new UrlEventArgs()
             {
                 Url = url
             });
@@ -2437,7 +2437,7 @@ namespace PelsaRex.ViewModel
 
             if (IsExpanded)
             {
-                download((object)this, new DownloadEventArgs()
+                download(this, new DownloadEventArgs()
                 {
                     Url = feed.LinkUrl,
                     IsAutomaicDownloadTask = isAutoDownload,
@@ -2452,7 +2452,7 @@ namespace PelsaRex.ViewModel
                 {
                     collection.Add(info);
                 }
-                download((object)this, new DownloadEventArgs()
+                download(this, new DownloadEventArgs()
                 {
                     Url = feed.LinkUrl,
                     Videos = collection,
@@ -2498,7 +2498,7 @@ namespace PelsaRex.ViewModel
             EventHandler<UrlEventArgs> play = this.Play;
             if (play == null)
                 return;
-            play((object)this, new UrlEventArgs()
+            play(this, new UrlEventArgs()
             {
                 Url = url
             });

@@ -82,7 +82,7 @@ namespace PelsaRex.ViewModel
                     {
                         // The returned value is not used; the call matters only for its effect on
                         // the button width.
-                        var p = Host.SetRightButtonWidth(_okCaption);
+                        Host.SetRightButtonWidth(_okCaption);
                     }
                 }
             }

@@ -1269,13 +1269,13 @@ namespace TelmeLin.TabControllers
 					foreach (DownloadTask t in download.OriginalTask.Children)
 					{
 						try
-						{ TaskManager.Instance.Tasks.Remove((VD.Core.Tasks.Task)t); }
+						{ TaskManager.Instance.Tasks.Remove(t); }
 						catch
 						{ }
 					}
 				}
 				try
-				{ TaskManager.Instance.Tasks.Remove((VD.Core.Tasks.Task)download.OriginalTask); }
+				{ TaskManager.Instance.Tasks.Remove(download.OriginalTask); }
 				catch
 				{ }
 			}

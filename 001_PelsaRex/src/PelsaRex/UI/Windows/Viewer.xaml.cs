@@ -116,9 +116,8 @@ namespace PelsaRex.UI.Windows
                 // ignored.
                 browser.Width = this.ActualWidth;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var msg = ex.Message;
             }
         }
         private string GetBase64LoadingImage()
@@ -421,7 +420,7 @@ namespace PelsaRex.UI.Windows
                         var part2 = VD.Core.Helpers.StringHelper.JustAfter(src, "//");
                         var part1 = VD.Core.Helpers.StringHelper.JustBefore(src, "//");
                         string[] words = src.Split(Convert.ToChar("/"));
-                        int len = (Int32)words.Length;
+                        int len = words.Length;
                         words[len - 1] = "mp4:" + (words[len - 1]);
 
                         var partxfinal = string.Empty;

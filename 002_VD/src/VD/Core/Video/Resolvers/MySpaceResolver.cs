@@ -255,7 +255,6 @@ namespace VD.Core.Video.Resolvers
                     ajaxRequest.Headers.Add("Hash", mediaKey);
                     ajaxRequest.Headers.Add("Cookie", "persistent_id=pid%3Db51513ef-6116-4b84-95c0-063d725ade6f%26llid%3D%26lprid%3D%26lltime%3D; visit_id=07b53880-6aa8-4d62-8efb-80e3c4272d53");
                     ajaxRequest.PostData = "entityKey=video_" + id + "&entityType=video&getConnectBtn=true&section=info&entityId=" + id;
-                    response = "";
                     response = GetData(ajaxRequest, 35000);
                     if (!string.IsNullOrWhiteSpace(response))
                     {

@@ -645,9 +645,9 @@ namespace PelsaRex.ViewModel
         {
             if (param != null)
             {
-                ObservableCollection<object> ifsr = ((ObservableCollection<object>)param);
+                ObservableCollection<object> selectedItems = ((ObservableCollection<object>)param);
                 var selectedFiles = new List<FileRecord>();
-                foreach (var itm in ifsr)
+                foreach (var itm in selectedItems)
                 {
                     if (itm is FileRecord)
                     {

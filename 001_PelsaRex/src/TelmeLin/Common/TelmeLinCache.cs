@@ -476,16 +476,16 @@ namespace TelmeLin.Common
             try
             {
                 VideoConverter vc = new VideoConverter();
-                VideoStreamInfo xvsi;
-                var filesGenerated = vc.CreateThumbnails(newItem.FileName, new Size( 300, 235), out xvsi );
+                VideoStreamInfo streamInfo;
+                var filesGenerated = vc.CreateThumbnails(newItem.FileName, new Size( 300, 235), out streamInfo );
                  
                 // TimeSpan(long) reads the value as 100-nanosecond ticks, so 10,000,000 means one
                 // second.
-                newItem.Length = new TimeSpan(xvsi.VideoDuration);
-                newItem.LongLength = xvsi.VideoDuration;
-                newItem.VideoBitrate = xvsi.VideoBitrate;
-                newItem.AudioBitrate = xvsi.AudioBitrate;
-                newItem.AudioSamplingrate = xvsi.AudioSamplingRate;
+                newItem.Length = new TimeSpan(streamInfo.VideoDuration);
+                newItem.LongLength = streamInfo.VideoDuration;
+                newItem.VideoBitrate = streamInfo.VideoBitrate;
+                newItem.AudioBitrate = streamInfo.AudioBitrate;
+                newItem.AudioSamplingrate = streamInfo.AudioSamplingRate;
 
                 // Previews are cleared first. A file that fails to read is skipped, so the set can
                 // end up partial.

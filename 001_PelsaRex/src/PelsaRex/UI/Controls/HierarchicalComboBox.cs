@@ -211,17 +211,17 @@ namespace PelsaRex.UI.Controls
             if (e.OriginalSource is UIElement)
             {
                 UIElement uie = e.OriginalSource as UIElement;
-                HierarchicalComboBoxItem objCav = FindVisualParent<HierarchicalComboBoxItem>(uie);
-                if (objCav != null)
+                HierarchicalComboBoxItem comboItem = FindVisualParent<HierarchicalComboBoxItem>(uie);
+                if (comboItem != null)
                 {
                     // Entries with CanBeSelect false fall through to base: nothing is selected and
                     // the list stays open.
-                    if (objCav.CanBeSelect)
+                    if (comboItem.CanBeSelect)
                     {
                         e.Handled = false;
-                        if ((objCav.DataContext is ProfileGroup))
+                        if ((comboItem.DataContext is ProfileGroup))
                         {
-                            ProfileGroup profileGroup = objCav.DataContext as ProfileGroup;
+                            ProfileGroup profileGroup = comboItem.DataContext as ProfileGroup;
                             if (profileGroup.IsPremium)
                             {
                                 // If the subscription does not allow premium profiles, the click
@@ -229,7 +229,7 @@ namespace PelsaRex.UI.Controls
                                 // they were.
                                 if (FunctionalityManagementCore.Instance.CheckAvailability(LimitedFunctions.SubscriptionPlanConversionProfile, true))
                                 {
-                                    SelectedItem = objCav.DataContext;
+                                    SelectedItem = comboItem.DataContext;
                                 }
                                 else
                                 {
@@ -238,7 +238,7 @@ namespace PelsaRex.UI.Controls
                                 }
                             }
                         }
-                        SelectedItem = objCav.DataContext;
+                        SelectedItem = comboItem.DataContext;
 
                         // Raised after SelectedItem is set and before the list closes. Base is
                         // skipped once a selection is made.
@@ -250,7 +250,7 @@ namespace PelsaRex.UI.Controls
                         return;
                     }
                 }
-                else if ((objCav == null) && (e.OriginalSource is TextBlock))
+                else if ((comboItem == null) && (e.OriginalSource is TextBlock))
                 {
                     // A click on bare text outside any entry toggles the list, and isOpen mirrors
                     // the requested state.

@@ -9,8 +9,8 @@ namespace VD.Core.Helpers
 {
     /// <summary>
     /// Cuts text out of page data by its markers, and formats lengths as "hh:mm:ss". A start marker
-    /// that is not found gives null; a missing end marker gives the rest of the text, except in the
-    /// overloads that search from an index, which the searchers' item loops use.
+    /// that is not found gives null; a missing end marker after a start marker gives the rest of the
+    /// text, so the last item of a page, which no marker follows, is read too.
     /// </summary>
     public static class StringHelper
     {
@@ -44,7 +44,8 @@ namespace VD.Core.Helpers
 
         /// <summary>
         /// The text between the next occurrence of after from startIndex on and the occurrence of
-        /// before that follows it; null when either is not there.
+        /// before that follows it, or the rest of the text when before does not follow; null when
+        /// after is not there.
         /// </summary>
         public static string JustAfter(this string text, int startIndex, string after, string before)
         {
@@ -60,7 +61,7 @@ namespace VD.Core.Helpers
             }
             start += after.Length;
             int end = text.IndexOf(before, start, StringComparison.Ordinal);
-            return end < 0 ? null : text.Substring(start, end - start);
+            return end < 0 ? text.Substring(start) : text.Substring(start, end - start);
         }
 
         /// <summary>

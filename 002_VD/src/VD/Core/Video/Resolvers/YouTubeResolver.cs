@@ -1985,7 +1985,7 @@ namespace VD.Core.Video.Resolvers
             // The first cue is the text between the first two "<text" markers, so it holds the
             // attributes and body of one cue without its opening tag name. The last cue runs from
             // its "<text" marker to the end of the document.
-            string currentKey = NextCaptionCue(xmlData, 0);
+            string currentKey = StringHelper.JustAfter(xmlData, "<text", "<text");
             while (!string.IsNullOrEmpty(currentKey))
             {
                 // Each search resumes just past the end of the previous cue. A cue whose text
@@ -2039,19 +2039,11 @@ namespace VD.Core.Video.Resolvers
                 {
                 }
 
-                currentKey = NextCaptionCue(xmlData, prevIndex);
+                currentKey = StringHelper.JustAfter(xmlData, prevIndex, "<text", "<text");
             }
 
 
             return res;
-        }
-
-        private static string NextCaptionCue(string xmlData, int startIndex)
-        {
-            string cue = StringHelper.JustAfter(xmlData, startIndex, "<text", "<text");
-            if (!string.IsNullOrEmpty(cue)) return cue;
-            int last = xmlData.IndexOf("<text", startIndex, StringComparison.Ordinal);
-            return last >= 0 ? xmlData.Substring(last + "<text".Length) : string.Empty;
         }
     }
 }

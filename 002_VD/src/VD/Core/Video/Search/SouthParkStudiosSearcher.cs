@@ -133,7 +133,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "itemId", "itemId") ?? remainingData.Substring(lastindex).JustAfter("itemId");
+                content = remainingData.JustAfter(lastindex, "itemId", "itemId");
             }
             return result;
         }

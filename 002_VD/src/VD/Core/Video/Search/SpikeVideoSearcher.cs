@@ -108,7 +108,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "<div class=\"thumb_area", "<div class=\"thumb_area") ?? remainingData.Substring(lastindex).JustAfter("<div class=\"thumb_area");
+                content = remainingData.JustAfter(lastindex, "<div class=\"thumb_area", "<div class=\"thumb_area");
             }
             return result;
         }

@@ -122,7 +122,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "<div class=\"visual BR4px\">", "<div class=\"visual BR4px\">") ?? remainingData.Substring(lastindex).JustAfter("<div class=\"visual BR4px\">");
+                content = remainingData.JustAfter(lastindex, "<div class=\"visual BR4px\">", "<div class=\"visual BR4px\">");
             }
             return result;
         }

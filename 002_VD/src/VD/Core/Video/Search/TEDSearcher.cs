@@ -113,7 +113,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "<article", "<article") ?? remainingData.Substring(lastindex).JustAfter("<article");
+                content = remainingData.JustAfter(lastindex, "<article", "<article");
             }
             return result;
         }

@@ -131,7 +131,7 @@ namespace VD.Core.Video.Search
                     result.Add(episode);
                 }
 
-                content = remainingData.JustAfter(lastindex, "airDate\"", "airDate\"") ?? remainingData.Substring(lastindex).JustAfter("airDate\"");
+                content = remainingData.JustAfter(lastindex, "airDate\"", "airDate\"");
             }
             return result;
         }

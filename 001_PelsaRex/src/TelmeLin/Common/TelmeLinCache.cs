@@ -386,12 +386,15 @@ namespace TelmeLin.Common
         public CacheItem CloseStream(string cacheItemURL)
         {
             CacheItem tbr = null;
+            Stream stream = null;
+            bool found;
             lock (cacheLock)
             {
+                found = cachedItemStreams.TryGetValue(cacheItemURL, out stream);
+            }
 
-            if (cachedItemStreams.ContainsKey(cacheItemURL))
+            if (found)
             {
-                var stream = cachedItemStreams[cacheItemURL];
                 if (stream != null)
                 {
 
@@ -454,7 +457,10 @@ namespace TelmeLin.Common
                         try
                         {
                             // Removing the entry lets the same URL be opened for writing again.
-                            cachedItemStreams.Remove(cacheItemURL);
+                            lock (cacheLock)
+                            {
+                                cachedItemStreams.Remove(cacheItemURL);
+                            }
                         }
                         #region Catch
                         catch { }
@@ -466,7 +472,6 @@ namespace TelmeLin.Common
                     tbr = newItem;
                 }
 
-            }
             }
             return tbr;
         }

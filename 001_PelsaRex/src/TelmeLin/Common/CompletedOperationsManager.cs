@@ -50,7 +50,6 @@ namespace TelmeLin.Common {
 		private BackgroundWorker _thumbNailsWorker = new BackgroundWorker();
 		private readonly object _loadlocker = new object();
 		private readonly object _savelocker = new object();
-		private bool saving;
 
 		#endregion
 
@@ -249,7 +248,6 @@ namespace TelmeLin.Common {
 		void SaveThreadProc(object param) {
 			// A save requested while another is running waits for it to finish.
 			Monitor.Enter(_savelocker);
-			saving = true;
 			var configLocation = param as string;
 			try {
 				if (File.Exists(configLocation)) {
@@ -267,7 +265,6 @@ namespace TelmeLin.Common {
 				}
 			} catch (Exception) {
 			} finally {
-				saving = false;
 				Monitor.Exit(_savelocker);
 			}
 		}

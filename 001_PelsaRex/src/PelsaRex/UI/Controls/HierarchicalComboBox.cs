@@ -40,12 +40,6 @@ namespace PelsaRex.UI.Controls
             set
             {
                 SetValue(SelectedItemProperty, value);
-                // The text box is null until the template is applied, and OnApplyTemplate copies
-                // the value over then.
-                if (PART_EditableTextBox != null)
-                {
-                    PART_EditableTextBox.DataContext = value;
-                }
             }
         }
         private TextBox PART_EditableTextBox = null;
@@ -108,6 +102,10 @@ namespace PelsaRex.UI.Controls
             Loaded += HierarchicalComboBox_Loaded;
         }
 
+        /// <summary>
+        /// Runs for the setter and for bindings alike. The text box is null until the template is
+        /// applied, and OnApplyTemplate copies the value over then.
+        /// </summary>
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TextBox box = ((HierarchicalComboBox)d).PART_EditableTextBox;

@@ -51,14 +51,11 @@ namespace PelsaRex.ViewModel
                 VD.Core.Settings.ApplicationSettings.Instance.Save();
             }
             var savedProfileGroup = ConversionProfiles.Flatten<ProfileGroup>((VD.Core.Conversion.ProfileGroup profile) => profile.Groups).FirstOrDefault((VD.Core.Conversion.ProfileGroup profile) => profile.Identity == (VD.Core.Settings.ApplicationSettings.Instance.ConversionProfileIdentify ?? ConversionProfileManager.DEFAULT_PROFILE_ID));
-            if (savedProfileGroup != null)
-                SelectedProfileGroupBrowser = savedProfileGroup;
 
 
             // The saved identity may match no profile in the flattened tree. In that case the
             // default is looked up there too.
-            if (SelectedProfileGroupBrowser == null)
-                SelectedProfileGroupBrowser = ConversionProfiles.Flatten<ProfileGroup>((VD.Core.Conversion.ProfileGroup profile) => profile.Groups).FirstOrDefault((VD.Core.Conversion.ProfileGroup p) => p.Identity == ConversionProfileManager.DEFAULT_PROFILE_ID);
+            SelectedProfileGroupBrowser = savedProfileGroup ?? ConversionProfiles.Flatten<ProfileGroup>((VD.Core.Conversion.ProfileGroup profile) => profile.Groups).FirstOrDefault((VD.Core.Conversion.ProfileGroup p) => p.Identity == ConversionProfileManager.DEFAULT_PROFILE_ID);
 
             // A premium profile can be restored from settings after the licence no longer allows
             // custom presets. It is then swapped for the default profile, read without showing an

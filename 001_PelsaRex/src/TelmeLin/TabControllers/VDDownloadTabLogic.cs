@@ -1186,11 +1186,7 @@ namespace TelmeLin.TabControllers
 			{
 				if (item.OriginalTask != null || item.OriginalCompletedTask != null)
 				{
-					string s = string.Empty;
-					if (item.OriginalTask != null)
-						s = item.OriginalTask.VideoPageUrl;
-					else if (item.OriginalCompletedTask != null)
-						s = item.OriginalCompletedTask.RefererURL;
+					string s = PageUrlOf(item);
 					
 					urls.Add(new NSString(s + "\n"));
 				}
@@ -1503,9 +1499,18 @@ namespace TelmeLin.TabControllers
 			}
 		}
 
+		/// <summary>
+		/// The page address of a download, or of a completed entry loaded from history, which has no
+		/// download task.
+		/// </summary>
+		static string PageUrlOf(DownloadModel download)
+		{
+			return download.OriginalTask != null ? download.OriginalTask.VideoPageUrl : download.OriginalCompletedTask?.RefererURL;
+		}
+
 		void PostToTwitter()
 		{
-			string url = DownloadSelected.OriginalTask != null ? DownloadSelected.OriginalTask.VideoPageUrl : DownloadSelected.OriginalCompletedTask?.RefererURL;
+			string url = PageUrlOf(DownloadSelected);
 			if (string.IsNullOrEmpty(url))
 				return;
 			if (Helper.LaunchPostToTwitterWindow (mainController.Storyboard, url, false))
@@ -1514,7 +1519,7 @@ namespace TelmeLin.TabControllers
 
 		void PostToFacebook()
 		{
-			string url = DownloadSelected.OriginalTask != null ? DownloadSelected.OriginalTask.VideoPageUrl : DownloadSelected.OriginalCompletedTask?.RefererURL;
+			string url = PageUrlOf(DownloadSelected);
 			if (string.IsNullOrEmpty(url))
 				return;
 			if (Helper.LaunchPostToFacebookWindow(mainController.Storyboard, url))

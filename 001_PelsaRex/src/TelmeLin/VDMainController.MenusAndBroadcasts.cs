@@ -217,10 +217,7 @@ namespace TelmeLin
 			switch (selected)
 			{
 				case SortOption.None:
-					if (useNone)
-						cmb.SelectItem(0);
-					else
-						cmb.SelectItem(0);
+					cmb.SelectItem(0);
 					break;
 
 				case SortOption.TitleAscending:

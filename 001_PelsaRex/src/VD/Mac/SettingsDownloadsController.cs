@@ -186,18 +186,9 @@ namespace VD.Mac {
                             cmbWhere.SelectItem(0);
                         }
 
-                        // store the chosen folder now that the panel has ended
-                        if (cmbWhere == cmbVideoFiles) {
-                            previousFolderVideo = path;
-                            settings.DefaultDirectory = path;
-                        } else if (cmbWhere == cmbAudioFiles) {
-                            previousFolderAudio = path;
-                            settings.DefaultMusicDirectory = path;
-                        } else if (cmbWhere == cmbFlashFiles) {
-                            previousFolderFlash = path;
-                            settings.AutomaticDirectory = path;
-                        }
-                        settings.Save();
+                        // The chosen folder is now the pop-up's selection, and is stored as a
+                        // folder picked from its list is, once the panel has ended.
+                        FolderSelectedInCombo_Command(cmbWhere);
 
                         // close (end) dialog - be sure to do it after file is selected or user canceled selection
                         dialog.Close();
@@ -328,9 +319,6 @@ namespace VD.Mac {
             Task.Run(() => {
                 InvokeOnMainThread(() => {
                     OpenFolderDialog(cmbVideoFiles);
-                    
-                    settings.DefaultDirectory = cmbVideoFiles.SelectedItem.RepresentedObject.ToString();
-                    settings.Save();
                 });
             });
         }
@@ -341,9 +329,6 @@ namespace VD.Mac {
             Task.Run(() => {
                 InvokeOnMainThread(() => {
                     OpenFolderDialog(cmbAudioFiles);
-
-                    settings.DefaultMusicDirectory = cmbAudioFiles.SelectedItem.RepresentedObject.ToString();
-                    settings.Save();
                 });
             });
         }
@@ -354,9 +339,6 @@ namespace VD.Mac {
             Task.Run(() => {
                 InvokeOnMainThread(() => {
                     OpenFolderDialog(cmbFlashFiles);
-
-                    settings.AutomaticDirectory = cmbFlashFiles.SelectedItem.RepresentedObject.ToString();
-                    settings.Save();
                 });
             });
         }

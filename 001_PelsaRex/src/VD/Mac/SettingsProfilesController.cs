@@ -105,7 +105,7 @@ namespace VD.Mac
 			{
 				path = settings.DefaultDirectory;
 
-				var permanentProfile = ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => p.Identity == profile.OriginalProfile.Identity && !p.IsPredefinedFormat);
+				var permanentProfile = GetSourceProfile(profile);
 				if (permanentProfile != null)
 				{
 					permanentProfile.FileLocation = path;
@@ -258,7 +258,7 @@ namespace VD.Mac
 
 			// The stored profile is matched by Identity among custom profiles. The list entry is
 			// removed even if no stored profile matched.
-			var profile = ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => !p.IsPredefinedFormat && p.Identity == SelectedProfile.OriginalProfile.Identity);
+			var profile = GetSourceProfile();
 			if (profile != null)
 			{
 				ConversionProfileManager.Instance.Profiles.Remove(profile);
@@ -389,10 +389,18 @@ namespace VD.Mac
 		{
 			if (SelectedProfile != null)
 			{
-				return ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => p.Identity == SelectedProfile.OriginalProfile.Identity && !p.IsPredefinedFormat);
+				return GetSourceProfile(SelectedProfile);
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// The stored custom profile behind a list entry, matched by Identity.
+		/// </summary>
+		VideoConversionProfile GetSourceProfile(CustomProfileModel model)
+		{
+			return ConversionProfileManager.Instance.Profiles.FirstOrDefault(p => p.Identity == model.OriginalProfile.Identity && !p.IsPredefinedFormat);
 		}
 
 		void SelectFolderInWhere(string path)

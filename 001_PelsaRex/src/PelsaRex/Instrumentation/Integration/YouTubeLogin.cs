@@ -211,7 +211,10 @@ namespace PelsaRex.Instrumentation.Integration
                 "https://www.google.com/accounts/ServiceLoginAuth?service=youtube&ltmpl=sso&"
               + "continue=http%3A%2F%2Fwww.youtube.com%2Fsignin%3Faction_handle_signin%3"
               + "Dtrue%26nomobiletemp%3D1%26hl%3Den_US%26next%3D%252F&"
-              + "service=youtube&uilel=3&ltmpl=sso&hl=en_US&ltmpl=sso&GALX=" + gxf
+              + "service=youtube&uilel=3&ltmpl=sso&hl=en_US&ltmpl=sso");
+            // The form, credentials included, is the POST body, so the password stays out of the
+            // URL that logs and proxies record.
+            byte[] form = Encoding.UTF8.GetBytes("GALX=" + gxf
               + "&Email=" + HttpUtility.UrlEncode(email) + "&Passwd=" + HttpUtility.UrlEncode(password) + "&rmShown=1&signIn=Sign+in&asts=");
 
             req1.CookieContainer = cc;
@@ -227,11 +230,12 @@ namespace PelsaRex.Instrumentation.Integration
             req1.ServicePoint.Expect100Continue = false;
             req1.ContentType = "application/x-www-form-urlencoded";
             req1.Host = "accounts.google.com";
-            // All credentials travel in the query string, so the POST body is empty.
-            req1.ContentLength = 0;
+            req1.ContentLength = form.Length;
 
             try
             {
+                using (Stream body = req1.GetRequestStream())
+                    body.Write(form, 0, form.Length);
                 HttpWebResponse res1 = (HttpWebResponse)req1.GetResponse();
                 Stream stream1 = res1.GetResponseStream();
                 res1.Cookies = req1.CookieContainer.GetCookies(req1.RequestUri);
@@ -249,8 +253,9 @@ namespace PelsaRex.Instrumentation.Integration
                     string id_gxf = StringHelper.JustAfter(responseData1, "id=\"gxf\" value=\"", "\"");
                     string checkReq = "https://accounts.google.com/signin/challenge?challengeId=" + id_challenge + "&challengeType=" + id_challengetype
                                 + "&continue=https%3A%2F%2Fwww.youtube.com%2Fsignin%3Ffeature%3Dsign_in_button%26hl%3Dru%26action_handle_signin%3Dtrue%26next%3D%252F%26app%3Ddesktop&service=youtube&hl=en&checkedDomains=youtube&checkConnection=youtube%3A813%3A1&pstMsg=1"
-                                + "&gxf=" + HttpUtility.UrlEncode(id_gxf)
-                                + "&Pin=" + pinCode + "&TrustDevice=on";
+                                + "&gxf=" + HttpUtility.UrlEncode(id_gxf);
+                    // The code goes in the POST body too, out of the recorded URL.
+                    byte[] pinForm = Encoding.UTF8.GetBytes("Pin=" + pinCode + "&TrustDevice=on");
 
                     HttpWebRequest req2 = (HttpWebRequest)WebRequest.Create(checkReq);
 
@@ -267,7 +272,9 @@ namespace PelsaRex.Instrumentation.Integration
                     req2.ServicePoint.Expect100Continue = false;
                     req2.ContentType = "application/x-www-form-urlencoded";
                     req2.Host = "accounts.google.com";
-                    req2.ContentLength = 0;
+                    req2.ContentLength = pinForm.Length;
+                    using (Stream body = req2.GetRequestStream())
+                        body.Write(pinForm, 0, pinForm.Length);
 
                     HttpWebResponse res2 = (HttpWebResponse)req2.GetResponse();
                     Stream stream2 = res2.GetResponseStream();

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
@@ -37,20 +38,30 @@ namespace PelsaRex.Instrumentation
                 {
                     DependencyProperty dependencyProperty = provideValueTarget.TargetProperty as DependencyProperty;
                     if (obj is IConvertible)
-                        obj = Convert.ChangeType(obj, dependencyProperty.PropertyType);
+                        obj = ConvertTo(obj, dependencyProperty.PropertyType);
                 }
                 else
                 {
-                    // Assumes a CLR property target whenever the target is not a dependency
-                    // property.
+                    // A target that is no CLR property either, as inside a template, takes the
+                    // value as it is.
                     PropertyInfo propertyInfo = provideValueTarget.TargetProperty as PropertyInfo;
-                    if (obj is IConvertible)
-                        obj = Convert.ChangeType(obj, propertyInfo.PropertyType);
+                    if (obj is IConvertible && propertyInfo != null)
+                        obj = ConvertTo(obj, propertyInfo.PropertyType);
                 }
                 // Falls back to the key itself so a missing resource still shows visible text.
                 result = obj ?? Key;
             }
             return result;
+        }
+
+        /// <summary>
+        /// The type's own converter reads text as XAML does, e.g. an enum name, a brush colour or
+        /// a nullable number; other values go through Convert.ChangeType.
+        /// </summary>
+        private static object ConvertTo(object value, Type type)
+        {
+            TypeConverter converter = TypeDescriptor.GetConverter(type);
+            return converter.CanConvertFrom(value.GetType()) ? converter.ConvertFrom(value) : Convert.ChangeType(value, type);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
@@ -30,20 +31,31 @@ namespace PelsaRex.UI.Helpers
             var value = LocExtension.GetValue(Key, Format);
 
             // Whether the target is a dependency property or a plain CLR property, an IConvertible
-            // result is converted to that property's type so the assignment accepts it.
+            // result is converted to that property's type so the assignment accepts it; any other
+            // target, as inside a template, takes the value as it is.
             if (provideTarget.TargetProperty is DependencyProperty)
             {
                 var dp = provideTarget.TargetProperty as DependencyProperty;
                 if (value is IConvertible)
-                    value = Convert.ChangeType(value, dp.PropertyType);
+                    value = ConvertTo(value, dp.PropertyType);
             }
             else
             {
                 var pi = provideTarget.TargetProperty as PropertyInfo;
-                if (value is IConvertible)
-                    value = Convert.ChangeType(value, pi.PropertyType);
+                if (value is IConvertible && pi != null)
+                    value = ConvertTo(value, pi.PropertyType);
             }
             return value;
+        }
+
+        /// <summary>
+        /// The type's own converter reads text as XAML does, e.g. an enum name, a brush colour or
+        /// a nullable number; other values go through Convert.ChangeType.
+        /// </summary>
+        private static object ConvertTo(object value, Type type)
+        {
+            var converter = TypeDescriptor.GetConverter(type);
+            return converter.CanConvertFrom(value.GetType()) ? converter.ConvertFrom(value) : Convert.ChangeType(value, type);
         }
     }
 }

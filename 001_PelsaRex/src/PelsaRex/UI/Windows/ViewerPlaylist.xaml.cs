@@ -163,6 +163,14 @@ namespace PelsaRex.UI.Windows
 
         private void Bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed load has no Result; only a failed first load, with nothing listed, says so.
+            if (e.Error != null)
+            {
+                if (videos.Count == 0)
+                    NotifyBrowser("We could not retrieve playlist's videos. It might be empty.");
+                return;
+            }
+
             // Result is always { movies, flag }. movies is null when no playlist handler matched
             // the URL.
             object[] objs = e.Result as object[];
@@ -360,6 +368,10 @@ namespace PelsaRex.UI.Windows
                 if (sourceUrl.Contains("youtube.com/"))
                     _mirrors = _mirrors.Where(m => m.StreamType == VideoStreamTypes.MP4).ToArray();
 
+                // The filters above can leave no mirror to play.
+                if (_mirrors.Length == 0)
+                    return;
+
                 // Live streams go to a separate player page that takes the source page URL rather
                 // than a resolved stream.
                 bool live_stream = _mirrors[0].URL.Contains("manifest.googlevideo.com");
@@ -469,11 +481,12 @@ namespace PelsaRex.UI.Windows
 
         /// <summary>
         /// IndexPlaying is 1-based, so videos[IndexPlaying] is the next item: playing 3 selects
-        /// videos[3], the fourth.
+        /// videos[3], the fourth. On the last loaded video nothing happens, even when the total
+        /// known is larger.
         /// </summary>
         private void OnNextVideo(object sender, EventArgs e)
         {
-            if (IndexPlaying < TotalVideos)
+            if (IndexPlaying < videos.Count)
                 lstVideos.SelectedItem = videos[IndexPlaying];
         }
 
@@ -516,7 +529,7 @@ namespace PelsaRex.UI.Windows
             browser.Document.GetElementsByTagName("head")[0].AppendChild(script);
 
             System.Windows.Threading.DispatcherTimer timer1 = new System.Windows.Threading.DispatcherTimer();
-            // Polls once a second. On end it selects the next video, or at the last known one sets
+            // Polls once a second. On end it selects the next video, or at the last loaded one sets
             // autoPlayEnded so a later page load can continue. It stops after the first end.
             timer1.Interval = TimeSpan.FromSeconds(1);
             timer1.Tick += delegate (object s, EventArgs args)
@@ -529,7 +542,7 @@ namespace PelsaRex.UI.Windows
                 if (scriptCheck != null)
                     if ((bool)scriptCheck == true)
                     {
-                        if (this.IndexPlaying < this.TotalVideos)
+                        if (this.IndexPlaying < this.videos.Count)
                             lstVideos.SelectedItem = videos[IndexPlaying];
                         else
                             this.autoPlayEnded = true;

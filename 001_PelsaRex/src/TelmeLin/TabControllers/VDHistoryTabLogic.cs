@@ -261,7 +261,8 @@ namespace TelmeLin.TabControllers
                         //update item
                         mainController.InvokeOnMainThread(() =>
                         {
-                            data.Remove(model);
+                            HistoryItemsDataSource.Data.Remove(model);
+                            unfilteredData.Remove(model);
                             AddItemToDatasource(cacheItem, true);
                         });
                     }

@@ -67,12 +67,12 @@ namespace TelmeLin.ViewControllers.Convert
 		#endregion
 
 		/// <summary>
-		/// Folders stay clickable even when the file type is not supported. GetAttributes throws if
-		/// FullPath no longer exists on disk.
+		/// Folders stay clickable even when the file type is not supported. A FullPath no longer on
+		/// disk is no folder.
 		/// </summary>
 		bool IsItemSelectable()
 		{
-			var isFolder = File.GetAttributes(fileItem.FullPath).HasFlag(FileAttributes.Directory);
+			var isFolder = Directory.Exists(fileItem.FullPath) && File.GetAttributes(fileItem.FullPath).HasFlag(FileAttributes.Directory);
 			return (fileItem.IsSupported || isFolder);
 		}
 
@@ -315,10 +315,19 @@ namespace TelmeLin.ViewControllers.Convert
 				toPath += Path.GetExtension(fileItem.FullPath);
 
 			// Case-insensitive compare skips the move when only letter case differs, e.g.
-			// "Clip.mp4" vs "clip.mp4". File.Move exceptions are not caught here.
+			// "Clip.mp4" vs "clip.mp4". A move that fails, as onto a name already taken, keeps the
+			// old name and says why.
 			if (fileItem.FullPath.ToLower() != toPath.ToLower())
 			{
-				File.Move(fileItem.FullPath, toPath);
+				try
+				{
+					File.Move(fileItem.FullPath, toPath);
+				}
+				catch (Exception ex)
+				{
+					ShowAlert(ex.Message, NSAlertStyle.Critical);
+					return;
+				}
 			}
 
 			fileItem.FullPath = toPath;

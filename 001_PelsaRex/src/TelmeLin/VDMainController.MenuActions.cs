@@ -443,13 +443,13 @@ namespace TelmeLin
             }
 
             //play expanded group
-            if(logicClipboard.ExpandedGroup != null && (logicClipboard.ExpandedGroup != null && logicClipboard.ClipSelected == null))
+            if(logicSearch.ExpandedGroup != null && (logicSearch.ExpandedGroup != null && logicSearch.SearchResultSelected == null))
             {
                 logicSearch.PlayExpandedGroup();
             }
-            else if(logicClipboard.ClipSelected != null && !logicClipboard.ClipSelected.IsChannel)
+            else if(logicSearch.SearchResultSelected != null && !logicSearch.SearchResultSelected.IsChannel)
             {
-                logicClipboard.PlayVideo(logicClipboard.ClipSelected);
+                logicSearch.PlayVideo(logicSearch.SearchResultSelected);
             }
         }
 

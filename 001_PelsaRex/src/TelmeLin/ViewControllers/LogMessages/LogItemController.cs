@@ -41,15 +41,14 @@ namespace TelmeLin.ViewControllers.LogMessages
 		public void SetAlternatingColor(bool alternating)
 		{
 			var darkTheme = Helper.IsViewInDarkMode (View);
+			// The selected colour overrides the striped or clear one.
+			if (Selected)
+			{
+				View.Layer.BackgroundColor = darkTheme ? NSColor.FromRgb(40, 35, 34).CGColor : NSColor.FromRgb(179, 187, 194).CGColor;
+				return;
+			}
 			if (alternating) 
 			{
-				// The selected colour overrides the alternating one on striped rows.
-				if (Selected)
-				{
-					View.Layer.BackgroundColor = darkTheme ? NSColor.FromRgb(40, 35, 34).CGColor : NSColor.FromRgb(179, 187, 194).CGColor;
-					return;
-				}
-
 				// 244,245,245
 				View.Layer.BackgroundColor = darkTheme ? NSColor.FromRgb(50, 46, 44).CGColor : NSColor.FromRgb(244, 245, 245).CGColor;
 				return;

@@ -119,11 +119,19 @@ namespace VD.Core.Tests.Tasks
             Assert.Null(task.ResultFile);
         }
 
-        [Fact]
-        public void SavedStateRestoresToATaskThatFinishes()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SavedStateRestoresToATaskThatFinishes(bool segmentComplete)
         {
             var task = DownloadHalfThenPause();
             var state = Newtonsoft.Json.JsonConvert.DeserializeObject<DownloadTaskState>(Newtonsoft.Json.JsonConvert.SerializeObject(task.GetState()));
+            if (segmentComplete)
+            {
+                // The whole file was there when the state was saved.
+                File.WriteAllBytes(state.TempFile, _data);
+                state.VideoSegments[0].StartPosition = state.VideoSegments[0].EndPosition;
+            }
 
             var restored = new DownloadTask(state);
             restored.Invoke();

@@ -2520,12 +2520,12 @@ namespace VD.Core.Tasks
             {
                 var url = segment.Request.RequestUri.ToString();
                 // A segment whose end is known and has nothing left to transfer is marked Finished
-                // without opening a connection. This lets resumed jobs skip ranges that are
-                // already complete.
+                // without opening a connection, and stops as any other segment does. This lets
+                // resumed jobs skip ranges that are already complete.
                 if (segment.EndPosition > 0 && segment.MissingTransfer <= 0L)
                 {
                     segment.State = VD.Core.Enums.SegmentState.Finished;
-                    return;
+                    goto segmentStopped;
                 }
 
                 segment.State = VD.Core.Enums.SegmentState.Connecting;
@@ -2688,6 +2688,7 @@ namespace VD.Core.Tasks
                     segment.InputStream = null;
                 }
             }
+            segmentStopped:
             // Once resumed, the segment and the job's end belong to the new run.
             if (run != this._pauses && InternalStatus != VD.Core.Enums.TaskStatus.Paused)
                 return;

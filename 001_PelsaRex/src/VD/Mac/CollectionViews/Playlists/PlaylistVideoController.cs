@@ -116,16 +116,25 @@ namespace VD.Mac.CollectionViews.Playlists
         }
 
         /// <summary>
-        /// Each call starts a new lookup and does not cancel earlier ones. Every lookup writes the
-        /// shared resourceInfo field, so the last one to finish decides what LoadInfo shows.
+        /// Each call starts a new lookup and does not cancel earlier ones. A lookup's result is
+        /// shown only while its video is still the tile's, so a stale one changes nothing.
         /// </summary>
         public void StartResolving()
         {
-            Task t = Task.Factory.StartNew(this.ResolveURL);
+            PlaylistVideoModel resolving = this.Video;
+            Task<InitialResourceInfo> t = Task.Factory.StartNew(this.ResolveURL);
 
-            // The continuation runs even when ResolveURL threw. The UI update is marshalled to the
-            // main thread because AppKit views must only be touched there.
-            t.ContinueWith(obj => this.InvokeOnMainThread(this.LoadInfo));
+            // The continuation runs even when ResolveURL threw, which counts as no result. The UI
+            // update is marshalled to the main thread because AppKit views must only be touched
+            // there.
+            t.ContinueWith(obj => this.InvokeOnMainThread(() =>
+            {
+                if (this.Video != resolving)
+                    return;
+
+                this.resourceInfo = obj.IsFaulted ? null : obj.Result;
+                this.LoadInfo();
+            }));
         }
 
         /// <summary>
@@ -173,25 +182,23 @@ namespace VD.Mac.CollectionViews.Playlists
         }
 
         /// <summary>
-        /// Runs on a worker thread. Clearing resourceInfo first means every early return below
-        /// leaves it null, which LoadInfo reads as failure.
+        /// Runs on a worker thread. Every early return below gives null, which LoadInfo reads as
+        /// failure.
         /// </summary>
-        private void ResolveURL()
+        private InitialResourceInfo ResolveURL()
         {
-            this.resourceInfo = null;
-
             if (string.IsNullOrEmpty(Video.VideoPageUrl))
-                return;
+                return null;
 
             VideoDownloadHandler suitableHandler = VideoDownloadExtension.GetHandlerByURL(Video.VideoPageUrl);
 
             if (suitableHandler == null)
-                return;
+                return null;
 
             BaseResolver usedResolver = (BaseResolver)Activator.CreateInstance(suitableHandler.Type);
 
             if (usedResolver == null)
-                return;
+                return null;
             
             // The two false flags are passed as they stand to the resolver's initial lookup.
             InitialResourceInfo resolvedInfo = usedResolver.GetInitialResourceInfo(new ResourceLocation(Video.VideoPageUrl), false, false);
@@ -199,9 +206,9 @@ namespace VD.Mac.CollectionViews.Playlists
             // A result without MappedUrl is rejected here because LoadInfo falls back to MappedUrl
             // when no mirror qualifies.
             if (resolvedInfo == null || resolvedInfo.MappedUrl == null)
-                return;
+                return null;
 
-            this.resourceInfo = resolvedInfo;
+            return resolvedInfo;
         }
         
         public override void ViewDidLoad()

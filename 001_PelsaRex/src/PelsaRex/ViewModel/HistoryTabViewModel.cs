@@ -998,11 +998,13 @@ namespace PelsaRex.ViewModel {
       if (loader == null)
         return;
 
+      // The group is kept here, as Go Back clears SelectedGroup while the videos are fetched.
+      CacheItem group = SelectedGroup;
       System.Threading.Tasks.Task.Run(() => {
-        List<MovieInfo> videos = loader.GetPlaylistVideos(SelectedGroup.PageURL, false).ToList();
+        List<MovieInfo> videos = loader.GetPlaylistVideos(group.PageURL, false).ToList();
         Application.Current.Dispatcher.Invoke(delegate
         {
-          AddMultipleDownloadTasks(videos, SelectedGroup.Name, true, true);
+          AddMultipleDownloadTasks(videos, group.Name, true, true);
         });
       });
     }
@@ -1407,12 +1409,11 @@ namespace PelsaRex.ViewModel {
     }
 
     /// <summary>
-    /// The task queue is suspended first so that queued downloads do not start one by one.
+    /// For a selection, the task queue is suspended first so that queued downloads do not start one
+    /// by one.
     /// </summary>
     public void ExecuteFlashDownloadCommand(object parameter)
     {
-      // Suspend runs on every path, but Resume runs only in the branch with the try/finally.
-      TaskManager.Instance.Suspend();
       if (parameter is CacheItem)
       {
         CacheItem item = parameter as CacheItem;
@@ -1441,6 +1442,8 @@ namespace PelsaRex.ViewModel {
       }
       else
       {
+        // The finally resumes the queue on every way out of the loop.
+        TaskManager.Instance.Suspend();
         try
         {
           foreach (CacheItem item in SelectedItems)

@@ -29,5 +29,23 @@ namespace VD.Core.Tests.Searchers
                 Assert.Equal("https://i.example/b.jpg", result.Results[1].ThumnailUrl);
             }
         }
+
+        [Fact]
+        public void UsernameSearchListsTheUsersOfANameThatResolvesToNothing()
+        {
+            using (var server = new WebServer())
+            {
+                server.UseAsProxy();
+                server.Page("http://api.soundcloud.com/resolve?url=https://soundcloud.com/dj%20rain&client_id=YOUR_SOUNDCLOUD_CLIENT_ID", "", "application/json");
+                server.Page("https://api-v2.soundcloud.com/search/users?q=dj+rain&limit=2&offset=0&client_id=YOUR_SOUNDCLOUD_CLIENT_ID",
+                    "{\"collection\":[{\"id\":7,\"username\":\"DJ Rain\",\"permalink_url\":\"https://soundcloud.com/djrain\",\"track_count\":3}]}",
+                    "application/json");
+
+                var result = new SoundCloudSearcher().SearchVideos(SearchType.Username, "dj rain", 0, 2);
+
+                Assert.Equal("DJ Rain", Assert.Single(result.Results).VideoName);
+                Assert.Equal("user_7", result.Results[0].GroupID);
+            }
+        }
     }
 }

@@ -61,8 +61,8 @@ namespace VD.Core.Video.Search
             var userid = string.Empty;
 
             #region resolve userid
-            // Username resolution runs before the main request, and an empty answer ends the
-            // search before any other call is made.
+            // Username resolution runs before the main request. The user search below goes by
+            // the name, so a name that resolves to no user still gets its matches.
             if (type == VD.Core.Enums.SearchType.Username)
             {
                 string query = string.Format(USER_RESOLVE_URL, CLIENT_ID, criterion);
@@ -74,10 +74,6 @@ namespace VD.Core.Video.Search
                     // Takes the text between the first "\"id\":" and the next comma, so it depends
                     // on the field order of the response.
                     userid = data.JustAfter("\"id\":", ",");
-                }
-                else
-                {
-                    return result;
                 }
             }
             #endregion resolve userid

@@ -632,10 +632,11 @@ namespace PelsaRex
                 if (ApplicationSettings.Instance.LastWindowState ==
                     (VD.Core.Enums.WindowState) Enum.ToObject(typeof(VD.Core.Enums.WindowState), WindowState.Maximized))
                 {
-                    // Topmost is set when the window is restored maximized, and unlike in
-                    // Main_Loaded it is not cleared here.
+                    // Toggling Topmost, as in Main_Loaded, brings the window restored maximized to
+                    // the front without leaving it pinned.
                     WindowState = WindowState.Maximized;
                     Topmost = true;
+                    Topmost = false;
                 }
 
                 // Saved bounds are applied only when the window is not restored maximized.

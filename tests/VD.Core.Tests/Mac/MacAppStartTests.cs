@@ -8,6 +8,7 @@ using ObjCRuntime;
 using TelmeLin;
 using TelmeLin.CollectionViews.SearchSites;
 using TelmeLin.TabControllers;
+using TelmeLin.ViewControllers.Convert;
 using VD.Core.Conversion;
 using VD.Core.Enums;
 using VD.Core.ErrorManagement;
@@ -117,8 +118,7 @@ namespace VD.Core.Tests.Mac
             _server.File(fileUrl, data, rest, drop);
             _app.Get<VDTextBox>("txtTabDownload1").StringValue = pageUrl;
             _app.App.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
-            DownloadTask task = null;
-            Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
+            var task = Wait.ForDownload(t => t.VideoPageUrl == pageUrl);
             int ended = 0;
             task.StatusChanged += (sender, e) => { if (task.Status == TaskStatus.Ended) Interlocked.Increment(ref ended); };
             Wait.For(() => task.TotalTransfered == data.Length / 2);
@@ -276,6 +276,32 @@ namespace VD.Core.Tests.Mac
         }
 
         [Fact]
+        public void TheConvertTabKeepsATileWhoseNewNameIsTakenOrWhoseFileIsGone()
+        {
+            string clipFile = Path.Combine(_folder, "clip.mp4");
+            File.WriteAllBytes(clipFile, new byte[100]);
+            File.WriteAllBytes(Path.Combine(_folder, "taken.mp4"), new byte[10]);
+            var main = _app.Main;
+            var convert = _app.Get<VDConvertTabLogic>("logicConvert");
+            main.SelectTab(5);
+            _app.App.SendAction(new Selector("GoHomeConvert_Command:"), main, main);
+            int clip = convert.FileItemsDataSource.Data.FindIndex(f => f.FileName == "clip.mp4");
+            var tile = (FileItemController)convert.FilesList.ItemAtIndex(clip);
+            var name = (NSTextField)typeof(FileItemController).GetProperty("txtFileName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tile);
+
+            name.StringValue = "taken.mp4";
+            _app.App.SendAction(new Selector("OnEdit:"), tile, name);
+
+            Assert.Equal(100, new FileInfo(clipFile).Length);
+            Assert.Equal(clipFile, convert.FileItemsDataSource.Data[clip].FullPath);
+
+            File.Delete(clipFile);
+            tile.MouseDown(new NSEvent { ClickCount = 1 });
+
+            Assert.Equal("clip.mp4", convert.FileSelected.FileName);
+        }
+
+        [Fact]
         public void AYouTubeDownloadAsksAboutCaptionsAndThenForTheirLanguage()
         {
             const string url = "http://www.youtube.com/watch?v=abcdefghijk";
@@ -313,8 +339,7 @@ namespace VD.Core.Tests.Mac
 
                 app.SendAction(new Selector("MainDownloadAction_Download:"), _app.Main, _app.Main);
 
-                DownloadTask task = null;
-                Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == url)) != null);
+                var task = Wait.ForDownload(t => t.VideoPageUrl == url);
                 Wait.For(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
                 Assert.True(task.ResultFile != null, task.Status + " " + task.LastError);
                 Assert.Contains("Salut", File.ReadAllText(Path.ChangeExtension(task.ResultFile, ".srt")));
@@ -373,8 +398,7 @@ namespace VD.Core.Tests.Mac
                 NSPasteboard.GeneralPasteboard.ClearContents();
                 NSPasteboard.GeneralPasteboard.WriteObjects(new Foundation.NSObject[] { new Foundation.NSString(pageUrl) });
 
-                DownloadTask task = null;
-                Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == pageUrl)) != null);
+                var task = Wait.ForDownload(t => t.VideoPageUrl == pageUrl);
                 Wait.For(() => task.ResultFile != null || task.Status == TaskStatus.EndedWithError);
             }
             finally
@@ -387,8 +411,6 @@ namespace VD.Core.Tests.Mac
         [Fact]
         public void ScrollingForMoreSearchResultsAsksForTheNextPageEachTime()
         {
-            string serverUrl = TalviNiaAPI.ServerUrl;
-            TalviNiaAPI.ServerUrl = _server.Url("");
             // Three pages of 40 results for "cat" on YouTube, starting at 0, 40 and 80.
             for (int start = 0; start <= 80; start += 40)
             {
@@ -396,12 +418,7 @@ namespace VD.Core.Tests.Mac
                 _server.Page(_server.Url("/api/search?site=youtube&type=Video&q=cat&start=" + start + "&max=40&pageToken=&token="),
                     "{\"items\":[" + string.Join(",", items) + "]}", "application/json");
             }
-            var logic = _app.Get<VDSearchTabLogic>("logicSearch");
-            var sites = (SearchSiteDataSource)typeof(VDSearchTabLogic).GetField("searchSitesDatasource", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logic);
-            var listed = sites.Data;
-            var youTube = new APISite { title = "YouTube", logos = new APISiteLogos() };
-            sites.Data = new System.Collections.Generic.List<SearchSiteModel> { new SearchSiteModel { Site = youTube, SourceSite = youTube, Selected = true } };
-            try
+            SearchYouTubeAlone(logic =>
             {
                 _app.Get<VDSearchBox>("txtTabSearch1").StringValue = "cat";
                 logic.StartSearch();
@@ -412,6 +429,53 @@ namespace VD.Core.Tests.Mac
                 logic.StartSearch(true, false, true);
 
                 Wait.For(() => logic.SearchDatasource.Data.Count == 120);
+            });
+        }
+
+        [Fact]
+        public void PlayOnTheSearchTabPlaysTheResultClickedThere()
+        {
+            _server.Page(_server.Url("/api/search?site=youtube&type=Video&q=dog&start=0&max=40&pageToken=&token="),
+                "{\"items\":[{\"VideoName\":\"Dog\",\"LinkUrl\":\"http://dogs.example/1\"}]}", "application/json");
+            string open = MacJobsTests.FakeTool(_folder, "open");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _folder + Path.PathSeparator + path);
+            _settings.IsExternalPlayer = true;
+            try
+            {
+                SearchYouTubeAlone(logic =>
+                {
+                    _app.Get<VDSearchBox>("txtTabSearch1").StringValue = "dog";
+                    logic.StartSearch();
+                    Wait.For(() => logic.SearchDatasource.Data.Count == 1);
+                    logic.SearchList.ItemAtIndex(0).MouseDown(new NSEvent { ClickCount = 1 });
+
+                    _app.App.SendAction(new Selector("PlayExpandedGroupSearchCommand:"), _app.Main, _app.Main);
+
+                    Wait.For(() => File.Exists(open + ".args"));
+                    Assert.Equal("http://dogs.example/1", File.ReadAllText(open + ".args").TrimEnd('\n'));
+                });
+            }
+            finally
+            {
+                _settings.IsExternalPlayer = false;
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        /// <summary>Runs a search job with YouTube the only site chosen and the service at the test's server.</summary>
+        private void SearchYouTubeAlone(Action<VDSearchTabLogic> job)
+        {
+            string serverUrl = TalviNiaAPI.ServerUrl;
+            TalviNiaAPI.ServerUrl = _server.Url("");
+            var logic = _app.Get<VDSearchTabLogic>("logicSearch");
+            var sites = (SearchSiteDataSource)typeof(VDSearchTabLogic).GetField("searchSitesDatasource", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logic);
+            var listed = sites.Data;
+            var youTube = new APISite { title = "YouTube", logos = new APISiteLogos() };
+            sites.Data = new System.Collections.Generic.List<SearchSiteModel> { new SearchSiteModel { Site = youTube, SourceSite = youTube, Selected = true } };
+            try
+            {
+                job(logic);
             }
             finally
             {

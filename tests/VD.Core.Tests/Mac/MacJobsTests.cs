@@ -66,8 +66,7 @@ namespace VD.Core.Tests.Mac
             {
                 Helper.FlashDownloadSingleItem(_pageUrl);
 
-                DownloadTask task = null;
-                Wait.For(() => (task = TaskManager.Instance.Tasks.OfType<DownloadTask>().FirstOrDefault(t => t.VideoPageUrl == _pageUrl)) != null);
+                var task = Wait.ForDownload(t => t.VideoPageUrl == _pageUrl);
                 Wait.For(() => task.ResultFile != null);
                 Assert.Equal(Path.Combine(_folder, "Cat.MP4"), task.ResultFile);
             }

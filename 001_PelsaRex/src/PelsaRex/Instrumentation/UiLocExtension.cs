@@ -58,7 +58,7 @@ namespace PelsaRex.Instrumentation
         /// The type's own converter reads text as XAML does, e.g. an enum name, a brush colour or
         /// a nullable number; other values go through Convert.ChangeType.
         /// </summary>
-        private static object ConvertTo(object value, Type type)
+        internal static object ConvertTo(object value, Type type)
         {
             TypeConverter converter = TypeDescriptor.GetConverter(type);
             return converter.CanConvertFrom(value.GetType()) ? converter.ConvertFrom(value) : Convert.ChangeType(value, type);

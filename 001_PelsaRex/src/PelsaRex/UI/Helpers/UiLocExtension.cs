@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Markup;
@@ -37,25 +36,15 @@ namespace PelsaRex.UI.Helpers
             {
                 var dp = provideTarget.TargetProperty as DependencyProperty;
                 if (value is IConvertible)
-                    value = ConvertTo(value, dp.PropertyType);
+                    value = Instrumentation.UiLocExtension.ConvertTo(value, dp.PropertyType);
             }
             else
             {
                 var pi = provideTarget.TargetProperty as PropertyInfo;
                 if (value is IConvertible && pi != null)
-                    value = ConvertTo(value, pi.PropertyType);
+                    value = Instrumentation.UiLocExtension.ConvertTo(value, pi.PropertyType);
             }
             return value;
-        }
-
-        /// <summary>
-        /// The type's own converter reads text as XAML does, e.g. an enum name, a brush colour or
-        /// a nullable number; other values go through Convert.ChangeType.
-        /// </summary>
-        private static object ConvertTo(object value, Type type)
-        {
-            var converter = TypeDescriptor.GetConverter(type);
-            return converter.CanConvertFrom(value.GetType()) ? converter.ConvertFrom(value) : Convert.ChangeType(value, type);
         }
     }
 }

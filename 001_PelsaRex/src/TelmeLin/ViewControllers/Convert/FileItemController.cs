@@ -72,7 +72,7 @@ namespace TelmeLin.ViewControllers.Convert
 		/// </summary>
 		bool IsItemSelectable()
 		{
-			var isFolder = Directory.Exists(fileItem.FullPath) && File.GetAttributes(fileItem.FullPath).HasFlag(FileAttributes.Directory);
+			var isFolder = Directory.Exists(fileItem.FullPath);
 			return (fileItem.IsSupported || isFolder);
 		}
 

@@ -108,6 +108,12 @@ namespace PelsaRex.ViewModel
         {
             // Clearing IsActive re-raises IsValidForm, so OK can enable once the URLs are in.
             IsActive = false;
+            // A failed extraction is logged as such, as reading e.Result would throw it here.
+            if (e.Error != null)
+            {
+                LogManager.Instance.Add(new LogItem { Type = LogItemType.Error, Occured = DateTime.Now, TaskEventType = TaskEventType.None, Description = e.Error.Message });
+                return;
+            }
             LogManager.Instance.Add(new LogItem {
                 Type = LogItemType.Done,
                 Occured = DateTime.Now,

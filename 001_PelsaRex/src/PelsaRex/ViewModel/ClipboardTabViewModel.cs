@@ -2270,8 +2270,13 @@ namespace PelsaRex.ViewModel
 
 			worker.RunWorkerCompleted += (sender, e) =>
 			{
+				// A failed extraction is logged as such, as reading e.Result would throw it here.
+				if (e.Error != null)
+				{
+					LogManager.Instance.Add(new LogItem { Type = LogItemType.Error, Occured = DateTime.Now, TaskEventType = TaskEventType.Start, Description = e.Error.Message });
+					return;
+				}
 				LogManager.Instance.Add(new LogItem { Type = LogItemType.Information, Occured = DateTime.Now, TaskEventType = TaskEventType.Start, Description = "Playlist videos extraction finished" });
-				// A failure in the worker makes e.Result throw here.
 				List<string> items = e.Result as List<string>;
 				foreach (string url in items)
 				{

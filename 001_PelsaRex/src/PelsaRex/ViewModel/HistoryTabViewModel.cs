@@ -523,8 +523,8 @@ namespace PelsaRex.ViewModel {
     public ObservableCollection<CacheItem> Items { get; private set; }
 
     /// <summary>
-    /// Each new view takes the saved sort option. Because SortOrder skips equal values, the sort
-    /// descriptions are not rebuilt when the option is unchanged.
+    /// Each new view takes the saved sort option. SortOrder skips an unchanged option only while the
+    /// view already has its sort descriptions, so a new view gets them either way.
     /// </summary>
     public ListCollectionView HistoryList
     {
@@ -646,7 +646,7 @@ namespace PelsaRex.ViewModel {
       get => _sortOrder;
       set
       {
-        if (_sortOrder == value)
+        if (_sortOrder == value && HistoryList.SortDescriptions.Count > 0)
           return;
 
         _sortOrder = value;
@@ -969,9 +969,9 @@ namespace PelsaRex.ViewModel {
       else
       {
         IncreaseActivity();
-        // LastSearchParams is the object stored by Search, so this change persists. Repeated calls
-        // keep adding to the index it already had.
-        LastSearchParams.SearchStartIndex += Items.Count;
+        // LastSearchParams is the object stored by Search, so this change persists. The next page
+        // starts after the results already listed.
+        LastSearchParams.SearchStartIndex = Items.Count;
         _searchManager.SearchVideos(LastSearchParams, HandleSearchResults);
       }
     }
@@ -1331,8 +1331,13 @@ namespace PelsaRex.ViewModel {
       };
       worker.RunWorkerCompleted += (sender, e) =>
       {
+        // A failed extraction is logged as such, as reading e.Result would rethrow it here.
+        if (e.Error != null)
+        {
+          LogManager.Instance.Add(new LogItem() { Type = LogItemType.Error, Occured = DateTime.Now, TaskEventType = TaskEventType.None, Description = e.Error.Message });
+          return;
+        }
         LogManager.Instance.Add(new LogItem() { Type = LogItemType.Success, Occured = DateTime.Now, TaskEventType = TaskEventType.None, Description = "Playlist videos extraction finished" });
-        // If the worker throws, reading e.Result rethrows it here.
         List<String> allUrls = e.Result as List<String>;
         foreach (String url in allUrls)
         {
@@ -1386,10 +1391,10 @@ namespace PelsaRex.ViewModel {
           notFollowed.Add(i);
       }
 
-      // CreateFeeds receives every item, including ones already followed.
+      // CreateFeeds receives only the items not followed yet.
       if (notFollowed.Count > 0)
       {
-        CreateFeeds(items, sType);
+        CreateFeeds(notFollowed, sType);
       }
 
       // Followed items are unfollowed, and the feed list is saved once after the loop.

@@ -278,8 +278,9 @@ namespace PelsaRex.UI.Windows
 
         private void BwResolver_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Null when no handler matched the link or no mirrors came back.
-            if (e.Result == null)
+            // Null when no handler matched the link or no mirrors came back; a resolver error
+            // shows the same message, as reading Result would throw it again.
+            if (e.Error != null || e.Result == null)
             {
                 NotifyBrowser("Video information could not be obtained. Try another video.");
             }

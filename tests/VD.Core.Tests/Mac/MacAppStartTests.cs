@@ -12,6 +12,7 @@ using TelmeLin.ViewControllers.Convert;
 using VD.Core.Conversion;
 using VD.Core.Enums;
 using VD.Core.ErrorManagement;
+using VD.Core.Feeds;
 using VD.Core.Localization;
 using VD.Core.Models;
 using VD.Core.Settings;
@@ -460,6 +461,58 @@ namespace VD.Core.Tests.Mac
             {
                 _settings.IsExternalPlayer = false;
                 Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void DeleteFromListTakesTheSelectedRowOffTheHistoryList()
+        {
+            string url = "http://vk.com/video1_" + Guid.NewGuid().ToString("N");
+            var logic = _app.Get<VDHistoryTabLogic>("logicHistory");
+            _app.Main.CacheManager.AddCacheItem("Cat", url);
+            Wait.For(() => logic.HistoryItemsDataSource.Data.Any(h => h.Url == url));
+            var list = _settings.ViewModeHistory == ExplorerMode.Tiles ? logic.HistoryList : logic.HistoryListTable;
+            list.ItemAtIndex(logic.HistoryItemsDataSource.Data.FindIndex(h => h.Url == url)).MouseDown(new NSEvent { ClickCount = 1 });
+
+            _app.App.SendAction(new Selector("RemoveHistoryClicked:"), _app.Main, _app.Main);
+
+            Assert.DoesNotContain(_app.Main.CacheManager.CachedItems, c => c.PageURL == url);
+            Assert.DoesNotContain(logic.HistoryItemsDataSource.Data, h => h.Url == url);
+        }
+
+        [Fact]
+        public void ImportingTheUploadsAgainWithARefreshedTokenAddsNoSecondFeed()
+        {
+            _server.Page("https://www.googleapis.com/youtube/v3/channels?part=contentDetails&mine=true",
+                "{\"items\":[{\"contentDetails\":{\"relatedPlaylists\":{\"uploads\":\"UUmine\"}}}]}", "application/json");
+            string token = _settings.GoogleAccessToken;
+            var app = _app.App;
+            try
+            {
+                app.WhileModal = shown =>
+                {
+                    var menu = ((VDSettingsWindow)shown.WindowController).MainController;
+                    app.SendAction(new Selector("GoIntegrationCommand:"), menu, menu);
+                    var page = (SettingsIntegrationController)shown.ContentViewController;
+                    NSButton Button(string name) => (NSButton)typeof(SettingsIntegrationController).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+                    Button("chkYouTubeUploads").State = NSCellStateValue.On;
+                    foreach (string refreshed in new[] { "first", "second" })
+                    {
+                        _settings.GoogleAccessToken = refreshed;
+                        app.SendAction(new Selector("ImportYouTubeCommand:"), page, page);
+                        Wait.For(() => Button("btnYouTubeImport").Enabled);
+                    }
+                };
+
+                app.MainMenu.ItemAt(0).Submenu.PerformActionForItem(2);
+
+                Assert.Single(FeedsManager.Instance.FeedDescriptions, f => f.Url.Contains("playlistId=UUmine&"));
+            }
+            finally
+            {
+                _settings.GoogleAccessToken = token;
+                foreach (var feed in FeedsManager.Instance.FeedDescriptions.Where(f => f.Url.Contains("playlistId=UUmine&")).ToList())
+                    FeedsManager.Instance.FeedDescriptions.Remove(feed);
             }
         }
 

@@ -1401,6 +1401,9 @@ namespace TelmeLin.TabControllers
 					if (ExpandedGroup != null)
 					{
 						ReloadFeeds(feeds);
+						// The next bottom scroll goes on after these, and none goes on once the
+						// group size is reached.
+						pageStartingIndex += feeds.Count;
 						// Keeps the loaded videos so an empty search inside the group can restore
 						// them.
 						unsearchedContent = new List<FeedModel>(FeedsDataSource.Data);

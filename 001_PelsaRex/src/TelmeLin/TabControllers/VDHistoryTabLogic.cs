@@ -585,7 +585,7 @@ namespace TelmeLin.TabControllers
                     // the first part of the pool in pool order.
                     foreach (var item in expandedPool.GetRange(HistoryItemsDataSource.Data.Count, size))
                     {
-                        HistoryItemsDataSource.Data.Add(item);
+                        mainController.InvokeOnMainThread(() => HistoryItemsDataSource.Data.Add(item));
                     }
 
                     mainController.InvokeOnMainThread(() =>
@@ -608,7 +608,14 @@ namespace TelmeLin.TabControllers
             var searchType = SearchType.Direct;
             string keywords = groupId;
 
-            api.Search(website, searchType, keywords, startSearchIndex, SearchPageSize, out foundSite, out nextPageTokenOut, out videoInfo, out var _, nextPageToken, string.Empty);
+            api.Search(website, searchType, keywords, startSearchIndex, SearchPageSize, out foundSite, out nextPageTokenOut, out videoInfo, out var exception, nextPageToken, string.Empty);
+            // A search that failed at the service is shown as an error, not as an empty group.
+            if (exception != null)
+            {
+                Helper.ShowAlert(exception.Message, NSAlertStyle.Critical);
+                mainController.InvokeOnMainThread(() => { mainController.StatusHistory = SetStatusBar(); });
+                return;
+            }
 
             // fullList keeps only the most recent page, and StartSearch filters inside an expanded
             // group against it.
@@ -645,12 +652,12 @@ namespace TelmeLin.TabControllers
                     // Every result still goes into expandedPool, where scroll paging can reach it.
                     if (idx <= 50)
                     {
-                        HistoryItemsDataSource.Data.Add(newItem);
+                        mainController.InvokeOnMainThread(() => HistoryItemsDataSource.Data.Add(newItem));
                     }
                 }
                 else
                 {
-                    HistoryItemsDataSource.Data.Add(newItem);
+                    mainController.InvokeOnMainThread(() => HistoryItemsDataSource.Data.Add(newItem));
                 }
 
                 fullList.Add(newItem);
@@ -1203,6 +1210,8 @@ namespace TelmeLin.TabControllers
                     {
                         unfilteredData.Remove(unfilteredValue);
                     }
+                    filteredData.Remove(localModel);
+                    HistoryItemsDataSource.Data.Remove(localModel);
                 }
             }
 
@@ -1214,6 +1223,8 @@ namespace TelmeLin.TabControllers
 
             AllHistoryItemsSelected.Clear();
             HistoryItemSelected = null;
+            HistoryList.ReloadData();
+            HistoryListTable.ReloadData();
 
             mainController.CacheManager.SaveCache();
 

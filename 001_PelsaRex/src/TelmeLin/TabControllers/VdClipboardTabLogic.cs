@@ -976,7 +976,7 @@ namespace TelmeLin.TabControllers
 					var subPool = expandedPool.GetRange(ClipsDatasource.Data.Count, range);
 					foreach (var item in subPool)
 					{
-						ClipsDatasource.Data.Add(item);
+						mainController.InvokeOnMainThread(() => ClipsDatasource.Data.Add(item));
 					}
 
 					mainController.InvokeOnMainThread(() =>
@@ -1003,6 +1003,13 @@ namespace TelmeLin.TabControllers
 			APIException exception;
 
 			vp.Search(sitename, searchType, key, startSearchIndex, SearchPageSize, out nextLink, out nextToken, out list, out exception, nextPageToken);
+			// A search that failed at the service is shown as an error, not as an empty group.
+			if (exception != null)
+			{
+				Helper.ShowAlert(exception.Message, NSAlertStyle.Critical);
+				mainController.InvokeOnMainThread(() => { mainController.StatusClipboard = SetStatusBar(); });
+				return;
+			}
 
 			// GroupSize is increased by the number of results on every page fetched. Refreshing
 			// the same group therefore adds to it again instead of replacing it.
@@ -1049,12 +1056,12 @@ namespace TelmeLin.TabControllers
 
 					if (counter <= 50)
 					{
-						ClipsDatasource.Data.Add(searchModel);
+						mainController.InvokeOnMainThread(() => ClipsDatasource.Data.Add(searchModel));
 					}
 				}
 				else
 				{
-					ClipsDatasource.Data.Add(searchModel);
+					mainController.InvokeOnMainThread(() => ClipsDatasource.Data.Add(searchModel));
 				}
 
 				fullList.Add(searchModel);
@@ -1155,12 +1162,10 @@ namespace TelmeLin.TabControllers
 				// applied are not seen, so the same URL could be queued twice.
 				if (ClipsDatasource.Data.FirstOrDefault(l => l.PageUrl == cacheItem.ItemURL) == null)
 				{
-					// Each item is queued to the main thread separately, so the Sort queued below
-					// can run before some of these additions land.
-					Task.Run(() => {
-						mainController.BeginInvokeOnMainThread(() => {
-							AddItemToDatasource(cacheItem);
-						});
+					// Each item is queued to the main thread in turn, so the Sort queued below
+					// runs after these additions land.
+					mainController.BeginInvokeOnMainThread(() => {
+						AddItemToDatasource(cacheItem);
 					});
 
 					currentIndex++;

@@ -232,12 +232,10 @@ namespace VD.Mac
 			};
 			ConversionProfileManager.Instance.FromProfileGroup (defaultProfile);
 			var targetFolder = settings.DefaultDirectory;
-			// The access token is part of the URL, and that URL is also the duplicate key. Once
-			// the token is refreshed, the same playlist no longer matches its old feed, and a
-			// second feed is created.
+			// The access token is part of the URL. The duplicate check leaves it out, so the same
+			// playlist still matches its feed once the token is refreshed.
 			var feedUrl = String.Format("https://www.googleapis.com/youtube/v3/playlistItems?part=snippet&playlistId={0}&maxResults=50&access_token={1}",playlistId,settings.GoogleAccessToken);
-			var feed = FeedsManager.Instance.FeedDescriptions.FirstOrDefault (f => f.Url == feedUrl);
-			if (feed == null) { // no such feed
+			if (!FeedsManager.FeedExists (feedUrl)) { // no such feed
 				// Create feed here
 				var newFeed = new FeedDescription () {
 					Name = title,
